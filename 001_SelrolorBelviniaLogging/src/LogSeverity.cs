@@ -1,0 +1,13 @@
+namespace Selrolor.Belvinia.Logging
+{
+    /// <summary>
+    ///     Levels of log severity.
+    /// </summary>
+    public enum LogSeverity
+    {
+        Debug,
+        Info,
+        Warning,
+        Error,
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+using Selrolor.Social;
+
+namespace Selrolor.UI.Samples
+{
+    public partial class ElementData : IGetNumber
+    {
+    }
+}

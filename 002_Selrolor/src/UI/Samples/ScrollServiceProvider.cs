@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Selrolor.UI.Samples
+{
+    public class ScrollServiceProvider : IServiceListDataProvider
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+
+namespace Selrolor.UI.Samples
+{
+    public class ScrollerController : MonoBehaviour
+    {
+    }
+}

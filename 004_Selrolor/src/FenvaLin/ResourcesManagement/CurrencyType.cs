@@ -1,0 +1,10 @@
+namespace FenvaLin.ResourcesManagement {
+	// ----------------------------------------------------------------------
+	// CurrencyType ENUMERATOR
+	// ----------------------------------------------------------------------
+	public enum CurrencyType {
+		Soft = 0,
+		Hard
+	}
+
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class MoneyController : MonoBehaviour {
+
+	void Start () {
+	
+	}
+
+	void Update () {
+	
+	}
+}

@@ -1,0 +1,44 @@
+using UnityEngine;
+using Encog.Neural.Networks;
+using Encog.ML.Factory;
+using System.IO;
+using Encog.Util;
+using Encog.ML;
+using Encog.ML.Data.Basic;
+using Encog.ML.Train;
+using Encog.ML.Data;
+using Encog.Engine.Network.Activation;
+using Encog.Util.Simple;
+using Encog.Persist;
+using Encog.Util.Normalize;
+using Encog.Util.Normalize.Output;
+using Encog.Util.Normalize.Input;
+using Encog.Util.Normalize.Output.Nominal;
+using Encog.Util.CSV;
+using Encog.Util.Arrayutil;
+using Encog.Util.Normalize.Target;
+
+public class NeuralNetwork
+{
+	public NeuralNetwork()
+	{
+		IMLMethod method = createNetwork();
+		BasicNetwork network = (BasicNetwork)method;
+		double[] input = new double[]{0.5d, 1.0d, 0.5d, 0.5d};
+		double[] output = new double[1];
+		network.Compute(input, output);
+		IMLData data = new BasicMLData(input, true);
+		network.Compute(data);
+	}
+
+	public static IMLMethod createNetwork()
+	{
+		MLMethodFactory factory = new MLMethodFactory();
+		IMLMethod method = factory.Create("feedforward", "4:B->SIGMOID->5:B->SIGMOID->5:B->SIGMOID->1", 0, 0);
+		((IMLEncodable)method).DecodeFromArray(WEIGHTS);
+		return method;
+	}
+
+	public static readonly double[] WEIGHTS = new double[]{0.894032153199971, 0.8771871009028748, -1.6685301952497576, 0.387839462678497, -1.0775685877250499, -1.0076958014302186, 0.7724947983961233, 0.9828870918241656, 0.6310185935249605, -0.38045532025261047, -0.1746448910977288, -0.14960898284600113, 1.2660577998511093, 0.4928817159188056, -0.8252556723338089, -0.15859170742396298, 0.2968854810032578, -0.22626599980253734, -1.7802313752877358, 0.2544919973197139, -0.11627643154834854, 0.8374004979536634, -0.1751181057977718, 0.2849129966002895, 0.5460188985085217, 0.2790333219582855, 0.946466126954851, 0.26938802429594136, -0.6057221008164098, -0.07182711027344181, -1.3793543964524106, 0.27822129829723053, 0.5161328627060926, 0.16483387486215535, -0.6765566243797704, -0.11308074839960347, -0.0018009447993217842, -0.09005019516977601, -0.08874181235539007, 2.9766510442484704, -0.4542751045368063, -0.15637483518343366, 0.7258364281751676, 0.36850210418264823, 0.6268666907535707, -0.4719501729631279, 0.2592920832632602, -0.30323364679167706, -0.7832755568261788, 0.33455065852252113, 0.4663543135665774, 0.14912760651821538, -0.03427740159420266, -0.3306259235001871, -0.23517648867671519, 0.8266869061858913, -0.8286153499870751, 0.47771764247523984, 0.36159271499096124, 0.7907043136036731, -0.8208493611365194};
+
+}

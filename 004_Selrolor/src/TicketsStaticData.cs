@@ -1,0 +1,8 @@
+public class TicketsStaticData
+{
+
+    public int MinutesToRefill;
+    public int MaxTickets;
+    public uint RefillPrice;
+
+}

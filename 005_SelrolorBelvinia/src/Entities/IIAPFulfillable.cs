@@ -1,0 +1,5 @@
+namespace Selrolor.Belvinia.Entities {
+    public interface IIAPFulfillable : IDictConvertable {
+        IAPFulfillmentReference Fulfillment {get;}
+    }
+}

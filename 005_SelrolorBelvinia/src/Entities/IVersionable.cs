@@ -1,0 +1,5 @@
+namespace Selrolor.Belvinia.Entities {
+    public interface IVersionable {
+        uint Version {get; set;}
+    }
+}
