@@ -1,0 +1,112 @@
+// Stand-in for Unity's SceneManager, Scene, LoadSceneMode (UnityEngine.SceneManagement): scenes are not written;
+// loading a scene records its name (SceneManager.LoadedScenes, stand-in only), ends the objects not kept across loads
+// (Single mode) and raises sceneLoaded.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine.SceneManagement
+{
+    public enum LoadSceneMode { Single = 0, Additive = 1 }
+
+    public struct Scene
+    {
+        internal Scene(string name, int buildIndex, bool loaded) { this.name = name; this.buildIndex = buildIndex; isLoaded = loaded; }
+        public string name { get; }
+        public int buildIndex { get; }
+        public bool isLoaded { get; }
+        public bool IsValid() => name != null;
+        public string path => name == null ? null : "Assets/Scenes/" + name + ".unity";
+        public static bool operator ==(Scene a, Scene b) => a.name == b.name;
+        public static bool operator !=(Scene a, Scene b) => a.name != b.name;
+        public override bool Equals(object o) => o is Scene s && s == this;
+        public override int GetHashCode() => name?.GetHashCode() ?? 0;
+    }
+
+    public static class SceneManager
+    {
+        const string StartScene = "Start";
+        static Scene s_Active = new Scene(StartScene, 0, true);
+        static readonly List<Scene> s_Loaded = new List<Scene> { new Scene(StartScene, 0, true) };
+
+        /// <summary>Stand-in only: every scene name asked for by LoadScene/LoadSceneAsync, in order.</summary>
+        public static readonly List<string> LoadedScenes = new List<string>();
+
+        public static event UnityEngine.Events.UnityAction<Scene, LoadSceneMode> sceneLoaded;
+        public static event UnityEngine.Events.UnityAction<Scene> sceneUnloaded;
+        public static event UnityEngine.Events.UnityAction<Scene, Scene> activeSceneChanged;
+
+        public static int sceneCount => s_Loaded.Count;
+        public static int sceneCountInBuildSettings => 0;
+        public static Scene GetActiveScene() => s_Active;
+        public static Scene GetSceneAt(int index) => s_Loaded[index];
+        public static Scene GetSceneByName(string name) => s_Loaded.FirstOrDefault(s => s.name == name);
+        public static bool SetActiveScene(Scene scene) { if (!scene.isLoaded) return false; Activate(scene); return true; }
+
+        public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
+        public static void LoadScene(int sceneBuildIndex) => LoadScene(sceneBuildIndex, LoadSceneMode.Single);
+        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) => Load(new Scene("Scene" + sceneBuildIndex, sceneBuildIndex, true), mode);
+        public static void LoadScene(string sceneName, LoadSceneMode mode) => Load(new Scene(sceneName, -1, true), mode);
+
+        public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
+        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => LoadSceneAsync("Scene" + sceneBuildIndex, LoadSceneMode.Single);
+
+        // The load happens at the start of the next frame, once allowSceneActivation is true.
+        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
+        {
+            var op = new AsyncOperation();
+            LoadedScenes.Add(sceneName);
+            void Try()
+            {
+                if (op.allowSceneActivation) { Load(new Scene(sceneName, -1, true), mode, false); op.Complete(); }
+                else { op.progress = 0.9f; Engine.Post(Try); }
+            }
+            Engine.Post(Try);
+            return op;
+        }
+
+        public static AsyncOperation UnloadSceneAsync(string sceneName)
+        {
+            var op = new AsyncOperation();
+            int i = s_Loaded.FindIndex(s => s.name == sceneName);
+            if (i < 0) { Debug.LogError("Scene to unload is invalid: " + sceneName); return null; }
+            Scene scene = s_Loaded[i];
+            s_Loaded.RemoveAt(i);
+            Engine.Post(() => { sceneUnloaded?.Invoke(scene); op.Complete(); });
+            return op;
+        }
+
+        public static AsyncOperation UnloadSceneAsync(Scene scene) => UnloadSceneAsync(scene.name);
+
+        static void Load(Scene scene, LoadSceneMode mode, bool record = true)
+        {
+            if (record) LoadedScenes.Add(scene.name);
+            Debug.Log("SceneManager: loading scene '" + scene.name + "' (" + mode + ")");
+            if (mode == LoadSceneMode.Single)
+            {
+                Engine.DestroySceneObjects();
+                foreach (Scene s in s_Loaded) sceneUnloaded?.Invoke(s);
+                s_Loaded.Clear();
+                Time.s_LevelLoad = Time.s_Time;
+            }
+            s_Loaded.Add(scene);
+            if (mode == LoadSceneMode.Single) Activate(scene);
+            sceneLoaded?.Invoke(scene, mode);
+        }
+
+        static void Activate(Scene scene)
+        {
+            Scene old = s_Active;
+            s_Active = scene;
+            activeSceneChanged?.Invoke(old, scene);
+        }
+
+        internal static void ResetState()
+        {
+            s_Active = new Scene(StartScene, 0, true);
+            s_Loaded.Clear();
+            s_Loaded.Add(s_Active);
+            LoadedScenes.Clear();
+        }
+    }
+}
