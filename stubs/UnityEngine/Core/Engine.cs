@@ -34,8 +34,17 @@ namespace UnityEngine
 
         internal static int NextOrder() => Interlocked.Increment(ref s_Order);
 
-        internal static void Register(GameObject go) { lock (s_GameObjects) s_GameObjects.Add(go); }
+        internal static void Register(GameObject go) { lock (s_GameObjects) { s_GameObjects.Add(go); go.m_Registered = true; } }
         internal static void Unregister(GameObject go) { lock (s_GameObjects) s_GameObjects.Remove(go); }
+
+        /// <summary>A prefab asset: an object outside the scene (no Awake/OnEnable/Update, not found by Find), to Instantiate.
+        /// Children made with NewPrefab and SetParent under it stay assets too.</summary>
+        public static GameObject NewPrefab(string name, params Type[] components)
+        {
+            var go = new GameObject(name, false);
+            foreach (Type t in components) go.AddComponent(t);
+            return go;
+        }
         internal static GameObject[] AllGameObjects() { lock (s_GameObjects) return s_GameObjects.ToArray(); }
 
         /// <summary>Runs `action` on the main thread at the start of the next frame (from any thread).</summary>
@@ -116,6 +125,7 @@ namespace UnityEngine
             SceneManager.ResetState();
             PlayerPrefs.ClearMemory();
             Application.ResetState();
+            AssetBundle.ResetAll();
         }
 
         /// <summary>Points Application's persistent/cache/data paths under `folder` (creating them).</summary>

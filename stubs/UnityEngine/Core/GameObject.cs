@@ -4,6 +4,8 @@
 // For the UI stand-ins: `GameObject.EnsureRectTransform()` (internal) swaps the Transform for a RectTransform, keeping
 // parent, children, sibling index and local position/rotation/scale; AddComponent calls it for any type marked
 // [RequireComponent(typeof(RectTransform))] (also inherited from base classes).
+// Prefabs: `Engine.NewPrefab(name, types)` makes an asset object (not in the scene, no Awake/OnEnable, never found);
+// Instantiate copies it into the scene.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,6 +19,7 @@ namespace UnityEngine
         internal readonly List<Component> m_Components = new List<Component>();
         internal bool m_ActiveSelf = true;
         internal bool m_DontDestroyOnLoad;
+        internal bool m_Registered; // false: an asset (prefab) or a copy being made; never active in the hierarchy
         internal readonly int m_Order = Engine.NextOrder();
         string m_Tag = "Untagged";
 
@@ -56,7 +59,7 @@ namespace UnityEngine
             {
                 if (m_Destroyed) return false;
                 for (Transform t = transform; t != null; t = t.parent)
-                    if (!t.m_GameObject.m_ActiveSelf) return false;
+                    if (!t.m_GameObject.m_ActiveSelf || !t.m_GameObject.m_Registered) return false;
                 return true;
             }
         }
