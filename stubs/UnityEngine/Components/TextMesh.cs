@@ -1,0 +1,11 @@
+// Stand-in for Unity's TextMesh (UnityEngine): a world-space text holding its string and colour.
+namespace UnityEngine
+{
+    public sealed class TextMesh : Component
+    {
+        public string text { get; set; } = string.Empty;
+        public Color color { get; set; } = Color.white;
+        public int fontSize { get; set; }
+        public float characterSize { get; set; } = 1f;
+    }
+}
