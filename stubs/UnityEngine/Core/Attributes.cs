@@ -40,3 +40,7 @@ namespace UnityEngine.Serialization
         public string oldName { get; }
     }
 }
+
+// Imported by the game but none of their symbols used.
+namespace UnityEngine.Assertions { }
+namespace UnityEngine.Analytics { }

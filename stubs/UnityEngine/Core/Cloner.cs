@@ -1,7 +1,9 @@
 // Stand-in plumbing for Unity's Instantiate (UnityEngine): copies a GameObject, its components and children. Field
-// values are copied member by member; references to objects inside the copied hierarchy point at their copies (as
-// Unity remaps them), references outside stay; arrays, lists and [Serializable] class values are copied;
-// UnityEvents start empty in the copy (runtime listeners are not copied by Unity).
+// values are copied member by member (the game's classes: the fields Unity serializes; the stand-ins: all);
+// references to objects inside the copied hierarchy point at their copies (as Unity remaps them), references outside
+// stay; arrays, lists and [Serializable] class values are copied; UnityEvents start empty in the copy (runtime
+// listeners are not copied by Unity).
+#pragma warning disable SYSLIB0050 // [Serializable] and [NonSerialized] are what Unity serializes by
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -130,13 +132,15 @@ namespace UnityEngine
             return IsSerializableType(f.FieldType);
         }
 
+        static bool IsSerializableFlag(Type t) => (t.Attributes & TypeAttributes.Serializable) != 0;
+
         static bool IsSerializableType(Type t)
         {
             if (t.IsArray) return IsSerializableType(t.GetElementType());
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return IsSerializableType(t.GetGenericArguments()[0]);
             if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t) || typeof(UnityEventBase).IsAssignableFrom(t)) return true;
-            if (t.IsValueType) return t.Assembly == typeof(Object).Assembly || t.IsSerializable;
-            return t.IsSerializable && !typeof(Delegate).IsAssignableFrom(t) && t.Namespace?.StartsWith("System") != true;
+            if (t.IsValueType) return t.Assembly == typeof(Object).Assembly || IsSerializableFlag(t);
+            return IsSerializableFlag(t) && !typeof(Delegate).IsAssignableFrom(t) && t.Namespace?.StartsWith("System") != true;
         }
 
         static object CopyValue(object v, Type declared, Dictionary<object, object> map)
@@ -166,7 +170,7 @@ namespace UnityEngine
                 foreach (object item in (IList)v) nl.Add(CopyValue(item, t.GetGenericArguments()[0], map));
                 return nl;
             }
-            if (t.IsSerializable && t.IsClass && !typeof(IEnumerable).IsAssignableFrom(t) && t.Namespace?.StartsWith("System") != true)
+            if (IsSerializableFlag(t) && t.IsClass && !typeof(IEnumerable).IsAssignableFrom(t) && t.Namespace?.StartsWith("System") != true)
             {
                 object n = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
                     ? Activator.CreateInstance(t, true) : RuntimeHelpers.GetUninitializedObject(t);

@@ -15,10 +15,11 @@ namespace UnityEngine
         internal bool m_DestroyPending;
         string m_Name = "";
 
+        // A component's name is its GameObject's name.
         public string name
         {
-            get { return ObjectCheck().m_Name; }
-            set { ObjectCheck().m_Name = value; }
+            get { ObjectCheck(); return this is Component c && c.m_GameObject != null ? c.m_GameObject.name : m_Name; }
+            set { ObjectCheck(); if (this is Component c && c.m_GameObject != null) c.m_GameObject.name = value; else m_Name = value; }
         }
 
         public HideFlags hideFlags { get; set; }
@@ -34,7 +35,7 @@ namespace UnityEngine
 
         internal void ThrowIfDestroyed() => ObjectCheck();
 
-        public override string ToString() => (m_Destroyed ? "null" : m_Name) + " (" + GetType().FullName + ")";
+        public override string ToString() => (m_Destroyed ? "null" : name) + " (" + GetType().FullName + ")";
         public override bool Equals(object other) => CompareBaseObjects(this, other as Object) && (other is Object || other == null);
         public override int GetHashCode() => m_InstanceID;
 
