@@ -90,6 +90,7 @@ namespace UnityEngine
                     Object.Destroy(d.obj);
                 }
                 ProcessDestroys();
+                Input.EndFrame();
             }
             finally { s_InFrame = s_InEndOfFrame = false; }
         }
