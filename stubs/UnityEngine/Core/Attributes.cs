@@ -41,6 +41,6 @@ namespace UnityEngine.Serialization
     }
 }
 
-// Imported by the game but none of their symbols used.
-namespace UnityEngine.Assertions { }
-namespace UnityEngine.Analytics { }
+// Imported by the game but none of their symbols used; a namespace is only seen by other assemblies through a type.
+namespace UnityEngine.Assertions { internal static class NamespaceMarker { } }
+namespace UnityEngine.Analytics { internal static class NamespaceMarker { } }
