@@ -1,8 +1,9 @@
 // Stand-in for Unity's Animator (UnityEngine) with RuntimeAnimatorController, AnimationClip and AnimatorClipInfo.
 // Headless there is no state machine: the animator keeps its parameters and the state last played. A played state's
-// clip (from the controller's clips by name, else a blank clip of no length) runs for its length at `speed`; once it has
-// ended (at the earliest on the next frame), the layer is back in its default state (the controller's first clip, or a
-// nameless one). isInitialized is true when a controller is set and the object is active, as in Unity.
+// clip (from the controller's clips by name, else a blank clip of no length) runs for its length at `speed` while the
+// animator is enabled; once it has ended (at the earliest on the next frame), the layer is back in its default state
+// (the controller's first clip, or a nameless one). isInitialized is true when a controller is set and the object is
+// active, as in Unity.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -11,7 +12,6 @@ namespace UnityEngine
     {
         public AnimationClip() { }
         public float length { get; set; }
-        public float frameRate { get; set; } = 60f;
         public WrapMode wrapMode { get; set; }
         public bool isLooping => wrapMode == WrapMode.Loop || wrapMode == WrapMode.PingPong;
     }
@@ -41,7 +41,6 @@ namespace UnityEngine
 
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public float speed { get; set; } = 1f;
-        public bool applyRootMotion { get; set; }
         public bool isInitialized => runtimeAnimatorController != null && gameObject.activeInHierarchy;
 
         public void SetFloat(string name, float value) => floats[name] = value;
@@ -51,7 +50,6 @@ namespace UnityEngine
         public void SetBool(string name, bool value) => bools[name] = value;
         public bool GetBool(string name) => bools.TryGetValue(name, out var v) && v;
         public void SetTrigger(string name) => triggers.Add(name);
-        public void ResetTrigger(string name) => triggers.Remove(name);
 
         public void Play(string stateName) => Play(stateName, -1, 0f);
         public void Play(string stateName, int layer) => Play(stateName, layer, 0f);
@@ -68,7 +66,7 @@ namespace UnityEngine
 
         public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex)
         {
-            if (stateClip != null && !stateClip.isLooping && Time.frameCount > stateStartFrame && speed != 0f
+            if (stateClip != null && !stateClip.isLooping && isActiveAndEnabled && Time.frameCount > stateStartFrame && speed != 0f
                 && (Time.time - stateStartTime) * speed >= stateClip.length)
                 stateClip = DefaultClip();
             var clip = stateClip ?? (runtimeAnimatorController != null ? DefaultClip() : null);

@@ -1,5 +1,5 @@
 // Stand-in for Unity's Canvas, CanvasGroup and CanvasRenderer (UnityEngine): they hold sorting, scale, alpha and
-// raycast/interaction flags; nothing is rendered headless.
+// interaction flags; nothing is rendered headless.
 namespace UnityEngine
 {
     public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
@@ -8,17 +8,9 @@ namespace UnityEngine
     public sealed class Canvas : Behaviour
     {
         public RenderMode renderMode { get; set; }
-        public Camera worldCamera { get; set; }
         public float scaleFactor { get; set; } = 1f;
-        public float referencePixelsPerUnit { get; set; } = 100f;
         public bool overrideSorting { get; set; }
         public int sortingOrder { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public bool pixelPerfect { get; set; }
-        public float planeDistance { get; set; } = 100f;
-        public bool isRootCanvas => transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null;
-
-        public static void ForceUpdateCanvases() { }
     }
 
     public sealed class CanvasGroup : Behaviour
@@ -30,13 +22,5 @@ namespace UnityEngine
         public bool ignoreParentGroups { get; set; }
     }
 
-    public sealed class CanvasRenderer : Component
-    {
-        private Color m_Color = Color.white;
-        public bool cull { get; set; }
-        public Color GetColor() => m_Color;
-        public void SetColor(Color color) => m_Color = color;
-        public float GetAlpha() => m_Color.a;
-        public void SetAlpha(float alpha) => m_Color.a = alpha;
-    }
+    public sealed class CanvasRenderer : Component { }
 }

@@ -1,5 +1,5 @@
 // Stand-in for Unity's Material and Shader (UnityEngine): a material holds its shader and named colours, textures and
-// numbers; Shader.Find gives a named placeholder shader.
+// numbers; a shader is a named placeholder.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -7,8 +7,6 @@ namespace UnityEngine
     public sealed class Shader : Object
     {
         public Shader() { }
-        private Shader(string name) { this.name = name; }
-        public static Shader Find(string name) => new Shader(name);
     }
 
     public class Material : Object
@@ -23,26 +21,21 @@ namespace UnityEngine
         {
             shader = source.shader;
             name = source.name;
-            renderQueue = source.renderQueue;
             colors = new Dictionary<string, Color>(source.colors);
             textures = new Dictionary<string, Texture>(source.textures);
             floats = new Dictionary<string, float>(source.floats);
         }
 
         public Shader shader { get; set; }
-        public int renderQueue { get; set; } = -1;
 
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
 
-        public bool HasProperty(string name) => colors.ContainsKey(name) || textures.ContainsKey(name) || floats.ContainsKey(name);
         public void SetColor(string name, Color value) => colors[name] = value;
         public Color GetColor(string name) => colors.TryGetValue(name, out var c) ? c : new Color(0f, 0f, 0f, 0f);
         public void SetTexture(string name, Texture value) => textures[name] = value;
         public Texture GetTexture(string name) => textures.TryGetValue(name, out var t) ? t : null;
         public void SetFloat(string name, float value) => floats[name] = value;
         public float GetFloat(string name) => floats.TryGetValue(name, out var f) ? f : 0f;
-        public void SetInt(string name, int value) => floats[name] = value;
-        public int GetInt(string name) => (int)GetFloat(name);
     }
 }

@@ -4,7 +4,6 @@ namespace UnityEngine
     public sealed class ParticleSystem : Component
     {
         public bool isPlaying { get; private set; }
-        public bool isStopped => !isPlaying;
         public float emissionRate { get; set; } = 10f;
         public float startRotation { get; set; }
 

@@ -1,48 +1,30 @@
 // Stand-in for Unity's event data classes (UnityEngine.EventSystems): BaseEventData and PointerEventData, plain holders.
 namespace UnityEngine.EventSystems
 {
-    public abstract class AbstractEventData
+    public class BaseEventData
     {
-        public bool used { get; private set; }
-        public virtual void Use() => used = true;
-        public virtual void Reset() => used = false;
-    }
+        protected readonly EventSystem m_EventSystem;
 
-    public class BaseEventData : AbstractEventData
-    {
-        public BaseEventData(EventSystem eventSystem) { currentInputModule = null; this.eventSystem = eventSystem; }
-        private readonly EventSystem eventSystem;
-        public object currentInputModule { get; }
+        public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
+
         public GameObject selectedObject
         {
-            get => eventSystem != null ? eventSystem.currentSelectedGameObject : null;
-            set { if (eventSystem != null) eventSystem.SetSelectedGameObject(value); }
+            get => m_EventSystem != null ? m_EventSystem.currentSelectedGameObject : null;
+            set { if (m_EventSystem != null) m_EventSystem.SetSelectedGameObject(value, this); }
         }
     }
 
     public class PointerEventData : BaseEventData
     {
         public enum InputButton { Left = 0, Right = 1, Middle = 2 }
-        public enum FramePressState { Pressed, Released, PressedAndReleased, NotChanged }
 
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 
-        public GameObject pointerEnter { get; set; }
-        public GameObject pointerPress { get; set; }
-        public GameObject pointerDrag { get; set; }
-        public GameObject rawPointerPress { get; set; }
         public int pointerId { get; set; }
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
         public Vector2 pressPosition { get; set; }
-        public Vector2 scrollDelta { get; set; }
-        public float clickTime { get; set; }
-        public int clickCount { get; set; }
-        public bool eligibleForClick { get; set; }
-        public bool useDragThreshold { get; set; } = true;
-        public bool dragging { get; set; }
         public InputButton button { get; set; }
-        public bool IsPointerMoving() => delta.sqrMagnitude > 0f;
-        public bool IsScrolling() => scrollDelta.sqrMagnitude > 0f;
+        public bool dragging { get; set; }
     }
 }

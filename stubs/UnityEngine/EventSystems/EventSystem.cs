@@ -1,46 +1,31 @@
-// Stand-in for Unity's EventSystem (UnityEngine.EventSystems): the current event system and its selected object.
-// There is no pointer input headless: no pointer is ever over a UI object.
+// Stand-in for Unity's EventSystem (UnityEngine.EventSystems): the current event system and its selected object;
+// selecting an object sends it OnSelect. There is no pointer input headless.
 namespace UnityEngine.EventSystems
 {
     public class EventSystem : UIBehaviour
     {
-        private static EventSystem current_;
-        public static EventSystem current
-        {
-            get => current_ != null ? current_ : null;
-            set => current_ = value;
-        }
+        public static EventSystem current { get; set; }
 
-        public GameObject firstSelectedGameObject { get; set; }
         public GameObject currentSelectedGameObject { get; private set; }
-        public bool alreadySelecting { get; private set; }
 
         protected virtual void OnEnable()
         {
-            if (current_ == null) current_ = this;
+            if (current == null) current = this;
         }
 
         protected virtual void OnDisable()
         {
-            if (current_ == this) current_ = null;
+            if (current == this) current = null;
         }
 
         public void SetSelectedGameObject(GameObject selected) => SetSelectedGameObject(selected, new BaseEventData(this));
 
         public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
         {
-            if (alreadySelecting || selected == currentSelectedGameObject) return;
-            alreadySelecting = true;
-            var previous = currentSelectedGameObject;
+            if (selected == currentSelectedGameObject) return;
             currentSelectedGameObject = selected;
-            if (previous != null)
-                foreach (var h in previous.GetComponents<IDeselectHandler>()) h.OnDeselect(pointer);
             if (selected != null)
                 foreach (var h in selected.GetComponents<ISelectHandler>()) h.OnSelect(pointer);
-            alreadySelecting = false;
         }
-
-        public bool IsPointerOverGameObject() => false;
-        public bool IsPointerOverGameObject(int pointerId) => false;
     }
 }

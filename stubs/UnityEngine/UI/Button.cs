@@ -1,32 +1,22 @@
-// Stand-in for Unity's Button (UnityEngine.UI): onClick is a UnityEvent; a pointer click or submit invokes it when the
-// button is active and interactable (tests can also Invoke onClick directly).
+// Stand-in for Unity's Button (UnityEngine.UI): onClick is a UnityEvent; a pointer click invokes it when the button is
+// active and interactable (tests can also Invoke onClick directly).
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class Button : Selectable, IPointerClickHandler, ISubmitHandler
+    public class Button : Selectable, IPointerClickHandler
     {
         [Serializable]
         public class ButtonClickedEvent : UnityEvent { }
 
-        [SerializeField] private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
-
-        public ButtonClickedEvent onClick { get => m_OnClick; set => m_OnClick = value; }
-
-        private void Press()
-        {
-            if (!IsActive() || !IsInteractable()) return;
-            m_OnClick.Invoke();
-        }
+        public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
 
         public virtual void OnPointerClick(PointerEventData eventData)
         {
-            if (eventData.button != PointerEventData.InputButton.Left) return;
-            Press();
+            if (eventData.button != PointerEventData.InputButton.Left || !IsActive() || !IsInteractable()) return;
+            onClick.Invoke();
         }
-
-        public virtual void OnSubmit(BaseEventData eventData) => Press();
     }
 }

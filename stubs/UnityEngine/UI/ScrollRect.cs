@@ -8,26 +8,20 @@ using UnityEngine.EventSystems;
 namespace UnityEngine.UI
 {
     [RequireComponent(typeof(RectTransform))]
-    public class ScrollRect : UIBehaviour, IInitializePotentialDragHandler, IBeginDragHandler, IDragHandler, IEndDragHandler, IScrollHandler
+    public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
     {
-        public enum MovementType { Unrestricted, Elastic, Clamped }
-        public enum ScrollbarVisibility { Permanent, AutoHide, AutoHideAndExpandViewport }
-
         [Serializable]
         public class ScrollRectEvent : UnityEvent<Vector2> { }
 
-        [SerializeField] private RectTransform m_Content;
-        [SerializeField] private RectTransform m_Viewport;
-        [SerializeField] private bool m_Horizontal = true;
-        [SerializeField] private bool m_Vertical = true;
-        [SerializeField] private MovementType m_MovementType = MovementType.Elastic;
-        [SerializeField] private float m_Elasticity = 0.1f;
-        [SerializeField] private bool m_Inertia = true;
-        [SerializeField] private float m_DecelerationRate = 0.135f;
-        [SerializeField] private float m_ScrollSensitivity = 1f;
-        [SerializeField] private Scrollbar m_HorizontalScrollbar;
-        [SerializeField] private Scrollbar m_VerticalScrollbar;
-        [SerializeField] private ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
+        private RectTransform m_Content;
+        private RectTransform m_Viewport;
+        private bool m_Horizontal = true;
+        private bool m_Vertical = true;
+        private bool m_Inertia = true;
+        private float m_DecelerationRate = 0.135f;
+        private Scrollbar m_HorizontalScrollbar;
+        private Scrollbar m_VerticalScrollbar;
+        private ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
 
         private Vector2 m_Velocity;
         private bool m_Dragging;
@@ -37,11 +31,8 @@ namespace UnityEngine.UI
         public RectTransform viewport { get => m_Viewport; set => m_Viewport = value; }
         public bool horizontal { get => m_Horizontal; set => m_Horizontal = value; }
         public bool vertical { get => m_Vertical; set => m_Vertical = value; }
-        public MovementType movementType { get => m_MovementType; set => m_MovementType = value; }
-        public float elasticity { get => m_Elasticity; set => m_Elasticity = value; }
         public bool inertia { get => m_Inertia; set => m_Inertia = value; }
         public float decelerationRate { get => m_DecelerationRate; set => m_DecelerationRate = value; }
-        public float scrollSensitivity { get => m_ScrollSensitivity; set => m_ScrollSensitivity = value; }
         public Scrollbar horizontalScrollbar { get => m_HorizontalScrollbar; set => m_HorizontalScrollbar = value; }
         public Scrollbar verticalScrollbar { get => m_VerticalScrollbar; set => m_VerticalScrollbar = value; }
         public ScrollRectEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
@@ -91,8 +82,6 @@ namespace UnityEngine.UI
             m_OnValueChanged.Invoke(m_NormalizedPosition);
         }
 
-        public virtual void OnInitializePotentialDrag(PointerEventData eventData) => m_Velocity = new Vector2(0f, 0f);
-
         public virtual void OnBeginDrag(PointerEventData eventData)
         {
             if (eventData.button != PointerEventData.InputButton.Left || !IsActive()) return;
@@ -113,7 +102,5 @@ namespace UnityEngine.UI
         {
             if (eventData.button == PointerEventData.InputButton.Left) m_Dragging = false;
         }
-
-        public virtual void OnScroll(PointerEventData data) { }
     }
 }

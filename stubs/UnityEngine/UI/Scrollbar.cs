@@ -6,32 +6,15 @@ namespace UnityEngine.UI
 {
     public class Scrollbar : Selectable
     {
-        public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
-
         [Serializable]
         public class ScrollEvent : UnityEvent<float> { }
 
-        [SerializeField] private float m_Value;
-        [SerializeField] private float m_Size = 0.2f;
-        [SerializeField] private int m_NumberOfSteps;
-        [SerializeField] private ScrollEvent m_OnValueChanged = new ScrollEvent();
+        private float m_Value;
+        private float m_Size = 0.2f;
 
-        public RectTransform handleRect { get; set; }
-        public Direction direction { get; set; }
-        public ScrollEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
+        public ScrollEvent onValueChanged { get; set; } = new ScrollEvent();
         public float size { get => m_Size; set => m_Size = Mathf.Clamp01(value); }
-        public int numberOfSteps { get => m_NumberOfSteps; set => m_NumberOfSteps = value; }
-
-        public float value
-        {
-            get
-            {
-                float v = m_Value;
-                if (m_NumberOfSteps > 1) v = Mathf.Round(v * (m_NumberOfSteps - 1)) / (m_NumberOfSteps - 1);
-                return v;
-            }
-            set => Set(value, true);
-        }
+        public float value { get => m_Value; set => Set(value, true); }
 
         public virtual void SetValueWithoutNotify(float input) => Set(input, false);
 
@@ -40,7 +23,7 @@ namespace UnityEngine.UI
             float v = Mathf.Clamp01(input);
             if (m_Value == v) return;
             m_Value = v;
-            if (sendCallback) m_OnValueChanged.Invoke(value);
+            if (sendCallback) onValueChanged.Invoke(v);
         }
     }
 }
