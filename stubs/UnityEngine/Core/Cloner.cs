@@ -54,6 +54,10 @@ namespace UnityEngine
             return original is Component oc ? (Object)map[oc] : copy;
         }
 
+        static object New(Type t) =>
+            t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                ? Activator.CreateInstance(t, true) : RuntimeHelpers.GetUninitializedObject(t);
+
         static IEnumerable<GameObject> Objects(GameObject root)
         {
             yield return root;
@@ -102,7 +106,7 @@ namespace UnityEngine
         // A ScriptableObject or asset-like object: a member-wise copy.
         static Object CloneLooseObject(Object original)
         {
-            var copy = (Object)RuntimeHelpers.GetUninitializedObject(original.GetType());
+            var copy = (Object)New(original.GetType());
             var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance) { [original] = copy };
             CopyFields(original, copy, map);
             copy.name = original.name + "(Clone)";
@@ -172,8 +176,7 @@ namespace UnityEngine
             }
             if (IsSerializableFlag(t) && t.IsClass && !typeof(IEnumerable).IsAssignableFrom(t) && t.Namespace?.StartsWith("System") != true)
             {
-                object n = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
-                    ? Activator.CreateInstance(t, true) : RuntimeHelpers.GetUninitializedObject(t);
+                object n = New(t);
                 map[v] = n;
                 CopyFields(v, n, map);
                 return n;

@@ -80,8 +80,12 @@ namespace UnityEngine
         // This object and its children just became active in the hierarchy.
         internal void Activate()
         {
-            foreach (Component c in m_Components.ToArray()) c.AwakeIfNeeded();
-            foreach (Component c in m_Components.ToArray()) if (!c.m_Destroyed && activeInHierarchy) c.OnBecameActive();
+            foreach (Component c in m_Components.ToArray())
+            {
+                if (!activeInHierarchy) return;
+                c.AwakeIfNeeded();
+                if (!c.m_Destroyed && activeInHierarchy) c.OnBecameActive();
+            }
             foreach (Transform child in transform.m_Children.ToArray())
                 if (child.m_GameObject.m_ActiveSelf && activeInHierarchy) child.m_GameObject.Activate();
         }

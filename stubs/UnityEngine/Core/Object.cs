@@ -96,7 +96,7 @@ namespace UnityEngine
 
         public static Object FindObjectOfType(Type type) => FindObjectsOfType(type).FirstOrDefault();
 
-        // Like Unity: only objects that are active in the hierarchy (and enabled behaviours).
+        // Like Unity: only objects that are active in the hierarchy.
         public static Object[] FindObjectsOfType(Type type)
         {
             var found = new List<Object>();
@@ -105,7 +105,7 @@ namespace UnityEngine
                 if (!go.activeInHierarchy) continue;
                 if (type.IsInstanceOfType(go)) { found.Add(go); continue; }
                 foreach (Component c in go.m_Components)
-                    if (type.IsInstanceOfType(c) && !(c is Behaviour b && !b.enabled)) found.Add(c);
+                    if (type.IsInstanceOfType(c) && !c.m_Destroyed) found.Add(c);
             }
             return found.ToArray();
         }
