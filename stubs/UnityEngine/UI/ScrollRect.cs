@@ -1,6 +1,7 @@
 // Stand-in for Unity's ScrollRect (UnityEngine.UI): holds content/viewport and the normalized scroll position; in
 // LateUpdate an inertial velocity moves the content and decays with decelerationRate, as in Unity. Drags from the
 // event system start/stop that motion. No layout bounds are computed headless (the content moves unrestricted).
+// Its settings are serialized fields, so game subclasses keep them when copied.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -13,15 +14,15 @@ namespace UnityEngine.UI
         [Serializable]
         public class ScrollRectEvent : UnityEvent<Vector2> { }
 
-        private RectTransform m_Content;
-        private RectTransform m_Viewport;
-        private bool m_Horizontal = true;
-        private bool m_Vertical = true;
-        private bool m_Inertia = true;
-        private float m_DecelerationRate = 0.135f;
-        private Scrollbar m_HorizontalScrollbar;
-        private Scrollbar m_VerticalScrollbar;
-        private ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
+        [SerializeField] private RectTransform m_Content;
+        [SerializeField] private RectTransform m_Viewport;
+        [SerializeField] private bool m_Horizontal = true;
+        [SerializeField] private bool m_Vertical = true;
+        [SerializeField] private bool m_Inertia = true;
+        [SerializeField] private float m_DecelerationRate = 0.135f;
+        [SerializeField] private Scrollbar m_HorizontalScrollbar;
+        [SerializeField] private Scrollbar m_VerticalScrollbar;
+        [SerializeField] private ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
 
         private Vector2 m_Velocity;
         private bool m_Dragging;
