@@ -32,21 +32,22 @@ namespace UnityEngine
         {
             get
             {
-                // Rotation matrix entries of R = Ry * Rx * Rz.
-                float m12 = 2f * (y * z - w * x);
-                float sx = Mathf.Clamp(-m12, -1f, 1f);
-                float ax = (float)Math.Asin(sx), ay, az;
-                if (Math.Abs(sx) < 0.99999f)
+                // Rotation matrix entries of R = Ry * Rx * Rz (in double: near x = +-90 degrees y and z are ill-conditioned).
+                double qx = x, qy = y, qz = z, qw = w;
+                double m10 = 2 * (qx * qy + qw * qz), m11 = 1 - 2 * (qx * qx + qz * qz), m12 = 2 * (qy * qz - qw * qx);
+                double cx = Math.Sqrt(m10 * m10 + m11 * m11);
+                double ax = Math.Atan2(-m12, cx), ay, az;
+                if (cx > 1E-03)
                 {
-                    ay = (float)Math.Atan2(2f * (x * z + w * y), 1f - 2f * (x * x + y * y));
-                    az = (float)Math.Atan2(2f * (x * y + w * z), 1f - 2f * (x * x + z * z));
+                    ay = Math.Atan2(2 * (qx * qz + qw * qy), 1 - 2 * (qx * qx + qy * qy));
+                    az = Math.Atan2(m10, m11);
                 }
                 else
                 {
-                    ay = (float)Math.Atan2(-2f * (x * z - w * y), 1f - 2f * (y * y + z * z));
-                    az = 0f;
+                    ay = Math.Atan2(-2 * (qx * qz - qw * qy), 1 - 2 * (qy * qy + qz * qz));
+                    az = 0;
                 }
-                return new Vector3(Wrap(ax * Mathf.Rad2Deg), Wrap(ay * Mathf.Rad2Deg), Wrap(az * Mathf.Rad2Deg));
+                return new Vector3(Wrap((float)(ax * Mathf.Rad2Deg)), Wrap((float)(ay * Mathf.Rad2Deg)), Wrap((float)(az * Mathf.Rad2Deg)));
             }
             set { this = Euler(value); }
         }
