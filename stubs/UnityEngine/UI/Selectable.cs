@@ -10,7 +10,14 @@ namespace UnityEngine.UI
         public enum Transition { None, ColorTint, SpriteSwap, Animation }
 
         public bool interactable { get; set; } = true;
-        public Graphic targetGraphic { get; set; }
+        private Graphic m_TargetGraphic;
+
+        // As Unity's Awake does, an unset target graphic is the Graphic on the same object.
+        public Graphic targetGraphic
+        {
+            get { if (m_TargetGraphic == null) m_TargetGraphic = GetComponent<Graphic>(); return m_TargetGraphic; }
+            set => m_TargetGraphic = value;
+        }
         public Image image { get => targetGraphic as Image; set => targetGraphic = value; }
         public Transition transition { get; set; } = Transition.ColorTint;
 
