@@ -5,9 +5,6 @@ namespace UnityEngine
     public sealed class AudioClip : Object
     {
         public float length { get; set; }
-        public int samples { get; set; }
-        public int frequency { get; set; } = 44100;
-        public int channels { get; set; } = 1;
     }
 
     public sealed class AudioSource : Behaviour
@@ -22,7 +19,6 @@ namespace UnityEngine
         public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
         public bool mute { get; set; }
-        public bool playOnAwake { get; set; } = true;
 
         public bool isPlaying
         {
@@ -46,7 +42,6 @@ namespace UnityEngine
 
         public void Stop() { playing = false; paused = false; }
         public void Pause() => paused = true;
-        public void UnPause() => paused = false;
         public void PlayOneShot(AudioClip clip) { }
         public void PlayOneShot(AudioClip clip, float volumeScale) { }
     }
