@@ -1,10 +1,10 @@
 // Stand-in for Unity's Graphic and MaskableGraphic (UnityEngine.UI): the base of UI elements that draw; holds colour,
-// material and raycast flag on a RectTransform. Nothing is drawn headless.
+// material and raycast flag on a RectTransform, with a CanvasRenderer beside it as in Unity. Nothing is drawn headless.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    [RequireComponent(typeof(RectTransform))]
+    [RequireComponent(typeof(RectTransform), typeof(CanvasRenderer))]
     public abstract class Graphic : UIBehaviour
     {
         private Color m_Color = Color.white;
