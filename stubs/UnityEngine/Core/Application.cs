@@ -24,7 +24,6 @@ namespace UnityEngine
 
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
         public static event LogCallback logMessageReceived;
-        public static event LogCallback logMessageReceivedThreaded;
 
         static string Dir(ref string field, string name)
         {
@@ -42,13 +41,8 @@ namespace UnityEngine
         public static bool isEditor => false;
         public static bool isMobilePlatform => false;
         public static bool isPlaying => true;
-        public static bool isFocused => true;
         public static string version { get; set; } = "1.0";
         public static string identifier { get; set; } = "com.selrolor.fenvalin";
-        public static string bundleIdentifier => identifier;
-        public static string productName { get; set; } = "FenvaLin";
-        public static string companyName { get; set; } = "Selrolor";
-        public static string unityVersion => "2019.4.0f1";
         public static int targetFrameRate { get; set; } = -1;
         public static bool runInBackground { get; set; }
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
@@ -75,7 +69,6 @@ namespace UnityEngine
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
         {
             logMessageReceived?.Invoke(condition, stackTrace, type);
-            logMessageReceivedThreaded?.Invoke(condition, stackTrace, type);
         }
 
         internal static void ResetState()

@@ -24,7 +24,6 @@ namespace UnityEngine
         string m_Tag = "Untagged";
 
         public int layer { get; set; }
-        public bool isStatic { get; set; }
         public string tag { get => m_Tag; set => m_Tag = value ?? "Untagged"; }
         public bool CompareTag(string tag) => m_Tag == tag;
         public GameObject gameObject => this;
@@ -63,8 +62,6 @@ namespace UnityEngine
                 return true;
             }
         }
-
-        public bool active { get => activeInHierarchy; set => SetActive(value); }
 
         public void SetActive(bool value)
         {
@@ -161,18 +158,6 @@ namespace UnityEngine
             return null;
         }
 
-        public Component GetComponent(string type)
-        {
-            foreach (Component c in m_Components) if (!c.m_Destroyed && c.GetType().Name == type) return c;
-            return null;
-        }
-
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
-        }
-
         public T[] GetComponents<T>() => GetComponents(typeof(T)).Cast<T>().ToArray();
         public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
         public Component[] GetComponents(Type type) => m_Components.Where(c => Matches(c, type)).ToArray();
@@ -190,7 +175,6 @@ namespace UnityEngine
 
         public T GetComponentInParent<T>() => (T)(object)GetComponentInParent(typeof(T));
         public Component GetComponentInParent(Type type) => InParents(type, false).FirstOrDefault();
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => InParents(typeof(T), includeInactive).Cast<T>().ToArray();
 
         // Depth first, this object first, as Unity orders them.
         IEnumerable<Component> InChildren(Type type, bool includeInactive)
@@ -229,13 +213,6 @@ namespace UnityEngine
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
         }
 
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
-            foreach (Transform child in transform.m_Children.ToArray())
-                if (child.m_GameObject.activeInHierarchy) child.m_GameObject.BroadcastMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
-        }
-
         // Finds an active object by name; "a/b" walks a path from a root object.
         public static GameObject Find(string name)
         {
@@ -262,12 +239,6 @@ namespace UnityEngine
             return null;
         }
 
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-        public static GameObject FindGameObjectWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
-        public static GameObject[] FindGameObjectsWithTag(string tag) => Engine.AllGameObjects().Where(g => g.activeInHierarchy && g.m_Tag == tag).ToArray();
-
-        public static GameObject CreatePrimitive(PrimitiveType type) => new GameObject(type.ToString());
-
         // Destroys at once: children first, then OnDisable/OnDestroy of own components.
         internal void DestroyNow()
         {
@@ -289,6 +260,4 @@ namespace UnityEngine
             Engine.Unregister(this);
         }
     }
-
-    public enum PrimitiveType { Sphere = 0, Capsule = 1, Cylinder = 2, Cube = 3, Plane = 4, Quad = 5 }
 }

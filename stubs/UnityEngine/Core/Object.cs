@@ -22,8 +22,6 @@ namespace UnityEngine
             set { ObjectCheck(); if (this is Component c && c.m_GameObject != null) c.m_GameObject.name = value; else m_Name = value; }
         }
 
-        public HideFlags hideFlags { get; set; }
-
         public int GetInstanceID() => m_InstanceID;
 
         Object ObjectCheck()
@@ -111,9 +109,6 @@ namespace UnityEngine
         }
     }
 
-    [Flags]
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
-
     public class UnityException : Exception
     {
         public UnityException() { }
@@ -124,10 +119,5 @@ namespace UnityEngine
     {
         public MissingReferenceException() { }
         public MissingReferenceException(string message) : base(message) { }
-    }
-
-    public class MissingComponentException : Exception
-    {
-        public MissingComponentException(string message) : base(message) { }
     }
 }

@@ -128,7 +128,7 @@ namespace UnityEngine
         }
 
         // Bottom-left, top-left, top-right, bottom-right.
-        public void GetLocalCorners(Vector3[] fourCornersArray)
+        void GetLocalCorners(Vector3[] fourCornersArray)
         {
             Rect r = rect;
             fourCornersArray[0] = new Vector3(r.x, r.y, 0f);
@@ -142,8 +142,6 @@ namespace UnityEngine
             GetLocalCorners(fourCornersArray);
             for (int i = 0; i < 4; i++) fourCornersArray[i] = TransformPoint(fourCornersArray[i]);
         }
-
-        public void ForceUpdateRectTransforms() { }
 
         internal override void TakeOver(Transform old)
         {

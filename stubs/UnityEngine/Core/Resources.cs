@@ -32,11 +32,6 @@ namespace UnityEngine
         public override string ToString() => text;
     }
 
-    public class ResourceRequest : AsyncOperation
-    {
-        public Object asset { get; internal set; }
-    }
-
     public static class Resources
     {
         static readonly Dictionary<(string, Type), Object> s_Loaded = new Dictionary<(string, Type), Object>();
@@ -71,19 +66,6 @@ namespace UnityEngine
                 .Where(o => o != null).ToArray();
         }
 
-        public static ResourceRequest LoadAsync(string path) => LoadAsync(path, typeof(Object));
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
-
-        public static ResourceRequest LoadAsync(string path, Type type)
-        {
-            var r = new ResourceRequest { asset = Load(path, type) };
-            r.Complete();
-            return r;
-        }
-
-        public static void UnloadAsset(Object assetToUnload) { }
-        public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.Complete(); return op; }
-
         static bool IsImage(string file) => new[] { ".png", ".jpg", ".jpeg" }.Contains(Path.GetExtension(file).ToLowerInvariant());
 
         static Object FromFile(string file, Type type)
@@ -102,7 +84,5 @@ namespace UnityEngine
             if (type.IsAssignableFrom(typeof(TextAsset))) return new TextAsset(name, bytes);
             return null;
         }
-
-        internal static void Clear() => s_Loaded.Clear();
     }
 }

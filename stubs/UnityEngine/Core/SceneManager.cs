@@ -15,12 +15,6 @@ namespace UnityEngine.SceneManagement
         public string name { get; }
         public int buildIndex { get; }
         public bool isLoaded { get; }
-        public bool IsValid() => name != null;
-        public string path => name == null ? null : "Assets/Scenes/" + name + ".unity";
-        public static bool operator ==(Scene a, Scene b) => a.name == b.name;
-        public static bool operator !=(Scene a, Scene b) => a.name != b.name;
-        public override bool Equals(object o) => o is Scene s && s == this;
-        public override int GetHashCode() => name?.GetHashCode() ?? 0;
     }
 
     public static class SceneManager
@@ -33,15 +27,8 @@ namespace UnityEngine.SceneManagement
         public static readonly List<string> LoadedScenes = new List<string>();
 
         public static event UnityEngine.Events.UnityAction<Scene, LoadSceneMode> sceneLoaded;
-        public static event UnityEngine.Events.UnityAction<Scene> sceneUnloaded;
-        public static event UnityEngine.Events.UnityAction<Scene, Scene> activeSceneChanged;
 
-        public static int sceneCount => s_Loaded.Count;
-        public static int sceneCountInBuildSettings => 0;
         public static Scene GetActiveScene() => s_Active;
-        public static Scene GetSceneAt(int index) => s_Loaded[index];
-        public static Scene GetSceneByName(string name) => s_Loaded.FirstOrDefault(s => s.name == name);
-        public static bool SetActiveScene(Scene scene) { if (!scene.isLoaded) return false; Activate(scene); return true; }
 
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
         public static void LoadScene(int sceneBuildIndex) => LoadScene(sceneBuildIndex, LoadSceneMode.Single);
@@ -70,13 +57,10 @@ namespace UnityEngine.SceneManagement
             var op = new AsyncOperation();
             int i = s_Loaded.FindIndex(s => s.name == sceneName);
             if (i < 0) { Debug.LogError("Scene to unload is invalid: " + sceneName); return null; }
-            Scene scene = s_Loaded[i];
             s_Loaded.RemoveAt(i);
-            Engine.Post(() => { sceneUnloaded?.Invoke(scene); op.Complete(); });
+            Engine.Post(op.Complete);
             return op;
         }
-
-        public static AsyncOperation UnloadSceneAsync(Scene scene) => UnloadSceneAsync(scene.name);
 
         static void Load(Scene scene, LoadSceneMode mode, bool record = true)
         {
@@ -85,20 +69,11 @@ namespace UnityEngine.SceneManagement
             if (mode == LoadSceneMode.Single)
             {
                 Engine.DestroySceneObjects();
-                foreach (Scene s in s_Loaded) sceneUnloaded?.Invoke(s);
                 s_Loaded.Clear();
-                Time.s_LevelLoad = Time.s_Time;
             }
             s_Loaded.Add(scene);
-            if (mode == LoadSceneMode.Single) Activate(scene);
+            if (mode == LoadSceneMode.Single) s_Active = scene;
             sceneLoaded?.Invoke(scene, mode);
-        }
-
-        static void Activate(Scene scene)
-        {
-            Scene old = s_Active;
-            s_Active = scene;
-            activeSceneChanged?.Invoke(old, scene);
         }
 
         internal static void ResetState()

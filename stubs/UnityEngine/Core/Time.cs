@@ -9,17 +9,11 @@ namespace UnityEngine
         public static float timeScale { get; set; } = 1f;
         public static float deltaTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static float smoothDeltaTime => deltaTime;
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
-        public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static float time => (float)s_Time;
-        public static float timeSinceLevelLoad => (float)(s_Time - s_LevelLoad);
         public static float unscaledTime => (float)s_Unscaled;
-        public static float fixedTime => (float)s_Time;
         public static float realtimeSinceStartup => (float)s_Realtime;
         public static int frameCount { get; private set; }
-        internal static double s_LevelLoad;
 
         internal static void Advance(float dt)
         {
@@ -33,7 +27,7 @@ namespace UnityEngine
 
         internal static void ResetTime()
         {
-            s_Time = s_Unscaled = s_Realtime = s_LevelLoad = 0;
+            s_Time = s_Unscaled = s_Realtime = 0;
             deltaTime = unscaledDeltaTime = 0f;
             timeScale = 1f;
             frameCount = 0;

@@ -16,7 +16,6 @@ namespace UnityEngine
     public class AssetBundleRequest : AsyncOperation
     {
         public Object asset { get; internal set; }
-        public Object[] allAssets { get; internal set; }
     }
 
     public class AssetBundleCreateRequest : AsyncOperation
@@ -93,10 +92,6 @@ namespace UnityEngine
             return entry == null ? null : Placeholder(entry, type);
         }
 
-        public Object[] LoadAllAssets() => LoadAllAssets(typeof(Object));
-        public T[] LoadAllAssets<T>() where T : Object => LoadAllAssets(typeof(T)).Cast<T>().ToArray();
-        public Object[] LoadAllAssets(Type type) => GetAllAssetNames().Select(n => Placeholder(n, type)).Where(o => o != null).ToArray();
-
         public AssetBundleRequest LoadAssetAsync(string name) => LoadAssetAsync(name, typeof(Object));
         public AssetBundleRequest LoadAssetAsync<T>(string name) where T : Object => LoadAssetAsync(name, typeof(T));
 
@@ -104,17 +99,7 @@ namespace UnityEngine
         {
             var r = new AssetBundleRequest();
             Object asset = LoadAsset(name, type);
-            Engine.Post(() => { r.asset = asset; r.allAssets = asset == null ? new Object[0] : new[] { asset }; r.Complete(); });
-            return r;
-        }
-
-        public AssetBundleRequest LoadAllAssetsAsync() => LoadAllAssetsAsync(typeof(Object));
-
-        public AssetBundleRequest LoadAllAssetsAsync(Type type)
-        {
-            var r = new AssetBundleRequest();
-            Object[] all = LoadAllAssets(type);
-            Engine.Post(() => { r.allAssets = all; r.asset = all.FirstOrDefault(); r.Complete(); });
+            Engine.Post(() => { r.asset = asset; r.Complete(); });
             return r;
         }
 
@@ -167,13 +152,6 @@ namespace UnityEngine
             m_Destroyed = true;
         }
 
-        public static void UnloadAllAssetBundles(bool unloadAllObjects)
-        {
-            foreach (AssetBundle b in s_Loaded.ToArray()) b.Unload(unloadAllObjects);
-        }
-
-        public static IEnumerable<AssetBundle> GetAllLoadedAssetBundles() => s_Loaded.Where(b => b).ToArray();
-
         public static AssetBundle LoadFromMemory(byte[] binary) => LoadFromMemory(binary, 0);
         public static AssetBundle LoadFromMemory(byte[] binary, uint crc) => Make("memory-" + Convert.ToBase64String(System.Security.Cryptography.SHA1.HashData(binary ?? new byte[0])).Substring(0, 12), binary);
         public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] binary) => LoadFromMemoryAsync(binary, 0);
@@ -187,9 +165,6 @@ namespace UnityEngine
             if (!File.Exists(path)) { Debug.LogError("Unable to open archive file: " + path); return null; }
             return Make(Path.GetFileName(path), File.ReadAllBytes(path));
         }
-
-        public static AssetBundleCreateRequest LoadFromFileAsync(string path) => LoadFromFileAsync(path, 0);
-        public static AssetBundleCreateRequest LoadFromFileAsync(string path, uint crc) => Async(() => LoadFromFile(path, crc));
 
         static AssetBundleCreateRequest Async(Func<AssetBundle> make)
         {

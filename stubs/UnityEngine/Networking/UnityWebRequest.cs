@@ -19,8 +19,6 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequest : IDisposable
     {
-        public enum Result { InProgress = 0, Success = 1, ConnectionError = 2, ProtocolError = 3, DataProcessingError = 4 }
-
         public const string kHttpVerbGET = "GET", kHttpVerbHEAD = "HEAD", kHttpVerbPOST = "POST", kHttpVerbPUT = "PUT",
             kHttpVerbCREATE = "CREATE", kHttpVerbDELETE = "DELETE";
 
@@ -33,9 +31,7 @@ namespace UnityEngine.Networking
 
         public UnityWebRequest() { method = kHttpVerbGET; }
         public UnityWebRequest(string url) : this() { this.url = url; }
-        public UnityWebRequest(Uri uri) : this(uri.AbsoluteUri) { }
         public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
-        public UnityWebRequest(Uri uri, string method) : this(uri.AbsoluteUri, method) { }
         public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler) : this(url, method)
         {
             this.downloadHandler = downloadHandler;
@@ -43,29 +39,21 @@ namespace UnityEngine.Networking
         }
 
         public string url { get; set; }
-        public Uri uri { get => new Uri(url); set => url = value.AbsoluteUri; }
         public string method { get; set; }
         public DownloadHandler downloadHandler { get; set; }
         public UploadHandler uploadHandler { get; set; }
         public int timeout { get; set; }
         public bool chunkedTransfer { get; set; }
         public bool useHttpContinue { get; set; } = true;
-        public int redirectLimit { get; set; } = 32;
-        public bool disposeDownloadHandlerOnDispose { get; set; } = true;
-        public bool disposeUploadHandlerOnDispose { get; set; } = true;
 
         public bool isDone { get; private set; }
         public bool isNetworkError { get; private set; }
         public bool isHttpError => responseCode >= 400;
         public bool isError => isNetworkError;
-        public bool isModifiable => m_Operation == null;
-        public Result result { get; private set; }
         public string error { get; private set; }
         public long responseCode { get; private set; }
         public float downloadProgress { get; private set; } = -1f;
         public float uploadProgress { get; private set; }
-        public ulong downloadedBytes { get; private set; }
-        public ulong uploadedBytes { get; private set; }
 
         public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null);
         public static UnityWebRequest Delete(string uri) => new UnityWebRequest(uri, kHttpVerbDELETE);
@@ -78,36 +66,18 @@ namespace UnityEngine.Networking
                 new UploadHandlerRaw(data) { contentType = "application/x-www-form-urlencoded" });
         }
 
-        public static UnityWebRequest Post(string uri, WWWForm formData)
-        {
-            var r = new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), new UploadHandlerRaw(formData.data));
-            foreach (var h in formData.headers) r.SetRequestHeader(h.Key, h.Value);
-            r.uploadHandler.contentType = formData.headers["Content-Type"];
-            return r;
-        }
-
-        public static UnityWebRequest Post(string uri, Dictionary<string, string> formFields)
-        {
-            var form = new WWWForm();
-            foreach (var f in formFields) form.AddField(f.Key, f.Value);
-            return Post(uri, form);
-        }
-
         public static UnityWebRequest Put(string uri, byte[] bodyData) =>
             new UnityWebRequest(uri, kHttpVerbPUT, new DownloadHandlerBuffer(), new UploadHandlerRaw(bodyData));
 
         public static UnityWebRequest Put(string uri, string bodyData) => Put(uri, Encoding.UTF8.GetBytes(bodyData));
 
-        public static string EscapeURL(string s) => WWW.EscapeURL(s);
-        public static string UnEscapeURL(string s) => WWW.UnEscapeURL(s);
-
         public void SetRequestHeader(string name, string value)
         {
-            if (!isModifiable) throw new InvalidOperationException("UnityWebRequest has already been sent; its request header cannot be changed");
+            if (m_Operation != null) throw new InvalidOperationException("UnityWebRequest has already been sent; its request header cannot be changed");
             m_RequestHeaders[name] = value;
         }
 
-        public string GetRequestHeader(string name) => m_RequestHeaders.TryGetValue(name, out string v) ? v : null;
+        string GetRequestHeader(string name) => m_RequestHeaders.TryGetValue(name, out string v) ? v : null;
 
         public string GetResponseHeader(string name) =>
             m_ResponseHeaders != null && m_ResponseHeaders.TryGetValue(name, out string v) ? v : null;
@@ -183,13 +153,7 @@ namespace UnityEngine.Networking
             m_ResponseHeaders = headers;
             isNetworkError = code == 0;
             error = err;
-            result = code == 0 ? Result.ConnectionError : code >= 400 ? Result.ProtocolError : Result.Success;
-            if (data != null)
-            {
-                downloadedBytes = (ulong)data.Length;
-                downloadHandler?.ReceiveData(data, this);
-            }
-            uploadedBytes = (ulong)(uploadHandler?.data?.Length ?? 0);
+            if (data != null) downloadHandler?.ReceiveData(data, this);
             uploadProgress = 1f;
             downloadProgress = 1f;
             isDone = true;
@@ -206,8 +170,8 @@ namespace UnityEngine.Networking
         public void Dispose()
         {
             Abort();
-            if (disposeDownloadHandlerOnDispose) downloadHandler?.Dispose();
-            if (disposeUploadHandlerOnDispose) uploadHandler?.Dispose();
+            downloadHandler?.Dispose();
+            uploadHandler?.Dispose();
         }
     }
 
@@ -223,10 +187,7 @@ namespace UnityEngine.Networking
         public virtual void Dispose() { }
     }
 
-    public sealed class DownloadHandlerBuffer : DownloadHandler
-    {
-        public static string GetContent(UnityWebRequest www) => www.downloadHandler?.text;
-    }
+    public sealed class DownloadHandlerBuffer : DownloadHandler { }
 
     public sealed class DownloadHandlerAssetBundle : DownloadHandler
     {
@@ -235,8 +196,6 @@ namespace UnityEngine.Networking
         bool m_Made;
 
         public DownloadHandlerAssetBundle(string url, uint crc) { m_Url = url; }
-        public DownloadHandlerAssetBundle(string url, uint version, uint crc) : this(url, crc) { }
-        public DownloadHandlerAssetBundle(string url, Hash128 hash, uint crc) : this(url, crc) { }
 
         // Made once, when first asked for, as Unity does; null when a bundle of that name is already loaded.
         public AssetBundle assetBundle
@@ -247,15 +206,6 @@ namespace UnityEngine.Networking
                 return m_Bundle;
             }
         }
-
-        public static AssetBundle GetContent(UnityWebRequest www) => (www.downloadHandler as DownloadHandlerAssetBundle)?.assetBundle;
-    }
-
-    public static class UnityWebRequestAssetBundle
-    {
-        public static UnityWebRequest GetAssetBundle(string uri) => GetAssetBundle(uri, 0u);
-        public static UnityWebRequest GetAssetBundle(string uri, uint crc) => new UnityWebRequest(uri, UnityWebRequest.kHttpVerbGET, new DownloadHandlerAssetBundle(uri, crc), null);
-        public static UnityWebRequest GetAssetBundle(string uri, uint version, uint crc) => GetAssetBundle(uri, crc);
     }
 
     public abstract class UploadHandler : IDisposable
@@ -263,24 +213,11 @@ namespace UnityEngine.Networking
         protected byte[] m_Data;
         public byte[] data => m_Data;
         public string contentType { get; set; }
-        public float progress => 1f;
         public virtual void Dispose() { }
     }
 
     public sealed class UploadHandlerRaw : UploadHandler
     {
         public UploadHandlerRaw(byte[] data) { m_Data = data; contentType = "application/octet-stream"; }
-    }
-}
-
-namespace UnityEngine
-{
-    public struct Hash128
-    {
-        readonly string m_Text;
-        Hash128(string text) { m_Text = text; }
-        public static Hash128 Parse(string hashString) => new Hash128(hashString);
-        public bool isValid => !string.IsNullOrEmpty(m_Text);
-        public override string ToString() => m_Text ?? "00000000000000000000000000000000";
     }
 }

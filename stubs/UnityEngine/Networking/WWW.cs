@@ -1,4 +1,4 @@
-// Stand-in for Unity's legacy WWW and WWWForm (UnityEngine): a WWW runs a UnityWebRequest (real HTTP) and is a yield
+// Stand-in for Unity's legacy WWW (UnityEngine): a WWW runs a UnityWebRequest (real HTTP) and is a yield
 // instruction that waits until it is done; texture is a placeholder sized from the image bytes.
 using System;
 using System.Collections.Generic;
@@ -14,7 +14,6 @@ namespace UnityEngine
         readonly UnityWebRequest m_Request;
 
         public WWW(string url) : this(url, (byte[])null, null) { }
-        public WWW(string url, WWWForm form) : this(url, form.data, form.headers) { }
         public WWW(string url, byte[] postData) : this(url, postData, null) { }
 
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
@@ -30,8 +29,6 @@ namespace UnityEngine
         public bool isDone => m_Request.isDone;
         public override bool keepWaiting => !isDone;
         public float progress => isDone ? 1f : 0f;
-        public float uploadProgress => isDone ? 1f : 0f;
-        public int bytesDownloaded => (int)m_Request.downloadedBytes;
         public string error => isDone ? m_Request.error : null;
         public byte[] bytes => isDone ? m_Request.downloadHandler.data ?? new byte[0] : new byte[0];
         public string text => isDone ? m_Request.downloadHandler.text ?? "" : "";
@@ -58,15 +55,8 @@ namespace UnityEngine
             }
         }
 
-        public Texture2D textureNonReadable => texture;
-
-        public void LoadImageIntoTexture(Texture2D tex) { if (isDone) tex.LoadImage(bytes); }
-
         AssetBundle m_Bundle;
         public AssetBundle assetBundle => m_Bundle ?? (isDone && error == null ? m_Bundle = AssetBundle.Make(AssetBundle.NameFromUrl(url), bytes) : null);
-
-        public static WWW LoadFromCacheOrDownload(string url, int version) => new WWW(url);
-        public static WWW LoadFromCacheOrDownload(string url, int version, uint crc) => new WWW(url);
 
         // As Unity's: spaces become '+', everything else outside letters/digits and -_.! ~*'() is %-escaped.
         public static string EscapeURL(string s) => EscapeURL(s, Encoding.UTF8);
@@ -88,46 +78,5 @@ namespace UnityEngine
         public static string UnEscapeURL(string s, Encoding e) => s == null ? null : Uri.UnescapeDataString(s.Replace('+', ' '));
 
         public void Dispose() => m_Request.Dispose();
-    }
-
-    public class WWWForm
-    {
-        readonly List<(string name, byte[] data, string fileName, string mime)> m_Fields = new List<(string, byte[], string, string)>();
-        readonly string m_Boundary = "----StandInBoundary" + Guid.NewGuid().ToString("N");
-        bool HasFiles => m_Fields.Any(f => f.fileName != null);
-
-        public void AddField(string fieldName, string value) => AddField(fieldName, value, Encoding.UTF8);
-        public void AddField(string fieldName, string value, Encoding e) => m_Fields.Add((fieldName, e.GetBytes(value ?? ""), null, null));
-        public void AddField(string fieldName, int i) => AddField(fieldName, i.ToString());
-        public void AddBinaryData(string fieldName, byte[] contents) => AddBinaryData(fieldName, contents, "file.dat", null);
-        public void AddBinaryData(string fieldName, byte[] contents, string fileName) => AddBinaryData(fieldName, contents, fileName, null);
-        public void AddBinaryData(string fieldName, byte[] contents, string fileName, string mimeType) =>
-            m_Fields.Add((fieldName, contents, fileName ?? "file.dat", mimeType ?? "application/octet-stream"));
-
-        public Dictionary<string, string> headers => new Dictionary<string, string>
-        {
-            ["Content-Type"] = HasFiles ? "multipart/form-data; boundary=\"" + m_Boundary + "\"" : "application/x-www-form-urlencoded"
-        };
-
-        public byte[] data
-        {
-            get
-            {
-                if (!HasFiles)
-                    return Encoding.UTF8.GetBytes(string.Join("&", m_Fields.Select(f => WWW.EscapeURL(f.name) + "=" + WWW.EscapeURL(Encoding.UTF8.GetString(f.data)))));
-                var ms = new MemoryStream();
-                void W(string t) { byte[] b = Encoding.UTF8.GetBytes(t); ms.Write(b, 0, b.Length); }
-                foreach (var f in m_Fields)
-                {
-                    W("--" + m_Boundary + "\r\n");
-                    W("Content-Disposition: form-data; name=\"" + f.name + "\"" + (f.fileName != null ? "; filename=\"" + f.fileName + "\"" : "") + "\r\n");
-                    W("Content-Type: " + (f.mime ?? "text/plain; charset=\"utf-8\"") + "\r\n\r\n");
-                    ms.Write(f.data, 0, f.data.Length);
-                    W("\r\n");
-                }
-                W("--" + m_Boundary + "--\r\n");
-                return ms.ToArray();
-            }
-        }
     }
 }
