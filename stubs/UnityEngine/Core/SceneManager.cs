@@ -1,6 +1,6 @@
 // Stand-in for Unity's SceneManager, Scene, LoadSceneMode (UnityEngine.SceneManagement): scenes are not written;
-// loading a scene records its name (SceneManager.LoadedScenes, stand-in only), ends the objects not kept across loads
-// (Single mode) and raises sceneLoaded.
+// loading a scene records its name at once (SceneManager.LoadedScenes, stand-in only) and, as in Unity, at the start
+// of the next frame ends the objects not kept across loads (Single mode), makes it active and raises sceneLoaded.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -32,8 +32,14 @@ namespace UnityEngine.SceneManagement
 
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
         public static void LoadScene(int sceneBuildIndex) => LoadScene(sceneBuildIndex, LoadSceneMode.Single);
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) => Load(new Scene("Scene" + sceneBuildIndex, sceneBuildIndex, true), mode);
-        public static void LoadScene(string sceneName, LoadSceneMode mode) => Load(new Scene(sceneName, -1, true), mode);
+        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) => LoadScene(new Scene("Scene" + sceneBuildIndex, sceneBuildIndex, true), mode);
+        public static void LoadScene(string sceneName, LoadSceneMode mode) => LoadScene(new Scene(sceneName, -1, true), mode);
+
+        static void LoadScene(Scene scene, LoadSceneMode mode)
+        {
+            LoadedScenes.Add(scene.name);
+            Engine.Post(() => Load(scene, mode));
+        }
 
         public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => LoadSceneAsync("Scene" + sceneBuildIndex, LoadSceneMode.Single);
@@ -45,7 +51,7 @@ namespace UnityEngine.SceneManagement
             LoadedScenes.Add(sceneName);
             void Try()
             {
-                if (op.allowSceneActivation) { Load(new Scene(sceneName, -1, true), mode, false); op.Complete(); }
+                if (op.allowSceneActivation) { Load(new Scene(sceneName, -1, true), mode); op.Complete(); }
                 else { op.progress = 0.9f; Engine.Post(Try); }
             }
             Engine.Post(Try);
@@ -62,9 +68,8 @@ namespace UnityEngine.SceneManagement
             return op;
         }
 
-        static void Load(Scene scene, LoadSceneMode mode, bool record = true)
+        static void Load(Scene scene, LoadSceneMode mode)
         {
-            if (record) LoadedScenes.Add(scene.name);
             Debug.Log("SceneManager: loading scene '" + scene.name + "' (" + mode + ")");
             if (mode == LoadSceneMode.Single)
             {
