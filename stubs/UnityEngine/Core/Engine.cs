@@ -110,6 +110,18 @@ namespace UnityEngine
             return done();
         }
 
+        /// <summary>The app going to the background (true) or back (false): OnApplicationFocus/OnApplicationPause to
+        /// every active behaviour, as the device would make Unity send them.</summary>
+        public static void SetApplicationPaused(bool paused)
+        {
+            foreach (string message in paused ? new[] { "OnApplicationFocus", "OnApplicationPause" } : new[] { "OnApplicationPause", "OnApplicationFocus" })
+                foreach (MonoBehaviour b in Behaviours())
+                {
+                    var m = Messages.Find(b.GetType(), message, 1);
+                    if (m != null && b.isActiveAndEnabled) Messages.Invoke(b, m, new object[] { message == "OnApplicationPause" ? paused : !paused });
+                }
+        }
+
         /// <summary>Destroys every object, stops coroutines and timers, resets Time and scene state; PlayerPrefs start empty in memory (the file stays; SetRoot reads it again).</summary>
         public static void Reset()
         {
