@@ -19,15 +19,11 @@ namespace UnityEngine
         public GradientAlphaKey(float alpha, float time) { this.alpha = alpha; this.time = time; }
     }
 
-    public enum GradientMode { Blend = 0, Fixed = 1 }
-
     [Serializable]
     public class Gradient
     {
         GradientColorKey[] m_ColorKeys = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
         GradientAlphaKey[] m_AlphaKeys = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
-
-        public GradientMode mode { get; set; }
 
         public GradientColorKey[] colorKeys
         {
@@ -41,29 +37,22 @@ namespace UnityEngine
             set { m_AlphaKeys = (GradientAlphaKey[])value.Clone(); Array.Sort(m_AlphaKeys, (a, b) => a.time.CompareTo(b.time)); }
         }
 
-        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
-        {
-            this.colorKeys = colorKeys;
-            this.alphaKeys = alphaKeys;
-        }
-
         public Color Evaluate(float time)
         {
-            Color c = Sample(m_ColorKeys.Length, i => m_ColorKeys[i].time, i => (Vector4)m_ColorKeys[i].color, time);
-            c.a = Sample(m_AlphaKeys.Length, i => m_AlphaKeys[i].time, i => new Vector4(m_AlphaKeys[i].alpha, 0f, 0f, 0f), time).x;
+            Color c = Sample(m_ColorKeys.Length, i => m_ColorKeys[i].time, i => m_ColorKeys[i].color, time);
+            c.a = Sample(m_AlphaKeys.Length, i => m_AlphaKeys[i].time, i => new Color(m_AlphaKeys[i].alpha, 0f, 0f), time).r;
             return c;
         }
 
-        Vector4 Sample(int count, Func<int, float> timeAt, Func<int, Vector4> valueAt, float time)
+        static Color Sample(int count, Func<int, float> timeAt, Func<int, Color> valueAt, float time)
         {
-            if (count == 0) return Vector4.one;
+            if (count == 0) return Color.white;
             if (time <= timeAt(0)) return valueAt(0);
             for (int i = 1; i < count; i++)
             {
                 if (time > timeAt(i)) continue;
-                if (mode == GradientMode.Fixed) return valueAt(i);
                 float t = (time - timeAt(i - 1)) / (timeAt(i) - timeAt(i - 1));
-                return Vector4.Lerp(valueAt(i - 1), valueAt(i), t);
+                return Color.Lerp(valueAt(i - 1), valueAt(i), t);
             }
             return valueAt(count - 1);
         }

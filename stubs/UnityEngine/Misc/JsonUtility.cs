@@ -1,4 +1,4 @@
-// Stand-in for Unity's JsonUtility (UnityEngine), over Newtonsoft.Json: like Unity, it reads and writes fields only
+// Stand-in for Unity's JsonUtility (UnityEngine), over Newtonsoft.Json: like Unity, it reads fields only
 // (public ones and [SerializeField] private ones, not [NonSerialized] or readonly ones), and makes objects without a
 // parameterless constructor without running any constructor.
 using System;
@@ -24,14 +24,6 @@ namespace UnityEngine
         {
             if (string.IsNullOrEmpty(json)) return null;
             return JsonConvert.DeserializeObject(json, type, s_Settings);
-        }
-
-        public static string ToJson(object obj) => ToJson(obj, false);
-
-        public static string ToJson(object obj, bool prettyPrint)
-        {
-            if (obj == null) return "";
-            return JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, s_Settings);
         }
 
         sealed class FieldsResolver : DefaultContractResolver
