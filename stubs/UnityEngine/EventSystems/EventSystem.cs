@@ -8,12 +8,12 @@ namespace UnityEngine.EventSystems
 
         public GameObject currentSelectedGameObject { get; private set; }
 
-        protected virtual void OnEnable()
+        protected override void OnEnable()
         {
             if (current == null) current = this;
         }
 
-        protected virtual void OnDisable()
+        protected override void OnDisable()
         {
             if (current == this) current = null;
         }

@@ -1,8 +1,15 @@
-// Stand-in for Unity's UIBehaviour (UnityEngine.EventSystems, uGUI package): the MonoBehaviour base of the UI components.
+// Stand-in for Unity's UIBehaviour (UnityEngine.EventSystems, uGUI package): the MonoBehaviour base of the UI
+// components, with Unity's overridable messages.
 namespace UnityEngine.EventSystems
 {
     public abstract class UIBehaviour : MonoBehaviour
     {
+        protected virtual void Awake() { }
+        protected virtual void OnEnable() { }
+        protected virtual void Start() { }
+        protected virtual void OnDisable() { }
+        protected virtual void OnDestroy() { }
+
         public virtual bool IsActive() => isActiveAndEnabled;
     }
 }
