@@ -1,5 +1,6 @@
 // Stand-in for Unity's Transform (UnityEngine): the parent/children hierarchy with sibling order, local
 // position/rotation/scale and the world values computed through the parent chain.
+// (Relies on the math stand-ins: Vector3.Scale, Quaternion.Inverse/Euler/eulerAngles and the * operators.)
 using System;
 using System.Collections;
 using System.Collections.Generic;
