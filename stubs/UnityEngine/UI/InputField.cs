@@ -1,4 +1,4 @@
-// Stand-in for Unity's legacy InputField (UnityEngine.UI): holds the text (cut to characterLimit) and raises
+// Stand-in for Unity's legacy InputField (UnityEngine.UI): holds the text (a new text is cut to characterLimit) and raises
 // onValueChanged when it changes. There is no keyboard headless.
 using System;
 using UnityEngine.Events;
@@ -15,11 +15,7 @@ namespace UnityEngine.UI
 
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
 
-        public int characterLimit
-        {
-            get => m_CharacterLimit;
-            set { m_CharacterLimit = Math.Max(0, value); text = m_Text; }
-        }
+        public int characterLimit { get => m_CharacterLimit; set => m_CharacterLimit = Math.Max(0, value); }
 
         public string text
         {
