@@ -145,6 +145,13 @@ JsonObject Sess(HttpContext c)
 app.MapGet("/utils/time", () => Results.Text(Now(), "text/plain"));
 app.MapGet("/version", () => J(new JsonObject { ["version"] = "2.9.5", ["api_version"] = "2.9.5" }));
 
+// the platform's planned maintenance window: data/maintenance.json ({"start_time", "end_time"}), else {} (none)
+app.MapGet("/maintenance/{game}", () =>
+{
+    var file = dataDir == null ? null : Path.Combine(dataDir, "maintenance.json");
+    return file != null && File.Exists(file) ? Results.Text(File.ReadAllText(file), "application/json") : J(new JsonObject());
+});
+
 // ---- accounts and sessions
 app.MapPost("/accounts/tmp", () =>
 {
@@ -157,7 +164,7 @@ app.MapPost("/accounts", async (HttpContext c) =>
     if (string.IsNullOrEmpty(email) || string.IsNullOrEmpty(password)) return Err(400, "/invalid-parameters", "Invalid parameters", "email and password are required");
     lock (st)
     {
-        if (st.Accounts.Values.Any(a => Str(a["email"]) == email)) return Err(409, "/conflict", "Conflict", "account exists");
+        if (st.Accounts.Values.Any(a => Str(a["email"]) == email)) return Err(409, "/invalid-operation", "Invalid Operation", "account exists");
         return Created(st.NewAccount(email, password, Str(b["application_id"])), true);
     }
 });
@@ -225,6 +232,8 @@ app.MapPost("/sessions", async (HttpContext c) =>
 });
 S.MapGet("/sessions/{app}/{id}", (string app, string id) => { lock (st) return st.Sessions.TryGetValue(id, out var s) ? One(s) : NotFound("session"); });
 
+app.MapGet("/oauth/{app}", (HttpContext c) => { lock (st) return Many(Page(st.OAuths.Where(o => Matches(o, c.Request.Query)), c.Request.Query)); });
+
 // ---- profiles
 S.MapPost("/profiles", async (HttpContext c) =>
 {
@@ -276,7 +285,7 @@ S.MapPost("/profiles/{app}/{pid}/{kind}", (string app, string pid, string kind, 
         var now = DateTime.UtcNow;
         var period = PeriodStart(kind, now);
         st.Periodic.TryGetValue(pid + kind, out var state);
-        if (state.Count > 0 && state.Last >= period) return Err(409, "/conflict", "Conflict", "reward already claimed in this period");
+        if (state.Count > 0 && state.Last >= period) return Err(409, "/invalid-operation", "Invalid Operation", "reward already claimed in this period");
         var day = state.Count > 0 && state.Last >= PeriodStart(kind, period.AddTicks(-1)) ? state.Count + 1 : 1;
         st.Periodic[pid + kind] = (day, now);
         var reward = RewardFor(st.FindResource(kind, null), day);
@@ -322,7 +331,7 @@ S.MapPost("/resources", async (HttpContext c) =>
     if (string.IsNullOrEmpty(label) || b["resource_type"] == null) return Err(400, "/invalid-parameters", "Invalid parameters", "label and type are required");
     lock (st)
     {
-        if (st.Resources.Any(r => Str(r["label"]) == label && Str(r["version"]) == Str(b["version"]))) return Err(409, "/conflict", "Conflict", "resource exists");
+        if (st.Resources.Any(r => Str(r["label"]) == label && Str(r["version"]) == Str(b["version"]))) return Err(409, "/invalid-operation", "Invalid Operation", "resource exists");
         b["id"] = NewId();
         b["created_by"] = Str(Sess(c)["account_id"]);
         b["creation_time"] = Now();
@@ -373,6 +382,17 @@ app.MapGet("/files/{**name}", (string name) =>
     }
     if (bytes == null) return NotFound("file " + name);
     return Results.Bytes(bytes, new FileExtensionContentTypeProvider().TryGetContentType(name, out var type) ? type : "application/octet-stream");
+});
+
+// ---- leagues
+app.MapGet("/leagues/{app}/configuration", (string app, HttpContext c) =>
+{
+    uint? version = uint.TryParse(c.Request.Query["version"], out var v) ? v : null;
+    lock (st)
+    {
+        var r = st.Resources.Where(x => Str(x["resource_type"]) == "LeaguesConfiguration").Select(x => st.FindResource(Str(x["label"]), version)).FirstOrDefault(x => x != null);
+        return r == null ? NotFound("leagues configuration") : J(Render(r, app, c));
+    }
 });
 
 // ---- relations
@@ -480,8 +500,7 @@ S.MapGet("/scores/{app}/{lb}", (string lb, HttpContext c) =>
         }
         int offset = int.TryParse(q["offset"], out var o) ? o : 0, limit = int.TryParse(q["limit"], out var l) ? l : 100;
         list = list.Skip(offset).Take(limit).ToList();
-        if (string.Equals(q["join_with_profile_data"], "true", StringComparison.OrdinalIgnoreCase))
-            foreach (var x in list) x["profile"] = st.Profiles.GetValueOrDefault(Str(x["profile_id"]))?.DeepClone();
+        JoinProfiles(list, q["join_with_profile_data"]);
         return Many(list);
     }
 });
@@ -498,7 +517,7 @@ S.MapGet("/inventories/{app}/{pid}", (string app, string pid) =>
     lock (st)
     {
         if (!st.Profiles.ContainsKey(pid)) return NotFound("profile");
-        return One(new JsonObject { ["id"] = pid, ["profile_id"] = pid, ["application_id"] = app, ["items"] = st.ItemsOf(pid) });
+        return J(new JsonObject { ["id"] = pid, ["profile_id"] = pid, ["application_id"] = app, ["items"] = st.ItemsOf(pid) });
     }
 });
 S.MapPost("/inventories/{app}/{pid}/{op}", async (string app, string pid, string op, HttpContext c) =>
@@ -517,7 +536,7 @@ S.MapPost("/inventories/{app}/{pid}/{op}", async (string app, string pid, string
                 foreach (var kv in items) st.AddTransaction("Credit", profile, app, new JsonObject { ["item_label"] = kv.Key, ["quantity"] = kv.Value.DeepClone() });
                 return Results.Ok();
             case "remove":
-                if (!st.RemoveItems(pid, items)) return Err(409, "/not-enough-items", "Not enough items", "the inventory holds less than asked");
+                if (!st.RemoveItems(pid, items)) return Err(409, "/invalid-operation", "Not enough items", "the inventory holds less than asked");
                 st.AddTransaction("Debit", profile, app, new JsonObject { ["items"] = items.DeepClone() });
                 return Results.Ok();
             case "claim":
@@ -575,6 +594,20 @@ JsonObject RewardFor(JsonObject config, int day)
     var entries = rewards?.OfType<JsonObject>().ToList() ?? new List<JsonObject>();
     var entry = entries.FirstOrDefault(e => Int(e["day"], 0) == day) ?? entries.LastOrDefault(e => Int(e["day"], 0) < day);
     return entry?["items"]?.DeepClone() as JsonObject ?? new JsonObject();
+}
+
+// join_with_profile_data: "true" for the whole profile, or the profile fields wanted, comma separated
+void JoinProfiles(IEnumerable<JsonObject> scores, string fields)
+{
+    if (string.IsNullOrEmpty(fields) || fields == "false") return;
+    var wanted = fields == "true" ? null : fields.Split(',').Append("id").ToHashSet();
+    foreach (var x in scores)
+    {
+        if (!st.Profiles.TryGetValue(Str(x["profile_id"]) ?? "", out var p)) continue;
+        var copy = new JsonObject();
+        foreach (var kv in p) if (wanted == null || wanted.Contains(kv.Key)) copy[kv.Key] = kv.Value?.DeepClone();
+        x["profile"] = copy;
+    }
 }
 
 List<JsonObject> Ranked(string lb)
@@ -639,21 +672,24 @@ static IResult Err(int status, string type, string title, string detail = null) 
 static IResult NotFound(string what) => Err(404, "/undefined-object", "Undefined Object", what + " not found");
 static string ErrorType(int status) => status switch
 {
-    400 => "/invalid-parameters", 403 => "/illegal-access", 404 => "/undefined-object", 409 => "/conflict",
+    400 => "/invalid-parameters", 403 => "/illegal-access", 404 => "/undefined-object", 409 => "/invalid-operation",
     412 => "/precondition-failed", 413 => "/entity-too-big", 503 => "/server-is-busy", _ => "/internal-error",
 };
 
-// criteria from the query string: field=value, properties.NAME=value, field[op]=value (eq ne gt gte lt lte contains
-// startswith in between); limit, offset, version, join_with_profile_data and order_by are not filters
+// criteria from the query string: field=value, properties.NAME=value, NAME__op=value (eq ne gt gte lt lte contains
+// startswith in between), an optional ":cast" suffix (numbers compare as numbers anyway); limit, offset, version,
+// join_with_profile_data, include_inventories and order_by are not filters
 static bool Matches(JsonObject e, IQueryCollection q)
 {
     foreach (var kv in q)
     {
         var key = kv.Key;
-        if (key is "limit" or "offset" or "version" or "join_with_profile_data" or "order_by") continue;
+        if (key is "limit" or "offset" or "version" or "join_with_profile_data" or "include_inventories" or "order_by") continue;
+        int cast = key.LastIndexOf(':');
+        if (cast > 0) key = key[..cast];
         var op = "eq";
-        int b = key.IndexOf('[');
-        if (b > 0 && key.EndsWith("]")) { op = key[(b + 1)..^1].ToLowerInvariant(); key = key[..b]; }
+        int b = key.LastIndexOf("__", StringComparison.Ordinal);
+        if (b > 0) { op = key[(b + 2)..].ToLowerInvariant(); key = key[..b]; }
         var node = key.StartsWith("properties.") ? (e["properties"] as JsonObject)?[key[11..]] : e[key];
         if (node == null && key == "type") node = e["resource_type"];
         if (!Test(Str(node), op, kv.Value.ToString())) return false;
