@@ -1,0 +1,293 @@
+using System;
+using System.Collections.Generic;
+
+namespace Selrolor.Belvinia.Entities
+{
+    // Amounts by item (or currency) label.
+    public class ItemsCollection : Dictionary<string, uint>
+    {
+        public static ItemsCollection FromDictionary(IDictionary<string, object> dict)
+        {
+            var result = new ItemsCollection();
+            foreach (var kvp in dict)
+            {
+                result.Add(kvp.Key, Convert.ToUInt32(kvp.Value));
+            }
+            return result;
+        }
+    }
+
+    // Amounts by currency label; an item may have several alternative prices.
+    public class Price : Dictionary<string, uint>
+    {
+        public static Price FromDictionary(IDictionary<string, object> dict)
+        {
+            var result = new Price();
+            foreach (var kvp in dict)
+            {
+                result.Add(kvp.Key, Convert.ToUInt32(kvp.Value));
+            }
+            return result;
+        }
+
+        public static IList<Price> FromListOfDictionaries(IList<IDictionary<string, object>> list)
+        {
+            var result = new List<Price>();
+            foreach (var dict in list)
+            {
+                result.Add(FromDictionary(dict));
+            }
+            return result;
+        }
+    }
+
+    // An item and the quantity of it a package or reward gives.
+    public class AddedValue
+    {
+        public string ItemLabel { get; set; }
+        public uint Quantity { get; set; }
+
+        public static IList<AddedValue> FromListOfDictionaries(IList<IDictionary<string, object>> list)
+        {
+            var result = new List<AddedValue>();
+            foreach (var dict in list)
+            {
+                result.Add(new AddedValue
+                {
+                    ItemLabel = (string)dict["item_label"],
+                    Quantity = Convert.ToUInt32(dict["quantity"]),
+                });
+            }
+            return result;
+        }
+    }
+
+    // A promotion price for a purchasable.
+    public class Discount
+    {
+        public string PurchasableLabel { get; set; }
+        public IList<Price> Price { get; set; }
+
+        public static IList<Discount> FromListOfDictionaries(IList<IDictionary<string, object>> list)
+        {
+            var result = new List<Discount>();
+            foreach (var dict in list)
+            {
+                var prices = Utils.Utils.TryConvertToListOfDictionaries((IList<object>)dict["price"]);
+                result.Add(new Discount
+                {
+                    PurchasableLabel = (string)dict["purchasable_label"],
+                    Price = Entities.Price.FromListOfDictionaries(prices),
+                });
+            }
+            return result;
+        }
+    }
+
+    // The price and duration of an item upgrade, and the hard price of skipping its whole duration.
+    public class UpgradePrice
+    {
+        public Price Price { get; set; }
+        public Price BaseSpeedupPrice { get; set; }
+        public uint DurationSeconds { get; set; }
+
+        public static UpgradePrice FromDictionary(IDictionary<string, object> dict)
+        {
+            return new UpgradePrice
+            {
+                Price = Entities.Price.FromDictionary((IDictionary<string, object>)dict["price"]),
+                BaseSpeedupPrice = Entities.Price.FromDictionary((IDictionary<string, object>)dict["base_speedup_price"]),
+                DurationSeconds = Convert.ToUInt32(dict["duration"]),
+            };
+        }
+    }
+
+    // An item refilled by the server: Quantity every IntervalSeconds up to Max.
+    public class AutoRefill
+    {
+        public uint Quantity { get; set; }
+        public uint IntervalSeconds { get; set; }
+        public uint Max { get; set; }
+
+        public static AutoRefill FromDictionary(IDictionary<string, object> dict)
+        {
+            return new AutoRefill
+            {
+                Quantity = Convert.ToUInt32(dict["quantity"]),
+                IntervalSeconds = Convert.ToUInt32(dict["interval"]),
+                Max = Convert.ToUInt32(dict["max"]),
+            };
+        }
+    }
+
+    // An item that produces another item: Quantity of ItemLabel every IntervalSeconds.
+    public class ProducerConfig
+    {
+        public string ItemLabel { get; set; }
+        public uint Quantity { get; set; }
+        public uint IntervalSeconds { get; set; }
+
+        public static ProducerConfig FromDictionary(IDictionary<string, object> dict)
+        {
+            return new ProducerConfig
+            {
+                ItemLabel = (string)dict["item_label"],
+                Quantity = Convert.ToUInt32(dict["quantity"]),
+                IntervalSeconds = Convert.ToUInt32(dict["interval"]),
+            };
+        }
+    }
+
+    public class ServerVersion
+    {
+        public string Version { get; set; }
+
+        public static ServerVersion FromDictionary(IDictionary<string, object> dict)
+        {
+            return new ServerVersion { Version = (string)dict["version"] };
+        }
+    }
+
+    public class PeriodicRewardResetInfo
+    {
+        public DateTime NextReset { get; set; }
+
+        public static PeriodicRewardResetInfo ConvertToSingle(IDictionary<string, object> dict)
+        {
+            return new PeriodicRewardResetInfo { NextReset = Utils.Utils.FromISODateTimeFormat((string)dict["next_reset"]) };
+        }
+    }
+
+    public class RandomRewardConfiguration
+    {
+        public string Label { get; set; }
+        public ItemsCollection Items { get; set; }
+    }
+
+    public class IncrementalRewardConfiguration
+    {
+        public float Multiplier { get; set; }
+        public int MaxMultiplier { get; set; }
+        public ItemsCollection Items { get; set; }
+    }
+
+    public class ExactReward
+    {
+        public uint Day { get; set; }
+        public ItemsCollection Items { get; set; }
+    }
+
+    public class ExactRewardsConfiguration
+    {
+        public OnReachingMax OnReachingMaxReward { get; set; }
+        public Mode OnDaySkipped { get; set; }
+        public List<ExactReward> Rewards { get; set; }
+    }
+
+    // What the sequence of exact rewards does after its last day.
+    public enum OnReachingMax
+    {
+        Restart,
+        RepeatLast,
+    }
+
+    // What the sequence of exact rewards does when a day is skipped.
+    public enum Mode
+    {
+        Reset,
+        Continue,
+    }
+
+    public static class OnReachingMaxExtensions
+    {
+        public static OnReachingMax FromString(string text)
+        {
+            switch (text)
+            {
+                case "restart": return OnReachingMax.Restart;
+                case "repeat_last": return OnReachingMax.RepeatLast;
+                default: throw new ArgumentException("Unknown on_reaching_max: " + text);
+            }
+        }
+    }
+
+    public static class ModeExtensions
+    {
+        public static Mode FromString(string text)
+        {
+            switch (text)
+            {
+                case "reset": return Mode.Reset;
+                case "continue": return Mode.Continue;
+                default: throw new ArgumentException("Unknown mode: " + text);
+            }
+        }
+    }
+
+    public sealed class MessageStatus
+    {
+        public string Value { get; private set; }
+
+        internal MessageStatus(string value)
+        {
+            Value = value;
+        }
+    }
+
+    public static class MessageStatuses
+    {
+        public static readonly MessageStatus Unread = new MessageStatus("unread");
+        public static readonly MessageStatus Read = new MessageStatus("read");
+
+        public static MessageStatus FromString(string text)
+        {
+            if (text == Unread.Value) return Unread;
+            if (text == Read.Value) return Read;
+            return new MessageStatus(text);
+        }
+    }
+
+    public sealed class MessageDeliveryMode
+    {
+        public string Value { get; private set; }
+
+        internal MessageDeliveryMode(string value)
+        {
+            Value = value;
+        }
+    }
+
+    public static class MessageDeliveryModes
+    {
+        public static readonly MessageDeliveryMode Message = new MessageDeliveryMode("message");
+        public static readonly MessageDeliveryMode Notification = new MessageDeliveryMode("notification");
+
+        public static MessageDeliveryMode FromString(string text)
+        {
+            if (text == Message.Value) return Message;
+            if (text == Notification.Value) return Notification;
+            return new MessageDeliveryMode(text);
+        }
+    }
+
+    public sealed class OAuthProvider
+    {
+        public string Value { get; private set; }
+
+        internal OAuthProvider(string value)
+        {
+            Value = value;
+        }
+    }
+
+    public static class OAuthProviders
+    {
+        public static readonly OAuthProvider Facebook = new OAuthProvider("facebook");
+
+        public static OAuthProvider FromString(string text)
+        {
+            if (text == Facebook.Value) return Facebook;
+            return new OAuthProvider(text);
+        }
+    }
+}

@@ -1,0 +1,21 @@
+// SDK namespaces that the code imports but that hold none of the classes present.
+namespace Selrolor.Belvinia.Asynchronous {}
+namespace Selrolor.Belvinia.Authentication.Facebook {}
+namespace Selrolor.Belvinia.Client.Services {}
+namespace Selrolor.Belvinia.Common.Json {}
+namespace Selrolor.Belvinia.Common.Networking {}
+namespace Selrolor.Belvinia.Entities.Models.Gameplay {}
+namespace Selrolor.Belvinia.Entities.Models.Morale {}
+namespace Selrolor.Belvinia.Entities.Requests {}
+namespace Selrolor.Belvinia.Http {}
+namespace Selrolor.Belvinia.IAP {}
+namespace Selrolor.Belvinia.Logging.GameAnalytics {}
+namespace Selrolor.Belvinia.Protocol.BestHTTP {}
+namespace Selrolor.Belvinia.Protocol.ZIP {}
+namespace Selrolor.Belvinia.Pushing {}
+namespace Selrolor.Belvinia.Request.BestHttp {}
+namespace Selrolor.Belvinia.Request.Protocol {}
+namespace Selrolor.Belvinia.Services.Client {}
+namespace Selrolor.Belvinia.Services.ServerData {}
+namespace Selrolor.Belvinia.Statistics {}
+namespace Selrolor.BelviniaServices.Data {}
