@@ -305,7 +305,7 @@ S.MapGet("/profiles/{app}/{pid}/{kind}", (string pid, string kind) =>
         st.Periodic.TryGetValue(pid + type, out var state);
         if (kind.EndsWith("_progress")) return Results.Text(state.Count.ToString(CultureInfo.InvariantCulture));
         var next = PeriodStart(type, DateTime.UtcNow).Add(type == "daily_reward" ? TimeSpan.FromDays(1) : TimeSpan.FromHours(1));
-        return J(new JsonObject { ["reset_time"] = Iso(next), ["seconds_left"] = (long)(next - DateTime.UtcNow).TotalSeconds });
+        return J(new JsonObject { ["next_reset"] = Iso(next) });
     }
 });
 
@@ -395,6 +395,72 @@ app.MapGet("/leagues/{app}/configuration", (string app, HttpContext c) =>
     }
 });
 
+// the running league season: a weekly leaderboard; league = the configuration's league holding the profile's rating
+S.MapGet("/leagues/{app}/leaderboard", () => J(Season()));
+S.MapGet("/leagues/{app}/profiles/{pid}", (string pid) =>
+{
+    lock (st)
+    {
+        if (!st.Profiles.TryGetValue(pid, out var p)) return NotFound("profile");
+        var league = LeagueOf(p);
+        return league == null ? Err(409, "/not-qualified", "Not Qualified", "the profile is in no league") : J(league);
+    }
+});
+S.MapGet("/leagues/{app}/profiles/{pid}/scores", (string pid, HttpContext c) =>
+{
+    lock (st)
+    {
+        if (!st.Profiles.TryGetValue(pid, out var p)) return NotFound("profile");
+        var league = LeagueOf(p);
+        if (league == null) return Err(409, "/not-qualified", "Not Qualified", "the profile is in no league");
+        var group = Ranked(Str(Season()["id"]), x => Str(LeagueOf(st.Profiles.GetValueOrDefault(Str(x["profile_id"])))?["name"]) == Str(league["name"]));
+        JoinProfiles(group, c.Request.Query["join_with_profile_data"]);
+        return Many(group);
+    }
+});
+S.MapPost("/leagues/{app}/profiles/{pid}/scores", async (string app, string pid, HttpContext c) =>
+{
+    var b = await Body(c.Request);
+    lock (st)
+    {
+        if (!st.Profiles.TryGetValue(pid, out var p)) return NotFound("profile");
+        if (LeagueOf(p) == null) return Err(409, "/not-qualified", "Not Qualified", "the profile is in no league");
+        var lb = Str(Season()["id"]);
+        var score = st.SetScore(app, lb, pid);
+        score["value"] = Num(score["value"]) + Num(b["value"]);
+        return Created(Ranked(lb).First(x => Str(x["profile_id"]) == pid));
+    }
+});
+
+// ---- leaderboards: data/leaderboards/<name>.json ({id, name, type}) or made on first ask
+S.MapGet("/leaderboards/{app}/{name}", (string name, HttpContext c) =>
+{
+    lock (st)
+    {
+        if (!st.Leaderboards.TryGetValue(name, out var lb))
+            st.Leaderboards[name] = lb = new JsonObject { ["id"] = name, ["name"] = name, ["type"] = c.Request.Query["type"].ToString() is { Length: > 0 } t ? t : "Default" };
+        return J(lb);
+    }
+});
+
+// ---- clans: data/clans/<id>.json ({id, name, properties, members: [profile ids]}), in memory afterwards
+S.MapGet("/clans/{app}", (HttpContext c) =>
+{
+    var member = c.Request.Query["member_id"].ToString();
+    lock (st) return Many(st.Clans.Where(x => member.Length == 0 || (x["members"] as JsonArray)?.Any(m => Str(m) == member) == true));
+});
+S.MapDelete("/clans/{clanId}/members/{pid}", (string clanId, string pid) =>
+{
+    lock (st)
+    {
+        var members = st.Clans.FirstOrDefault(x => Str(x["id"]) == clanId)?["members"] as JsonArray;
+        var m = members?.FirstOrDefault(x => Str(x) == pid);
+        if (m == null) return NotFound("clan member");
+        members.Remove(m);
+        return Results.Ok();
+    }
+});
+
 // ---- relations
 S.MapPost("/relations", async (HttpContext c) =>
 {
@@ -461,13 +527,7 @@ S.MapPost("/scores", async (HttpContext c) =>
     lock (st)
     {
         if (!st.Profiles.ContainsKey(pid)) return NotFound("profile");
-        if (!st.Scores.TryGetValue((lb, pid), out var score))
-            st.Scores[(lb, pid)] = score = new JsonObject
-            {
-                ["id"] = NewId(), ["application_id"] = Str(b["application_id"]), ["leaderboard_id"] = lb, ["profile_id"] = pid, ["creation_time"] = Now(),
-            };
-        score["value"] = b["value"].DeepClone();
-        score["update_time"] = Now();
+        st.SetScore(Str(b["application_id"]), lb, pid)["value"] = b["value"].DeepClone();
         return Created(Ranked(lb).First(x => Str(x["profile_id"]) == pid));
     }
 });
@@ -610,9 +670,26 @@ void JoinProfiles(IEnumerable<JsonObject> scores, string fields)
     }
 }
 
-List<JsonObject> Ranked(string lb)
+JsonObject Season()
 {
-    var list = st.Scores.Values.Where(x => Str(x["leaderboard_id"]) == lb)
+    var now = DateTime.UtcNow.Date;
+    var start = now.AddDays(-(((int)now.DayOfWeek + 6) % 7));
+    return new JsonObject { ["id"] = "league_season_" + start.ToString("yyyyMMdd", CultureInfo.InvariantCulture), ["name"] = "League season", ["expires"] = Iso(start.AddDays(7)) };
+}
+
+JsonObject LeagueOf(JsonObject profile)
+{
+    var config = st.Resources.FirstOrDefault(x => Str(x["resource_type"]) == "LeaguesConfiguration")?["content"] as JsonObject;
+    var ratingName = Str(config?["rating_property_name"]);
+    if (profile == null || ratingName == null) return null;
+    var rating = Num((profile["properties"] as JsonObject)?[ratingName]);
+    return (config["leagues"] as JsonArray)?.OfType<JsonObject>()
+        .FirstOrDefault(l => Num(l["min_rating"]) <= rating && (l["max_rating"] == null || rating <= Num(l["max_rating"])))?.DeepClone() as JsonObject;
+}
+
+List<JsonObject> Ranked(string lb, Func<JsonObject, bool> within = null)
+{
+    var list = st.Scores.Values.Where(x => Str(x["leaderboard_id"]) == lb && (within == null || within(x)))
         .OrderByDescending(x => Num(x["value"])).ThenBy(x => Str(x["update_time"]), StringComparer.Ordinal).ToList();
     for (int i = 0; i < list.Count; i++) list[i]["rank"] = i + 1;
     return list.Select(x => (JsonObject)x.DeepClone()).ToList();
@@ -734,7 +811,8 @@ class AsyncOp { public int Status, Polls; public string Body; }
 class Store
 {
     public readonly Dictionary<string, JsonObject> Accounts = new(), Sessions = new(), Profiles = new(), Messages = new();
-    public readonly List<JsonObject> OAuths = new(), Resources = new(), Transactions = new();
+    public readonly List<JsonObject> OAuths = new(), Resources = new(), Transactions = new(), Clans = new();
+    public readonly Dictionary<string, JsonObject> Leaderboards = new();
     public readonly Dictionary<string, (JsonObject Head, List<JsonObject> Elements)> Relations = new();
     public readonly Dictionary<(string Leaderboard, string Profile), JsonObject> Scores = new();
     public readonly Dictionary<string, Dictionary<string, long>> Inventories = new();
@@ -750,6 +828,15 @@ class Store
     {
         if (dataDir == null) return;
         FilesDir = Path.GetFullPath(Path.Combine(dataDir, "files")) + Path.DirectorySeparatorChar;
+        foreach (var (folder, add) in new (string, Action<JsonObject>)[] { ("clans", Clans.Add), ("leaderboards", l => Leaderboards[l["name"].ToString()] = l) })
+            if (Directory.Exists(Path.Combine(dataDir, folder)))
+                foreach (var file in Directory.GetFiles(Path.Combine(dataDir, folder), "*.json").OrderBy(f => f, StringComparer.Ordinal))
+                {
+                    var o = (JsonObject)JsonNode.Parse(File.ReadAllText(file));
+                    o["id"] ??= Path.GetFileNameWithoutExtension(file);
+                    o["name"] ??= o["id"].ToString();
+                    add(o);
+                }
         var dir = Path.Combine(dataDir, "resources");
         if (!Directory.Exists(dir)) return;
         foreach (var file in Directory.GetFiles(dir, "*.json", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal))
@@ -785,6 +872,18 @@ class Store
         };
         Accounts[a["id"].GetValue<string>()] = a;
         return a;
+    }
+
+    public JsonObject SetScore(string app, string lb, string pid)
+    {
+        if (!Scores.TryGetValue((lb, pid), out var score))
+            Scores[(lb, pid)] = score = new JsonObject
+            {
+                ["id"] = Guid.NewGuid().ToString("N"), ["application_id"] = app, ["leaderboard_id"] = lb, ["profile_id"] = pid, ["value"] = 0,
+                ["creation_time"] = DateTime.UtcNow.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'"),
+            };
+        score["update_time"] = DateTime.UtcNow.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'");
+        return score;
     }
 
     public JsonObject AddElement(string rid, string elementId, JsonObject properties)
