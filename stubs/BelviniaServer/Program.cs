@@ -15,6 +15,8 @@
 //                           answered with "path": "<public url>/files/<name>". Files sharing a label with other
 //                           "version"s: ?version=N picks the highest version <= N.
 //   files/<name>            file bytes (spreadsheets, nets, bundles, zips), served at GET /files/<name>.
+//   maintenance.json        optional planned platform maintenance {"start_time", "end_time"} (GET /maintenance/{game}).
+//   clans/<id>.json, leaderboards/<name>.json   optional seeds: {id, name, properties, members: [profile ids]}, {id, name, type}.
 //
 // Wire rules: JSON, snake_case keys, ISO dates; session = header "Authorization: <session id>"; a GET of one
 // entity answers a one-element array; counts and /utils/time answer plain text; errors answer
