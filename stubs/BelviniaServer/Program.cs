@@ -336,6 +336,7 @@ S.MapPost("/resources", async (HttpContext c) =>
         if (st.Resources.Any(r => Str(r["label"]) == label && Str(r["version"]) == Str(b["version"]))) return Err(409, "/invalid-operation", "Invalid Operation", "resource exists");
         b["id"] = NewId();
         b["created_by"] = Str(Sess(c)["account_id"]);
+        b["application_id"] ??= Str(Sess(c)["application_id"]);
         b["creation_time"] = Now();
         b["update_time"] = Now();
         st.Resources.Add(b);
