@@ -44,7 +44,7 @@ using Selrolor.FenvaLin;
 using Selrolor.FenvaLin.Competition.CompetitionData;
 using Facebook.Unity;
 using Selrolor.Authentication;
-using ES2;
+using static ES2;
 using Selrolor.FenvaLin.GameData.Equipment.Bike;
 using Selrolor.Social.FriendManagement;
 

@@ -7,7 +7,7 @@ using FenvaLin.PlayerProfileModalSystem.RidersList;
 using FenvaLin.Monetary;
 using DG.Tweening;
 using Facebook.Unity;
-using ES2;
+using static ES2;
 using Selrolor.FenvaLin.Catalogues;
 using Selrolor.FenvaLin.Catalogs.Products;
 using Selrolor.FenvaLin;
