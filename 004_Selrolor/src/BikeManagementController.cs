@@ -151,7 +151,7 @@ public class BikeManagementController : MonoBehaviour
 
             ScreenManager.Instance.BikePartUpgradeModal.Close();
 
-            ScreenManager.Instance.NotEnoughCashModal.SetModalType(hasEnoughPartsForUpgrade ? NotEnoughCashModalController.CashModalType.SC : NotEnoughCashModalController.CashModalType.BP);
+            ScreenManager.Instance.NotEnoughCashModal.SetModalType(hasEnoughPartsForUpgrade ? NotEnoughCashModalController.CashModalType.COIN : NotEnoughCashModalController.CashModalType.BIKE_PARTS);
             ScreenManager.Instance.OpenInteractiveElement(ScreenManager.Instance.NotEnoughCashModal);
         }
     }

@@ -655,7 +655,7 @@ public class CyclistCardView : MonoBehaviour
         this.bikeLevelValueLabel.text = this.cyclistModel.BikeData.GetOverallUpgradesLevel().ToString();
 
         // show morale gauge animation
-        int moraleTotalValue = Selrolor.FenvaLin.BelviniaManager.Instance.GetCyclistMoraleData(this.cyclistModel.StaticData.CyclistId).GetMoraleTotalValue();
+        int moraleTotalValue = BelviniaManager.Instance.GetCyclistMoraleData(this.cyclistModel.StaticData.CyclistId).GetMoraleTotalValue();
         int moraleMaxValue = Singleton<GameDataManager>.Instance.MoraleMaxValue[this.cyclistModel.StaticData.LeagueLevel];
 
         var mentalGaugeAnimationEnabled = this.moraleGaugePercentage < 0 || !forMoraleScreen;

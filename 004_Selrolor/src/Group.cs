@@ -8,7 +8,9 @@ public enum GroupType
     PELOTON,
     LAGGERS,
     FOLLOWERS,
-    ECHAPE
+    ECHAPE,
+    BROKEN_OFF_PELOTON = LAGGERS,
+    BREAKAWAY = FOLLOWERS
 }
 
 public enum GroupPositioning
@@ -17,7 +19,8 @@ public enum GroupPositioning
     BACK,
     MIDDLE,
     FRONT,
-    AHEAD
+    AHEAD,
+    UNKNOWN
 }
 
 public class Group

@@ -901,7 +901,7 @@ public class MultiplayerStateData
                         player.TeamRating = teamRating;
                         player.Name = leagueGroupData[i].Profile.Properties.ContainsKey("UniqueTeamName") && leagueGroupData[i].Profile.Properties["UniqueTeamName"] != null ? leagueGroupData[i].Profile.Properties["UniqueTeamName"].ToString() : "NoName";
                         // convert team string to data
-                        player.Team.LoadFromJson(leagueGroupData[i].Profile.Properties["TeamForTournaments"].ToString(), FenvaLin.Player.JerseyStaticData.GetJerseyIdForMultiplayerPlayerWithName(leagueGroupData[i].Profile.Properties["UniqueTeamName"].ToString()));
+                        player.Team.LoadFromJson(leagueGroupData[i].Profile.Properties["TeamForTournaments"].ToString(), JerseyStaticData.GetJerseyIdForMultiplayerPlayerWithName(leagueGroupData[i].Profile.Properties["UniqueTeamName"].ToString()));
                         player.Team.IsMultiplayer = true;
                         player.Team.IsPlayerTeam = false;
 
@@ -941,7 +941,7 @@ public class MultiplayerStateData
                     player.BikeLevel = Convert.ToInt32(response[i].Properties["BikeLevel"]);
                     player.TeamRating = Convert.ToInt32(response[i].Properties["TeamRating"]);
                     player.Name = response[i].Properties.ContainsKey("UniqueTeamName") ? response[i].Properties["UniqueTeamName"].ToString() : "NoName";
-                    player.Team.LoadFromJson(response[i].Properties["TeamForTournaments"].ToString(), FenvaLin.Player.JerseyStaticData.GetJerseyIdForMultiplayerPlayerWithName(response[i].Properties["UniqueTeamName"].ToString()));
+                    player.Team.LoadFromJson(response[i].Properties["TeamForTournaments"].ToString(), JerseyStaticData.GetJerseyIdForMultiplayerPlayerWithName(response[i].Properties["UniqueTeamName"].ToString()));
                     player.Team.IsMultiplayer = true;
                     player.Team.IsPlayerTeam = false;
 
@@ -985,7 +985,7 @@ public class MultiplayerStateData
                 + fakePlayer.BikePart5UpgradeLevel;
             player.TeamRating = (int)fakePlayer.GetTeamValue();
             player.Name = fakePlayer.Name;
-            player.Team = new TeamData(null, false, true, new int[] { fakePlayer.Cyclist1Id, fakePlayer.Cyclist2Id, fakePlayer.Cyclist3Id, fakePlayer.Cyclist4Id, fakePlayer.Cyclist5Id }, FenvaLin.Player.JerseyStaticData.GetJerseyIdForMultiplayerPlayerWithName(fakePlayer.Name));
+            player.Team = new TeamData(null, false, true, new int[] { fakePlayer.Cyclist1Id, fakePlayer.Cyclist2Id, fakePlayer.Cyclist3Id, fakePlayer.Cyclist4Id, fakePlayer.Cyclist5Id }, JerseyStaticData.GetJerseyIdForMultiplayerPlayerWithName(fakePlayer.Name));
             player.Team.IsMultiplayer = true;
             player.Team.IsPlayerTeam = false;
             opponents.Add(player);

@@ -4,7 +4,9 @@ namespace FenvaLin.ResourcesManagement {
 	// ----------------------------------------------------------------------
 	public enum CurrencyType {
 		Soft = 0,
-		Hard
+		Hard,
+		C_SOFT,
+		C_HARD
 	}
 
 }

@@ -285,12 +285,12 @@ namespace Selrolor.FenvaLin
                 for (int i = 0; i < bestTeamData.Cyclists.Count; ++i)
                 {
                     teamWithGoldCyclists.Add(bestTeamData.Cyclists[i]);
-                    if (bestTeamData.Cyclists[i].StaticData.LeagueLevel != Selrolor.Belvinia.Entities.LeagueCategory.GOLD)
+                    if (bestTeamData.Cyclists[i].StaticData.LeagueLevel != LeagueCategory.GOLD)
                         goldCountOnly++;
                 }
 
                 var boughtCyclistsIds = Singleton<PlayerInventory>.Instance.BoughtCyclistsIds;
-                List<CyclistStaticData> goldCyclistsOwnedByPlayer = GameDataManager.Instance.CyclistsStaticDataList.FindAll(c => c.LeagueLevel == Selrolor.Belvinia.Entities.LeagueCategory.GOLD && c.AvailableInShop && boughtCyclistsIds.Contains(c.CyclistId));
+                List<CyclistStaticData> goldCyclistsOwnedByPlayer = GameDataManager.Instance.CyclistsStaticDataList.FindAll(c => c.LeagueLevel == LeagueCategory.GOLD && c.AvailableInShop && boughtCyclistsIds.Contains(c.CyclistId));
 
                 for (int i = 0; i < goldCountOnly && i < goldCyclistsOwnedByPlayer.Count; ++i)
                 {
@@ -446,7 +446,7 @@ namespace Selrolor.FenvaLin
                 }
                 else
                 {
-                    ScreenManager.Instance.NotEnoughCashModal.SetModalType(isSoft ? NotEnoughCashModalController.CashModalType.SoftCoins : NotEnoughCashModalController.CashModalType.HardCoins, true);
+                    ScreenManager.Instance.NotEnoughCashModal.SetModalType(isSoft ? NotEnoughCashModalController.CashModalType.COIN : NotEnoughCashModalController.CashModalType.CASH, true);
                     ScreenManager.Instance.OpenInteractiveElement(ScreenManager.Instance.NotEnoughCashModal);
                 }
             }

@@ -1,0 +1,7 @@
+public enum BikeParamType
+{
+    FLAT_EFFECT = 0,
+    MOUNTAIN_EFFECT,
+    FINISHING_EFFECT,
+    AERODYNAMICS_EFFECT
+}

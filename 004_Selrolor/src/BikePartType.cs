@@ -1,0 +1,9 @@
+// index of BikeRewardsConfigsStaticData.BikePartsTypesSelectionProbability
+public enum BikePartType
+{
+    FRAME = 0,
+    HANDLEBAR,
+    PEDAL,
+    SHIFTER,
+    WHEEL
+}

@@ -1,0 +1,5 @@
+public enum CallbackType
+{
+    ACTION_FINISHED = 0,
+    ACTION_FAILED
+}

@@ -1,0 +1,10 @@
+public enum CyclistAIObjectiveType
+{
+    WIN_BY_ESCAPE = 0,
+    WIN_BY_FINAL_SPRINT,
+    FOCUS_ON_POINTS,
+    FOCUS_ON_MOUNTAIN_POINTS,
+    FINAL_SPRINT,
+    ESCAPER,
+    GENERAL_CLASSIFICATION
+}

@@ -1,0 +1,7 @@
+// "terrain" column of the etapes sheet
+public enum EtapeTerrainType
+{
+    PLAINS = 0,
+    ACCIDENTAL,
+    MOUNTAINOUS
+}

@@ -1,0 +1,10 @@
+public enum ShopFilteringType
+{
+    NONE = 0,
+    ALL,
+    OWNED,
+    AVALIABLE,
+    BRONZE,
+    SILVER,
+    GOLD
+}
