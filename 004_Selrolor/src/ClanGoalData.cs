@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Collections;
 using UnityEngine;
+using FenvaLin.Player;
 
 /// <summary>
 /// Clan sprint meta data. Used to track fans gained/missed and hadle reward redeeming

@@ -8,7 +8,7 @@ using FenvaLin.Player;
 using Selrolor.Social.Clans;
 using UnityEngine.UI;
 using FenvaLin.ResourcesManagement.Loading;
-using Selrolor.Belvinia.Services.Registry;
+using static Selrolor.Belvinia.Services.Registry;
 using System;
 using FenvaLin.Localization;
 using DG.Tweening;

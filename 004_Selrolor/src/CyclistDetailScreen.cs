@@ -17,7 +17,7 @@ using FenvaLin.UI.Competition;
 using FenvaLin.ResourcesManagement.Loading;
 using TMPro;
 using Selrolor.Controller;
-using FenvaLin.Helpers;
+using static Helpers;
 
 public class CyclistDetailScreen : AbstractScreen
 {

@@ -8,6 +8,7 @@ using FenvaLin.ResourcesManagement.Loading;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using Selrolor.UI;
 
 public class DailyChallengeMyRankScreen : MonoBehaviour
 {

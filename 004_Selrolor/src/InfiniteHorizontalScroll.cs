@@ -1,4 +1,5 @@
 using UnityEngine;
+using Selrolor.UI;
 
 public class InfiniteHorizontalScroll: InfiniteScroll
 {

@@ -5,7 +5,7 @@ using Selrolor.Belvinia.Services;
 using Selrolor.Social.Clans;
 using Selrolor.FenvaLin.Analytics;
 using Selrolor.FenvaLin.GameResources;
-using Selrolor.FenvaLin.Helpers;
+using static Helpers;
 using Selrolor.FenvaLin.Network;
 using Selrolor.FenvaLin.TimePeriodHelpers;
 using Selrolor.FenvaLin.Timer;

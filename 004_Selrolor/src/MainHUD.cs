@@ -61,7 +61,7 @@ using Selrolor.FenvaLin.RacingDisciplines;
 using Selrolor.FenvaLin.UICommon.UIActions;
 using Selrolor.FenvaLin.MonumentClassification;
 using Selrolor.FenvaLin.Film;
-using Selrolor.FenvaLin.Helpers;
+using static Helpers;
 using Selrolor.FenvaLin.Markets.PurchaseValidation.ReceiptLog;
 using Selrolor.FenvaLin.Promotions;
 using FenvaLin.UI.SpecialAnimation;

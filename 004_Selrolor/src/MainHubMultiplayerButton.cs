@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using FenvaLin.Localization;
 using FenvaLin.Utilities;
 using FenvaLin.ResourcesManagement.Loading;
+using Selrolor.FenvaLin;
 
 [RequireComponent(typeof(Animator))]
 [RequireComponent(typeof(Button))]

@@ -4,6 +4,7 @@ using Selrolor.Localization.Sources;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using ActionStages.Menus;
 
 public class ResultScreen : AbstractScreen
 {

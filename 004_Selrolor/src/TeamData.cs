@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Collections;
 using Selrolor.Belvinia.Entities;
 using UnityEngine;
+using FenvaLin.Player;
 
 public class TeamData
 {

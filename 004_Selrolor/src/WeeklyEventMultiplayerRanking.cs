@@ -10,6 +10,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using FenvaLin.ResourcesManagement.Loading;
 using Selrolor.Belvinia.Entities;
+using Selrolor.UI;
 
 public class WeeklyEventMultiplayerRanking : MonoBehaviour {
   public TournamentType TournamentType;

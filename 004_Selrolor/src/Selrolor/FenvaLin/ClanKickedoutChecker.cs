@@ -138,7 +138,7 @@ namespace Selrolor.FenvaLin
 		{
 
 
-			IRequest<IList<Clan>> getClanID = Services.Registry.ClanRequestFactory.PrepareGetProfileClansRequest(PlayerProfile.Instance.GetProfile().Id);
+			IRequest<IList<Clan>> getClanID = Belvinia.Services.Registry.ClanRequestFactory.PrepareGetProfileClansRequest(PlayerProfile.Instance.GetProfile().Id);
 			yield return getClanID.Send();
 
 			bool found = false;
@@ -227,7 +227,7 @@ namespace Selrolor.FenvaLin
 			IRequest<bool?> leaveRequest = null;
 			try
 			{
-				leaveRequest = Services.Registry.ClanRequestFactory.PrepareLeaveClanRequest(_clanInfo.ClanID, myProfileID);
+				leaveRequest = Belvinia.Services.Registry.ClanRequestFactory.PrepareLeaveClanRequest(_clanInfo.ClanID, myProfileID);
 
 			}
 			catch (System.Exception e)
