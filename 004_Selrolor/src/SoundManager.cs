@@ -69,7 +69,6 @@ public class SoundManager : Singleton<SoundManager>
         if (!soundSources.TryGetValue(soundName, out source))
         {
             source = gameObject.AddComponent<AudioSource>();
-            source.playOnAwake = false;
             soundSources.Add(soundName, source);
         }
 
@@ -93,7 +92,6 @@ public class SoundManager : Singleton<SoundManager>
         if (musicSource == null)
         {
             musicSource = gameObject.AddComponent<AudioSource>();
-            musicSource.playOnAwake = false;
         }
         StopMusicFade();
 
