@@ -94,7 +94,11 @@ namespace FenvaLin.ResourcesManagement.Loading
         public virtual void Abort()
         {
             StopAllCoroutines();
-            currentRequest = null;
+            if (currentRequest != null)
+            {
+                currentRequest.Abort();
+                currentRequest = null;
+            }
         }
 
         protected virtual IEnumerator DownloadingProcess()
@@ -120,7 +124,7 @@ namespace FenvaLin.ResourcesManagement.Loading
 
                 if (!request.IsSuccessful || request.Result == null)
                 {
-                    OnFail(request.Error ?? new Exception("[FileDownloader] No file resource: " + fileName));
+                    OnRequestFail(request.Error ?? new Exception("[FileDownloader] No file resource: " + fileName));
                     yield break;
                 }
                 BelviniaManager.Instance.SetNoInternetDetected(false);
@@ -153,7 +157,7 @@ namespace FenvaLin.ResourcesManagement.Loading
 
                 if (!currentRequest.IsSuccessful)
                 {
-                    OnFail(currentRequest.Error);
+                    OnRequestFail(currentRequest.Error);
                     yield break;
                 }
 
@@ -180,10 +184,15 @@ namespace FenvaLin.ResourcesManagement.Loading
             }
         }
 
+        protected void OnRequestFail(Exception ex)
+        {
+            BelviniaManager.Instance.HandleErrors(ex);
+            OnFail(ex);
+        }
+
         protected void OnFail(Exception ex)
         {
             currentRequest = null;
-            BelviniaManager.Instance.HandleErrors(ex);
             if (OnDownloadingFail != null)
             {
                 OnDownloadingFail(ex);
