@@ -49,7 +49,11 @@ namespace FenvaLin.ResourcesManagement.Loading
             }
             else
             {
-                loadedAssetBundles[assetBundleName] = AssetBundle.LoadFromMemory(content);
+                AssetBundle assetBundle = AssetBundle.LoadFromMemory(content);
+                if (assetBundle != null)
+                {
+                    loadedAssetBundles[assetBundleName] = assetBundle;
+                }
             }
         }
 
