@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using FenvaLin.Player;
 using FenvaLin.ServerItems;
+using FenvaLin.Localization.Enums;
 
 public class SurveyStaticData  {
 

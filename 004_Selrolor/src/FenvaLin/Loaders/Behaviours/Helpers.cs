@@ -17,6 +17,7 @@ using FenvaLin.ResourcesManagement;
 using FenvaLin.ResourcesManagement.Loading;
 using UnityEngine;
 using UnityEngine.UI;
+using FenvaLin.Localization.Enums;
 
 #pragma warning disable 618
 

@@ -1,0 +1,7 @@
+namespace FenvaLin.Player
+{
+    public enum PlayerTypeForPromotions
+    {
+        NON_PAYER
+    }
+}
