@@ -536,7 +536,7 @@ public class FENVALINScreenManager : ScreenManager
 	{
 		if (Input.GetKeyDown(KeyCode.Escape))
 		{
-			if (topUI.CurrentScene != TopSceneType.CLAN)
+			if (topUI.CurrentScene != MainHUD.ECurrentScene.ClanList)
 			{
 				if (global::TutorialController.IsMandatoryTutorialInProgress() || ElementEnabled)
 				{
