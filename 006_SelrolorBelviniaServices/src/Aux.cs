@@ -70,6 +70,12 @@ namespace Selrolor.Belvinia.Services
 
 namespace Selrolor.Belvinia
 {
+    // How a guest account is made on first start.
+    public enum InitialAccountType
+    {
+        TemporaryAccount,
+    }
+
     public class EmailPasswordLoginData : Services.LoginData
     {
         public string ApplicationId { get; private set; }

@@ -30,7 +30,7 @@ namespace Selrolor.Authentication
 
             switch (GuestAccountType)
             {
-                case InitialAccountType.Temporary:
+                case InitialAccountType.TemporaryAccount:
                     creator = new TemporaryAccountCreator(Registry.AccountRequestFactory);
                     break;
                 default:
