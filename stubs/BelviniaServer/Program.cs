@@ -269,7 +269,8 @@ S.MapPut("/profiles", async (HttpContext c) =>
     {
         if (!st.Profiles.TryGetValue(Str(b["id"]) ?? "", out var p)) return NotFound("profile");
         foreach (var kv in b)
-            if (kv.Key is not ("id" or "account_id" or "application_id" or "creation_time" or "update_time" or "template_label") && kv.Value != null)
+            if (kv.Key == "properties" && kv.Value is JsonObject changed) Merge((JsonObject)p["properties"], changed);
+            else if (kv.Key is not ("id" or "account_id" or "application_id" or "creation_time" or "update_time" or "template_label") && kv.Value != null)
                 p[kv.Key] = kv.Value.DeepClone();
         p["update_time"] = Now();
         return Results.Ok();
@@ -503,8 +504,8 @@ S.MapPut("/relations", async (HttpContext c) =>
         var e = rel.Elements.FirstOrDefault(x => Matches(x, q));
         if (e == null && q.ContainsKey("element_id")) e = st.AddElement(rid, q["element_id"], null);
         if (e == null) return NotFound("relation element");
-        foreach (var kv in b)
-            if (kv.Key is "properties" or "element_id" && kv.Value != null) e[kv.Key] = kv.Value.DeepClone();
+        if (b["properties"] is JsonObject changed) Merge((JsonObject)e["properties"], changed);
+        if (b["element_id"] != null) e["element_id"] = b["element_id"].DeepClone();
         return Results.Ok();
     }
 });
@@ -612,6 +613,133 @@ S.MapPost("/inventories/{app}/{pid}/{op}", async (string app, string pid, string
                 return Results.Ok();
         }
         return NotFound("route");
+    }
+});
+
+// ---- item upgrades (training): the item's content.upgrade_prices[0] gives price, duration and speed-up price
+S.MapPost("/item_upgrades", async (HttpContext c) =>
+{
+    var b = await Body(c.Request);
+    string pid = Str(b["profile_id"]) ?? "", label = Str(b["item_label"]) ?? "";
+    lock (st)
+    {
+        if (!st.Profiles.TryGetValue(pid, out var profile)) return NotFound("profile");
+        var item = st.FindResource(label, null);
+        var upgrade = ((item?["content"] as JsonObject)?["upgrade_prices"] as JsonArray)?.FirstOrDefault() as JsonObject;
+        if (upgrade == null) return NotFound("upgradable item " + label);
+        var price = upgrade["price"] as JsonObject ?? new JsonObject();
+        if (!st.RemoveItems(pid, price)) return Err(409, "/invalid-operation", "Not enough items", "the inventory holds less than the upgrade price");
+        var duration = Num(upgrade["duration"] ?? upgrade["duration_seconds"]);
+        var start = DateTime.UtcNow;
+        var u = new JsonObject
+        {
+            ["id"] = NewId(), ["application_id"] = Str(b["application_id"]), ["profile_id"] = pid, ["item_label"] = label,
+            ["start_date"] = Iso(start), ["end_date"] = Iso(start.AddSeconds(duration)),
+            ["upgrade_price"] = new JsonObject { ["price"] = price.DeepClone(), ["base_speedup_price"] = upgrade["base_speedup_price"]?.DeepClone() ?? new JsonObject(), ["duration"] = duration },
+        };
+        st.Upgrades.Add(u);
+        return Created(u);
+    }
+});
+S.MapGet("/item_upgrades/{app}", (HttpContext c) => { lock (st) return Many(Page(st.Upgrades.Where(u => Matches(u, c.Request.Query)), c.Request.Query)); });
+S.MapPost("/item_upgrades/{app}/{id}/finish", async (string app, string id, HttpContext c) =>
+{
+    var b = await Body(c.Request);
+    lock (st)
+    {
+        var u = st.Upgrades.FirstOrDefault(x => Str(x["id"]) == id);
+        if (u == null || !st.Profiles.TryGetValue(Str(u["profile_id"]), out var profile)) return NotFound("item upgrade");
+        var fee = b["speedup_fee"] as JsonObject;
+        var due = DateTime.Parse(Str(u["end_date"]), CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal) <= DateTime.UtcNow;
+        if (!due && fee == null) return Err(409, "/invalid-operation", "Invalid Operation", "the upgrade is not finished yet");
+        if (!due && !st.RemoveItems(Str(u["profile_id"]), fee)) return Err(409, "/invalid-operation", "Not enough items", "the inventory holds less than the speed-up fee");
+        st.Upgrades.Remove(u);
+        st.AddItems(Str(u["profile_id"]), new JsonObject { [Str(u["item_label"])] = 1 });
+        var details = new JsonObject { ["item_label"] = Str(u["item_label"]) };
+        if (!due) details["speedup_fee"] = fee.DeepClone();
+        return Created(st.AddTransaction("ItemUpgrade", profile, app, details));
+    }
+});
+
+// ---- exchanges: buying an Item or an ItemPackage with inventory items
+S.MapPost("/exchanges/{app}/{pid}/buy", async (string app, string pid, HttpContext c) =>
+{
+    var b = await Body(c.Request);
+    var label = Str(b["purchasable_label"]) ?? "";
+    var quantity = Math.Max(1, Int(b["quantity"], 1));
+    lock (st)
+    {
+        if (!st.Profiles.TryGetValue(pid, out var profile)) return NotFound("profile");
+        var purchasable = st.FindResource(label, null);
+        if (purchasable == null) return NotFound("purchasable " + label);
+        var price = new JsonObject();
+        foreach (var kv in b["requested_price"] as JsonObject ?? new JsonObject()) price[kv.Key] = Num(kv.Value) * quantity;
+        var gained = new JsonObject();
+        if (Str(b["resource_type"] ?? purchasable["resource_type"]) == "ItemPackage")
+            foreach (var v in ((purchasable["content"] as JsonObject)?["items"] as JsonArray ?? new JsonArray()).OfType<JsonObject>())
+                gained[Str(v["item_label"])] = Num(gained[Str(v["item_label"])]) + Num(v["quantity"]) * quantity;
+        else gained[label] = quantity;
+        if (!st.RemoveItems(pid, price)) return Err(409, "/invalid-operation", "Not enough items", "the inventory holds less than the price");
+        st.AddItems(pid, gained);
+        var details = new JsonObject
+        {
+            ["purchasable_label"] = label, ["resource_type"] = Str(b["resource_type"] ?? purchasable["resource_type"]),
+            ["requested_price"] = b["requested_price"]?.DeepClone(), ["quantity"] = quantity,
+        };
+        return Created(st.AddTransaction("Buy", profile, app, details));
+    }
+});
+
+// ---- in-app purchases: a transaction is started for an IAPPackage, then verified with the store's proof or cancelled.
+// The store's signature cannot be checked here: a proof naming the package's store id is taken as paid.
+S.MapPost("/iap/{app}/transactions", async (string app, HttpContext c) =>
+{
+    var b = await Body(c.Request);
+    lock (st)
+    {
+        if (!st.Profiles.TryGetValue(Str(b["profile_id"]) ?? "", out var profile)) return NotFound("profile");
+        var package = st.FindResource(Str(b["package_label"]) ?? "", null);
+        if (package == null) return NotFound("IAP package");
+        var storeId = Str((package["content"] as JsonObject)?["store_id"]);
+        var t = st.AddTransaction("IAP", profile, app, new JsonObject { ["package_id"] = Str(package["label"]), ["package_store_id"] = storeId, ["store_id"] = storeId });
+        t["status"] = "started";
+        return Created(t);
+    }
+});
+S.MapPost("/iap/{app}/transactions/{id}/{store}", async (string id, string store, HttpContext c) =>
+{
+    var b = await Body(c.Request);
+    lock (st)
+    {
+        var t = st.Transactions.FirstOrDefault(x => Str(x["id"]) == id && Str(x["type"]) == "IAP");
+        if (t == null) return NotFound("IAP transaction");
+        if (Str(t["status"]) != "started") return Err(409, "/invalid-operation", "Invalid Operation", "the transaction is " + Str(t["status"]));
+        var storeId = Str(t["properties"]["store_id"]);
+        var proven = store switch
+        {
+            "google" => !string.IsNullOrEmpty(Str(b["signature"])) && Str((ParseOrNull(Str(b["purchase_data"]) ?? "") as JsonObject)?["productId"]) == storeId,
+            "apple" => !string.IsNullOrEmpty(Str(b["receipt"])),
+            _ => false,
+        };
+        if (!proven) return Err(400, "/invalid-parameters", "Invalid parameters", "the purchase proof does not match the transaction");
+        var package = st.FindResource(Str(t["properties"]["package_id"]), null);
+        var gained = new JsonObject();
+        foreach (var v in ((package?["content"] as JsonObject)?["added_value"] as JsonArray ?? new JsonArray()).OfType<JsonObject>())
+            gained[Str(v["item_label"])] = Num(gained[Str(v["item_label"])]) + Num(v["quantity"]);
+        st.AddItems(Str(t["profile_id"]), gained);
+        t["status"] = "completed";
+        return Created(t);
+    }
+});
+S.MapDelete("/iap/{app}/transactions/{id}", (string id) =>
+{
+    lock (st)
+    {
+        var t = st.Transactions.FirstOrDefault(x => Str(x["id"]) == id && Str(x["type"]) == "IAP");
+        if (t == null) return NotFound("IAP transaction");
+        if (Str(t["status"]) != "started") return Err(409, "/invalid-operation", "Invalid Operation", "the transaction is " + Str(t["status"]));
+        t["status"] = "cancelled";
+        return Results.Ok();
     }
 });
 
@@ -814,7 +942,7 @@ class AsyncOp { public int Status, Polls; public string Body; }
 class Store
 {
     public readonly Dictionary<string, JsonObject> Accounts = new(), Sessions = new(), Profiles = new(), Messages = new();
-    public readonly List<JsonObject> OAuths = new(), Resources = new(), Transactions = new(), Clans = new();
+    public readonly List<JsonObject> OAuths = new(), Resources = new(), Transactions = new(), Clans = new(), Upgrades = new();
     public readonly Dictionary<string, JsonObject> Leaderboards = new();
     public readonly Dictionary<string, (JsonObject Head, List<JsonObject> Elements)> Relations = new();
     public readonly Dictionary<(string Leaderboard, string Profile), JsonObject> Scores = new();
