@@ -30,10 +30,8 @@ namespace UnityEngine
 
     public class Animator : Behaviour
     {
-        private readonly Dictionary<string, float> floats = new Dictionary<string, float>();
-        private readonly Dictionary<string, int> ints = new Dictionary<string, int>();
-        private readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
-        private readonly HashSet<string> triggers = new HashSet<string>();
+        // Made on first use, so copies of an animator whose parameters were never set do not share them.
+        private Dictionary<string, object> parameters;
 
         private AnimationClip stateClip;
         private float stateStartTime;
@@ -43,13 +41,12 @@ namespace UnityEngine
         public float speed { get; set; } = 1f;
         public bool isInitialized => runtimeAnimatorController != null && gameObject.activeInHierarchy;
 
-        public void SetFloat(string name, float value) => floats[name] = value;
-        public float GetFloat(string name) => floats.TryGetValue(name, out var v) ? v : 0f;
-        public void SetInteger(string name, int value) => ints[name] = value;
-        public int GetInteger(string name) => ints.TryGetValue(name, out var v) ? v : 0;
-        public void SetBool(string name, bool value) => bools[name] = value;
-        public bool GetBool(string name) => bools.TryGetValue(name, out var v) && v;
-        public void SetTrigger(string name) => triggers.Add(name);
+        private Dictionary<string, object> Parameters => parameters ?? (parameters = new Dictionary<string, object>());
+        public void SetFloat(string name, float value) => Parameters[name] = value;
+        public void SetInteger(string name, int value) => Parameters[name] = value;
+        public void SetBool(string name, bool value) => Parameters[name] = value;
+        public bool GetBool(string name) => parameters != null && parameters.TryGetValue(name, out var v) && v is bool b && b;
+        public void SetTrigger(string name) => Parameters[name] = true;
 
         public void Play(string stateName) => Play(stateName, -1, 0f);
         public void Play(string stateName, int layer) => Play(stateName, layer, 0f);
