@@ -1,5 +1,5 @@
 // Stand-in for Unity's UnityWebRequest and its handlers (UnityEngine.Networking): real HTTP through System.Net.Http
-// (one shared HttpClient). The request runs in the background; its results are handed to the main thread at the
+// (one shared HttpClient), the address through StubsNet.HostMap. The request runs in the background; its results are handed to the main thread at the
 // start of the next Engine frame, where isDone turns true. A failed connection gives responseCode 0 and
 // isNetworkError.
 using System;
@@ -107,7 +107,7 @@ namespace UnityEngine.Networking
 
         HttpRequestMessage BuildMessage()
         {
-            var message = new HttpRequestMessage(new HttpMethod(method), url);
+            var message = new HttpRequestMessage(new HttpMethod(method), StubsNet.HostMap.Resolve(new Uri(url)));
             byte[] body = uploadHandler?.data;
             if (body != null)
             {
