@@ -5,7 +5,7 @@ using Selrolor.Belvinia.Services;
 using Selrolor.Social.Clans;
 using Selrolor.FenvaLin.Analytics;
 using Selrolor.FenvaLin.GameResources;
-using Selrolor.FenvaLin.Helpers;
+using static Helpers;
 using Selrolor.FenvaLin.Network;
 using Selrolor.FenvaLin.TimePeriodHelpers;
 using Selrolor.FenvaLin.Timer;
@@ -44,7 +44,7 @@ using Selrolor.FenvaLin;
 using Selrolor.FenvaLin.Competition.CompetitionData;
 using Facebook.Unity;
 using Selrolor.Authentication;
-using ES2;
+using static ES2;
 using Selrolor.FenvaLin.GameData.Equipment.Bike;
 using Selrolor.Social.FriendManagement;
 
