@@ -82,7 +82,7 @@ namespace DG.Tweening.Core
         {
             foreach (Tween tween in tweens.ToArray())
             {
-                if (!tween.active || !tween.isPlaying) continue;
+                if (!tween.active) continue;
                 if (tween.TargetDestroyed)
                 {
                     Kill(tween, false);

@@ -31,7 +31,6 @@ namespace DG.Tweening
         internal TweenCallback onStart;
         internal TweenCallback onComplete;
         internal bool active = true;
-        internal bool isPlaying = true;
         internal bool isSequenced;
         internal bool started;
         internal bool completed;

@@ -55,9 +55,9 @@ namespace DG.Tweening
 
     public static class TweenExtensions
     {
+        // Tweens play from their creation on; Play has nothing more to start.
         public static T Play<T>(this T t) where T : Tween
         {
-            t.isPlaying = true;
             return t;
         }
 
