@@ -877,7 +877,7 @@ public static class Helpers
     {
         for (int i = 0; i < DownloadedSpreadsheetData.AllSpreadsheetsNames.Count; ++i)
         {
-            Debug.LogError("deleting: " + DownloadedSpreadsheetData.AllSpreadsheetsNames[i]);
+            UnityEngine.Debug.LogError("deleting: " + DownloadedSpreadsheetData.AllSpreadsheetsNames[i]);
             Singleton<FenvaLin.FileManagement.FileManager>.Instance.DeleteFile(DownloadedSpreadsheetData.AllSpreadsheetsNames[i]);
         }
 
