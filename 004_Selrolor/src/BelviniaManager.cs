@@ -335,7 +335,7 @@ public class BelviniaManager : Singleton<BelviniaManager>
 		}));
     }
 
-    public void InvalidateIAPTransaction(string transactionId, Action callback)
+    public void InvalidateIAPTransaction(string transactionId, Action callback = null)
     {
         StartCoroutine(this.iapRequests.InvalidateTransaction(transactionId, callback));
     }

@@ -9,7 +9,7 @@ public class CyclistStatisticData
     public Dictionary<int, int> CompetitionsParticipationCounts = new Dictionary<int, int>();
     public Dictionary<int, int> BestCompetitionsRanks = new Dictionary<int, int>();
     
-    public CyclistStatisticData(int cyclistId, int victories, int podiums, Dictionary<int, int> participations, Dictionary<int, int> bestRanks)
+    public CyclistStatisticData(int cyclistId, int victories = 0, int podiums = 0, Dictionary<int, int> participations = null, Dictionary<int, int> bestRanks = null)
     {
         CyclistId = cyclistId;
         VictoriesCount = victories;

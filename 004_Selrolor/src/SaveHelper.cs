@@ -1079,12 +1079,12 @@ public static class SaveHelper
         foreach (Dictionary<string, object> entry in data)
         {
             datalist.Add(new BelviniaLeagueStaticData(
-                leagueName: entry["league"].ToString(),
-                softReward: int.Parse(entry["soft_reward"].ToString()),
-                hardReward: int.Parse(entry["hard_reward"].ToString()),
-                headToHeadSoftReward: int.Parse(entry["head_to_head_match_soft_reward"].ToString()),
-                headToHeadXpReward: int.Parse(entry["head_to_head_match_xp_reward"].ToString()),
-                headToHeadFansReward: int.Parse(entry["head_to_head_match_fans_reward"].ToString()))
+                leagueInternalName: entry["league"].ToString(),
+                softCurrencyReward: int.Parse(entry["soft_reward"].ToString()),
+                hardCurrencyReward: int.Parse(entry["hard_reward"].ToString()),
+                headToHeadMatchSoftReward: int.Parse(entry["head_to_head_match_soft_reward"].ToString()),
+                headToHeadMatchXpReward: int.Parse(entry["head_to_head_match_xp_reward"].ToString()),
+                headToHeadMatchFansReward: int.Parse(entry["head_to_head_match_fans_reward"].ToString()))
                 );
         }
 

@@ -128,14 +128,34 @@ namespace Selrolor.Belvinia
         IRequest<IList<AccountOAuth>> PrepareGetAuthenticationsRequest(Criteria criteria);
     }
 
+    public interface IItemUpgradeRequestFactory
+    {
+        IRequest<ItemUpgrade> PrepareStartUpgradeRequest(string profileId, string itemLabel);
+        IRequest<IList<ItemUpgrade>> PrepareGetUpgradesRequest(string profileId);
+        IRequest<ItemUpgradeTransaction> PrepareFinishUpgradeRequest(string profileId, string upgradeId, Price speedupFee);
+    }
+
+    public interface IExchangeRequestFactory
+    {
+        IRequest<BuyTransaction> PrepareBuyRequest(string profileId, string purchasableLabel, string resourceType, Price price, uint quantity);
+    }
+
+    public interface IIAPGoogleRequestFactory
+    {
+        IRequest<IAPTransaction> PrepareStartTransactionRequest(string profileId, IAPPackage package);
+        IRequest<IAPTransaction> PrepareVerifyPurchaseRequest(string transactionId, string purchaseData, string signature, string localizedPrice);
+        IRequest<bool?> PrepareCancelTransactionRequest(string transactionId);
+    }
+
+    public interface IIAPAppleRequestFactory
+    {
+        IRequest<IAPTransaction> PrepareVerifyPurchaseRequest(string transactionId, string receipt, string localizedPrice);
+    }
+
     // The services below have no caller in the game yet.
     public interface IAchievementRequestFactory {}
-    public interface IExchangeRequestFactory {}
     public interface IGachaRequestFactory {}
-    public interface IIAPAppleRequestFactory {}
-    public interface IIAPGoogleRequestFactory {}
     public interface IIAPAmazonRequestFactory {}
-    public interface IItemUpgradeRequestFactory {}
     public interface IFriendListRequestFactory {}
     public interface IClanInvitationRequestFactory {}
 }

@@ -60,6 +60,144 @@ namespace Selrolor.Belvinia.Services
         }
     }
 
+    // Timed upgrades of a profile's items (the game's trainings): started for the item's upgrade price,
+    // finished when their time is over, or earlier for a speed-up fee.
+    public class ItemUpgradeRequestFactory : PlatformRequestFactory, IItemUpgradeRequestFactory
+    {
+        private const string serviceUrl = "/item_upgrades";
+
+        private readonly ItemUpgradeFactory itemUpgradeFactory = new ItemUpgradeFactory();
+        private readonly ItemUpgradeTransactionFactory transactionFactory = new ItemUpgradeTransactionFactory();
+
+        public IRequest<ItemUpgrade> PrepareStartUpgradeRequest(string profileId, string itemLabel)
+        {
+            AssertParameterIsNotNullOrEmpty("Profile id", profileId);
+            AssertParameterIsNotNullOrEmpty("Item label", itemLabel);
+
+            var url = new UrlBuilder(serviceUrl)
+                .BuildFullUrl();
+            var body = new Dictionary<string, object> { {"application_id", Registry.ApplicationId}, {"profile_id", profileId}, {"item_label", itemLabel} };
+
+            return PrepareCreateEntityRequest(url, body, itemUpgradeFactory);
+        }
+
+        public IRequest<IList<ItemUpgrade>> PrepareGetUpgradesRequest(string profileId)
+        {
+            AssertParameterIsNotNullOrEmpty("Profile id", profileId);
+
+            var url = new UrlBuilder(serviceUrl)
+                .WithUrlParameters(Registry.ApplicationId)
+                .WithQueryStringParameter(TransactionFields.ProfileId, profileId)
+                .BuildFullUrl();
+
+            return PrepareGetMultipleEntitiesRequest(url, itemUpgradeFactory);
+        }
+
+        public IRequest<ItemUpgradeTransaction> PrepareFinishUpgradeRequest(string profileId, string upgradeId, Price speedupFee)
+        {
+            AssertParameterIsNotNullOrEmpty("Profile id", profileId);
+            AssertParameterIsNotNullOrEmpty("Upgrade id", upgradeId);
+
+            var url = new UrlBuilder(serviceUrl)
+                .WithUrlParameters(Registry.ApplicationId, upgradeId, "finish")
+                .BuildFullUrl();
+            var body = new Dictionary<string, object> { {"profile_id", profileId} };
+            if (speedupFee != null) body["speedup_fee"] = speedupFee;
+
+            return PrepareCreateEntityRequest(url, body, transactionFactory);
+        }
+    }
+
+    // Buying an item or item package with the profile's currencies.
+    public class ExchangeRequestFactory : PlatformRequestFactory, IExchangeRequestFactory
+    {
+        private const string serviceUrl = "/exchanges";
+
+        private readonly BuyTransactionFactory buyTransactionFactory = new BuyTransactionFactory();
+
+        public IRequest<BuyTransaction> PrepareBuyRequest(string profileId, string purchasableLabel, string resourceType, Price price, uint quantity)
+        {
+            AssertParameterIsNotNullOrEmpty("Profile id", profileId);
+            AssertParameterIsNotNullOrEmpty("Purchasable label", purchasableLabel);
+            AssertParameterIsNotNull("Price", price);
+
+            var url = new UrlBuilder(serviceUrl)
+                .WithUrlParameters(Registry.ApplicationId, profileId, "buy")
+                .BuildFullUrl();
+            var body = new Dictionary<string, object>
+            {
+                {"purchasable_label", purchasableLabel},
+                {"resource_type", resourceType},
+                {"requested_price", price},
+                {"quantity", quantity},
+            };
+
+            return PrepareCreateEntityRequest(url, body, buyTransactionFactory);
+        }
+    }
+
+    // In-app purchases: a transaction started for an IAP package, then completed by the store's purchase (verified by
+    // the platform, which then gives the package's items) or cancelled.
+    public class IAPGoogleRequestFactory : PlatformRequestFactory, IIAPGoogleRequestFactory
+    {
+        internal const string serviceUrl = "/iap";
+
+        private readonly IAPTransactionFactory transactionFactory = new IAPTransactionFactory();
+
+        public IRequest<IAPTransaction> PrepareStartTransactionRequest(string profileId, IAPPackage package)
+        {
+            AssertParameterIsNotNullOrEmpty("Profile id", profileId);
+            AssertParameterIsNotNull("Package", package);
+
+            var url = new UrlBuilder(serviceUrl)
+                .WithUrlParameters(Registry.ApplicationId, "transactions")
+                .BuildFullUrl();
+            var body = new Dictionary<string, object> { {"profile_id", profileId}, {"package_label", package.Label} };
+
+            return PrepareCreateEntityRequest(url, body, transactionFactory);
+        }
+
+        public IRequest<IAPTransaction> PrepareVerifyPurchaseRequest(string transactionId, string purchaseData, string signature, string localizedPrice)
+        {
+            AssertParameterIsNotNullOrEmpty("Transaction id", transactionId);
+
+            var url = new UrlBuilder(serviceUrl)
+                .WithUrlParameters(Registry.ApplicationId, "transactions", transactionId, "google")
+                .BuildFullUrl();
+            var body = new Dictionary<string, object> { {"purchase_data", purchaseData}, {"signature", signature}, {"localized_price", localizedPrice} };
+
+            return PrepareCreateEntityRequest(url, body, transactionFactory);
+        }
+
+        public IRequest<bool?> PrepareCancelTransactionRequest(string transactionId)
+        {
+            AssertParameterIsNotNullOrEmpty("Transaction id", transactionId);
+
+            var url = new UrlBuilder(serviceUrl)
+                .WithUrlParameters(Registry.ApplicationId, "transactions", transactionId)
+                .BuildFullUrl();
+
+            return PrepareDeleteEntityRequest(url);
+        }
+    }
+
+    public class IAPAppleRequestFactory : PlatformRequestFactory, IIAPAppleRequestFactory
+    {
+        private readonly IAPTransactionFactory transactionFactory = new IAPTransactionFactory();
+
+        public IRequest<IAPTransaction> PrepareVerifyPurchaseRequest(string transactionId, string receipt, string localizedPrice)
+        {
+            AssertParameterIsNotNullOrEmpty("Transaction id", transactionId);
+
+            var url = new UrlBuilder(IAPGoogleRequestFactory.serviceUrl)
+                .WithUrlParameters(Registry.ApplicationId, "transactions", transactionId, "apple")
+                .BuildFullUrl();
+            var body = new Dictionary<string, object> { {"receipt", receipt}, {"localized_price", localizedPrice} };
+
+            return PrepareCreateEntityRequest(url, body, transactionFactory);
+        }
+    }
+
     public class MessageRequestFactory : PlatformRequestFactory, IMessageRequestFactory
     {
         private const string serviceUrl = "/messages";
@@ -268,11 +406,7 @@ namespace Selrolor.Belvinia.Services
 
     // Services with no caller in the game yet.
     public class AchievementRequestFactory : PlatformRequestFactory, IAchievementRequestFactory {}
-    public class ExchangeRequestFactory : PlatformRequestFactory, IExchangeRequestFactory {}
     public class GachaRequestFactory : PlatformRequestFactory, IGachaRequestFactory {}
-    public class IAPAppleRequestFactory : PlatformRequestFactory, IIAPAppleRequestFactory {}
-    public class IAPGoogleRequestFactory : PlatformRequestFactory, IIAPGoogleRequestFactory {}
     public class IAPAmazonRequestFactory : PlatformRequestFactory, IIAPAmazonRequestFactory {}
-    public class ItemUpgradeRequestFactory : PlatformRequestFactory, IItemUpgradeRequestFactory {}
     public class ClanInvitationRequestFactory : PlatformRequestFactory, IClanInvitationRequestFactory {}
 }

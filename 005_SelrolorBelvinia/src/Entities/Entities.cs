@@ -31,7 +31,7 @@ namespace Selrolor.Belvinia.Entities
         public string ApplicationId { get; set; }
         public string Name { get; set; }
         public string TemplateLabel { get; set; }
-        public DateTime Created { get; set; }
+        public DateTime? Created { get; set; }
         public DateTime Updated { get; set; }
         public IDictionary<string, object> Properties { get; set; }
 

@@ -78,7 +78,13 @@ namespace Selrolor.Belvinia.Entities
 
     public class ItemUpgradeTransaction : Transaction
     {
-        public IDictionary<string, object> Properties { get; set; }
+        public Details Properties { get; set; }
+
+        public class Details
+        {
+            public string ItemLabel { get; set; }
+            public Price SpeedupFee { get; set; }
+        }
     }
 
     public class GachaRewardTransaction : Transaction

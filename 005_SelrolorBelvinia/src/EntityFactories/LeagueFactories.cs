@@ -89,6 +89,20 @@ namespace Selrolor.Belvinia.EntityFactories
         }
     }
 
+    public class ItemUpgradeFactory : IEntityFactory<ItemUpgrade>
+    {
+        public ItemUpgrade FromDictionary(IDictionary<string, object> dict)
+        {
+            var result = new ItemUpgrade();
+            result.Id = (string)dict["id"];
+            result.ItemLabel = (string)dict["item_label"];
+            result.StartDate = Utils.Utils.FromISODateTimeFormat((string)dict["start_date"]);
+            result.EndDate = Utils.Utils.FromISODateTimeFormat((string)dict["end_date"]);
+            result.UpgradePrice = dict.ContainsKey("upgrade_price") ? UpgradePrice.FromDictionary((IDictionary<string, object>)dict["upgrade_price"]) : null;
+            return result;
+        }
+    }
+
     public class ClanFactory : IEntityFactory<Clan>
     {
         public Clan FromDictionary(IDictionary<string, object> dict)
@@ -133,7 +147,15 @@ namespace Selrolor.Belvinia.EntityFactories
         public override ItemUpgradeTransaction FromDictionary(IDictionary<string, object> dict)
         {
             var result = base.FromDictionary(dict);
-            result.Properties = dict.ContainsKey("properties") ? (IDictionary<string, object>)dict["properties"] : null;
+            var properties = dict.ContainsKey("properties") ? (IDictionary<string, object>)dict["properties"] : null;
+            if (properties != null)
+            {
+                result.Properties = new ItemUpgradeTransaction.Details
+                {
+                    ItemLabel = properties.ContainsKey("item_label") ? (string)properties["item_label"] : null,
+                    SpeedupFee = properties.ContainsKey("speedup_fee") ? Price.FromDictionary((IDictionary<string, object>)properties["speedup_fee"]) : new Price(),
+                };
+            }
             return result;
         }
     }

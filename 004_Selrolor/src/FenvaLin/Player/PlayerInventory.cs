@@ -141,7 +141,7 @@ namespace FenvaLin.Player
         /// Clears the player invetory and download new one
         /// Should always be called when the game has started
         /// </summary>
-        public void LoadPlayerInventory(Action onSuccess, Action<Exception> onFail)
+        public void LoadPlayerInventory(Action onSuccess, Action<Exception> onFail = null)
         {
             Coroutiner.StartCoroutine(GetPlayerInventoryInternal
                 (PlayerProfile.Instance.GetProfile().Id,
