@@ -30,3 +30,4 @@ namespace UnityEngine.Analytics { internal static class UnusedNamespaceMarker { 
 namespace UnityEngine.Assertions { internal static class UnusedNamespaceMarker { } }
 namespace UnityTmx { internal static class UnusedNamespaceMarker { } }
 namespace VoxelBusters.CoreLibrary { internal static class UnusedNamespaceMarker { } }
+namespace DebugTools { internal static class UnusedNamespaceMarker { } }

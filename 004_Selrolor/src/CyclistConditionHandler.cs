@@ -103,7 +103,7 @@ public class CyclistConditionHandler
 
 	private void UpdateDrinkingAndEating()
 	{
-		if (!cyclist.IsPlayerCyclist && !RefilledEnergyAlready && VirtualEnergy < 6500f && cyclist.Team.StrategyExecutor != null && cyclist.Team.StrategyExecutor.ExecutorStrategy.Objective.Type == ObjectiveType.STAGE_SCORE)
+		if (!cyclist.IsPlayerCyclist && !RefilledEnergyAlready && VirtualEnergy < 6500f && cyclist.Team.StrategyExecutor != null && cyclist.Team.StrategyExecutor.ExecutorStrategy.Objective.Type == CyclistAIObjectiveType.WIN_BY_FINAL_SPRINT)
 		{
 			RefilledEnergyAlready = true;
 			VirtualEnergy = Mathf.Min(VirtualEnergy + 3500f, 10000f);

@@ -166,8 +166,8 @@ public class GameplayControllerHandlerTutorial : GameplayControllerHandlerNormal
 				}
 				
 				//Slowing down the opponents' cyclists so they stay somewhat behind
-				for (int i = 0; i < Cyclists.Count; i++) {
-					Cyclist cyclist = Cyclists[i];
+				for (int i = 0; i < adapter.Cyclists.Count; i++) {
+					Cyclist cyclist = adapter.Cyclists[i];
 					if(!cyclist.IsPlayerCyclist) { 
 						if(cyclist.Position.x > GameplayController.Instance.GameCamera.CameraFollowedCyclist.Position.x) {
 							cyclist.Position = cyclist.Position + new Vector2(-1.0f * Time.deltaTime, 0);
@@ -253,8 +253,8 @@ public class GameplayControllerHandlerTutorial : GameplayControllerHandlerNormal
 				}
 
 				//Slowing down the opponents' cyclists so they stay somewhat behind
-				for (int i = 0; i < Cyclists.Count; i++) {
-					Cyclist cyclist = Cyclists[i];
+				for (int i = 0; i < adapter.Cyclists.Count; i++) {
+					Cyclist cyclist = adapter.Cyclists[i];
 					if(!cyclist.IsPlayerCyclist) { 
 						if(cyclist.Position.x > GameplayController.Instance.GameCamera.CameraFollowedCyclist.Position.x) {
 							cyclist.Position = cyclist.Position + new Vector2(-1.0f * Time.deltaTime, 0);
@@ -300,7 +300,7 @@ public class GameplayControllerHandlerTutorial : GameplayControllerHandlerNormal
 				CyclistState.MakeAction(teammate, CyclistActionType.OFFENSIVE_SLOW_DOWN_GROUP_AHEAD);
 			}
 
-			if(Cyclists[0].Position.x > teammate.Position.x) { 
+			if(adapter.Cyclists[0].Position.x > teammate.Position.x) { 
 				teammate.Position = teammate.Position + new Vector2(2.0f * Time.deltaTime, 0);	
 			}
 
