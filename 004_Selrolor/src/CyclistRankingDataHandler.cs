@@ -67,7 +67,7 @@ public class CyclistRankingDataHandler {
 		// Make as we pass through a gate
 		for (int gateTile = previousTileForGates; gateTile >= 0 && gateTile < currentTile && gateTile < mapLenghtInTilesCache; gateTile++) {
 			if (cyclist.IsPlayerCyclist && GameplayController.Instance.IsMultiplayer && Singleton<GameDataManager>.Instance.MultiplayerStateData.IsPlayingHeadToHeadMode) {
-				TutorialData tutorialData = Singleton<TutorialController>.Instance.CurrentTutorialData;
+				TutorialData tutorialData = Singleton<Tutorial.TutorialController>.Instance.CurrentTutorialData;
 
 				if (tutorialData != null && !tutorialData.IsFinished() && tutorialData.StaticData.TutorialType == TutorialType.ONE_ON_ONE && tutorialData.CurrentStep == 13 && gateTile > 50) {
 					tutorialData.NextStep();
@@ -96,7 +96,7 @@ public class CyclistRankingDataHandler {
 							GameplayController.Instance.PlayWinAnimation(cyclist);
 						}
 						if (cyclist.IsPlayerCyclist && GameplayController.Instance.IsMultiplayer && Singleton<GameDataManager>.Instance.MultiplayerStateData.IsPlayingHeadToHeadMode) {
-							TutorialData tutorialData = Singleton<TutorialController>.Instance.CurrentTutorialData;
+							TutorialData tutorialData = Singleton<Tutorial.TutorialController>.Instance.CurrentTutorialData;
 							if (tutorialData != null) {
 								if (tutorialData.StaticData.TutorialType == TutorialType.ONE_ON_ONE) {
 									if (tutorialData.CurrentStep <= 7 || tutorialData.CurrentStep == 28) {

@@ -333,7 +333,7 @@ public class GameplayControllerHandlerGeneric
 	{
 		if (GameplayController.Instance.IsMultiplayer && Singleton<GameDataManager>.Instance.MultiplayerStateData.IsPlayingHeadToHeadMode)
 		{
-			TutorialData currentTutorialData = Singleton<TutorialController>.Instance.CurrentTutorialData;
+			TutorialData currentTutorialData = Singleton<Tutorial.TutorialController>.Instance.CurrentTutorialData;
 			if (currentTutorialData != null && currentTutorialData.StaticData.TutorialType == TutorialType.ONE_ON_ONE)
 			{
 				if (currentTutorialData.CurrentStep == 7 || currentTutorialData.CurrentStep == 8 || currentTutorialData.CurrentStep == 9)

@@ -111,7 +111,7 @@ public class GameplayControllerHandlerMultiplayerWeekly : GameplayControllerHand
     {
         if (GameplayController.Instance.IsMultiplayer && GameDataManager.Instance.MultiplayerStateData.IsPlayingHeadToHeadMode)
         {
-            TutorialData tutorialData = TutorialController.Instance.CurrentTutorialData;
+            TutorialData tutorialData = Tutorial.TutorialController.Instance.CurrentTutorialData;
             if (tutorialData != null)
             {
                 if (tutorialData.StaticData.TutorialType == TutorialType.ONE_ON_ONE && tutorialData.CurrentStep == (int)TutorialLevel.ONE_ON_ONE.ROUND3_STAGE_END)

@@ -34,7 +34,7 @@ public class InGameApproachingGateNotificationController : MonoBehaviour
 
 			animator.Play("ApproachingGate");
 
-			var tutorialData = Singleton<TutorialController>.Instance.CurrentTutorialData;
+			var tutorialData = Singleton<Tutorial.TutorialController>.Instance.CurrentTutorialData;
 			if (tutorialData != null && tutorialData.StaticData.TutorialType == TutorialType.ONE_ON_ONE && tutorialData.CurrentStep == 18)
 			{
 				tutorialData.NextStep();

@@ -237,7 +237,7 @@ public class InGameBottomUIController : MonoBehaviour
 
     public void SetFastForwardingLabel()
     {
-        if (GameplayController.Instance.IsTutorial || Tutorial.TutorialController.TUTORIAL_BREAK_I || Tutorial.TutorialController.INGAME_TUTORIAL_V)
+        if (GameplayController.Instance.IsTutorial || global::TutorialController.TUTORIAL_BREAK_I || global::TutorialController.INGAME_TUTORIAL_V)
         {
             FastForwardingLabel.transform.parent.parent.parent.parent.gameObject.SetActive(false);
         }
@@ -365,7 +365,7 @@ public class InGameBottomUIController : MonoBehaviour
      */
     void AddInGameObjectives()
     {
-        if (!GameplayController.Instance.IsTutorial && !Tutorial.TutorialController.TUTORIAL_BREAK_I && !GameplayController.Instance.IsMultiplayer)
+        if (!GameplayController.Instance.IsTutorial && !global::TutorialController.TUTORIAL_BREAK_I && !GameplayController.Instance.IsMultiplayer)
         {
             CompetitionStateData competitionData = Singleton<GameDataManager>.Instance.CareerStateData.GetSelectedCompetition();
             EtapeObjectivesData data = competitionData.GetCurrentStageObjective();
@@ -385,7 +385,7 @@ public class InGameBottomUIController : MonoBehaviour
 
     void UpdateInGameObjectives()
     {
-        if (!GameplayController.Instance.IsTutorial && !Tutorial.TutorialController.TUTORIAL_BREAK_I && !GameplayController.Instance.IsMultiplayer)
+        if (!GameplayController.Instance.IsTutorial && !global::TutorialController.TUTORIAL_BREAK_I && !GameplayController.Instance.IsMultiplayer)
         {
             objectivesUpdateTimer -= Time.deltaTime;
             if (objectivesUpdateTimer < 0.0f)
@@ -568,7 +568,7 @@ public class InGameBottomUIController : MonoBehaviour
         AnimatorBottonUI.SetTrigger("ToPause");
         AnimatorLeaveButton.SetTrigger("ToCancel");
 
-        if(Tutorial.TutorialController.INGAME_TUTORIAL_V)
+        if(global::TutorialController.INGAME_TUTORIAL_V)
         {
             AnimatorLeaveButton.gameObject.SetActive(false);
         }
@@ -586,7 +586,7 @@ public class InGameBottomUIController : MonoBehaviour
         AnimatorButtonPause.SetTrigger("ToPlay");
         AnimatorBottonUI.SetTrigger("ToPlay");
 
-        if(Tutorial.TutorialController.INGAME_TUTORIAL_V)
+        if(global::TutorialController.INGAME_TUTORIAL_V)
         {
             AnimatorLeaveButton.gameObject.SetActive(false);
         }

@@ -318,7 +318,7 @@ public class InGameCardController : MonoBehaviour
 
             Cyclist.Team.OnCyclistTapped(Cyclist);
 
-            TutorialData statsTutorialI = TutorialController.Instance.CurrentTutorialData;
+            TutorialData statsTutorialI = Tutorial.TutorialController.Instance.CurrentTutorialData;
 
             if (tutorialHandUI != null && tutorialHandUI.Count > 0)
             {
