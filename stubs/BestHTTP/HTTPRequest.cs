@@ -1,5 +1,6 @@
 // Stand-in for BestHTTP (BestHTTP namespace): HTTPRequest / HTTPResponse doing real HTTP through System.Net.Http.
-// The address goes through StubsNet.HostMap first. The finished callback is called once, from a worker thread.
+// The address goes through StubsNet.HostMap first. Like BestHTTP's update loop, the finished callback is called on the
+// main thread, at the start of the next Engine frame.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -49,6 +50,7 @@ namespace BestHTTP
 
         public HTTPRequest Send()
         {
+            UnityEngine.Engine.BeginPending();
             Task.Run(Run);
             return this;
         }
@@ -86,7 +88,7 @@ namespace BestHTTP
                 Exception = e;
                 Response = null;
             }
-            callback?.Invoke(this, Response);
+            UnityEngine.Engine.EndPending(() => callback?.Invoke(this, Response));
         }
     }
 

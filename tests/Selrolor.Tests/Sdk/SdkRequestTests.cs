@@ -1,0 +1,177 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using ICSharpCode.SharpZipLib.Zip;
+using Selrolor.Belvinia;
+using Selrolor.Belvinia.Entities;
+using Selrolor.Belvinia.Services;
+using Selrolor.Belvinia.Services.Admin;
+using Selrolor.Resources;
+using Xunit;
+using static Selrolor.Tests.Sdk.SdkFixture;
+
+namespace Selrolor.Tests.Sdk
+{
+    // One test per request family, through Registry as the game's BelviniaSDK configures it.
+    [Collection("Sdk")]
+    public class SdkRequestTests
+    {
+        public SdkRequestTests(SdkFixture fixture)
+        {
+            fixture.Configure();
+        }
+
+        static Profile NewProfile(string name) =>
+            Send(Registry.ProfileRequestFactory.PrepareCreateProfileRequest(new Profile { Name = name }));
+
+        static FileHandler Upload(string label, byte[] content, string mimetype)
+        {
+            AdminRegistry.Configure();
+            var request = AdminRegistry.FileResourceRequestFactory.PrepareFileCreationRequest(new FileCreation(label, content, mimetype));
+            Run(request.Send());
+            Assert.True(request.IsSuccessful, request.Error?.ToString());
+            return request.Result;
+        }
+
+        [Fact]
+        public void TemporaryAccountLogsInWithASession()
+        {
+            var creator = new TemporaryAccountCreator(Registry.AccountRequestFactory);
+            Run(creator.CreateAccount());
+            Assert.Null(creator.Error);
+
+            Registry.SessionProvider.LoginData = new EmailPasswordLoginData(Registry.ApplicationId, creator.EmailAddress, creator.Password);
+            Run(Registry.SessionProvider.CreateSession());
+
+            Assert.True(Registry.SessionProvider.IsSessionValid);
+            Assert.False(string.IsNullOrEmpty(Registry.SessionProvider.Session.AccountId));
+        }
+
+        [Fact]
+        public void ProfileIsCreatedReadUpdatedAndFoundByAccount()
+        {
+            var created = NewProfile("Team Alpha");
+            Assert.Equal(Registry.SessionProvider.Session.AccountId, created.AccountId);
+
+            var update = Send(Registry.ProfileRequestFactory.PrepareUpdateProfileRequest(created.Id, new Profile { Name = "Team Beta" }));
+            Assert.True(update);
+
+            Assert.Equal("Team Beta", Send(Registry.ProfileRequestFactory.PrepareGetProfileRequest(created.Id)).Name);
+            var mine = Send(Registry.ProfileRequestFactory.PrepareGetProfilesRequest(created.AccountId));
+            Assert.Contains(mine, p => p.Id == created.Id && p.Name == "Team Beta");
+        }
+
+        [Fact]
+        public void ResourcesAreReadByLabelAndListedByType()
+        {
+            var maintenance = Send(Registry.CustomResourceRequestFactory.PrepareGetResourceByLabelRequest("GAME_MAINTENANCE_INFO", 217u));
+            var data = (Dictionary<string, object>)((Dictionary<string, object>)maintenance.Content)["data"];
+            Assert.Equal("2.3.3", data["android"]);
+
+            var settings = Send(Registry.SettingResourceRequestFactory.PrepareGetResourcesRequest(new Criteria()));
+            var setting = Assert.Single(settings, s => s.Label == "GAME_MAINTENANCE_INFO");
+            Assert.Equal(SettingDataType.JSON, setting.Content.Type);
+        }
+
+        [Fact]
+        public void RelationElementIsCreatedReadAndUpdated()
+        {
+            var created = Send(Registry.RelationRequestFactory.PrepareCreateRelationRequest(new RelationCreation
+            {
+                RelationType = "CyclistsBikes", ElementId = "7", Properties = new Dictionary<string, object> { { "bike", 1 } },
+            }));
+
+            var update = new RelationUpdate { Properties = new Dictionary<string, object> { { "bike", 2 } } };
+            Assert.True(Send(Registry.RelationRequestFactory.PrepareUpdateRelationElementRequest(created.RelationId, "7", update)));
+
+            var element = Send(Registry.RelationRequestFactory.PrepareGetRelationElementRequest(created.RelationId, "7"));
+            Assert.Equal("CyclistsBikes", element.RelationType);
+            Assert.Equal(2, element.Properties["bike"]);
+            Assert.Single(Send(Registry.RelationRequestFactory.PrepareGetRelationRequest(created.RelationId)));
+        }
+
+        [Fact]
+        public void SubmittedScoresAreListedByRankWithProfileData()
+        {
+            var first = NewProfile("First");
+            var second = NewProfile("Second");
+            Send(Registry.ScoreRequestFactory.PrepareSubmitScoreRequest("LB_TEST", first.Id, 50));
+            Send(Registry.ScoreRequestFactory.PrepareSubmitScoreRequest("LB_TEST", second.Id, 80));
+
+            var scores = Send(Registry.ScoreRequestFactory.PrepareGetScoresRequest(new ScoreFilteringParameters
+            {
+                LeaderboardId = "LB_TEST", WithProfileData = new List<string> { "name" },
+            }));
+
+            Assert.Equal(new[] { second.Id, first.Id }, scores.Select(s => s.ProfileId));
+            Assert.Equal(new int?[] { 1, 2 }, scores.Select(s => s.Rank));
+            Assert.Equal("Second", scores[0].Profile.Name);
+        }
+
+        [Fact]
+        public void InventoryCreditIsListedAsACreditTransaction()
+        {
+            var profile = NewProfile("Spender");
+            var items = new ItemsCollection { { "C_SOFT", 25 } };
+            Assert.True(Send(Registry.InventoryRequestFactory.PrepareAddToInventoryRequest(profile.Id, items, "credit-" + profile.Id)));
+
+            Assert.Equal(25u, Send(Registry.InventoryRequestFactory.PrepareGetInventoryRequest(profile.Id)).Items["C_SOFT"]);
+            var credit = Assert.Single(Send(Registry.CreditHistoryRequestFactory.PrepareGetPlayersTransactionsRequest(profile.Id)));
+            Assert.Equal("C_SOFT", credit.Properties.ItemLabel);
+            Assert.Equal(25u, credit.Properties.ItemQuantity);
+        }
+
+        [Fact]
+        public void ServerTimeAndMaintenanceInfoAreRead()
+        {
+            var time = Send(Registry.UtilsRequestFactory.PrepareGetServerTimeRequest());
+            Assert.InRange(time, System.DateTime.UtcNow.AddMinutes(-1), System.DateTime.UtcNow.AddMinutes(1));
+
+            Run(Registry.ServerMaintenance.GetInfo());
+            Assert.Null(Registry.ServerMaintenance.Error);
+            Assert.Null(Registry.ServerMaintenance.Info);
+        }
+
+        [Fact]
+        public void UploadedFileIsDownloadedFromItsPath()
+        {
+            var content = Encoding.UTF8.GetBytes("spreadsheet rows");
+            var uploaded = Upload("SDK_TEST_FILE", content, "text/plain");
+
+            var file = Send(Registry.FileResourceRequestFactory.PrepareGetResourceByLabelRequest("SDK_TEST_FILE"));
+            Assert.Equal(uploaded.Id, file.Id);
+            Assert.StartsWith("https://platform.example/", file.Path);
+            Assert.Equal(content, Send(Registry.ExternalDownloadRequestFactory.PrepareDownloadBinaryRequest(file.Path)));
+        }
+
+        [Fact]
+        public void ResourcesInitializerReadsTheInitializationZip()
+        {
+            var zip = new MemoryStream();
+            using (var writer = new ZipOutputStream(zip) { IsStreamOwner = false })
+            {
+                foreach (var entry in new Dictionary<string, string>
+                {
+                    { "items.json", "[{\"id\":\"1\",\"label\":\"C_TrainConfig_1_1\",\"resource_type\":\"Item\",\"content\":{\"name\":\"Training\",\"price\":[{\"C_SOFT\":100}]}}]" },
+                    { "settings.json", "[{\"id\":\"2\",\"label\":\"SpeedupFactors\",\"content\":{\"type\":\"Float\",\"data\":1.5}}]" },
+                    { "leagues_config.json", "[{\"id\":\"3\",\"label\":\"LEAGUES\",\"content\":{\"rating_property_name\":\"rating\",\"leagues\":[{\"name\":\"Bronze\",\"min_rating\":0,\"max_rating\":99}]}}]" },
+                })
+                {
+                    writer.PutNextEntry(new ZipEntry(entry.Key));
+                    var bytes = Encoding.UTF8.GetBytes(entry.Value);
+                    writer.Write(bytes, 0, bytes.Length);
+                }
+            }
+            Upload(ResourcesInitializer.AcceleratedDownloadResourceLabel, zip.ToArray(), "application/zip");
+
+            var initializer = new ResourcesInitializer(Registry.FileResourceRequestFactory, Registry.ExternalDownloadRequestFactory, Registry.ProtocolSerializer, Registry.PlatformURL.Scheme);
+            Run(initializer.Initialize());
+
+            Assert.True(initializer.IsSuccessful, initializer.Error?.ToString());
+            Assert.Equal(100u, Assert.Single(initializer.Items).Content.Price[0]["C_SOFT"]);
+            Assert.Equal(1.5, Assert.Single(initializer.Settings).Content.Data);
+            Assert.Equal("Bronze", initializer.LeaguesConfig.Content.Leagues[0].Name);
+        }
+    }
+}
