@@ -236,13 +236,8 @@ namespace Selrolor.Belvinia.Entities
 
     public static class MessageStatuses
     {
-        public static readonly MessageStatus Unread = new MessageStatus("unread");
-        public static readonly MessageStatus Read = new MessageStatus("read");
-
         public static MessageStatus FromString(string text)
         {
-            if (text == Unread.Value) return Unread;
-            if (text == Read.Value) return Read;
             return new MessageStatus(text);
         }
     }
@@ -260,13 +255,10 @@ namespace Selrolor.Belvinia.Entities
     public static class MessageDeliveryModes
     {
         public static readonly MessageDeliveryMode Message = new MessageDeliveryMode("message");
-        public static readonly MessageDeliveryMode Notification = new MessageDeliveryMode("notification");
 
         public static MessageDeliveryMode FromString(string text)
         {
-            if (text == Message.Value) return Message;
-            if (text == Notification.Value) return Notification;
-            return new MessageDeliveryMode(text);
+            return text == Message.Value ? Message : new MessageDeliveryMode(text);
         }
     }
 
@@ -282,11 +274,8 @@ namespace Selrolor.Belvinia.Entities
 
     public static class OAuthProviders
     {
-        public static readonly OAuthProvider Facebook = new OAuthProvider("facebook");
-
         public static OAuthProvider FromString(string text)
         {
-            if (text == Facebook.Value) return Facebook;
             return new OAuthProvider(text);
         }
     }
