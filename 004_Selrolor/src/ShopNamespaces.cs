@@ -1,0 +1,2 @@
+// Game namespaces that the shop files import but that hold none of the classes present.
+namespace UIManager {}
