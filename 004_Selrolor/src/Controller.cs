@@ -28,6 +28,15 @@ public class Controller : Singleton<Controller>
 
     public bool QualityHD { get; private set;} 
 
+    // backend settings, written by BelviniaControllerAttacher into the prefab before it is instantiated
+    public ServerInstanceTypes CurrentServerInstanceType;
+    public string TestServerUrl, TestFallbackServerUrl, TestServerApplicationID;
+    public string StagingServerUrl, StagingFallbackServerUrl, StagingServerApplicationID;
+    public string ProductionServerUrl, ProductionFallbackServerUrl, ProductionServerApplicationID;
+    public bool IsLogEnabled;
+    public string APIVersion;
+    public int GameVersion;
+
     //---------------
     // Overrides
     //---------------

@@ -1,0 +1,7 @@
+// Which backend instance the Controller prefab is set up for.
+public enum ServerInstanceTypes
+{
+    test,
+    staging,
+    production
+}
