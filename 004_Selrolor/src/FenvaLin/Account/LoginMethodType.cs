@@ -1,9 +1,9 @@
 namespace FenvaLin.Account
 {
-    // How the player logged in last (kept in PlayerPrefs as an int).
+    // How the player last logged in; kept in PlayerPrefs by number
     public enum LoginMethodType
     {
-        None,
+        None = 0,
         Device,
         Facebook
     }
