@@ -1062,6 +1062,11 @@ namespace FenvaLin.Loaders.Behaviours
 
             if (Singleton<FenvaLin.Account.DeviceLogin>.Instance.IsLoggedIn)
             {
+                if (BelviniaManager.ResourcesInitializer == null)
+                {
+                    BelviniaManager.ResourcesInitializer = new Selrolor.Resources.ResourcesInitializer(Selrolor.Belvinia.Services.Registry.FileResourceRequestFactory, Selrolor.Belvinia.Services.Registry.ExternalDownloadRequestFactory, Selrolor.Belvinia.Services.Registry.ProtocolSerializer, Selrolor.Belvinia.Services.Registry.PlatformURL.Scheme);
+                    yield return BelviniaManager.ResourcesInitializer.Initialize();
+                }
                 Singleton<FenvaLin.ResourcesManagement.ItemDatabase>.Instance.LoadItemDatabase(OnItemsLoaded, OnProcessFailed);
 
                 while (!areItemsLoaded)
