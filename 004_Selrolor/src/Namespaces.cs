@@ -30,3 +30,17 @@ namespace Selrolor.FenvaLin.Utils {}
 namespace Selrolor.FenvaLin.WebAPIModels.Entities {}
 namespace Selrolor.FenvaLin.WeeklyEvent {}
 namespace Selrolor.Resources.Localization {}
+namespace FenvaLin.Event {}
+namespace Selrolor.FenvaLin.Environment {}
+namespace FenvaLin.GameWindows {}
+namespace Selrolor.FenvaLin.Tour {}
+namespace FenvaLin.Notifications {}
+namespace Selrolor.FenvaLin.Tutorial {}
+namespace Assets.Scripts {}
+namespace FenvaLin.PlayerProfileModalSystem.RidersList {}
+namespace FenvaLin.Monetary {}
+namespace Selrolor.FenvaLin.Catalogues {}
+namespace Selrolor.FenvaLin.Catalogs.Products {}
+namespace Selrolor.FenvaLin.GameData.Equipment.Bike {}
+namespace Selrolor.Service {}
+namespace FenvaLin.Modal {}

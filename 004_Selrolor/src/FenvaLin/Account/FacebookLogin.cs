@@ -38,7 +38,7 @@ namespace FenvaLin.Account
         {
             if (IsLoggedIn)
             {
-                Singleton<FacebookManager>.Instance.Logout();
+                Singleton<FacebookManager>.Instance.Logout(null);
             }
 
             onSuccess?.Invoke();
