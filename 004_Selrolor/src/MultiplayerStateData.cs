@@ -252,7 +252,7 @@ public class MultiplayerStateData
 
         Singleton<GameDataManager>.Instance.PlayerStateData.LastPlayedMultiEventId = MultiEventsData[type].StaticData.EventID;
         Singleton<GameDataManager>.Instance.PlayerStateData.LastPlayedMultiEventType = type;
-        Singleton<GameDataManager>.Instance.PlayerStateData.ConsumeTourTicket(amount: 1,sync: false); // hack
+        Singleton<GameDataManager>.Instance.PlayerStateData.ConsumeTourTicket(toConsume: 1,save: false); // hack
 
         IsPlayingDailyChallengeMode = false;
         IsPlayingPackEvent = false;
@@ -569,7 +569,7 @@ public class MultiplayerStateData
     {
         CurrentDailyChallengeData.LaunchStage();
         StartMultiplayerWithCorrectTeam(selectedTeamId, false, true);
-        Singleton<GameDataManager>.Instance.PlayerStateData.ConsumeTourTicket(amount: 1, sync: false); // hack
+        Singleton<GameDataManager>.Instance.PlayerStateData.ConsumeTourTicket(toConsume: 1, save: false); // hack
 
         IsPlayingDailyChallengeMode = true;
         IsPlayingPackEvent = false;
@@ -680,7 +680,7 @@ public class MultiplayerStateData
     public void LaunchPackEventStage(int selectedTeamId)
     {
         StartMultiplayerWithCorrectTeam(selectedTeamId, false, false);
-        Singleton<GameDataManager>.Instance.PlayerStateData.ConsumeTourTicket(amount: 1, sync: false); // hack
+        Singleton<GameDataManager>.Instance.PlayerStateData.ConsumeTourTicket(toConsume: 1, save: false); // hack
 
         IsPlayingDailyChallengeMode = false;
         IsPlayingPackEvent = true;
@@ -821,7 +821,7 @@ public class MultiplayerStateData
 
         PlayerProfile.Instance.SetBikeLevel(player.BikeLevel);
         PlayerProfile.Instance.SetTeamRating(player.TeamRating);
-        PlayerProfile.Instance.SetPlayerTournamentsTeam(player.Team.SaveToJson(withConditionAsRemaindingList: false, saveBookedCyclists: true));
+        PlayerProfile.Instance.SetPlayerTournamentsTeam(player.Team.SaveToJson(skipMultiNationality: false, saveTrainingAndBikeForMultiplayer: true));
     }
 
     public void GetOpponents(int teamRating, int bikeLevel, bool forHeadtoHead = false, bool isForDailyChallenge = false)

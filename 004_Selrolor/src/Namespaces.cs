@@ -12,6 +12,7 @@ namespace FenvaLin.Team {}
 namespace FileManagement {}
 namespace Physics {}
 namespace Selrolor.Authentication.Utils {}
+namespace Selrolor.Extensions {}
 namespace Selrolor.FenvaLin.Bike {}
 namespace Selrolor.FenvaLin.Competition {}
 namespace Selrolor.FenvaLin.Consts {}

@@ -31,7 +31,7 @@ public class TeamData
 
     float teamValueCache = -1f;
 
-    public TeamData(TeamStaticData data, bool isPlayerTeam, bool isMultiplayerTeam
+    public TeamData(TeamStaticData data = null, bool isPlayerTeam = false, bool isMultiplayerTeam = false
         , int[] cyclistIds = null, int _multiForcedJerseyId = -1, float _overridenStrength = -1f)
     {
         StaticData = data;

@@ -1159,7 +1159,7 @@ namespace FenvaLin.Player
 			PlayerProfile.Instance.SavePlayerStateData(null);
 		}
 
-		public void CheckForPromotions(string exitingScreenName, PromotionWhenToStart when, bool playedCareer, bool debug)
+		public void CheckForPromotions(string exitingScreenName, PromotionWhenToStart when, bool playedCareer = false, bool debug = false)
 		{
 			if (!TutorialController.IsMandatoryTutorialInProgress())
 			{
