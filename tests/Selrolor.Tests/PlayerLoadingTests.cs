@@ -1,58 +1,24 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
-using System.Linq;
-using System.Net.Http;
-using System.Text;
 using Selrolor.Belvinia;
 using Selrolor.Belvinia.Entities;
 using Selrolor.Belvinia.Services;
-using UnityEngine;
+using Selrolor.Tests.Sdk;
 using Xunit;
+using static Selrolor.Tests.Sdk.SdkFixture;
 
 // The player's data on the game server: the account's profile (made from the template on a first launch, found again
 // on the next), the relations keeping the cyclists' data, the team-name check; run through the player loop against
 // the server stand-in.
-public class PlayerLoadingTests : IClassFixture<PlayerLoadingTests.Server>
+[Collection("Sdk")]
+public class PlayerLoadingTests
 {
-    public class Server : IDisposable
-    {
-        readonly Process process;
-        public readonly string Url;
+    readonly SdkFixture server;
 
-        public Server()
-        {
-            string root = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "Selrolor.sln"))) root = Path.GetDirectoryName(root);
-            var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, UseShellExecute = false };
-            foreach (string arg in new[] { Path.Combine(root, "stubs/BelviniaServer/bin/Debug/net10.0/BelviniaServer.dll"),
-                "--urls", "http://127.0.0.1:0", "--data", Path.Combine(root, "data") })
-                start.ArgumentList.Add(arg);
-            process = Process.Start(start);
-            string line;
-            while ((line = process.StandardOutput.ReadLine()) != null && !line.StartsWith("BelviniaServer ready on ")) { }
-            Url = line.Substring("BelviniaServer ready on ".Length).Split(' ')[0];
-            StubsNet.HostMap.Set("platform.example", Url);
-        }
-
-        public void Dispose()
-        {
-            process.Kill();
-            process.WaitForExit();
-        }
-    }
-
-    readonly Server server;
-
-    public PlayerLoadingTests(Server server)
+    public PlayerLoadingTests(SdkFixture server)
     {
         this.server = server;
-        using (var http = new HttpClient()) http.DeleteAsync(server.Url + "/_test/faults").Wait();
-        Engine.Reset();
-        Engine.SetRoot(Path.Combine(Path.GetTempPath(), "player-tests-" + Guid.NewGuid().ToString("N")));
-        new GameObject("BelviniaSDK").AddComponent<BelviniaSDK>();
+        server.Configure();
     }
 
     // A new guest account logged in, as the account loading leaves it.
@@ -60,22 +26,8 @@ public class PlayerLoadingTests : IClassFixture<PlayerLoadingTests.Server>
     {
         var creator = new TemporaryAccountCreator(Registry.AccountRequestFactory);
         Run(creator.CreateAccount());
-        Assert.Null(creator.Error);
-        ((SessionProvider)Registry.SessionProvider).LoginData = new EmailPasswordLoginData(Registry.ApplicationId, creator.EmailAddress, creator.Password);
+        Registry.SessionProvider.LoginData = new EmailPasswordLoginData(Registry.ApplicationId, creator.EmailAddress, creator.Password);
         Run(Registry.SessionProvider.CreateSession());
-    }
-
-    static void Run(IEnumerator coroutine)
-    {
-        bool done = false;
-        Coroutiner.StartCoroutine(Then(coroutine, () => done = true));
-        RunFrames(() => done);
-    }
-
-    static IEnumerator Then(IEnumerator coroutine, Action after)
-    {
-        yield return coroutine;
-        after();
     }
 
     static T Await<T>(Action<Action<T>> call)
@@ -83,20 +35,8 @@ public class PlayerLoadingTests : IClassFixture<PlayerLoadingTests.Server>
         bool done = false;
         T result = default(T);
         call(r => { result = r; done = true; });
-        RunFrames(() => done);
+        Assert.True(UnityEngine.Engine.RunUntil(() => done, 20000), "no answer");
         return result;
-    }
-
-    // Frames until done; the HTTP stand-in answers on other threads, so frames wait a little real time.
-    static void RunFrames(Func<bool> done)
-    {
-        var clock = Stopwatch.StartNew();
-        while (!done() && clock.Elapsed.TotalSeconds < 20)
-        {
-            Engine.Frame();
-            System.Threading.Thread.Sleep(2);
-        }
-        Assert.True(done(), "not done in 20 s");
     }
 
     [Fact]
@@ -139,26 +79,26 @@ public class PlayerLoadingTests : IClassFixture<PlayerLoadingTests.Server>
     }
 
     [Fact]
-    public void RelationMadeOnFirstUseIsReadBackWithItsOneElement()
+    public void RelationMadeOnFirstUseKeepsEachCyclistsEntryAcrossUpdates()
     {
         LogInNewAccount();
         var properties = new Dictionary<string, object> { { "CyclistTraining_3", new Dictionary<string, object> { { "targetLevel", 2 } } } };
         Relation created = Await<Relation>(done => BelviniaRelationRequests.CreateRelation("profile", "element-0", "CyclistsTraining", done, null, properties));
 
-        List<Relation> elements = Await<List<Relation>>(done => BelviniaRelationRequests.GetRelationElements(created.RelationId, done, null));
-        Relation element = Assert.Single(elements);
+        var update = new Dictionary<string, object> { { "CyclistTraining_5", new Dictionary<string, object> { { "targetLevel", 1 } } } };
+        Assert.True(Await<bool>(done => BelviniaRelationRequests.UpdateRelationElement(created.RelationId, created.ElementId, update, done)));
+
+        Relation element = Assert.Single(Await<List<Relation>>(done => BelviniaRelationRequests.GetRelationElements(created.RelationId, done, null)));
         Assert.Equal("element-0", element.ElementId);
         Assert.Equal(2L, Convert.ToInt64(((IDictionary<string, object>)element.Properties["CyclistTraining_3"])["targetLevel"]));
+        Assert.Equal(1L, Convert.ToInt64(((IDictionary<string, object>)element.Properties["CyclistTraining_5"])["targetLevel"]));
     }
 
     [Fact]
     public void ServerErrorOnProfileLoadGoesToTheFailCallback()
     {
         LogInNewAccount();
-        using (var http = new HttpClient())
-        {
-            http.PostAsync(server.Url + "/_test/faults", new StringContent("{\"path\":\"/profiles\",\"status\":500,\"count\":20}", Encoding.UTF8, "application/json")).Wait();
-        }
+        server.Fault("{\"path\":\"/profiles\",\"status\":500,\"count\":20}");
 
         Exception error = null;
         bool succeeded = false;
