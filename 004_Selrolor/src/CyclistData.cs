@@ -153,7 +153,7 @@ public class CyclistData
 
     #region Constructors
 
-    public CyclistData(CyclistStaticData data, TeamData teamData)
+    public CyclistData(CyclistStaticData data, TeamData teamData = null)
     {
         StaticData = data;
         this.TeamData = teamData;
