@@ -7,7 +7,6 @@ namespace FenvaLin.Challenge {}
 namespace FenvaLin.Competitions {}
 namespace FenvaLin.Cycling {}
 namespace FenvaLin.GFX {}
-namespace FenvaLin.Localization.Enums {}
 namespace FenvaLin.Login {}
 namespace FenvaLin.Message {}
 namespace FenvaLin.Promotions {}

@@ -1,6 +1,4 @@
-/// <summary>
-/// When a promotion may start (the promotions sheet's "when to show" number).
-/// </summary>
+// "when" of the promotions sheet (PromotionStaticData.WhenToShow), and what just happened in the game
 public enum PromotionWhenToStart
 {
     SCREEN_EXIT = 0,
