@@ -1,29 +1,21 @@
 // Game namespaces that the code imports but that hold none of the classes present.
-namespace ActiveCyclistStates {}
 namespace Authentication {}
-namespace FenvaLin.ActiveCyclistStates {}
 namespace FenvaLin.Bike {}
 namespace FenvaLin.Challenge {}
 namespace FenvaLin.Competitions {}
-namespace FenvaLin.Cycling {}
 namespace FenvaLin.GFX {}
+namespace FenvaLin.Localization.Enums {}
 namespace FenvaLin.Login {}
 namespace FenvaLin.Message {}
 namespace FenvaLin.Promotions {}
-namespace FenvaLin.ServerItems {}
-namespace FenvaLin.Social {}
 namespace FenvaLin.Team {}
-namespace FenvaLin.Training {}
 namespace FileManagement {}
 namespace Physics {}
 namespace Selrolor.Authentication.Utils {}
-namespace Selrolor.ComponentModel {}
-namespace Selrolor.Extensions {}
 namespace Selrolor.FenvaLin.Bike {}
 namespace Selrolor.FenvaLin.Competition {}
 namespace Selrolor.FenvaLin.Consts {}
 namespace Selrolor.FenvaLin.DailyChallenge {}
-namespace Selrolor.FenvaLin.Inventory {}
 namespace Selrolor.FenvaLin.Level {}
 namespace Selrolor.FenvaLin.MapLogic {}
 namespace Selrolor.FenvaLin.MultiplayerAPI {}
@@ -38,4 +30,3 @@ namespace Selrolor.FenvaLin.Utils {}
 namespace Selrolor.FenvaLin.WebAPIModels.Entities {}
 namespace Selrolor.FenvaLin.WeeklyEvent {}
 namespace Selrolor.Resources.Localization {}
-namespace Selrolor.StageBuilder {}
