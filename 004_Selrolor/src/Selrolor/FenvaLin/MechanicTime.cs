@@ -1,8 +1,6 @@
 namespace Selrolor.FenvaLin
 {
-    /// <summary>
-    /// A mechanic and the seconds until he is free for the next bike upgrade.
-    /// </summary>
+    // The mechanic that will be free the soonest and in how many seconds (0 when free now).
     public class MechanicTime
     {
         public int MechanicIndex { get; private set; }
