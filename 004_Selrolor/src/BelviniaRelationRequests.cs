@@ -18,6 +18,7 @@ public static class BelviniaRelationRequests
 
     /// <summary>
     /// Creates a relation of the given type for the profile, with one element, and answers that element.
+    /// The platform makes the relation the session's; profileId only names whose it is.
     /// </summary>
     public static void CreateRelation(string profileId, string elementId, string relationType, Action<Relation> onSuccess, Action<Exception> onFail, IDictionary<string, object> properties = null)
     {
