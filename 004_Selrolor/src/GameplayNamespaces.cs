@@ -1,4 +1,5 @@
-// Game namespaces that the race files import but that hold none of the classes present.
+// Game namespaces that the race and career files import but that hold none of the classes present.
+namespace Authentication {}
 namespace Constants {}
 namespace FenvaLin.Analytics {}
 namespace FenvaLin.FacebookPage {}
@@ -7,6 +8,7 @@ namespace FenvaLin.Management {}
 namespace FenvaLin.Sound {}
 namespace FenvaLin.Statistics {}
 namespace FenvaLin.Tutorial {}
+namespace Physics {}
 namespace Selrolor.Analytics {}
 namespace Selrolor.FacebookAPI {}
 namespace Selrolor.Localization.Sources {}

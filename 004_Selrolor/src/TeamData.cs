@@ -31,6 +31,10 @@ public class TeamData
 
     float teamValueCache = -1f;
 
+    public TeamData()
+    {
+    }
+
     public TeamData(TeamStaticData data, bool isPlayerTeam, bool isMultiplayerTeam
         , int[] cyclistIds = null, int _multiForcedJerseyId = -1, float _overridenStrength = -1f)
     {
