@@ -219,7 +219,7 @@ public class CompetitionStateData
 	}
 
 	/// <summary>
-	/// Writes the run into its progress data; with updateProfile the profile is sent now, else with the next autosave.
+	/// Writes the run into its progress data; with updateProfile it is saved now, else with the profile's next autosave.
 	/// </summary>
 	public void SaveDynamicData(Action callback = null, bool updateProfile = false)
 	{
@@ -240,7 +240,7 @@ public class CompetitionStateData
 
 		if (updateProfile)
 		{
-			PlayerProfile.Instance.PlayerProgress.SaveLVL3ProgressData(progressData, true, callback);
+			PlayerProfile.Instance.PlayerProgress.SaveLVL3ProgressData(progressData, callback);
 		}
 		else if (callback != null)
 		{
@@ -253,7 +253,7 @@ public class CompetitionStateData
 		if (progressData != null && (progressData.ShouldBeSaved || Objectives.ShouldBeSaved))
 		{
 			Objectives.ShouldBeSaved = false;
-			PlayerProfile.Instance.PlayerProgress.SaveLVL3ProgressData(progressData, false, null);
+			PlayerProfile.Instance.PlayerProgress.SaveLVL3ProgressData(progressData);
 		}
 	}
 

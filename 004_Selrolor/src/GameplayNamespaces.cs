@@ -1,5 +1,4 @@
-// Game namespaces that the race and career files import but that hold none of the classes present.
-namespace Authentication {}
+// Game namespaces that the race files import but that hold none of the classes present.
 namespace Constants {}
 namespace FenvaLin.Analytics {}
 namespace FenvaLin.FacebookPage {}
@@ -8,7 +7,6 @@ namespace FenvaLin.Management {}
 namespace FenvaLin.Sound {}
 namespace FenvaLin.Statistics {}
 namespace FenvaLin.Tutorial {}
-namespace Physics {}
 namespace Selrolor.Analytics {}
 namespace Selrolor.FacebookAPI {}
 namespace Selrolor.Localization.Sources {}
