@@ -36,7 +36,7 @@ public class GameplayControllerHandlerTutorial : GameplayControllerHandlerNormal
 	protected override void InstantiateCyclistsAndTeams () {
 		List<TeamData> teamDataList = new List<TeamData>();
 		for (int i = 0; i < Singleton<GameDataManager>.Instance.TeamsStaticDataList.Count && i < 8; i++ ) {
-			teamDataList.Add(new TeamData(Singleton<GameDataManager>.Instance.TeamsStaticDataList[i]));
+			teamDataList.Add(new TeamData(Singleton<GameDataManager>.Instance.TeamsStaticDataList[i], false, false));
 		}
 		teamDataList.Add (Singleton<GameDataManager>.Instance.PlayerStateData.TeamDataList[0]);
 

@@ -1,16 +1,23 @@
 // Game namespaces that the race files import but that hold none of the classes present.
+namespace Assets.Scripts {}
 namespace Constants {}
 namespace FenvaLin.Analytics {}
 namespace FenvaLin.FacebookPage {}
 namespace FenvaLin.GameData {}
+namespace FenvaLin.GameWindows {}
 namespace FenvaLin.Management {}
+namespace FenvaLin.Notifications {}
 namespace FenvaLin.Sound {}
 namespace FenvaLin.Statistics {}
 namespace FenvaLin.Tutorial {}
 namespace Selrolor.Analytics {}
 namespace Selrolor.FacebookAPI {}
+namespace Selrolor.FenvaLin.Environment {}
+namespace Selrolor.FenvaLin.Tour {}
+namespace Selrolor.FenvaLin.Tutorial {}
 namespace Selrolor.Localization.Sources {}
 namespace Selrolor.Resources.CDNResources.Static {}
 namespace Selrolor.Resources.Dependencies {}
 namespace Selrolor.SocialNetworks {}
+namespace Selrolor.StageBuilder {}
 namespace UI {}

@@ -547,7 +547,7 @@ public class InGameBottomUIController : MonoBehaviour
         else
         {
             Pause();
-            GameplayController.Instance.Pause();
+            GameplayController.Instance.Pause(true);
         }
     }
 

@@ -162,7 +162,7 @@ public class InGameCamera
 		}
 	}
 
-	public void SetCameraFollowedCyclist(Cyclist c, bool ShowIndicator, bool resetOffsets = false)
+	public void SetCameraFollowedCyclist(Cyclist c, bool ShowIndicator = true, bool resetOffsets = false)
 	{
 		if (isInWinAnimation)
 		{
