@@ -134,7 +134,7 @@ public static class CyclistActionHelpers
         return "ERROR";
     }
 
-    public static string GetIconName(CyclistActionType action, bool isAlone, bool isDeliveringSupplies = false)
+    public static string GetIconName(CyclistActionType action, bool isAlone = false, bool isDeliveringSupplies = false)
     {
         string name = "await_next";
         switch (action)
