@@ -1,3 +1,4 @@
+// "id" of the tutorials sheet; the tutorial state saves each by number
 public enum TutorialType
 {
     NONE = 0,
