@@ -5,6 +5,7 @@ namespace FenvaLin.Analytics {}
 namespace FenvaLin.FacebookPage {}
 namespace FenvaLin.GameData {}
 namespace FenvaLin.GameWindows {}
+namespace FenvaLin.Language {}
 namespace FenvaLin.Management {}
 namespace FenvaLin.Notifications {}
 namespace FenvaLin.Sound {}
