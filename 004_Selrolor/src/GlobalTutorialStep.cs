@@ -1,5 +1,4 @@
-// The player profile's tutorial step (PlayerProfile.GetTutorialStep): 1 is the first race, each outgame tutorial comes
-// after its result screen, and the step after an outgame tutorial is the next race (FENVALINScreenManager.ShouldStartOnTutorial)
+// the player profile's TUTORIAL_STEP values; the in-game tutorials sit between them (1, 6, 9, 12, 15)
 public enum GlobalTutorialStep
 {
     BREAK_I_RESULT_SCREEN = 2,

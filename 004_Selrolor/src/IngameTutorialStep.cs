@@ -1,7 +1,5 @@
-// The steps of the in-game tutorials, in the order they are played (GameplayControllerHandlerTutorial goes to the
-// next value until the tutorial's END); tutorial I starts before its first step (0), the others at their START.
-// The numbers of tutorial I are those of TutorialUI's steps. The last names are older names of steps,
-// kept for the card UI that still compares with them.
+// The in-game tutorials' steps, one tutorial after the other; the handler moves to (int)step + 1 up to the tutorial's END.
+// Tutorial I starts before its first step (0).
 public enum IngameTutorialStep
 {
     I1_LEADER_RULE_EXPLANATION_1 = 1,
@@ -67,15 +65,20 @@ public enum IngameTutorialStep
 
     I5_START,
 
-    // the card clicks of tutorial I show the speciality icon, then the rank
-    START_HAND_THIRD_CLICK = I1_CYCLIST_BOX_EXPLANATION_1,
-    START_HAND_FOURTH_CLICK = I1_CYCLIST_BOX_EXPLANATION_2,
-    // the player gives orders from the first leader selection on
-    START_CYCLIST_SELECTION = I1_SELECT_LEADER_EXPLANATION,
-    START_HAND_CYCLIST_SELECTION = I1_SELECT_LEADER_EXPLANATION,
-    START_HAND_CYCLIST_SELECTION_II = I1_SELECT_LEADER_EXPLANATION_2,
-    START_HAND_GROUP_SPLIT = I4_SOMEONE_ESCAPING,
-    START_HAND_TRY_TO_ESCAPE = I4_ORDERING_TO_FOLLOW_ESCAPE,
-    // tutorial III shows the energy bars once the peloton is explained
+    // older names: the one-on-one tutorial's first steps (TutorialData.CurrentStep), and the steps from which
+    // tutorial I shows the card's icons and tutorial III the energy bars
+    START_CYCLIST_SELECTION = 0,
+    START_HAND_CYCLIST_SELECTION = 1,
+    START_HAND_GROUP_SPLIT = 2,
+    START_HAND_TRY_TO_ESCAPE = 3,
+    START_HAND_THIRD_CLICK = I1_CYCLIST_BOX_EXPLANATION_2,
+    START_HAND_FOURTH_CLICK = I1_CYCLIST_BOX_EXPLANATION_3,
+    START_HAND_CYCLIST_SELECTION_II = 6,
     PRESS_VIRTUALLY_D = I3_PELETON_EXPLANATION
+}
+
+// tutorial III's tenth step (counting its START) in the older numbering
+public static class TutorialStep
+{
+    public const IngameTutorialStep IngameTutorialIII_Step_10 = IngameTutorialStep.I3_END;
 }

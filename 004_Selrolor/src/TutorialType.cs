@@ -1,4 +1,3 @@
-// "id" of the tutorials sheet; the tutorial state saves each by number
 public enum TutorialType
 {
     NONE = 0,
