@@ -52,7 +52,7 @@ public class IngameTutorialFrame : MonoBehaviour
         Rectangle.anchorMax = maxDistance;
     }
 
-    public void SetTarget(RectTransform _target, System.Func<bool> _clearCondition)
+    public void SetTarget(RectTransform _target, System.Func<bool> _clearCondition = null)
     {
         targetObject = _target;
         clearTargetCondition = _clearCondition;
