@@ -4,8 +4,9 @@ using Encog.Neural.Networks;
 
 /// <summary>
 /// Strategy of the cyclist who carries the team's objective. Every second (and when an action ends) the objective's
-/// network rates, from what the cyclist sees now, how hard he should go (0..1); the rating picks the objective's
-/// action for that effort: keep in the wheels, build the effort with the team, or go for it.
+/// network rates, from what the cyclist sees now, how eager he is (0..1); closing in on the point of interest (the
+/// finish or the next gate the objective counts) he builds his effort - the team's train, the attack with it, all he
+/// has - and an eager cyclist starts each sooner. An escaper goes for the break as soon as he is eager enough.
 /// </summary>
 public class CyclistExecutorStrategyHandler : CyclistStrategyHandler
 {
@@ -118,10 +119,8 @@ public class CyclistExecutorStrategyHandler : CyclistStrategyHandler
     /// </summary>
     public float RateEffort()
     {
-        Map map = GameplayController.Instance.Map;
-        float poiPosition = Poi != null ? Poi.Position.x : map.LengthInSceneValue;
         double[] input = new double[] {
-            Mathf.Clamp01((poiPosition - cyclist.Position.x) / map.LengthInSceneValue),
+            Mathf.Clamp01(DistanceLeftToPoi()),
             Mathf.Clamp01(cyclist.VirtualEnergy / 10000f),
             Mathf.Clamp01((cyclist.Group.GroupBegining - cyclist.Position.x) / Globals.GROUPS_SPLITTING_GAP),
             Rival != null ? Mathf.Clamp01(0.5f + (Rival.Position.x - cyclist.Position.x) / (2f * Globals.GROUPS_SPLITTING_GAP)) : 0.5f
@@ -144,32 +143,43 @@ public class CyclistExecutorStrategyHandler : CyclistStrategyHandler
         return (float)output[0];
     }
 
+    // the part of the stage left to the point of interest (to the end of the track when there is none)
+    private float DistanceLeftToPoi()
+    {
+        Map map = GameplayController.Instance.Map;
+        float poiPosition = Poi != null ? Poi.Position.x : map.LengthInSceneValue;
+        return (poiPosition - cyclist.Position.x) / map.LengthInSceneValue;
+    }
+
     private CyclistActionType ChooseAction(float effort)
     {
         bool inPeloton = cyclist.Group.Type == GroupType.PELOTON;
-        if (effort < 0.4f)
+        CyclistActionType keepInGroup = inPeloton ? CyclistActionType.GROUP_SLIPSTREAM : CyclistActionType.GROUP_SHARE_EFFORT;
+
+        float distanceLeft = DistanceLeftToPoi();
+        float eagerness = 0.5f + effort;
+
+        if (Objective.Type == CyclistAIObjectiveType.WIN_BY_ESCAPE)
         {
-            return inPeloton ? CyclistActionType.GROUP_SLIPSTREAM : CyclistActionType.GROUP_SHARE_EFFORT;
+            if (inPeloton)
+            {
+                return effort >= 0.5f ? CyclistActionType.OFFENSIVE_TRY_ESCAPE : keepInGroup;
+            }
+            return distanceLeft < 0.1f * eagerness ? CyclistActionType.OFFENSIVE_GIVE_ALL_YOU_HAVE : keepInGroup;
         }
 
-        switch (Objective.Type)
+        if (distanceLeft < 0.03f * eagerness)
         {
-            case CyclistAIObjectiveType.WIN_BY_ESCAPE:
-                if (effort < 0.7f)
-                {
-                    return inPeloton ? CyclistActionType.GROUP_REACH_FRONT : CyclistActionType.GROUP_SHARE_EFFORT;
-                }
-                return inPeloton ? CyclistActionType.OFFENSIVE_TRY_ESCAPE : CyclistActionType.OFFENSIVE_GIVE_ALL_YOU_HAVE;
-            default:
-                if (effort < 0.7f)
-                {
-                    return CyclistActionType.SPRINTING_CREATE_TRAIN;
-                }
-                if (effort < 0.85f)
-                {
-                    return CyclistActionType.SPRINTING_ATTACK_WITH_TRAIN;
-                }
-                return CyclistActionType.OFFENSIVE_GIVE_ALL_YOU_HAVE;
+            return CyclistActionType.OFFENSIVE_GIVE_ALL_YOU_HAVE;
         }
+        if (distanceLeft < 0.08f * eagerness)
+        {
+            return CyclistActionType.SPRINTING_ATTACK_WITH_TRAIN;
+        }
+        if (distanceLeft < 0.25f * eagerness)
+        {
+            return CyclistActionType.SPRINTING_CREATE_TRAIN;
+        }
+        return keepInGroup;
     }
 }
