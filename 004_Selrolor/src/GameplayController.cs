@@ -249,6 +249,7 @@ public class GameplayController : MonoBehaviour
 		{
 			if (IsTimeTrial || IsTeamTimeTrial)
 			{
+				Adaptee = new GameplayControllerHandlerNormal(this);
 			}
 			else
 			{
@@ -260,7 +261,7 @@ public class GameplayController : MonoBehaviour
 				{
 					if (IsMultiplayerELO)
 					{
-						
+						Adaptee = new GameplayControllerHandlerMultiplayerWeekly(this);
 					}
 					else
 					{
@@ -272,7 +273,7 @@ public class GameplayController : MonoBehaviour
 						{
 							if (IsMultiplayerSpecialEvent)
 							{
-
+								Adaptee = new GameplayControllerHandlerMultiplayerWeekly(this);
 							}
 							else
 							{
