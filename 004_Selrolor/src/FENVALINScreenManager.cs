@@ -536,7 +536,7 @@ public class FENVALINScreenManager : ScreenManager
 	{
 		if (Input.GetKeyDown(KeyCode.Escape))
 		{
-			if (topUI.CurrentScene != TopSceneType.CLAN)
+			if (topUI.CurrentScene != MainHUD.ECurrentScene.ClanList)
 			{
 				if (global::TutorialController.IsMandatoryTutorialInProgress() || ElementEnabled)
 				{
@@ -586,7 +586,7 @@ public class FENVALINScreenManager : ScreenManager
 		else if (tutorialStep == 5 || tutorialStep == 4)
 		{
 			List<int> boughtCyclistsIds = Singleton<PlayerInventory>.Instance.BoughtCyclistsIds;
-			CyclistData cyclistData = new CyclistData(Singleton<GameDataManager>.Instance.CyclistsStaticDataList.Find((CyclistStaticData cyclist) => boughtCyclistsIds.Contains(cyclist.CyclistId) && cyclist.Type == CyclistType.SPRINTER));
+			CyclistData cyclistData = new CyclistData(Singleton<GameDataManager>.Instance.CyclistsStaticDataList.Find((CyclistStaticData cyclist) => boughtCyclistsIds.Contains(cyclist.CyclistId) && cyclist.Type == CyclistType.SPRINTER), null);
 			if (cyclistData.StaticData == null)
 			{
 				global::TutorialController.OUTGAME_TUTORIAL_I = true;
@@ -646,7 +646,7 @@ public class FENVALINScreenManager : ScreenManager
 				if (cyclistData == null)
 				{
 					List<int> boughtCyclistsIds = Singleton<PlayerInventory>.Instance.BoughtCyclistsIds;
-					cyclistData = new CyclistData(Singleton<GameDataManager>.Instance.CyclistsStaticDataList.Find((CyclistStaticData cyclist) => boughtCyclistsIds.Contains(cyclist.CyclistId) && cyclist.Type == CyclistType.SPRINTER));
+					cyclistData = new CyclistData(Singleton<GameDataManager>.Instance.CyclistsStaticDataList.Find((CyclistStaticData cyclist) => boughtCyclistsIds.Contains(cyclist.CyclistId) && cyclist.Type == CyclistType.SPRINTER), null);
 					Singleton<GameDataManager>.Instance.PlayerStateData.ReplaceCyclist(0, 2, cyclistData);
 				}
 			}
@@ -667,7 +667,7 @@ public class FENVALINScreenManager : ScreenManager
 				CompetitionStateData selectedCompetition = Singleton<GameDataManager>.Instance.CareerStateData.GetSelectedCompetition();
 				if (!selectedCompetition.IsInProgress)
 				{
-					selectedCompetition.InitializeWithTeam(new TeamData(null, useBetterSponsor: true), forceWithoutSponsor: true);
+					selectedCompetition.InitializeWithTeam(new TeamData(null, true, false), forceWithoutSponsor: true);
 				}
 				selectedCompetition.SelectedEtapeId = selectedCompetition.CurrentEtapeId;
 				SceneRedirector.LoadScene("Gameplay", "gameplay-scene");

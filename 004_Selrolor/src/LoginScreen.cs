@@ -208,7 +208,7 @@ public class LoginScreen : MonoBehaviour
 
     public void GoToFacebookScreen()
     {
-        Singleton<PlayerProfile>.Instance.SetUniqueTeamName(false, lastName);
+        Singleton<PlayerProfile>.Instance.SetUniqueTeamName(false, lastName, null);
         // If we're not being forced to reload (aka. returning from TeamNameScreen)
         // just continue with the game flow
         if (forceReloadAfterTypingTeamName)

@@ -1,0 +1,64 @@
+using FenvaLin.Player;
+using UnityEngine;
+
+// The main hub: its windows (career, multi-events, daily challenge, home...) side by side in a dragged panel,
+// brought into view on entering as the screen manager's focus flags ask
+public class MainScreen : AbstractScreen
+{
+	public DraggedPanel DraggedPanel;
+
+	public CareersCardsList CareerCardList;
+
+	[SerializeField]
+	private DailyRewardsContainer dailyRewardsContainer;
+
+	[SerializeField]
+	private GameObject dailyChallengeWindow;
+
+	[SerializeField]
+	private int packEventContentID;
+
+	public bool ScrollToPackEventWindow;
+
+	public bool DailyChallengeWindowInitialized
+	{
+		get
+		{
+			return dailyChallengeWindow != null && dailyChallengeWindow.activeSelf;
+		}
+	}
+
+	public DailyRewardsContainer GetDailyRewardsContainer()
+	{
+		return dailyRewardsContainer;
+	}
+
+	public override void TransitionIn()
+	{
+		base.TransitionIn();
+		if (ScrollToPackEventWindow)
+		{
+			ScrollToPackEventWindow = false;
+			DraggedPanel.GoTo(packEventContentID, 0, false);
+		}
+		else if (screenManager.FocusOnCurrentCareerStep)
+		{
+			screenManager.FocusOnCurrentCareerStep = false;
+			CareerCardList.Redirect(Singleton<PlayerProfile>.Instance.GetSeasonCurrentCompetitionId());
+		}
+		else if (screenManager.FocusOnDefaultMultiEvent)
+		{
+			screenManager.FocusOnDefaultMultiEvent = false;
+			DraggedPanel.GoTo(DailyChallengeWindowInitialized ? DraggedPanel.initContentID - 2 : DraggedPanel.initContentID - 1, 0, false);
+		}
+		else if (screenManager.FocusOnDailyChallenge)
+		{
+			screenManager.FocusOnDailyChallenge = false;
+			DraggedPanel.GoTo(DraggedPanel.initContentID - 1, 0, false);
+		}
+		else if (screenManager.FocusOnMainHub)
+		{
+			DraggedPanel.GoTo(DraggedPanel.initContentID, 0, false);
+		}
+	}
+}
