@@ -55,7 +55,7 @@ namespace FenvaLin.UI
             {
                 PlayerProfile.Instance.SetProperty("ClaimedFirstWeekReward", true);
 
-                PlayerProfile.Instance.UpdateProfile();
+                PlayerProfile.Instance.UpdateProfile(null);
 
                 this.Close();
 
