@@ -36,7 +36,7 @@ public class FENVALINScreenManager : ScreenManager
 
 	public AbstractScreen StageScreen;
 
-	public AbstractScreen MainScreen;
+	public MainScreen MainScreen;
 
 	public AbstractScreen TeamManagment;
 
@@ -48,11 +48,11 @@ public class FENVALINScreenManager : ScreenManager
 
 	public AbstractScreen LeaguesScreen;
 
-	public AbstractScreen ShopScreen;
+	public ShopScreen ShopScreen;
 
 	public AbstractScreen CyclistDetailScreen;
 
-	public AbstractScreen WheelOfFortuneScreen;
+	public WheelOfFortuneScreen WheelOfFortuneScreen;
 
 	public Animator AnimatorFade;
 
