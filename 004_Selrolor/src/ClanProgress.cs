@@ -498,7 +498,7 @@ public class ClanProgress : MonoBehaviour
                 {
                     PackOpenModal.Open(null);
                     // refresh rewards for statistics
-                    (ScreenManager.Instance as FENVALINScreenManager).MainScreen.GetDailyRewardsContainer().Setup();
+                    ((ScreenManager.Instance as FENVALINScreenManager).MainScreen as MainScreen).GetDailyRewardsContainer().Setup();
                     (ScreenManager.Instance as FENVALINScreenManager).topUI.refresh();
 
 

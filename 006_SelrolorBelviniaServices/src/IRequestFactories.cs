@@ -120,6 +120,7 @@ namespace Selrolor.Belvinia
     public interface IClanRequestFactory
     {
         IRequest<IList<Clan>> PrepareGetProfileClansRequest(string profileId);
+        IRequest<Clan> PrepareGetClanRequest(string clanId);
         IRequest<bool?> PrepareLeaveClanRequest(string clanId, string profileId);
     }
 

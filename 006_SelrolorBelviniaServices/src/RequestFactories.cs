@@ -323,6 +323,17 @@ namespace Selrolor.Belvinia.Services
             return PrepareGetMultipleEntitiesRequest(url, clanFactory);
         }
 
+        public IRequest<Clan> PrepareGetClanRequest(string clanId)
+        {
+            AssertParameterIsNotNullOrEmpty("Clan id", clanId);
+
+            var url = new UrlBuilder(serviceUrl)
+                .WithUrlParameters(Registry.ApplicationId, clanId)
+                .BuildFullUrl();
+
+            return PrepareGetSingleEntityRequest(url, clanFactory);
+        }
+
         public IRequest<bool?> PrepareLeaveClanRequest(string clanId, string profileId)
         {
             AssertParameterIsNotNullOrEmpty("Clan id", clanId);

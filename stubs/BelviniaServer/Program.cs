@@ -130,6 +130,7 @@ app.MapPost("/_test/faults", async (HttpContext c) =>
     return Results.Ok();
 });
 app.MapDelete("/_test/faults", () => { lock (st) st.Faults.Clear(); return Results.Ok(); });
+app.MapPost("/_test/clans", async (HttpContext c) => { var b = await Body(c.Request); lock (st) { st.Clans.RemoveAll(x => Str(x["id"]) == Str(b["id"])); st.Clans.Add(b); } return Results.Ok(); });
 app.MapPost("/_test/expire-sessions", () => { lock (st) st.Sessions.Clear(); return Results.Ok(); });
 app.MapGet("/_test/log", () => { lock (st) return Results.Text(string.Join("\n", st.Log) + "\n"); });
 
@@ -453,6 +454,7 @@ S.MapGet("/clans/{app}", (HttpContext c) =>
     var member = c.Request.Query["member_id"].ToString();
     lock (st) return Many(st.Clans.Where(x => member.Length == 0 || (x["members"] as JsonArray)?.Any(m => Str(m) == member) == true));
 });
+S.MapGet("/clans/{app}/{clanId}", (string clanId) => { lock (st) { var x = st.Clans.FirstOrDefault(x => Str(x["id"]) == clanId); return x != null ? One(x) : NotFound("clan"); } });
 S.MapDelete("/clans/{clanId}/members/{pid}", (string clanId, string pid) =>
 {
     lock (st)

@@ -198,6 +198,7 @@ namespace Selrolor.Belvinia.Entities
     {
         public string Name { get; set; }
         public IDictionary<string, object> Properties { get; set; }
+        public IList<string> Members { get; set; }
     }
 
     public class ItemUpgrade : Entity

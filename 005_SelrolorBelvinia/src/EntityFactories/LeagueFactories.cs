@@ -111,6 +111,7 @@ namespace Selrolor.Belvinia.EntityFactories
             result.Id = (string)dict["id"];
             result.Name = dict.ContainsKey("name") ? (string)dict["name"] : null;
             result.Properties = dict.ContainsKey("properties") ? (IDictionary<string, object>)dict["properties"] : null;
+            result.Members = dict.ContainsKey("members") ? new List<object>((IList<object>)dict["members"]).ConvertAll(m => (string)m) : null;
             return result;
         }
     }

@@ -250,7 +250,7 @@ namespace Selrolor.FenvaLin
 
         ItemsCollection toRemove = new ItemsCollection();
         toRemove.Add(referencedBikePart.ItemName, 1);
-        Singleton<PlayerInventory>.Instance.RemoveItems(toRemove);
+        Singleton<PlayerInventory>.Instance.RemoveItems(toRemove, null);
         GameAnalytics.NewDesignEvent("Club:MarketDonations:"+referencedBikePart.ItemName.Replace("_", string.Empty), 1);
       }
     }

@@ -1,0 +1,2 @@
+// Namespaces the clan files import and never use.
+namespace FenvaLin.Game.Events {}
