@@ -225,7 +225,7 @@ public class CompetitionStateData
 	{
 		if (progressData == null)
 		{
-			PlayerProfile.Instance.PlayerProgress.GetLVL3ProgressData(StaticData.CompetitionId, (LVL3ProgressData data) => progressData = data);
+			progressData = new LVL3ProgressData(StaticData.CompetitionId);
 		}
 
 		progressData.Started = IsInProgress;
