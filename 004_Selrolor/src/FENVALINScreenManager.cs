@@ -36,7 +36,7 @@ public class FENVALINScreenManager : ScreenManager
 
 	public AbstractScreen StageScreen;
 
-	public AbstractScreen MainScreen;
+	public MainScreen MainScreen;
 
 	public AbstractScreen TeamManagment;
 
@@ -48,11 +48,11 @@ public class FENVALINScreenManager : ScreenManager
 
 	public AbstractScreen LeaguesScreen;
 
-	public AbstractScreen ShopScreen;
+	public ShopScreen ShopScreen;
 
 	public AbstractScreen CyclistDetailScreen;
 
-	public AbstractScreen WheelOfFortuneScreen;
+	public WheelOfFortuneScreen WheelOfFortuneScreen;
 
 	public Animator AnimatorFade;
 
@@ -586,7 +586,7 @@ public class FENVALINScreenManager : ScreenManager
 		else if (tutorialStep == 5 || tutorialStep == 4)
 		{
 			List<int> boughtCyclistsIds = Singleton<PlayerInventory>.Instance.BoughtCyclistsIds;
-			CyclistData cyclistData = new CyclistData(Singleton<GameDataManager>.Instance.CyclistsStaticDataList.Find((CyclistStaticData cyclist) => boughtCyclistsIds.Contains(cyclist.CyclistId) && cyclist.Type == CyclistType.SPRINTER));
+			CyclistData cyclistData = new CyclistData(Singleton<GameDataManager>.Instance.CyclistsStaticDataList.Find((CyclistStaticData cyclist) => boughtCyclistsIds.Contains(cyclist.CyclistId) && cyclist.Type == CyclistType.SPRINTER), null);
 			if (cyclistData.StaticData == null)
 			{
 				global::TutorialController.OUTGAME_TUTORIAL_I = true;
@@ -646,7 +646,7 @@ public class FENVALINScreenManager : ScreenManager
 				if (cyclistData == null)
 				{
 					List<int> boughtCyclistsIds = Singleton<PlayerInventory>.Instance.BoughtCyclistsIds;
-					cyclistData = new CyclistData(Singleton<GameDataManager>.Instance.CyclistsStaticDataList.Find((CyclistStaticData cyclist) => boughtCyclistsIds.Contains(cyclist.CyclistId) && cyclist.Type == CyclistType.SPRINTER));
+					cyclistData = new CyclistData(Singleton<GameDataManager>.Instance.CyclistsStaticDataList.Find((CyclistStaticData cyclist) => boughtCyclistsIds.Contains(cyclist.CyclistId) && cyclist.Type == CyclistType.SPRINTER), null);
 					Singleton<GameDataManager>.Instance.PlayerStateData.ReplaceCyclist(0, 2, cyclistData);
 				}
 			}
@@ -667,7 +667,7 @@ public class FENVALINScreenManager : ScreenManager
 				CompetitionStateData selectedCompetition = Singleton<GameDataManager>.Instance.CareerStateData.GetSelectedCompetition();
 				if (!selectedCompetition.IsInProgress)
 				{
-					selectedCompetition.InitializeWithTeam(new TeamData(null, useBetterSponsor: true), forceWithoutSponsor: true);
+					selectedCompetition.InitializeWithTeam(new TeamData(null, true, false), forceWithoutSponsor: true);
 				}
 				selectedCompetition.SelectedEtapeId = selectedCompetition.CurrentEtapeId;
 				SceneRedirector.LoadScene("Gameplay", "gameplay-scene");
