@@ -1,4 +1,4 @@
-// Game namespaces that the race files import but that hold none of the classes present.
+// Game namespaces that the race files and the screens a race returns to import but that hold none of the classes present.
 namespace Assets.Scripts {}
 namespace Constants {}
 namespace FenvaLin.Analytics {}
@@ -11,6 +11,7 @@ namespace FenvaLin.Notifications {}
 namespace FenvaLin.Sound {}
 namespace FenvaLin.Statistics {}
 namespace FenvaLin.Tutorial {}
+namespace FenvaLin.UserMessages {}
 namespace Selrolor.Analytics {}
 namespace Selrolor.FacebookAPI {}
 namespace Selrolor.FenvaLin.Environment {}

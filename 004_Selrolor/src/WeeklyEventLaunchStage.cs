@@ -1,0 +1,41 @@
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+// The weekly event's start box: how many of its stages the player has raced, and the button that races the next
+// one with the team selected on the weekly screen (a tour ticket each; none left opens the play pass offer).
+public class WeeklyEventLaunchStage : MonoBehaviour
+{
+    public TournamentType TournamentType;
+
+    public WeeklyScreen WeeklyScreen;
+    public Button LaunchButton;
+    public TextMeshProUGUI ParticipationsLabel;
+
+    public void ForceRefresh()
+    {
+        MultiEventData data = Singleton<GameDataManager>.Instance.MultiplayerStateData.GetMultiEventData(TournamentType);
+        if (data == null)
+        {
+            return;
+        }
+
+        ParticipationsLabel.text = data.StageParticipations + "/" + data.StaticData.MaxStageParticipations;
+        LaunchButton.interactable = data.CanLaunchStage();
+        LaunchButton.onClick.RemoveAllListeners();
+        LaunchButton.onClick.AddListener(Launch);
+    }
+
+    public void Launch()
+    {
+        if (Singleton<GameDataManager>.Instance.PlayerStateData.TourTickets <= 0)
+        {
+            WeeklyScreen.OpenPlaypassModal();
+            return;
+        }
+
+        Singleton<SoundManager>.Instance.PlaySound("MENU_SELECT");
+        Singleton<GameDataManager>.Instance.MultiplayerStateData.LaunchStage(TournamentType, WeeklyScreen.teamController.currentTeamID);
+        SceneRedirector.LoadScene("Gameplay", "gameplay-scene");
+    }
+}
