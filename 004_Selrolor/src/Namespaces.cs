@@ -2,15 +2,19 @@
 namespace Analytics {}
 namespace Api {}
 namespace Authentication {}
+namespace FENVALIN {}
 namespace FenvaLin.Ads {}
 namespace FenvaLin.Ads.Bypassing {}
 namespace FenvaLin.Bike {}
 namespace FenvaLin.Challenge {}
 namespace FenvaLin.Chat {}
+namespace FenvaLin.Collection {}
 namespace FenvaLin.Competitions {}
+namespace FenvaLin.Configuration {}
 namespace FenvaLin.Core.GDPR {}
 namespace FenvaLin.Core.Synchronization.Events {}
 namespace FenvaLin.Core.Time {}
+namespace FenvaLin.Defines {}
 namespace FenvaLin.GFX {}
 namespace FenvaLin.Gotta.Conditions {}
 namespace FenvaLin.Gotta.Patterns {}
@@ -19,6 +23,7 @@ namespace FenvaLin.LeaderboardDisplayPreparation {}
 namespace FenvaLin.Localization.Enums {}
 namespace FenvaLin.Localization.SelfValidation {}
 namespace FenvaLin.Login {}
+namespace FenvaLin.Managers {}
 namespace FenvaLin.Message {}
 namespace FenvaLin.Monetary {}
 namespace FenvaLin.Monetary.Validation {}
@@ -58,12 +63,14 @@ namespace Selrolor.FenvaLin.Competition {}
 namespace Selrolor.FenvaLin.Competition.CompetitionData {}
 namespace Selrolor.FenvaLin.Competition.Rewarding {}
 namespace Selrolor.FenvaLin.CompetitionRewarding {}
+namespace Selrolor.FenvaLin.Constants {}
 namespace Selrolor.FenvaLin.Consts {}
 namespace Selrolor.FenvaLin.Controllers {}
 namespace Selrolor.FenvaLin.Cyclists.Attributes.Effects {}
 namespace Selrolor.FenvaLin.DailyChallenge {}
 namespace Selrolor.FenvaLin.EnergySystem {}
 namespace Selrolor.FenvaLin.Entities.Players {}
+namespace Selrolor.FenvaLin.Enums {}
 namespace Selrolor.FenvaLin.Events {}
 namespace Selrolor.FenvaLin.FacebookIntegration {}
 namespace Selrolor.FenvaLin.Film {}
@@ -98,6 +105,8 @@ namespace Selrolor.FenvaLin.Resources.Team {}
 namespace Selrolor.FenvaLin.Screens {}
 namespace Selrolor.FenvaLin.Settings {}
 namespace Selrolor.FenvaLin.Sound {}
+namespace Selrolor.FenvaLin.State_Data {}
+namespace Selrolor.FenvaLin.Static_Data {}
 namespace Selrolor.FenvaLin.TimePeriodHelpers {}
 namespace Selrolor.FenvaLin.Timer {}
 namespace Selrolor.FenvaLin.UI.Effects {}
@@ -132,3 +141,4 @@ namespace Selrolor.Version {}
 namespace Selrolor.Version.DataManagement {}
 namespace Selrolor.Version.Downloading {}
 namespace Selrolor.Version.Downloading.EventsToJson {}
+namespace UI.ModalWindows {}
