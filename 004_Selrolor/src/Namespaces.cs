@@ -33,6 +33,7 @@ namespace FenvaLin.PlayerProfileModalSystem.RidersList {}
 namespace FenvaLin.Promotions {}
 namespace FenvaLin.Prototype {}
 namespace FenvaLin.Registration {}
+namespace FenvaLin.Resources {}
 namespace FenvaLin.Social.UI {}
 namespace FenvaLin.Team {}
 namespace FenvaLin.UI.Chat {}
