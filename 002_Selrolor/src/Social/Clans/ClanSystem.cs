@@ -82,10 +82,14 @@ namespace Selrolor.Social.Clans
         }
 
         /// <summary>
-        /// Forgets the open views (their scenes are unloaded by the caller).
+        /// Closes the open views: the current view's scene is unloaded by the caller, those under it here.
         /// </summary>
         public static void ClearCurrentView()
         {
+            for (int i = openedViews.Count - 2; i >= 0; i--)
+            {
+                SceneManager.UnloadSceneAsync(SceneName(openedViews[i]));
+            }
             openedViews.Clear();
             PopupOpened = false;
             CloseAdditionalPopup = null;
