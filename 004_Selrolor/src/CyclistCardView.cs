@@ -1001,7 +1001,7 @@ public class CyclistCardView : MonoBehaviour
         this.stopThinking();
         this.reset();
 
-        ((ScreenManager.Instance as FENVALINScreenManager).topUI.refresh());
+        (ScreenManager.Instance as FENVALINScreenManager).topUI.refresh();
     }
 
     internal void clear()
@@ -1026,9 +1026,20 @@ public class CyclistCardView : MonoBehaviour
         trainingButton.gameObject.SetActive(false);
         trainingCompleteButton.gameObject.SetActive(true);
 
-        ((ScreenManager.Instance as FENVALINScreenManager).topUI.refresh());
+        (ScreenManager.Instance as FENVALINScreenManager).topUI.refresh();
 
         this.updateState();
+    }
+
+    internal void updateTimer(int seconds)
+    {
+        System.TimeSpan t = System.TimeSpan.FromSeconds(seconds);
+        this.timerLabel.text = string.Format("{0:D2}:{1:D2}:{2:D2}", t.Days * 24 + t.Hours, t.Minutes, t.Seconds);
+    }
+
+    internal void trainingCompleteState()
+    {
+        this.finishTraining();
     }
 
     void speedUpCallbackError (Exception exception)

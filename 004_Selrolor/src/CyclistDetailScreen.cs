@@ -16,7 +16,6 @@ using FenvaLin.TeamManagement;
 using FenvaLin.UI.Competition;
 using FenvaLin.ResourcesManagement.Loading;
 using TMPro;
-using Selrolor.Controller;
 using static Helpers;
 
 public class CyclistDetailScreen : AbstractScreen
@@ -208,19 +207,19 @@ public class CyclistDetailScreen : AbstractScreen
         specialityLabel.text = string.Empty;
         switch (data.Type)
         {
-            case FenvaLinNetwork.Types.CyclistType.SPRINTER:
+            case CyclistType.SPRINTER:
                 specialityLabel.text = LocalizationManager.Instance.GetLocalizedString("ID_SPRINTER");
                 specialityIcon.sprite = sprinterIcon;
                 break;
-            case FenvaLinNetwork.Types.CyclistType.BAROUDEUR:
+            case CyclistType.BAROUDEUR:
                 specialityLabel.text = LocalizationManager.Instance.GetLocalizedString("ID_BAROUDEUR");
                 specialityIcon.sprite = baroudeurIcon;
                 break;
-            case FenvaLinNetwork.Types.CyclistType.ROULEUR:
+            case CyclistType.ROULEUR:
                 specialityLabel.text = LocalizationManager.Instance.GetLocalizedString("ID_ROULEUR");
                 specialityIcon.sprite = roulerIcon;
                 break;
-            case FenvaLinNetwork.Types.CyclistType.CLIMBER:
+            case CyclistType.CLIMBER:
                 specialityLabel.text = LocalizationManager.Instance.GetLocalizedString("ID_CLIMBER");
                 specialityIcon.sprite = climberIcon;
                 break;

@@ -110,7 +110,7 @@ public class FlagCardView : MonoBehaviour
         this.nationality = _nationality;
         this.clickDelegate = _clickDelegate;
 
-        SpriteLoader.LoadSprite(flagImage, "flagssmall-gfx", nationality, useDefaultDirectory: false);
+        SpriteLoader.LoadSprite(flagImage, "flagssmall-gfx", nationality);
 
         this.labelName.text = Helpers.GetLocalizedNationality(this.nationality);
 

@@ -141,7 +141,7 @@ public class JerseyCardView : MonoBehaviour
         this.jerseyData = _jerseyData;
         this.clickDelegate = _clickDelegate;
 
-        SpriteLoader.LoadSprite(jerseyImage, "teamjerseys-gfx", jerseyData.JerseyDataId.ToString(), useDefaultDirectory: false);
+        SpriteLoader.LoadSprite(jerseyImage, "teamjerseys-gfx", jerseyData.JerseyDataId.ToString());
 
         this.labelName.text = jerseyData.Name;
         costLabel.text = jerseyData.Cost.ToString();

@@ -59,12 +59,9 @@ public class ShowTeamScreen : AbstractScreen
         Singleton<GameDataManager>.Instance.CareerStateData.GetSelectedCompetition ().LoadDynamicData (
             () => {
                 TeamData teamData = new TeamData(
-                    validation: null, 
+                    data: null, 
                     isPlayerTeam: true, 
-                    forceGenerationPreviousTeam: false, 
-                    serverTeam: null, 
-                    countryID: -1, 
-                    _totalProbabilityValue: -1f);
+                    isMultiplayerTeam: false);
 
                 Singleton<GameDataManager>.Instance.CareerStateData.GetSelectedCompetition ().InitializeWithTeam (teamData, firstLaunchFromPlayerSelection: true);
 

@@ -441,7 +441,7 @@ public class TeamController : MonoBehaviour
 	{ 
 		if (replacmentController == null)
 		{
-			screenManager.ToTeam();
+			screenManager.ToTeam(0);
 			return;
 		}
 		HideFlagSelectionScreen();
@@ -458,12 +458,12 @@ public class TeamController : MonoBehaviour
 		{
             Debug.LogError("TeamController::ToReplaceCards - Training not supported like that anymore!");
 			currenteSelectedCyclist = null;
-			replacmentController.setCardsToTrainingMode(status: true, moraleSelect: false, blockedCyclistIds);
+			replacmentController.setCardsToTrainingMode(trainingStat: true, moraleSelect: false, blockedCyclistIds);
             replacmentController.HideFilters();
 		}
 		else
 		{
-			replacmentController.setCardsToTrainingMode(status: false, moraleSelect, blockedCyclistIds);
+			replacmentController.setCardsToTrainingMode(trainingStat: false, moraleSelect, blockedCyclistIds);
 			replacmentController.setCurrentTeam(currentTeamID, isRestDay, moraleSelect);
 			if (moraleSelect)
 			{

@@ -203,7 +203,7 @@ namespace Selrolor.FenvaLin
                             if (!fromAutoAssign)
                             {
                                 PlayerInventory.Instance.ReduceMoraleItemsCount(moraleId, () =>
-                                    UpdateCards(currentCyclists));
+                                    UpdateCards(currentCyclists), null);
                             }
                             return moraleId;
                         }
