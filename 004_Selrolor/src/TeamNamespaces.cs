@@ -11,3 +11,5 @@ namespace Selrolor.ApplicationServices {}
 namespace Selrolor.FenvaLin.GameState {}
 namespace Selrolor.Gameplay {}
 namespace Selrolor.Player {}
+namespace Selrolor.Entities {}
+namespace Selrolor.FenvaLin.CalendarScreen {}
