@@ -1,99 +1,63 @@
-using System;
-using FenvaLin.Localization;
-using FenvaLin.Player;
-using FenvaLin.ResourcesManagement;
-using FenvaLin.ResourcesManagement.Loading;
-using Selrolor.FenvaLin;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using FenvaLin.ResourcesManagement;
+using FenvaLin.ResourcesManagement.Loading;
 
-// Shows a finished bike upgrade (the part before and after, the bike's level and the rider's overall), or, when every
-// upgrade slot is busy, how many are in use and the next slot to unlock
+// The bike part upgrade modal: a finished (or sped up) upgrade shows the part before and after, the upgrade's level
+// and the rider's bike level and rating before and after; when every upgrade slot is busy it says so instead.
 public class BikePartUpgradeModalController : AbstractModalController
 {
-	public Action closeCallback;
+	public System.Action closeCallback;
 
-	[SerializeField]
-	private GameObject partsParent;
-	[SerializeField]
-	private Image previousPartImage;
-	[SerializeField]
-	private Image nextPartImage;
-	[SerializeField]
-	private TextMeshProUGUI partNameLabel;
-	[SerializeField]
-	private TextMeshProUGUI partLevelLabel;
-	[SerializeField]
-	private TextMeshProUGUI cyclistNameLabel;
-	[SerializeField]
-	private TextMeshProUGUI bikeLevelLabel;
-	[SerializeField]
-	private TextMeshProUGUI overallLabel;
+	public GameObject UpgradeContent;
+	public GameObject SlotsBusyContent;
+	public Image OldPartImage;
+	public Image NewPartImage;
+	public TextMeshProUGUI OldPartLabel;
+	public TextMeshProUGUI NewPartLabel;
+	public TextMeshProUGUI UpgradeLevelLabel;
+	public TextMeshProUGUI CyclistNameLabel;
+	public TextMeshProUGUI BikeLevelLabel;
+	public TextMeshProUGUI OldValueLabel;
+	public TextMeshProUGUI NewValueLabel;
 
-	[SerializeField]
-	private GameObject slotsParent;
-	[SerializeField]
-	private TextMeshProUGUI slotsLabel;
-	[SerializeField]
-	private GameObject unlockSlotParent;
-	[SerializeField]
-	private TextMeshProUGUI unlockSlotPriceLabel;
-	[SerializeField]
-	private Button unlockSlotButton;
-
-	private BikeSlotStaticData slotToUnlock;
-
-	public void BuildParts(BikePartItem previousPart, BikePartItem nextPart, BikeUpgradeItem upgrade, CyclistData cyclist, int oldBikeLevel, int oldValue, int newValue)
+	public void BuildParts(BikePartItem oldPart, BikePartItem newPart, BikeUpgradeItem upgrade, CyclistData cyclist, int oldBikeLevel, int oldValue, int newValue)
 	{
-		partsParent.SetActive(true);
-		slotsParent.SetActive(false);
+		UpgradeContent.SetActive(true);
+		SlotsBusyContent.SetActive(false);
 
-		SpriteLoader.LoadSprite(previousPartImage, previousPart.BundleName, previousPart.ImageName);
-		SpriteLoader.LoadSprite(nextPartImage, nextPart.BundleName, nextPart.ImageName);
-		partNameLabel.text = nextPart.Name;
-		partLevelLabel.text = LocalizationManager.Instance.GetLocalizedString("ID_LEVEL") + " " + upgrade.Level + "/" + GameDataManager.Instance.BikeStaticData.GetMaximumLevel(nextPart.Type);
-		cyclistNameLabel.text = cyclist.StaticData.Name;
-		bikeLevelLabel.text = oldBikeLevel + " > " + (oldBikeLevel + 1);
-		overallLabel.text = oldValue + " > " + newValue;
+		SpriteLoader.LoadSprite(OldPartImage, oldPart.BundleName, oldPart.ImageName);
+		SpriteLoader.LoadSprite(NewPartImage, newPart.BundleName, newPart.ImageName);
+		OldPartLabel.text = oldPart.ItemName;
+		NewPartLabel.text = newPart.ItemName;
+		UpgradeLevelLabel.text = upgrade.Level.ToString();
+		CyclistNameLabel.text = cyclist.StaticData.Name;
+		BikeLevelLabel.text = oldBikeLevel + " > " + (oldBikeLevel + 1);
+		OldValueLabel.text = oldValue.ToString();
+		NewValueLabel.text = newValue.ToString();
 	}
 
 	public void CheckUpgradesSlotsState()
 	{
-		partsParent.SetActive(false);
-		slotsParent.SetActive(true);
-
-		int unlockedSlots = PlayerInventory.Instance.GetLastUnlockedBikeUpgradeSlotIndex() + 1;
-		slotsLabel.text = BikeManager.Instance.GetOngoingUpgrades().Count + "/" + unlockedSlots;
-
-		slotToUnlock = PlayerInventory.Instance.GetNextBikeSlotToUnlock();
-		unlockSlotParent.SetActive(slotToUnlock != null);
-		if (slotToUnlock != null)
-		{
-			unlockSlotPriceLabel.text = slotToUnlock.GetPrintableUnlockPrice();
-			unlockSlotButton.onClick.RemoveAllListeners();
-			unlockSlotButton.onClick.AddListener(UnlockSlotClicked);
-		}
+		UpgradeContent.SetActive(false);
+		SlotsBusyContent.SetActive(true);
 	}
 
-	private void UnlockSlotClicked()
+	public override void onConfirm()
 	{
-		if (!PlayerInventory.Instance.HasEnoughResourcesForPrice(slotToUnlock.GetUnlockPrice()))
+		base.Close();
+		if (confirmCallback != null)
 		{
-			Close();
-			ScreenManager.Instance.NotEnoughCashModal.SetModalType(slotToUnlock.ShouldDisplayCurrencyIconAsCash() ? NotEnoughCashModalController.CashModalType.CASH : NotEnoughCashModalController.CashModalType.COIN, true);
-			ScreenManager.Instance.OpenInteractiveElement(ScreenManager.Instance.NotEnoughCashModal);
-			return;
+			confirmCallback();
 		}
-		BikeManager.Instance.BuyNewBikeSlot(slotToUnlock.Number, () => Close());
 	}
 
 	public override void Close(UnityEngine.Object param = null)
 	{
 		if (!opened)
-		{
 			return;
-		}
+
 		base.Close(param);
 		if (closeCallback != null)
 		{

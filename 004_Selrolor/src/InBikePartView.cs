@@ -1,19 +1,19 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-// A part drawn on the bike: tapping it picks the part, and it is lit while picked
+// A part on the drawing of the rider's bike: tapped to open the part's list, highlighted while that list is open.
 public class InBikePartView : MonoBehaviour
 {
     public Button button;
-    public GameObject activeHighlight;
+    public Image Highlight;
 
     public void Active()
     {
-        activeHighlight.SetActive(true);
+        Highlight.gameObject.SetActive(true);
     }
 
     public void Deactive()
     {
-        activeHighlight.SetActive(false);
+        Highlight.gameObject.SetActive(false);
     }
 }
