@@ -1,6 +1,7 @@
 // Game namespaces that the code imports but that hold none of the classes present.
 namespace Analytics {}
 namespace Api {}
+namespace Assets.Scripts.Managers.GameEvents {}
 namespace Authentication {}
 namespace FENVALIN {}
 namespace FenvaLin.Ads {}
