@@ -1053,7 +1053,7 @@ class Store
         foreach (var kv in items)
         {
             inv[kv.Key] -= (long)V(kv.Value);
-            if (inv[kv.Key] == 0) inv.Remove(kv.Key);
+            if (inv[kv.Key] == 0 && FindResource(kv.Key, null)?["content"]?["zero_quantity_allowed_in_inventory"]?.GetValue<bool>() != true) inv.Remove(kv.Key);
         }
         return true;
     }

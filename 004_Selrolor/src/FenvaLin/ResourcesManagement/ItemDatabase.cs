@@ -46,12 +46,14 @@ namespace FenvaLin.ResourcesManagement
         {
             var itemsRequest = Registry.ItemResourceRequestFactory.PrepareGetResourcesRequest(new Criteria());
             yield return itemsRequest.Send();
+            var currenciesRequest = Registry.CurrencyResourceRequestFactory.PrepareGetResourcesRequest(new Criteria());
+            yield return currenciesRequest.Send();
             var iapsRequest = Registry.IAPPackageResourceRequestFactory.PrepareGetResourcesRequest(new Criteria());
             yield return iapsRequest.Send();
             var packagesRequest = Registry.ItemPackageResourceRequestFactory.PrepareGetResourcesRequest(new Criteria());
             yield return packagesRequest.Send();
 
-            IRequest failed = !itemsRequest.IsSuccessful ? itemsRequest : !iapsRequest.IsSuccessful ? iapsRequest : !packagesRequest.IsSuccessful ? (IRequest)packagesRequest : null;
+            IRequest failed = !itemsRequest.IsSuccessful ? itemsRequest : !currenciesRequest.IsSuccessful ? currenciesRequest : !iapsRequest.IsSuccessful ? iapsRequest : !packagesRequest.IsSuccessful ? (IRequest)packagesRequest : null;
             if (failed != null)
             {
                 if (onFail != null)
@@ -61,7 +63,7 @@ namespace FenvaLin.ResourcesManagement
                 yield break;
             }
 
-            SetItems(itemsRequest.Result);
+            SetItems(itemsRequest.Result.Concat(currenciesRequest.Result).ToList());
             iapPackages = iapsRequest.Result.ToList();
             shopPacks = packagesRequest.Result.Select(p => new ShopPackItem(p)).ToList();
 
