@@ -36,6 +36,7 @@ public class MainScreen : AbstractScreen
 	public override void TransitionIn()
 	{
 		base.TransitionIn();
+		dailyRewardsContainer.OfferDailyRewardIfAvailable();
 		if (ScrollToPackEventWindow)
 		{
 			ScrollToPackEventWindow = false;

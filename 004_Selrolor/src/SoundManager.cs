@@ -58,11 +58,11 @@ public class SoundManager : Singleton<SoundManager>
         }
     }
 
-    public void PlaySound(string soundName, bool loop = false)
+    public AudioSource PlaySound(string soundName, bool loop = false)
     {
         if (!SoundOn)
         {
-            return;
+            return null;
         }
 
         AudioSource source;
@@ -75,6 +75,7 @@ public class SoundManager : Singleton<SoundManager>
         source.clip = GetClip(soundName);
         source.loop = loop;
         source.Play();
+        return source;
     }
 
     public void StopSound(string soundName)

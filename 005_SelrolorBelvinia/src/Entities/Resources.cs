@@ -46,7 +46,7 @@ namespace Selrolor.Belvinia.Entities
         {
             public string Store { get; set; }
             public string StoreId { get; set; }
-            public IList<AddedValue> AddedValue { get; set; }
+            public List<AddedValue> AddedValue { get; set; }
         }
     }
 

@@ -47,7 +47,7 @@ namespace Selrolor.Belvinia.Entities
         public string ItemLabel { get; set; }
         public uint Quantity { get; set; }
 
-        public static IList<AddedValue> FromListOfDictionaries(IList<IDictionary<string, object>> list)
+        public static List<AddedValue> FromListOfDictionaries(IList<IDictionary<string, object>> list)
         {
             var result = new List<AddedValue>();
             foreach (var dict in list)

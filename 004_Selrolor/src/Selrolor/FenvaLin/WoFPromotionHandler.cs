@@ -22,7 +22,7 @@ namespace Selrolor.FenvaLin
 			{
 				priceLocalizedString = _priceLocalizedString;
 				spinsAmount = _spinsAmount;
-				BelviniaManager.Instance.GetSettingsByName(WOF_SETTINGS_NAME, OnWoFPromotionSettingsReceived);
+				BelviniaManager.Instance.GetSettingsByName(WOF_SETTINGS_NAME, OnWoFPromotionSettingsReceived, null);
 				ScreenManager.Instance.SubscribeToScreenLeave(ScreenLeaveDetected, false);
 				initialized = true;
 			}

@@ -1,4 +1,4 @@
-using Helpers;
+using static Helpers;
 using Selrolor.WheelOfFortune;
 using System;
 using System.Collections.Generic;
