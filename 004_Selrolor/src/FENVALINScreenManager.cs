@@ -468,6 +468,17 @@ public class FENVALINScreenManager : ScreenManager
 		base.Start();
 		(WheelOfFortuneScreen as WheelOfFortuneScreen).Init();
 		InitializePopups();
+		Coroutiner.StartCoroutine(Singleton<FenvaLin.Shop.IAPManager>.Instance.CheckIfThereIsAnythingToGiveToPlayer(ShowIAPBoughtButNotGiven));
+	}
+
+	private void ShowIAPBoughtButNotGiven()
+	{
+		List<FenvaLin.Shop.IAPManager.PurchaseData> notGiven = Singleton<FenvaLin.Shop.IAPManager>.Instance.BoughtItemsButNotGiven;
+		if (notGiven.Count > 0)
+		{
+			IAPGrantedClaimModal.Setup(notGiven[0]);
+			notGiven.RemoveAt(0);
+		}
 	}
 
 	public override void Change(AbstractScreen _screen, ScreenModel _params)
