@@ -1,15 +1,11 @@
-using UnityEngine;
-using UnityEngine.UI;
 using System;
-using TMPro;
 using FenvaLin.Localization;
+using TMPro;
+using UnityEngine;
 
 namespace Selrolor.FenvaLin
 {
-    /// <summary>
-    /// The popup that offers a started promotion: its title, text, price (in game currency or real money)
-    /// and the time left; confirming buys it through the promotion.
-    /// </summary>
+    // A promotion just started, offered in a popup: its title and text, the time left and its price; confirming buys it
     public class GenericPromotionPopup : AbstractModalController
     {
         [SerializeField]
@@ -19,63 +15,42 @@ namespace Selrolor.FenvaLin
         [SerializeField]
         private TextMeshProUGUI timerLabel;
         [SerializeField]
-        private Text costLabel;
+        private TextMeshProUGUI costLabel;
 
         private PromotionData promotion;
+        private bool fromShop;
         private bool fromMainHub;
         private float timerUpdateTimer;
 
         protected override void Update()
         {
+            base.Update();
             timerUpdateTimer -= Time.deltaTime;
-            if(timerUpdateTimer <= 0)
+            if (timerUpdateTimer <= 0)
             {
                 timerUpdateTimer = 1;
-                UpdateTimer();
+                TimeSpan span = promotion.PromotionEndTime.Subtract(ServerTime.Now);
+                timerLabel.text = span >= TimeSpan.Zero ? Helpers.GetTimeLeftString(span) : "0:00:00";
             }
         }
 
-        public void Setup(PromotionData promotionData, bool openedFromMainHub, bool keepClosed)
+        public void Setup(PromotionData promotionData, bool fromShop, bool fromMainHub)
         {
             promotion = promotionData;
-            fromMainHub = openedFromMainHub;
+            this.fromShop = fromShop;
+            this.fromMainHub = fromMainHub;
             titleLabel.text = LocalizationManager.Instance.GetLocalizedString(promotion.StaticData.TitleLocalizationId);
             descriptionLabel.text = LocalizationManager.Instance.GetLocalizedString(promotion.GetPopupDescriptionId());
-            costLabel.text = promotion.GetIAPPackage_NullAllowed() != null ? promotion.GetRealMoneyPrice() : promotion.StaticData.PriceQuantity.ToString();
-            UpdateTimer();
-            if(!keepClosed)
-            {
-                ScreenManager.Instance.OpenInteractiveElement(this);
-            }
+            costLabel.text = promotion.StaticData.PriceQuantity > 0 ? promotion.StaticData.PriceQuantity.ToString() : promotion.GetRealMoneyPrice();
+            timerUpdateTimer = 0;
+            promotion.HandleAnalytics(true, false, !fromShop, fromMainHub);
+            ScreenManager.Instance.OpenInteractiveElement(this);
         }
 
-        public void ConfirmTapped()
+        public override void onConfirm()
         {
-            promotion.PurchaseConfirmed(() => {
-                Close(null);
-            }, true, false, fromMainHub);
-        }
-
-        public void CancelTapped()
-        {
-            promotion.HandleAnalytics(true, false, true, fromMainHub);
-            Close(null);
-        }
-
-        public override void TransitionOut(UIManager.IInteractiveElement _nextScreen = null, System.Collections.Generic.List<Action> callbacks = null)
-        {
-            Disable();
-        }
-
-        private void UpdateTimer()
-        {
-            if(promotion == null)
-            {
-                return;
-            }
-
-            TimeSpan span = promotion.PromotionEndTime.Subtract(ServerTime.Now);
-            timerLabel.text = span >= TimeSpan.Zero ? Helpers.GetTimeLeftString(span) : "0:00:00";
+            Singleton<SoundManager>.Instance.PlaySound("MENU_SELECT", false);
+            promotion.PurchaseConfirmed(() => Close(null), !fromShop, false, fromMainHub);
         }
     }
 }
