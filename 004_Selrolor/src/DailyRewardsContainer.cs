@@ -1,9 +1,12 @@
+using System;
 using System.Collections.Generic;
 using FenvaLin.Player;
 using UnityEngine;
 
 // The daily rewards of the days in a row, a day entry each: for each day the reward the player's XP reaches,
-// or its alternative when the player can't receive it (a rider already owned); the days before the current one are claimed
+// or its alternative when the player can't receive it (a rider already owned); the days before the current one are claimed.
+// Today's reward is offered once a day: coming back the day after the last claim goes one day further (staying on the
+// last day), missing a day starts again from the first
 public class DailyRewardsContainer : MonoBehaviour
 {
 	[SerializeField]
@@ -31,6 +34,71 @@ public class DailyRewardsContainer : MonoBehaviour
 	public DailyRewardDayEntry GetActiveDayEntry(int dayInRow)
 	{
 		return dayEntries[dayInRow - 1];
+	}
+
+	public static int GetDayNumber(DateTime date)
+	{
+		return (int)(date.Date - new DateTime(1970, 1, 1)).TotalDays;
+	}
+
+	// the day in a row today's reward belongs to, or 0 when it was already claimed today
+	public static int GetDayInRowToClaim(int lastClaimDay, int lastDayInRow, int today, int maxDay)
+	{
+		if (lastClaimDay == today)
+		{
+			return 0;
+		}
+		return lastClaimDay > 0 && lastClaimDay == today - 1 ? Mathf.Min(lastDayInRow + 1, maxDay) : 1;
+	}
+
+	// offers today's reward in its modal, if not claimed yet; confirming gives it to the player
+	public void OfferDailyRewardIfAvailable()
+	{
+		Dictionary<int, DailyRewardData> currentRewards = GetCurrentRewards();
+		Setup(currentRewards);
+		int maxDay = 0;
+		foreach (int day in currentRewards.Keys)
+		{
+			maxDay = Math.Max(maxDay, day);
+		}
+		int dayInRow = GetDayInRowToClaim(Singleton<PlayerProfile>.Instance.GetDayOfLastDailyReward(), Singleton<PlayerProfile>.Instance.GetDaysInRow_DailyReward(), GetDayNumber(ServerTime.Now), maxDay);
+		if (dayInRow == 0 || !currentRewards.ContainsKey(dayInRow) || TutorialController.IsMandatoryTutorialInProgress())
+		{
+			return;
+		}
+
+		ClaimDailyRewardModal modal = ModalManager.Instance.GetModal<ClaimDailyRewardModal>("ClaimDailyRewardModal");
+		modal.setData(currentRewards, dayInRow);
+		modal.confirmCallback = () => ClaimReward(modal, currentRewards[dayInRow], dayInRow);
+		modal.Open();
+	}
+
+	private void ClaimReward(ClaimDailyRewardModal modal, DailyRewardData reward, int dayInRow)
+	{
+		Action<bool> onGiven = success =>
+		{
+			modal.StopLoadingAndRestoreButton();
+			if (success)
+			{
+				Singleton<PlayerProfile>.Instance.SetDayOfLastDailyReward(GetDayNumber(ServerTime.Now));
+				Singleton<PlayerProfile>.Instance.SetDaysInRow_DailyReward(dayInRow, true);
+				modal.Close();
+				Setup();
+				(ScreenManager.Instance as FENVALINScreenManager).refreshUI();
+			}
+		};
+
+		if (reward.isPack)
+		{
+			PacksController.GiveCyclistPack(reward.packName, true, null, onGiven);
+			return;
+		}
+
+		Selrolor.Belvinia.Entities.ItemsCollection items = reward.isBikeParts ? reward.GenerateBikeParts((BikePartType)GetActiveDayEntry(dayInRow).currentBikePartType)
+			: reward.isCyclist ? reward.GenerateCyclist()
+			: reward.isBikeSlot ? reward.GenerateBikeSlot()
+			: reward.GenerateCurrency();
+		Singleton<PlayerInventory>.Instance.AddItems(items, onGiven, ex => modal.StopLoadingAndRestoreButton());
 	}
 
 	private Dictionary<int, DailyRewardData> GetCurrentRewards()
