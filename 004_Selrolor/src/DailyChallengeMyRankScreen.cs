@@ -63,7 +63,7 @@ public class DailyChallengeMyRankScreen : MonoBehaviour
         thisRectTransform.anchorMin = new Vector2(0.0f, 0.05f);
         thisRectTransform.anchorMax = new Vector2(1.0f, 0.95f);
 
-        this.rowContainer.onCreateCallback = OnCreateNewRow;
+        this.rowContainer.onCreateCallback = (row, n, atTheEnd) => OnCreateNewRow(row.GetComponent<RectTransform>(), n);
         this.rowContainer.maxItem = RANKINGS_ROWS_MAX;
     }
 
@@ -196,7 +196,7 @@ public class DailyChallengeMyRankScreen : MonoBehaviour
                 rowContainerInit = true;
             }
         }
-        else rowContainer.Restart();
+        else { rowContainer.Restart(); rowContainer.Init(); }
 
         waitingBelvinia = false;
     }

@@ -87,7 +87,7 @@ public class EnergyFillController : MonoBehaviour {
 
             cardList[i].forMoraleScreen = true;
             cardList [i].buildCard (cyclist);
-			cardList[i].UpdateEnergy(cyclist.Energy / 10000f, initialDelta: 0f, duration: 0f);
+			cardList[i].UpdateEnergy(cyclist.Energy / 10000f, delay: 0f, time: 0f);
 
 			int cathcedID = i;
 			Buttons[i].button.onClick.RemoveAllListeners ();
@@ -253,7 +253,7 @@ public class EnergyFillController : MonoBehaviour {
             for (int i = 0; i < cardList.Length && i < currentCyclists.Count; i++) {
                 cardList [i].buildCard (currentCyclists[i]);
                 cardList [i].forMoraleScreen = true;
-				cardList[i].UpdateEnergy(currentCyclists[i].Energy / 10000f, initialDelta: 0f, duration: 0f);
+				cardList[i].UpdateEnergy(currentCyclists[i].Energy / 10000f, delay: 0f, time: 0f);
 
 				int cathcedID = i;
 				Buttons[i].button.onClick.RemoveAllListeners ();
@@ -340,7 +340,7 @@ public class EnergyFillController : MonoBehaviour {
         bool possibleFill = CyclistConditionHandler.AddEnergyForCyclist(cyclists[id], StateData);
         if (possibleFill)
         {
-				cardList[id].UpdateEnergy(cyclists[id].Energy / 10000f, initialDelta: 0.3f);
+				cardList[id].UpdateEnergy(cyclists[id].Energy / 10000f, delay: 0.3f);
 				updateFillButtons();
 
 				GameObject particle = Instantiate(PrefabParticle) as GameObject;

@@ -22,7 +22,7 @@ public class HeadToHeadRivalData
 	public HeadToHeadMatchData MatchData;
 
 	// constructor to create rival team from belvinia profile
-	public HeadToHeadRivalData(Profile belviniaProfile, HeadToHeadMatchData matchData, bool forceMoreSideOpponents = false, bool forceShortStage = false)
+	public HeadToHeadRivalData(Profile belviniaProfile, HeadToHeadMatchData matchData = null, bool forceMoreSideOpponents = false, bool forceShortStage = false)
 	{		
 		if (belviniaProfile != null)
 		{

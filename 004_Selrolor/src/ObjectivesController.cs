@@ -184,7 +184,7 @@ public class ObjectivesController : MonoBehaviour {
 	public void ContinueToNextCompetitionClicked()
 	{
 		ScreenManager.Instance.FocusOnCurrentCareerStep = true;
-		ScreenManager.Instance.GoToUILevel (3, 1);
+		ScreenManager.Instance.GoToUILevel (3, 1, null);
 		GameDataManager.Instance.CareerStateData.SetSelectedCompetition (Singleton<PlayerProfile>.Instance.GetSeasonCurrentCompetitionId());
         (ScreenManager.Instance as FENVALINScreenManager).topUI.ChangeCurrentScreenName("ID_CAREER", true, false);
     }

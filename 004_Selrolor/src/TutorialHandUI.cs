@@ -35,7 +35,7 @@ public class TutorialHandUI : MonoBehaviour
         {
             checkTimer = 2f;
 
-            TutorialData data = TutorialController.Instance.CurrentTutorialData;
+            TutorialData data = Tutorial.TutorialController.Instance.CurrentTutorialData;
             if(data != null && data.StaticData.TutorialType == tutorialTypeToActivate && data.CurrentStep == tutorialStepToActivate)
             {
                 if(!animationComponent.isPlaying)

@@ -94,7 +94,7 @@ public class WeeklyEventMultiplayerRanking : MonoBehaviour {
       rowContainer = GetComponentInChildren<InfiniteVerticalScroll>();
     }
 
-    rowContainer.onCreateCallback = OnCreateNewRow;
+    rowContainer.onCreateCallback = (row, n, atTheEnd) => OnCreateNewRow(row.GetComponent<RectTransform>(), n);
     rowContainer.maxItem = RANKINGS_ROWS_MAX;
     currentShowRanking = ShowYellowRanking;
   }
@@ -147,7 +147,7 @@ public class WeeklyEventMultiplayerRanking : MonoBehaviour {
         !jerseySpritesLoadInitialized) {
       // Actualizamos jersey dependiendo del tipo de evento.
       jerseySpritesLoadInitialized = true;
-      var atlas = (multiplayerData.MultiEventsData[this.TournamentType].StaticData.Type == EventType.ESparseEvent
+      var atlas = (multiplayerData.MultiEventsData[this.TournamentType].StaticData.Type == CompetitionType.FENVALIN
         ? "rankings-buttons-fenvalin"
         : "rankings-buttons-lv");
       if (TimeRankingJerseyImage != null) {
@@ -211,7 +211,7 @@ public class WeeklyEventMultiplayerRanking : MonoBehaviour {
         AddRanking(scores, atTheEnd);
       });
     } else {
-      multiplayerData.MultiEventsData[this.TournamentType].GetYellowScores(PAGE_SIZE, nSkip: 0, onComplete: scores => {
+      multiplayerData.MultiEventsData[this.TournamentType].GetYellowScores(PAGE_SIZE, 0, scores => {
         BuildRanking(scores);
       });
     }
@@ -247,7 +247,7 @@ public class WeeklyEventMultiplayerRanking : MonoBehaviour {
         AddRanking(new List<Score>(scores), atTheEnd);
       });
     } else {
-      multiplayerData.MultiEventsData[this.TournamentType].GetGreenScores(PAGE_SIZE, nSkip: 0, onComplete: scores => {
+      multiplayerData.MultiEventsData[this.TournamentType].GetGreenScores(PAGE_SIZE, 0, scores => {
         BuildRanking(new List<Score>(scores));
       });
     }
@@ -284,7 +284,7 @@ public class WeeklyEventMultiplayerRanking : MonoBehaviour {
         AddRanking(new List<Score>(scores), atTheEnd);
       });
     } else {
-      multiplayerData.MultiEventsData[this.TournamentType].GetPolkaScores(PAGE_SIZE, nSkip: 0, onComplete: scores => {
+      multiplayerData.MultiEventsData[this.TournamentType].GetPolkaScores(PAGE_SIZE, 0, scores => {
         BuildRanking(new List<Score>(scores));
       });
     }
@@ -326,7 +326,7 @@ public class WeeklyEventMultiplayerRanking : MonoBehaviour {
         rowContainerInit = true;
       }
     } else {
-      rowContainer.Restart();
+      rowContainer.Restart(); rowContainer.Init();
     }
     waitingBelvinia = false;
   }

@@ -25,7 +25,7 @@ namespace Selrolor.UI
         #region SCRILLABLE_COMMON_VARIABLES
 
         private int minItem;
-        private int maxItem;
+        public int maxItem;
 
         private BScrollElementView[] prefabItems;
         private Stack<RectTransform>[] pool;
@@ -52,7 +52,7 @@ namespace Selrolor.UI
         protected abstract int OneOrMinusOne();
         protected abstract int ScreenBorder();
 
-        private OnNewElementCreated onCreateCallback;               // DynamicScroller callbacks
+        public OnNewElementCreated onCreateCallback;               // DynamicScroller callbacks
         private OnListInitialized onListInitializedCallback;
 
         private bool paused = true;
@@ -148,6 +148,11 @@ namespace Selrolor.UI
             initializing = true;
         }
 
+        public void Init()
+        {
+            Init(onCreateCallback, minItem, maxItem, onListInitializedCallback, reversed);
+        }
+
         /// <summary>
         /// Public from IDynamicScroller
         /// </summary>
@@ -230,7 +235,7 @@ namespace Selrolor.UI
             }
         }
 
-        private void Pause()
+        public void Pause()
         {
             paused = true;
         }
@@ -301,7 +306,7 @@ namespace Selrolor.UI
             initialized = false;
         }
 
-        private void Restart()
+        public void Restart()
         {
             Clean();
         }
