@@ -20,6 +20,12 @@ public class MainScreen : AbstractScreen
 
 	public bool ScrollToPackEventWindow;
 
+	[SerializeField]
+	private MainHubLeaguesButton leaguesButton;
+
+	[SerializeField]
+	private MainHubMultiplayerButton multiplayerButton;
+
 	public bool DailyChallengeWindowInitialized
 	{
 		get
@@ -31,6 +37,29 @@ public class MainScreen : AbstractScreen
 	public DailyRewardsContainer GetDailyRewardsContainer()
 	{
 		return dailyRewardsContainer;
+	}
+
+	// the hub's buttons lead to the leagues screen and to a multi-event; the leagues' data is asked for as the hub opens
+	public override void Start()
+	{
+		base.Start();
+		Singleton<BelviniaManager>.Instance.SetupLeagues();
+		leaguesButton.Setup(GoToLeagues);
+		multiplayerButton.Setup(GoToMultiEvent, () => DraggedPanel.GoTo(packEventContentID, 0, false));
+	}
+
+	private void GoToLeagues()
+	{
+		FENVALINScreenManager manager = ScreenManager.Instance as FENVALINScreenManager;
+		(manager.LeaguesScreen as HeadToHeadLeaguesScreen).Refresh();
+		manager.Change(manager.LeaguesScreen);
+	}
+
+	private void GoToMultiEvent(TournamentType type)
+	{
+		FENVALINScreenManager manager = ScreenManager.Instance as FENVALINScreenManager;
+		(manager.WeeklyEventScreen as WeeklyScreen).Setup(type);
+		manager.Change(manager.WeeklyEventScreen);
 	}
 
 	public override void TransitionIn()
