@@ -75,6 +75,7 @@ public class MenuTests
         manager.currentScreen = hub;
         // no promotion starts on leaving a screen
         Singleton<GameDataManager>.Instance.PromotionsStaticDataList = new List<Selrolor.FenvaLin.PromotionStaticData>();
+        Singleton<GameDataManager>.Instance.TicketsStaticData = new List<TicketsStaticData> { new TicketsStaticData { MaxTickets = 5 } };
         Singleton<FenvaLin.Player.PlayerProfile>.Instance.PlayerStateData = new FenvaLin.Player.PlayerStateData();
         Engine.Frame();
 
