@@ -1,9 +1,11 @@
+using System.Reflection;
+using TMPro;
 using UnityEngine;
 using Xunit;
 
 namespace Selrolor.Tests
 {
-    // Panels fade with DOTween tweens that advance with the player loop; Fader.AutoFade hides a panel once it has faded out.
+    // Panels and messages fade with DOTween tweens that advance with the player loop; Fader.AutoFade hides a panel once it has faded out.
     public class LibsTweenTests
     {
         [Fact]
@@ -28,6 +30,32 @@ namespace Selrolor.Tests
             Assert.Equal(0f, fadingOut.alpha);
             Assert.True(fadingIn.gameObject.activeSelf);
             Assert.Equal(1f, fadingIn.alpha);
+        }
+
+        [Fact]
+        public void DisappearingMessageStaysItsTimeThenFadesOutAndCloses()
+        {
+            Engine.Reset();
+            var go = new GameObject("DisappearingMessage");
+            go.SetActive(false);
+            var modal = go.AddComponent<DisappearingMessageModal>();
+            var message = new GameObject("Message").AddComponent<TextMeshProUGUI>();
+            var container = go.AddComponent<CanvasGroup>();
+            foreach (var (field, value) in new (string, object)[] { ("Message", message), ("Container", container), ("timeOfVisibility", 1f), ("animationTime", 0.5f) })
+                typeof(DisappearingMessageModal).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(modal, value);
+
+            modal.Setup("Saved");
+            Engine.RunFrames(27, 0.05f);
+
+            Assert.True(go.activeSelf);
+            Assert.Equal("Saved", message.text);
+            Assert.InRange(container.alpha, 0.01f, 0.99f);
+
+            Engine.RunFrames(10, 0.05f);
+
+            Assert.False(go.activeSelf);
+            Assert.False(modal.IsStillOpen());
+            Assert.Equal(0f, container.alpha);
         }
     }
 }
