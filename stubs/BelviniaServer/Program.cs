@@ -10,7 +10,8 @@
 // Content (data/), in its plainest form:
 //   resources/<label>.json  one resource as the SDK reads it: {"resource_type": "Setting"|"Item"|"File"|...,
 //                           "label", "version", "properties": {}, "content": ...}; "id" defaults to the label.
-//                           Setting content is {"type": "<SettingDataType>", "data": ...}; Item content {"name",
+//                           Setting content is {"type": "<SettingDataType>", "data": ...}; a profile template's
+//                           {"properties": {...}, "inventory": {label: qty}} (the new profile's starting items); Item content {"name",
 //                           "price": [...], ...}. A File names its bytes with "file": "<name under files/>" and is
 //                           answered with "path": "<public url>/files/<name>". Files sharing a label with other
 //                           "version"s: ?version=N picks the highest version <= N.
@@ -255,7 +256,9 @@ S.MapPost("/profiles", async (HttpContext c) =>
         var fromTemplate = template?["content"] as JsonObject;
         Merge((JsonObject)p["properties"], fromTemplate?["properties"] as JsonObject ?? fromTemplate ?? template?["properties"] as JsonObject);
         Merge((JsonObject)p["properties"], b["properties"] as JsonObject);
+        ((JsonObject)p["properties"]).Remove("inventory");
         st.Profiles[Str(p["id"])] = p;
+        if (fromTemplate?["inventory"] is JsonObject startingItems) st.AddItems(Str(p["id"]), startingItems);
         return Created(p);
     }
 });
