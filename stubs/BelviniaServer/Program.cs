@@ -256,6 +256,7 @@ S.MapPost("/profiles", async (HttpContext c) =>
         var fromTemplate = template?["content"] as JsonObject;
         Merge((JsonObject)p["properties"], fromTemplate?["properties"] as JsonObject ?? fromTemplate ?? template?["properties"] as JsonObject);
         Merge((JsonObject)p["properties"], b["properties"] as JsonObject);
+        if (fromTemplate?["inventory"] is JsonObject startItems) st.AddItems(Str(p["id"]), startItems);
         st.Profiles[Str(p["id"])] = p;
         return Created(p);
     }
