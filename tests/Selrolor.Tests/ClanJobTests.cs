@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Linq;
+using FenvaLin.ResourcesManagement;
 using System.Net.Http;
 using System.Reflection;
 using System.Text;
@@ -44,9 +46,10 @@ namespace Selrolor.Tests
             clanId = "clan-" + me.Id;
         }
 
-        string Member(string name, string kickedOut)
+        string Member(string name, string kickedOut, string bikePartRequest = null)
         {
             var properties = new Dictionary<string, object> { { "ClansKickedOutList", kickedOut } };
+            if (bikePartRequest != null) properties["BikePartRequest"] = bikePartRequest;
             return SdkFixture.Send(Registry.ProfileRequestFactory.PrepareCreateProfileRequest(new Profile { Name = name, AccountId = "other", Properties = properties })).Id;
         }
 
@@ -98,6 +101,104 @@ namespace Selrolor.Tests
             button.GetComponent<Button>().onClick.Invoke();
             Assert.True(Engine.RunUntil(() => SceneManager.LoadedScenes.Contains("ClanDetail"), 2000));
             Assert.Equal(clanId, ClanSystem.DetailClanID);
+        }
+
+        [Fact]
+        public void ClansOpenFromTheMenuOnlyWhenClubsAreEnabled()
+        {
+            Clan(Member("Owner", ""), me.Id);
+            new GameObject("ClanSceneTransitionHelper").AddComponent<ClanSceneTransitionHelper>();
+            var screens = new GameObject("FENVALINScreenManager");
+            screens.SetActive(false);
+            ScreenManager.Instance = screens.AddComponent<FENVALINScreenManager>();
+            var hud = new GameObject("MainHUD");
+            hud.SetActive(false);
+            MainHUD mainHud = hud.AddComponent<MainHUD>();
+
+            GameDataManager.Instance.ClubsEnabled = false;
+            mainHud.BurgerMenuItemTapped(8);
+            Engine.RunFrames(30);
+            Assert.Empty(SceneManager.LoadedScenes);
+
+            GameDataManager.Instance.ClubsEnabled = true;
+            mainHud.BurgerMenuItemTapped(8);
+            Assert.True(Engine.RunUntil(() => SceneManager.LoadedScenes.Contains("ClanBUDGET"), 2000));
+            Assert.Equal(MainHUD.ECurrentScene.ClanList, mainHud.CurrentScene);
+            Assert.Equal(ClanView.BUDGET, ClanSystem.CurrentView);
+        }
+
+        static string Request(string askerId, string askerName, long ticks)
+        {
+            return "{\"requests\":[{\"timeRequested_ticks\":" + ticks + ",\"askerID\":\"" + askerId + "\",\"askerName\":\"" + askerName +
+                "\",\"bikePartName\":\"I_Frame_2\",\"ammountOfElementsRequested\":3,\"costInSoftCurrency\":300,\"ended\":false,\"collected\":false}]}";
+        }
+
+        static T Child<T>(GameObject parent, string name) where T : Component
+        {
+            GameObject child = Engine.NewPrefab(name, typeof(T));
+            child.transform.SetParent(parent.transform);
+            return child.GetComponent<T>();
+        }
+
+        [Fact]
+        public void MarketRefusesANewRequestWhileOneIsOpenAndADonationToOnesOwnRequest()
+        {
+            long hourAgo = ServerTime.Now.AddHours(-1).Ticks;
+            string owner = Member("Owner", "", Request("owner-id", "Owner", hourAgo));
+            Clan(owner, me.Id);
+            ClanSystem.myClansID = clanId;
+            PlayerProfile.Instance.SetBikePartRequest(Request(me.Id, "Me", hourAgo));
+            SdkFixture.Send(Registry.InventoryRequestFactory.PrepareAddToInventoryRequest(me.Id, new ItemsCollection { { "I_Frame_2", 1 }, { "TrainingSlots_1", 1 } }, "clan-test-" + me.Id));
+            bool loaded = false;
+            ItemDatabase.Instance.LoadItemDatabase(() => PlayerInventory.Instance.LoadPlayerInventory(() => loaded = true), null);
+            Assert.True(Engine.RunUntil(() => loaded, 2000));
+            GameDataManager.Instance.ClanMarketTimeLimitations = new MarketTimeLimitations();
+            GameDataManager.Instance.BikePartsMarketDataList = new List<BikePartMarketData> { new BikePartMarketData("I_Frame_2", 3, 300) };
+
+            GameObject element = Engine.NewPrefab("ClanMarketElement", typeof(ClanMarketElementView));
+            foreach (string text in new[] { "membersName", "bikePartName", "donatedAndRequestedPartsCount", "statusText", "timer" })
+                Set(element.GetComponent<ClanMarketElementView>(), text, Child<TextMeshProUGUI>(element, text));
+            Set(element.GetComponent<ClanMarketElementView>(), "bikePartImage", Child<Image>(element, "bikePartImage"));
+            Button donate = Child<Button>(element, "donateButton");
+            donate.image = donate.gameObject.AddComponent<Image>();
+            Set(element.GetComponent<ClanMarketElementView>(), "donateButton", donate);
+            Set(element.GetComponent<ClanMarketElementView>(), "timerContainer", Child<Transform>(element, "timerContainer").gameObject);
+            GameObject requestElement = Engine.NewPrefab("MarketRequestElement", typeof(MarketRequestElementView));
+            foreach (string text in new[] { "itemsLevel", "itemsInRequest", "itemsInInventory", "price" })
+                Set(requestElement.GetComponent<MarketRequestElementView>(), text, Child<TextMeshProUGUI>(requestElement, text));
+            Set(requestElement.GetComponent<MarketRequestElementView>(), "bikePartImage", Child<Image>(requestElement, "bikePartImage"));
+            Set(requestElement.GetComponent<MarketRequestElementView>(), "requestButton", Child<Button>(requestElement, "requestButton"));
+            GameObject locked = Engine.NewPrefab("LockedMarketRequestPanel", typeof(LockedMarketRequestPanelView));
+            Set(locked.GetComponent<LockedMarketRequestPanelView>(), "bikePartImage", Child<Image>(locked, "bikePartImage"));
+
+            var market = new GameObject("ClanMarket");
+            market.SetActive(false);
+            var list = new GameObject("List").AddComponent<ScrollRect>();
+            list.content = new GameObject("Content").AddComponent<RectTransform>();
+            var listController = list.gameObject.AddComponent<ClanMarketListController>();
+            var requests = new GameObject("Requests").AddComponent<ClanMarketMakingRequestsController>();
+            var controller = market.AddComponent<ClanMarketController>();
+            Set(listController, "marketController", controller);
+            Set(listController, "elementListPrefab", element.GetComponent<ClanMarketElementView>());
+            Set(requests, "marketController", controller);
+            Set(requests, "makeRequestViewPrefab", requestElement.GetComponent<MarketRequestElementView>());
+            Set(requests, "lockedRequestVievPrefab", locked.GetComponent<LockedMarketRequestPanelView>());
+            Set(requests, "container", new GameObject("Container").transform);
+            Set(requests, "sideTabs", new List<MarketTabsAdjuster>());
+            Set(controller, "listController", listController);
+            Set(controller, "requestController", requests);
+            var container = new DiContainer();
+            new GameObject("ClansInstaller").AddComponent<ClansInstaller>().InstallBindings(container);
+            container.Inject(controller);
+
+            market.SetActive(true);
+            Assert.True(Engine.RunUntil(() => list.content.childCount == 2 && Field<Transform>(requests, "container").childCount > 0, 2000));
+
+            Assert.False(controller.CanMakeNewRequest);
+            Assert.False(Field<Transform>(requests, "container").GetChild(0).GetComponentInChildren<Button>().interactable);
+            var views = list.content.GetComponentsInChildren<ClanMarketElementView>();
+            Assert.Equal(new[] { false, true }, views.Select(v => Field<Button>(v, "donateButton").interactable).OrderBy(b => b));
+            Assert.False(views.Single(v => Field<TextMeshProUGUI>(v, "membersName").text == "Me").GetComponentInChildren<Button>().interactable);
         }
 
         [Fact]
