@@ -202,6 +202,59 @@ namespace Selrolor.Tests
         }
 
         [Fact]
+        public void ClubViewOffersNoClaimOfAClaimedGoalAndTheOwnerKicksOutAMember()
+        {
+            string other = Member("Other", "");
+            Clan(other, me.Id);
+            GameDataManager.Instance.ClanRewardStaticDataList = new List<ClanRewardStaticData> { new ClanRewardStaticData { PlayerFansGoalMultiplier = 1, PackRewardName = "Pack_Bronze", ClanRewardLengthInMinutes = 10080 } };
+            var goal = new System.Collections.Hashtable { { "date", ServerTime.Now.AddDays(1).ToString() }, { "goalG", "100" }, { "rewardName", "Pack_Bronze" }, { "reachedP", "100" }, { "goalP", "100" }, { "claimedP", "1" } };
+            var history = new System.Collections.Hashtable { { "ClanGD_UpdateTime", ServerTime.Now.ToString() }, { "ClanGD_0", MiniJSON.JsonEncode(goal) } };
+            PlayerProfile.Instance.SetProperty("ClanData", MiniJSON.JsonEncode(history));
+            bool saved = false;
+            PlayerProfile.Instance.UpdateProfile(() => saved = true);
+            Assert.True(Engine.RunUntil(() => saved, 2000));
+            PlayerPrefs.SetInt("ClubOwner", 1);
+            new GameObject("ClanKickedoutChecker").AddComponent<ClanKickedoutChecker>();
+
+            var view = new GameObject("ClanProgress");
+            view.SetActive(false);
+            ClanProgress progress = view.AddComponent<ClanProgress>();
+            foreach (string bar in new[] { "clanGoalBar", "personalGoalBar" })
+                Set(progress, bar, new GameObject(bar).AddComponent<RectTransform>());
+            foreach (string text in new[] { "NextChestEndsLabel", "NextChestEndsCounter", "clanGoalBarText", "PersonalGoalBarText" })
+                Set(progress, text, Text<TextMeshProUGUI>(text));
+            foreach (string image in new[] { "progressPercentageFiller", "packImage" })
+                Set(progress, image, new GameObject(image).AddComponent<Image>());
+            foreach (string button in new[] { "packClaimButton", "confirmKickoutButton", "cancelKickoutButton" })
+                Set(progress, button, new GameObject(button).AddComponent<Button>());
+            foreach (string container in new[] { "buttonActivePartsContainer", "contributionContainer", "cannontContributeContainer" })
+                Set(progress, container, new GameObject(container));
+            var popup = new GameObject("KickOutPopup").AddComponent<ClanKickOutConfirmationPopup>();
+            Set(popup, "memberLabel", Text<TextMeshProUGUI>("MemberLabel"));
+            Set(progress, "kickOutPanel", popup);
+            GameObject element = Engine.NewPrefab("Member", typeof(ClanMemberListElementView));
+            Set(element.GetComponent<ClanMemberListElementView>(), "kickOutButton", Child<Button>(element, "KickOut"));
+            var members = new GameObject("Members").AddComponent<ClanMemberListController>();
+            Set(members, "elementPrefab", element.GetComponent<ClanMemberListElementView>());
+            Set(members, "content", new GameObject("Content").transform);
+            Set(progress, "memberList", members);
+
+            view.SetActive(true);
+            Transform content = Field<Transform>(members, "content");
+            Assert.True(Engine.RunUntil(() => content.childCount == 2, 2000));
+            Assert.False(Field<Button>(progress, "packClaimButton").interactable);
+
+            Button kickOut = content.GetChild(0).GetComponentInChildren<Button>();
+            kickOut.onClick.Invoke();
+            Assert.Equal(other, Field<TextMeshProUGUI>(popup, "memberLabel").text);
+            Field<Button>(progress, "confirmKickoutButton").onClick.Invoke();
+
+            Assert.Equal(other, PlayerProfile.Instance.GetClanKickedList());
+            Assert.False(kickOut.interactable);
+            Assert.False(popup.gameObject.activeSelf);
+        }
+
+        [Fact]
         public void LeagueScoreGoesToTheClanLeaderboard()
         {
             Clan(Member("Owner", ""), me.Id);
