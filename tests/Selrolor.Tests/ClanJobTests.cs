@@ -35,6 +35,7 @@ namespace Selrolor.Tests
             ClanSystem.ClearCurrentView();
             ClanSystem.myClansID = null;
             fixture.Configure();
+            PlayerPrefs.SetInt("ClubOwner", 0);
             var creator = new TemporaryAccountCreator(Registry.AccountRequestFactory);
             SdkFixture.Run(creator.CreateAccount());
             Registry.SessionProvider.LoginData = new EmailPasswordLoginData(Registry.ApplicationId, creator.EmailAddress, creator.Password);
