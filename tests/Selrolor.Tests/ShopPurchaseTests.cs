@@ -1,0 +1,113 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Selrolor.FenvaLin;
+using FenvaLin.Player;
+using FenvaLin.ResourcesManagement;
+using FenvaLin.Shop;
+using Selrolor.Belvinia;
+using Selrolor.Belvinia.Entities;
+using Selrolor.Belvinia.Services;
+using Selrolor.Tests.Sdk;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using Xunit;
+using static Selrolor.Tests.Sdk.SdkFixture;
+
+// Real-money purchases through the shop against the server stand-in: the store answers unpaid unless the test pays,
+// and the game's validation of the store's proof still runs on the server.
+[Collection("Sdk")]
+public class ShopPurchaseTests
+{
+    readonly SdkFixture server;
+
+    public ShopPurchaseTests(SdkFixture server)
+    {
+        this.server = server;
+        server.Configure();
+    }
+
+    // The player logged in, the profile, the shop's items and the store loaded, as the start-up leaves them.
+    IAPPackage OpenStore(string label)
+    {
+        var creator = new TemporaryAccountCreator(Registry.AccountRequestFactory);
+        Run(creator.CreateAccount());
+        Registry.SessionProvider.LoginData = new EmailPasswordLoginData(Registry.ApplicationId, creator.EmailAddress, creator.Password);
+        Run(Registry.SessionProvider.CreateSession());
+        Profile profile = null;
+        Run(new BelviniaProfileRequests().CreateProfileCoroutine(p => profile = p, null));
+        var start = new ItemsCollection();
+        start.Add("TrainingSlots_1", 1);
+        start.Add("C_HARD", 20);
+        Run(Registry.InventoryRequestFactory.PrepareAddToInventoryRequest(profile.Id, start, Guid.NewGuid().ToString()).Send());
+        bool loaded = false;
+        Exception error = null;
+        Singleton<PlayerProfile>.Instance.LoadPlayerProfile(() => ItemDatabase.Instance.LoadItemDatabase(
+            () => Singleton<PlayerInventory>.Instance.LoadPlayerInventory(() => loaded = true, ex => error = ex), ex => error = ex), ex => error = ex);
+        Assert.True(Engine.RunUntil(() => loaded || error != null, 20000));
+        Assert.Null(error);
+        IAPManager.Instance.InitializePurchasing();
+        return ItemDatabase.Instance.GetIAPShopList(IAPShopViewEnum.HardCurrency).Find(p => p.Label == label);
+    }
+
+    Exception Buy(IAPPackage package)
+    {
+        Exception failure = null;
+        bool bought = false;
+        ShopManager.Instance.BuyIAPPackage(package, () => bought = true, ex => failure = ex);
+        Assert.True(Engine.RunUntil(() => bought || failure != null, 20000));
+        return failure;
+    }
+
+    string Transactions() => server.Http.GetStringAsync(server.Url + "/_test/log").Result;
+
+    [Fact]
+    public void AnUnpaidPurchaseFailsAndTheLeftTransactionIsCancelledOnTheNextCheck()
+    {
+        IAPPackage gems = OpenStore("IAP_Gems_Small");
+
+        Exception failure = Buy(gems);
+
+        Assert.Contains("PaymentDeclined", failure.Message);
+        Assert.Contains("POST /iap/", Transactions());
+        Run(IAPManager.Instance.CheckIfThereIsAnythingToGiveToPlayer(null));
+        Assert.True(Engine.RunUntil(() => Transactions().Contains("DELETE /iap/"), 2000));
+        Assert.Empty(IAPManager.Instance.BoughtItemsButNotGiven);
+    }
+
+    [Fact]
+    public void APaidPurchaseWhoseProofTheServerRefusesGivesNothing()
+    {
+        IAPPackage gems = OpenStore("IAP_Gems_Big");
+        uint gemsBefore = Singleton<PlayerInventory>.Instance.GetInventory()["C_HARD"];
+
+        StandInStore.NextPurchaseSucceeds = true;
+        Exception failure = Buy(gems);
+
+        Assert.NotNull(failure);
+        bool reloaded = false;
+        Singleton<PlayerInventory>.Instance.LoadPlayerInventory(() => reloaded = true);
+        Assert.True(Engine.RunUntil(() => reloaded, 20000));
+        Assert.Equal(gemsBefore, Singleton<PlayerInventory>.Instance.GetInventory()["C_HARD"]);
+    }
+
+    [Fact]
+    public void APromotionRunsForItsTimeAndOneWithNoTimeEndsAsItStarts()
+    {
+        OpenStore("IAP_Gems_Small");
+        GameDataManager.Instance.PromotionsStaticDataList = new List<PromotionStaticData>
+        {
+            new PromotionStaticData { Id = 901, Type = 1, TimeInMinutes = 60, SoftCurrencyToGive = 100 },
+            new PromotionStaticData { Id = 902, Type = 2, TimeInMinutes = 0, SoftCurrencyToGive = 100 },
+        };
+
+        var running = new PromotionData();
+        Assert.True(running.StartPromotion(901, false, false));
+        Assert.True(running.PromotionStillOngoing());
+        Assert.InRange((running.PromotionEndTime - ServerTime.Now).TotalMinutes, 59, 60);
+
+        var ended = new PromotionData();
+        ended.StartPromotion(902, false, false);
+        Assert.False(ended.PromotionStillOngoing());
+    }
+}
