@@ -110,4 +110,23 @@ public class ShopPurchaseTests
         ended.StartPromotion(902, false, false);
         Assert.False(ended.PromotionStillOngoing());
     }
+
+    [Fact]
+    public void ABronzePackDrawsOnlyShopCyclistsOfItsRaritiesAndOneOfItsCoinAmounts()
+    {
+        OpenStore("IAP_Gems_Small");
+        ShopPackItem bronze = ItemDatabase.Instance.GetShopPacksList().Find(p => p.NameLocId == "Pack_Bronze");
+        GameDataManager.Instance.CyclistsStaticDataList = new List<CyclistStaticData>
+        {
+            new CyclistStaticData { CyclistId = 1, AvailableInShop = true, LeagueLevel = LeagueCategory.BRONZE, Type = CyclistType.SPRINTER },
+            new CyclistStaticData { CyclistId = 2, AvailableInShop = true, LeagueLevel = LeagueCategory.GOLD, Type = CyclistType.SPRINTER },
+            new CyclistStaticData { CyclistId = 3, AvailableInShop = false, LeagueLevel = LeagueCategory.BRONZE, Type = CyclistType.CLIMBER },
+        };
+
+        for (int i = 0; i < 50; i++)
+        {
+            Assert.Equal(1, bronze.GenerateCyclistRewardedSlow().CyclistId);
+            Assert.Contains(bronze.GenerateSoftCurrencyReward(), new uint[] { 100, 300 });
+        }
+    }
 }
