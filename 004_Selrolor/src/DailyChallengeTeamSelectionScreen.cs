@@ -69,7 +69,14 @@ public class DailyChallengeTeamSelectionScreen : MonoBehaviour
         }
 
         Singleton<SoundManager>.Instance.PlaySound("MENU_SELECT");
-        Singleton<GameDataManager>.Instance.MultiplayerStateData.LaunchDailyChallenge(TeamController.currentTeamID);
+        MultiplayerStateData multiplayerData = Singleton<GameDataManager>.Instance.MultiplayerStateData;
+        // the first race of the day's challenge starts it: the player enters its leaderboard with a zero score
+        if (!multiplayerData.CurrentDailyChallengeData.IsStarted)
+        {
+            multiplayerData.StartDailyChallenge();
+            multiplayerData.CurrentDailyChallengeData.FetchCurrentLeaderboardsAndRanks(multiplayerData.CurrentDailyChallengeData.SubmitZeroScores);
+        }
+        multiplayerData.LaunchDailyChallenge(TeamController.currentTeamID);
         GameAnalytics.NewDesignEvent("DailyChallenge:Play");
         SceneRedirector.LoadScene("Gameplay", "gameplay-scene");
     }

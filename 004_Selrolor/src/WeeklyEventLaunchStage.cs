@@ -35,7 +35,15 @@ public class WeeklyEventLaunchStage : MonoBehaviour
         }
 
         Singleton<SoundManager>.Instance.PlaySound("MENU_SELECT");
-        Singleton<GameDataManager>.Instance.MultiplayerStateData.LaunchStage(TournamentType, WeeklyScreen.teamController.currentTeamID);
+        MultiplayerStateData multiplayerData = Singleton<GameDataManager>.Instance.MultiplayerStateData;
+        MultiEventData data = multiplayerData.GetMultiEventData(TournamentType);
+        // the first stage raced starts the player's event: it enters the event's leaderboards with zero scores
+        if (data != null && !data.IsStarted)
+        {
+            multiplayerData.StartEvent(TournamentType);
+            data.FetchCurrentLeaderboardsAndRanks(data.SubmitZeroScores);
+        }
+        multiplayerData.LaunchStage(TournamentType, WeeklyScreen.teamController.currentTeamID);
         SceneRedirector.LoadScene("Gameplay", "gameplay-scene");
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -6,6 +7,7 @@ using System.Text;
 using FenvaLin.Player;
 using FenvaLin.ResourcesManagement;
 using Selrolor.Belvinia;
+using Selrolor.Belvinia.Entities;
 using Selrolor.Belvinia.Services;
 using Selrolor.Tests.Sdk;
 using UnityEngine;
@@ -142,5 +144,61 @@ public class CareerTests
         competition.PlayerWonLastStage = true;
         Singleton<TweetsManager>.Instance.DisplayTweetMessages();
         Assert.True(modal.IsStillOpen());
+    }
+
+    static void Wait(Func<bool> done) => Assert.True(Engine.RunUntil(done, 2000));
+
+    [Fact]
+    public void AMultiEventsScoresGoToItsJerseyLeaderboardsAndItsPastOnesAreNamedByItsDates()
+    {
+        string me = NewPlayer().GetProfile().Id;
+        MultiEventStaticData bronze = Singleton<GameDataManager>.Instance.BronzeEventsStaticDataList[0];
+        bronze.StartTime = new DateTime(2026, 12, 7);
+        bronze.EndTime = ServerTime.Now.AddDays(1);
+        MultiplayerStateData multiplayer = Singleton<GameDataManager>.Instance.MultiplayerStateData;
+        multiplayer.StartEvent(TournamentType.BRONZE_ONLY);
+        MultiEventData bronzeEvent = multiplayer.GetMultiEventData(TournamentType.BRONZE_ONLY);
+        bool fetched = false;
+        bronzeEvent.FetchCurrentLeaderboardsAndRanks(() => fetched = true);
+        Wait(() => fetched);
+        Assert.Equal(-1, bronzeEvent.GreenScore);
+
+        bronzeEvent.SubmitZeroScores();
+        Wait(() => bronzeEvent.YellowScore == 0 && bronzeEvent.GreenScore == 0 && bronzeEvent.PolkaScore == 0);
+        bronzeEvent.SubmitScores(1, 5, 3);
+        Wait(() => bronzeEvent.GreenScore == 5);
+        List<Score> green = null;
+        bronzeEvent.GetGreenScores(10, 0, scores => green = scores);
+        Wait(() => green != null);
+        Assert.Contains(green, score => score.ProfileId == me && score.Value == 5);
+
+        fetched = false;
+        bronzeEvent.FetchLeaderboardsFromStaticData(() => fetched = true, null);
+        Wait(() => fetched);
+        string log = server.Http.GetStringAsync(server.Url + "/_test/log").Result;
+        Assert.Contains("/LB_BRONZE_EVENT_POLKA_2026-12-7_to_" + bronze.EndTime.Year + "-" + bronze.EndTime.Month + "-" + bronze.EndTime.Day + " ", log);
+    }
+
+    [Fact]
+    public void TheDailyChallengesWinsAddUpOnItsLeaderboard()
+    {
+        string me = NewPlayer().GetProfile().Id;
+        DailyChallengeStaticData today = Singleton<GameDataManager>.Instance.DailyChallengesStaticDataList[0];
+        today.StartTime = ServerTime.Now.AddHours(-1);
+        today.EndTime = ServerTime.Now.AddHours(1);
+        MultiplayerStateData multiplayer = Singleton<GameDataManager>.Instance.MultiplayerStateData;
+        multiplayer.StartDailyChallenge();
+        DailyChallengeData challenge = multiplayer.CurrentDailyChallengeData;
+        challenge.FetchCurrentLeaderboardsAndRanks(challenge.SubmitZeroScores);
+        Wait(() => challenge.Score == 0);
+
+        challenge.SubmitScores(1);
+        Wait(() => challenge.Score == 1);
+        challenge.SubmitScores(1);
+        Wait(() => challenge.Score == 2);
+        List<Score> scores = null;
+        challenge.GetScores(10, 0, list => scores = list);
+        Wait(() => scores != null);
+        Assert.Contains(scores, score => score.ProfileId == me && score.Value == 2);
     }
 }
