@@ -29,14 +29,15 @@ public static class TeamScene
         Assert.Null(error);
     }
 
-    public static ItemsCollection StartingInventory(int soft = 5000, int hard = 100)
+    // The riders a player has after the first packs; the profile template gives the slots, the mechanic and currencies.
+    public static ItemsCollection StartingInventory()
     {
-        return new ItemsCollection { { "TrainingSlots_1", 1 }, { "TeamSlot_1", 1 }, { "BikeSlot_1", 1 }, { "Mechanic_1", 1 }, { "C_SOFT", (uint)soft }, { "C_HARD", (uint)hard },
-            { "I_Cyclist_1", 1 }, { "I_Cyclist_2", 1 }, { "I_Cyclist_3", 1 }, { "I_Cyclist_4", 1 }, { "I_Cyclist_5", 1 }, { "I_Cyclist_6", 1 } };
+        return new ItemsCollection { { "I_Cyclist_1", 1 }, { "I_Cyclist_2", 1 }, { "I_Cyclist_3", 1 }, { "I_Cyclist_4", 1 }, { "I_Cyclist_5", 1 }, { "I_Cyclist_6", 1 } };
     }
 
-    // A new account logged in, its profile made, the game's data loaded and the player's inventory holding these items.
-    public static void NewPlayer(SdkFixture server, ItemsCollection inventory)
+    // A new account logged in, its profile made, the game's data loaded and the player's inventory holding these items
+    // and exactly these coins and cash.
+    public static void NewPlayer(SdkFixture server, ItemsCollection inventory, int soft = 5000, int hard = 100)
     {
         Engine.Reset();
         server.Configure();
@@ -60,6 +61,10 @@ public static class TeamScene
         Wait((ok, fail) => BelviniaManager.Instance.CreateProfileFromTemplate(p => ok(), fail));
         Wait((ok, fail) => PlayerProfile.Instance.LoadPlayerProfile(ok, fail));
         Give(inventory);
+        Give(new ItemsCollection { { "C_SOFT", (uint)soft }, { "C_HARD", (uint)hard } });
+        ItemsCollection template = new ItemsCollection { { "C_SOFT", (uint)(PlayerInventory.Instance.SoftCurrencyAmount - soft) }, { "C_HARD", (uint)(PlayerInventory.Instance.HardCurrencyAmount - hard) } };
+        Assert.True(Send(Registry.InventoryRequestFactory.PrepareRemoveFromInventoryRequest(PlayerProfile.Instance.GetProfile().Id, template, Guid.NewGuid().ToString())).Value);
+        Wait((ok, fail) => PlayerInventory.Instance.LoadPlayerInventory(ok, fail));
         GameDataManager.Instance.LoadDynamicData();
         bool trainingLoaded = false;
         TrainingManager.Instance.Initialize(success => trainingLoaded = success);
@@ -151,6 +156,11 @@ public static class TeamScene
     public static void Set(object target, string field, object value)
     {
         target.GetType().GetField(field, AnyField).SetValue(target, value);
+    }
+
+    public static T Get<T>(object target, string field)
+    {
+        return (T)target.GetType().GetField(field, AnyField).GetValue(target);
     }
 
     // A non-public method that a card's click or the scene's wiring calls.

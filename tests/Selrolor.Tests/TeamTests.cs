@@ -24,7 +24,7 @@ public class TeamTests
     [Fact]
     public void TrainingARiderFromHisCardRunsForItsLevelsTimeAndSpeedingItUpAtItsPriceGivesHimTheLevel()
     {
-        NewPlayer(server, StartingInventory(hard: 1000));
+        NewPlayer(server, StartingInventory(), hard: 1000);
         Menu(typeof(ChoiceTrainingModalController), typeof(NotEnoughCashModalController));
         CyclistStaticData rider = GameDataManager.Instance.CyclistsStaticDataList.Find(c => c.CyclistId == PlayerInventory.Instance.BoughtCyclistsIds[0]);
         var card = Card();
@@ -130,10 +130,66 @@ public class TeamTests
         Assert.Equal(2, TrainingManager.Instance.GetCurrentBenefitsForCyclist(7).CardLevel);
     }
 
+
+    [Fact]
+    public void ARidersDetailShowsHisLevelSkillsBikeAndACellPerCompetitionRidden()
+    {
+        NewPlayer(server, StartingInventory());
+        Menu();
+        CyclistStaticData rider = GameDataManager.Instance.CyclistsStaticDataList.Find(c => c.CyclistId == PlayerInventory.Instance.BoughtCyclistsIds[0]);
+        int competition = GameDataManager.Instance.CareerStaticData.Competitions[0].CompetitionId;
+        var statistics = new CyclistStatisticData(rider.CyclistId, 3, 5, new Dictionary<int, int> { { competition, 2 } }, new Dictionary<int, int> { { competition, 4 } });
+        var screen = Make<CyclistDetailScreen>("CyclistDetailScreen");
+        Set(screen, "skillGauges", Enumerable.Range(0, 10).Select(i => Make<CyclistDetailsPopupSkillGauge>("gauge" + i, screen.transform)).ToList());
+        Set(screen, "bikePartViewList", Enumerable.Range(0, 5).Select(i => Make<InBikePartView>("part" + i, screen.transform)).ToList());
+        Set(screen, "bikePartImageBgList", Enumerable.Range(0, 5).Select(i => Make<UnityEngine.UI.Image>("partBg" + i, screen.transform)).ToList());
+        Set(screen, "competitionsStatsPrefab", Make<CyclistDetailsStatistisTableCell>("cell").gameObject);
+        screen.gameObject.SetActive(true);
+
+        var data = new CyclistData(rider);
+        screen.Setup(data, statistics);
+        Assert.EndsWith(": " + TrainingManager.Instance.GetCurrentBenefitsForCyclist(rider.CyclistId).CardLevel, Get<TMPro.TextMeshProUGUI>(screen, "levelLabel").text);
+        Assert.EndsWith(": " + (int)data.StatFlatEaseWithTraining, Get<TMPro.TextMeshProUGUI>(screen, "flatValue").text);
+        Assert.EndsWith(" 1", Get<TMPro.TextMeshProUGUI>(screen, "bikeFrameLevel").text);
+        var cells = Get<List<CyclistDetailsStatistisTableCell>>(screen, "cells");
+        Assert.Equal(12, cells.Count);
+        Assert.Equal("4th", Get<TMPro.TextMeshProUGUI>(cells[0], "bestRankLabel").text);
+        Assert.False(Get<TMPro.TextMeshProUGUI>(screen, "statisticsNoDataLabel").gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void ARiderPutInTheTeamThroughTheChangeCardsModalReplacesTheSelectedOne()
+    {
+        NewPlayer(server, StartingInventory());
+        Menu(typeof(ChangeCardsModalController), typeof(NotEnoughCashModalController));
+        GameDataManager.Instance.PlayerStateData.PlayerDefinedTeamJersey = GameDataManager.Instance.JerseysStaticDataList[0];
+        GameDataManager.Instance.PlayerStateData.TeamDataList[0] = new TeamData(null, true, false, PlayerInventory.Instance.BoughtCyclistsIds.Take(5).ToArray());
+        var team = Make<TeamController>("TeamController");
+        team.PrefabCard = Card().gameObject;
+        team.PrefabCard.SetActive(true);
+        team.replacePanel = null;
+        Set(team, "moraleFillController", null);
+        team.gameObject.SetActive(true);
+        Engine.RunFrames(2);
+        List<CyclistData> riders = GameDataManager.Instance.PlayerStateData.TeamDataList[0].Cyclists;
+        int outsider = PlayerInventory.Instance.BoughtCyclistsIds.First(id => !riders.Exists(c => c.StaticData.CyclistId == id));
+
+        var modal = ModalManager.Instance.GetModal<ChangeCardsModalController>("ChangeCardsModal");
+        Set(modal, "cardIn", Card());
+        Set(modal, "cardOut", Card());
+        team.currentSelectedID = 2;
+        team.currenteSelectedCyclist = riders[2];
+        Call(team, "setCyclistToChange", new CyclistData(GameDataManager.Instance.CyclistsStaticDataList.Find(c => c.CyclistId == outsider)), false);
+        Assert.True(modal.gameObject.activeSelf);
+        modal.onConfirm();
+
+        Assert.Equal(outsider, GameDataManager.Instance.PlayerStateData.TeamDataList[0].Cyclists[2].StaticData.CyclistId);
+    }
+
     [Fact]
     public void BuyingATeamSlotFromTheTeamScreenPaysItThroughTheShopAndUnlocksTheNextTeam()
     {
-        NewPlayer(server, StartingInventory(soft: 6000));
+        NewPlayer(server, StartingInventory(), soft: 6000);
         Menu(typeof(NotEnoughCashModalController));
         GameDataManager.Instance.PlayerStateData.PlayerDefinedTeamJersey = GameDataManager.Instance.JerseysStaticDataList[0];
         var team = Make<TeamController>("TeamController");
@@ -152,7 +208,7 @@ public class TeamTests
     [Fact]
     public void BuyingAJerseyTakesItsHardCurrencyAndKeepsItAmongTheBoughtOnes()
     {
-        NewPlayer(server, StartingInventory(hard: 1000));
+        NewPlayer(server, StartingInventory(), hard: 1000);
         var menu = Menu(typeof(BuyJerseyModal), typeof(NotEnoughCashModalController));
         JerseyStaticData jersey = GameDataManager.Instance.JerseysStaticDataList.Where(j => j.Cost > 0).OrderBy(j => j.Cost).First();
         Call(Make<JerseyShop>("JerseyShop"), "CardSelected", jersey);
@@ -195,9 +251,9 @@ public class TeamTests
     [Fact]
     public void ABikeUpgradeIsPaidAndGivenToTheMechanicOneWithTooFewCoinsIsRefusedAndANextWaitsForTheBusyMechanic()
     {
-        var inventory = StartingInventory(soft: 500);
+        var inventory = StartingInventory();
         inventory.Add("BikeSlot_2", 1);
-        NewPlayer(server, inventory);
+        NewPlayer(server, inventory, soft: 500);
         var menu = Menu(typeof(BikePartUpgradeModalController), typeof(NotEnoughCashModalController));
         int first = PlayerInventory.Instance.BoughtCyclistsIds[0], second = PlayerInventory.Instance.BoughtCyclistsIds[1];
         UpgradeFrame(BikeOf(menu, first));
