@@ -68,7 +68,7 @@ public static class TeamScene
         GameDataManager.Instance.LoadDynamicData();
         bool trainingLoaded = false;
         TrainingManager.Instance.Initialize(success => trainingLoaded = success);
-        Assert.True(Engine.RunUntil(() => trainingLoaded && BikeManager.Instance.GetBikeSlotsStaticData().Count > 0, 20000), "training or bike data not loaded");
+        Assert.True(Engine.RunUntil(() => trainingLoaded && BikeManager.Instance.GetBikeSlotsStaticData().Count > 0 && ServerTime.IsUpdated, 20000), "training, bike data or server time not loaded");
     }
 
     // Items the server adds to the player's inventory (as a reward would), then the game reloads it.

@@ -25,7 +25,7 @@ public class TeamTests
     public void TrainingARiderFromHisCardRunsForItsLevelsTimeAndSpeedingItUpAtItsPriceGivesHimTheLevel()
     {
         NewPlayer(server, StartingInventory(), hard: 1000);
-        Menu(typeof(ChoiceTrainingModalController), typeof(NotEnoughCashModalController));
+        Menu(typeof(ChoiceTrainingModalController), typeof(BenefitsTrainingModalController), typeof(NotEnoughCashModalController));
         CyclistStaticData rider = GameDataManager.Instance.CyclistsStaticDataList.Find(c => c.CyclistId == PlayerInventory.Instance.BoughtCyclistsIds[0]);
         var card = Card();
         card.IsForTraining = true;
@@ -48,6 +48,13 @@ public class TeamTests
         Assert.Equal(1000 - price, PlayerInventory.Instance.HardCurrencyAmount);
         Assert.Equal(training.TargetLevel, TrainingManager.Instance.GetCurrentBenefitsForCyclist(rider.CyclistId).CardLevel);
         Assert.Empty(TrainingManager.Instance.GetCurrentTrainings());
+
+        Make<TeamManagmentScreen>("TeamManagmentScreen").gameObject.SetActive(true);
+        Engine.RunFrames(2);
+        var benefits = ModalManager.Instance.GetModal<BenefitsTrainingModalController>("BenefitsTrainingModal");
+        Assert.True(benefits.gameObject.activeSelf);
+        Assert.StartsWith(rider.Name + " ", benefits.titleLabel.text);
+        Assert.Empty(TrainingManager.Instance.TrainingPopupsQueueFromSpeedUp);
     }
 
     [Fact]
