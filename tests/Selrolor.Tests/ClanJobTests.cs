@@ -255,6 +255,67 @@ namespace Selrolor.Tests
             Assert.False(popup.gameObject.activeSelf);
         }
 
+        // The menu's top bar, refreshed after currency changes, with the static data it shows.
+        static void TopBar()
+        {
+            var screens = new GameObject("FENVALINScreenManager");
+            screens.SetActive(false);
+            var manager = screens.AddComponent<FENVALINScreenManager>();
+            ScreenManager.Instance = manager;
+            var hud = new GameObject("MainHUD");
+            hud.SetActive(false);
+            manager.topUI = hud.AddComponent<MainHUD>();
+            Set(manager.topUI, "currencyController", new GameObject("Currency").AddComponent<CurrencyController>());
+            var stamina = new GameObject("Stamina").AddComponent<StaminaController>();
+            Set(stamina, "labelCounter", Text<TextMeshProUGUI>("Counter"));
+            Set(stamina, "labelTimer", Text<TextMeshProUGUI>("Timer"));
+            Set(stamina, "progressBarImage", new GameObject("Bar").AddComponent<Image>());
+            Set(manager.topUI, "staminaController", stamina);
+            var level = new GameObject("Level").AddComponent<LevelXpController>();
+            Set(level, "levelLabel", Text<TextMeshProUGUI>("Level"));
+            Set(level, "levelProgressNumbersLabel", Text<TextMeshProUGUI>("Numbers"));
+            Set(level, "levelProgressBar", new GameObject("LevelBar").AddComponent<Image>());
+            Set(manager.topUI, "levelXpController", level);
+            foreach (string badge in new[] { "bikeUpgradeToClaimRedExclamation", "trainingsToClaimRedExclamation" })
+                Set(manager.topUI, badge, new GameObject(badge));
+            foreach (string count in new[] { "bikeUpgradesAwaitingCountLabel", "trainingsAwaitingCountLabel" })
+                Set(manager.topUI, count, Text<TextMeshProUGUI>(count));
+            GameDataManager.Instance.TicketsStaticData = new List<TicketsStaticData> { new TicketsStaticData { MaxTickets = 5, MinutesToRefill = 60 } };
+            GameDataManager.Instance.LevelStaticData = new LevelStaticData(new List<object> { new Dictionary<string, object> { { "level", "1" }, { "points_req", "100" }, { "belvinia_items", "\"C_SOFT\":100" } } });
+            PlayerProfile.Instance.LoadPlayerStateData(false);
+        }
+
+        [Fact]
+        public void DonationGivesTheBikePartForCoinsAndIsKeptOnTheDonorsProfile()
+        {
+            SdkFixture.Send(Registry.InventoryRequestFactory.PrepareAddToInventoryRequest(me.Id, new ItemsCollection { { "I_Frame_2", 1 }, { "TrainingSlots_1", 1 }, { "C_SOFT", 500 }, { "C_HARD", 10 } }, "clan-test-" + me.Id));
+            bool loaded = false;
+            ItemDatabase.Instance.LoadItemDatabase(() => PlayerInventory.Instance.LoadPlayerInventory(() => loaded = true), null);
+            Assert.True(Engine.RunUntil(() => loaded, 2000));
+            GameDataManager.Instance.ClanMarketTimeLimitations = new MarketTimeLimitations();
+            TopBar();
+            int coins = PlayerInventory.Instance.SoftCurrencyAmount;
+
+            var view = new GameObject("ClanMarketElement").AddComponent<ClanMarketElementView>();
+            foreach (string text in new[] { "membersName", "bikePartName", "donatedAndRequestedPartsCount", "statusText", "timer" })
+                Set(view, text, Text<TextMeshProUGUI>(text));
+            Set(view, "bikePartImage", new GameObject("Image").AddComponent<Image>());
+            Button donate = new GameObject("Donate").AddComponent<Button>();
+            donate.image = donate.gameObject.AddComponent<Image>();
+            Set(view, "donateButton", donate);
+            Set(view, "timerContainer", new GameObject("TimerContainer"));
+            var request = new BikePartRequest("owner-id", "Owner", new BikePartMarketData("I_Frame_2", 3, 300), ServerTime.Now.AddHours(-1).Ticks, false);
+            view.SetData(new ClanMarketElementData(request, 0));
+
+            donate.onClick.Invoke();
+
+            Assert.True(Engine.RunUntil(() => PlayerInventory.Instance.GetAmountOfBikeParts(BikePartType.FRAME, 2) == 0, 2000));
+            Assert.Equal(coins + 100, PlayerInventory.Instance.SoftCurrencyAmount);
+            var donations = new ClanMembersBikePartDonations();
+            donations.LoadFromJSON(PlayerProfile.Instance.GetBikePartDonations(1));
+            Assert.Equal("owner-id", Assert.Single(donations.donations).receiverID);
+        }
+
         [Fact]
         public void LeagueScoreGoesToTheClanLeaderboard()
         {
