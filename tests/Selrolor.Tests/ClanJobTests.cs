@@ -141,19 +141,20 @@ namespace Selrolor.Tests
             return child.GetComponent<T>();
         }
 
-        [Fact]
-        public void MarketRefusesANewRequestWhileOneIsOpenAndADonationToOnesOwnRequest()
+        // The player's inventory (a level 2 frame, coins) and the market's time limits, as start-up loads them.
+        void LoadInventory()
         {
-            long hourAgo = ServerTime.Now.AddHours(-1).Ticks;
-            string owner = Member("Owner", "", Request("owner-id", "Owner", hourAgo));
-            Clan(owner, me.Id);
-            ClanSystem.myClansID = clanId;
-            PlayerProfile.Instance.SetBikePartRequest(Request(me.Id, "Me", hourAgo));
-            SdkFixture.Send(Registry.InventoryRequestFactory.PrepareAddToInventoryRequest(me.Id, new ItemsCollection { { "I_Frame_2", 1 }, { "TrainingSlots_1", 1 } }, "clan-test-" + me.Id));
+            SdkFixture.Send(Registry.InventoryRequestFactory.PrepareAddToInventoryRequest(me.Id, new ItemsCollection { { "I_Frame_2", 1 }, { "TrainingSlots_1", 1 }, { "C_SOFT", 500 }, { "C_HARD", 10 } }, "clan-test-" + me.Id));
             bool loaded = false;
             ItemDatabase.Instance.LoadItemDatabase(() => PlayerInventory.Instance.LoadPlayerInventory(() => loaded = true), null);
             Assert.True(Engine.RunUntil(() => loaded, 2000));
             GameDataManager.Instance.ClanMarketTimeLimitations = new MarketTimeLimitations();
+        }
+
+        // The clan market view: the clan's requests list and the player's request panel (inactive until shown).
+        ClanMarketController Market(out ClanMarketMakingRequestsController requests, out ScrollRect list)
+        {
+            LoadInventory();
             GameDataManager.Instance.BikePartsMarketDataList = new List<BikePartMarketData> { new BikePartMarketData("I_Frame_2", 3, 300) };
 
             GameObject element = Engine.NewPrefab("ClanMarketElement", typeof(ClanMarketElementView));
@@ -174,10 +175,10 @@ namespace Selrolor.Tests
 
             var market = new GameObject("ClanMarket");
             market.SetActive(false);
-            var list = new GameObject("List").AddComponent<ScrollRect>();
+            list = new GameObject("List").AddComponent<ScrollRect>();
             list.content = new GameObject("Content").AddComponent<RectTransform>();
             var listController = list.gameObject.AddComponent<ClanMarketListController>();
-            var requests = new GameObject("Requests").AddComponent<ClanMarketMakingRequestsController>();
+            requests = new GameObject("Requests").AddComponent<ClanMarketMakingRequestsController>();
             var controller = market.AddComponent<ClanMarketController>();
             Set(listController, "marketController", controller);
             Set(listController, "elementListPrefab", element.GetComponent<ClanMarketElementView>());
@@ -192,7 +193,22 @@ namespace Selrolor.Tests
             new GameObject("ClansInstaller").AddComponent<ClansInstaller>().InstallBindings(container);
             container.Inject(controller);
 
-            market.SetActive(true);
+            return controller;
+        }
+
+        [Fact]
+        public void MarketRefusesANewRequestWhileOneIsOpenAndADonationToOnesOwnRequest()
+        {
+            long hourAgo = ServerTime.Now.AddHours(-1).Ticks;
+            string owner = Member("Owner", "", Request("owner-id", "Owner", hourAgo));
+            Clan(owner, me.Id);
+            ClanSystem.myClansID = clanId;
+            PlayerProfile.Instance.SetBikePartRequest(Request(me.Id, "Me", hourAgo));
+            ClanMarketMakingRequestsController requests;
+            ScrollRect list;
+            ClanMarketController controller = Market(out requests, out list);
+
+            controller.gameObject.SetActive(true);
             Assert.True(Engine.RunUntil(() => list.content.childCount == 2 && Field<Transform>(requests, "container").childCount > 0, 2000));
 
             Assert.False(controller.CanMakeNewRequest);
@@ -200,6 +216,40 @@ namespace Selrolor.Tests
             var views = list.content.GetComponentsInChildren<ClanMarketElementView>();
             Assert.Equal(new[] { false, true }, views.Select(v => Field<Button>(v, "donateButton").interactable).OrderBy(b => b));
             Assert.False(views.Single(v => Field<TextMeshProUGUI>(v, "membersName").text == "Me").GetComponentInChildren<Button>().interactable);
+        }
+
+        [Fact]
+        public void ConfirmedRequestIsPaidAndShownToTheClan()
+        {
+            Clan(Member("Owner", ""), me.Id);
+            ClanSystem.myClansID = clanId;
+            ClanMarketMakingRequestsController requests;
+            ScrollRect list;
+            ClanMarketController controller = Market(out requests, out list);
+            var popup = new GameObject("MarketRequestConfirmationPopup").AddComponent<MarketRequestConfirmationPopup>();
+            Set(popup, "canvasGroup", popup.gameObject.AddComponent<CanvasGroup>());
+            foreach (string text in new[] { "bodyText", "priceOfRequest" })
+                Set(popup, text, Text<TextMeshProUGUI>(text));
+            Set(popup, "bikePartImage", new GameObject("Image").AddComponent<Image>());
+            foreach (string button in new[] { "confirmationButton", "cancelButton" })
+                Set(popup, button, new GameObject(button).AddComponent<Button>());
+            Set(popup, "loadingIndicator", new GameObject("Loading"));
+            Set(requests, "requestConfirmationPopup", popup);
+            TopBar();
+            controller.gameObject.SetActive(true);
+            Assert.True(Engine.RunUntil(() => Field<Transform>(requests, "container").childCount > 0, 2000));
+            int coins = PlayerInventory.Instance.SoftCurrencyAmount;
+
+            requests.MakeRequest("I_Frame_2");
+            Assert.True(ClanSystem.PopupOpened);
+            Field<Button>(popup, "confirmationButton").onClick.Invoke();
+
+            Assert.True(Engine.RunUntil(() => PlayerProfile.Instance.GetBikePartRequest() != null, 2000));
+            Assert.Equal(coins - 300, PlayerInventory.Instance.SoftCurrencyAmount);
+            BikePartRequest request = Assert.Single(JsonUtility.FromJson<ClanMembersBikePartRequests>(PlayerProfile.Instance.GetBikePartRequest()).requests);
+            Assert.Equal((me.Id, "I_Frame_2", 3), (request.askerID, request.bikePartName, request.ammountOfElementsRequested));
+            Assert.Equal(1, list.content.childCount);
+            Assert.False(controller.CanMakeNewRequest);
         }
 
         [Fact]
@@ -288,11 +338,7 @@ namespace Selrolor.Tests
         [Fact]
         public void DonationGivesTheBikePartForCoinsAndIsKeptOnTheDonorsProfile()
         {
-            SdkFixture.Send(Registry.InventoryRequestFactory.PrepareAddToInventoryRequest(me.Id, new ItemsCollection { { "I_Frame_2", 1 }, { "TrainingSlots_1", 1 }, { "C_SOFT", 500 }, { "C_HARD", 10 } }, "clan-test-" + me.Id));
-            bool loaded = false;
-            ItemDatabase.Instance.LoadItemDatabase(() => PlayerInventory.Instance.LoadPlayerInventory(() => loaded = true), null);
-            Assert.True(Engine.RunUntil(() => loaded, 2000));
-            GameDataManager.Instance.ClanMarketTimeLimitations = new MarketTimeLimitations();
+            LoadInventory();
             TopBar();
             int coins = PlayerInventory.Instance.SoftCurrencyAmount;
 
