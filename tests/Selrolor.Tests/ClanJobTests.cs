@@ -22,7 +22,7 @@ namespace Selrolor.Tests
 {
     // Clan jobs driven from their handlers, with the game's player loaded from the server stand-in and in a clan.
     [Collection("Sdk")]
-    public class ClanJobTests
+    public class ClanJobTests : System.IDisposable
     {
         readonly SdkFixture server;
         readonly Profile me;
@@ -45,6 +45,12 @@ namespace Selrolor.Tests
             PlayerProfile.Instance.LoadPlayerProfile(() => loaded = true, null);
             Assert.True(Engine.RunUntil(() => loaded, 2000));
             clanId = "clan-" + me.Id;
+        }
+
+        // GameDataManager asks the server for its time every frame: let an asked time arrive before the next test resets the engine.
+        public void Dispose()
+        {
+            Engine.RunUntil(() => ServerTime.IsUpdated, 300);
         }
 
         string Member(string name, string kickedOut, string bikePartRequest = null)
