@@ -100,6 +100,8 @@ namespace Selrolor.Tests
                 Registry.PlatformURL = new Uri("https://clock.example");
                 StubsNet.HostMap.Set("clock.example", url);
                 ServerTime.InvalidateServerTime();
+                // a sync an earlier test started was ended by Engine.Reset, not by its answer
+                typeof(ServerTime).GetField("isSynchronizing", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
 
                 ServerTime.Update();
                 Assert.True(Engine.RunUntil(() => { System.Threading.Thread.Sleep(1); return ServerTime.IsUpdated; }, 5000));
