@@ -256,9 +256,8 @@ S.MapPost("/profiles", async (HttpContext c) =>
         var fromTemplate = template?["content"] as JsonObject;
         Merge((JsonObject)p["properties"], fromTemplate?["properties"] as JsonObject ?? fromTemplate ?? template?["properties"] as JsonObject);
         Merge((JsonObject)p["properties"], b["properties"] as JsonObject);
-        ((JsonObject)p["properties"]).Remove("inventory");
+        if (fromTemplate?["inventory"] is JsonObject startItems) st.AddItems(Str(p["id"]), startItems);
         st.Profiles[Str(p["id"])] = p;
-        if (fromTemplate?["inventory"] is JsonObject startingItems) st.AddItems(Str(p["id"]), startingItems);
         return Created(p);
     }
 });
