@@ -1,10 +1,9 @@
 #!/usr/bin/env bash
 # Builds, starts the game-server stand-in on a free loopback port, runs the start scene against it, stops the server.
-#   host/start.sh [run folder]     (default: ./run; keeps PlayerPrefs and cached files between runs)
+#   host/start.sh [device folder]   (default: a new one; the server keeps its accounts only while it runs)
 set -euo pipefail
 cd "$(dirname "$0")/.."
 dotnet build Selrolor.sln -v q -nologo
-dotnet build host/Host.csproj -v q -nologo
 
 log=$(mktemp)
 dotnet stubs/BelviniaServer/bin/Debug/net10.0/BelviniaServer.dll --urls http://127.0.0.1:0 --data data \
@@ -17,4 +16,4 @@ until url=$(grep -o 'BelviniaServer ready on http://[0-9.:]*' "$log" | awk '{pri
     sleep 0.2
 done
 
-HOST_MAP="platform.example=$url" dotnet host/bin/Debug/net10.0/Host.dll "${1:-run}"
+HOST_MAP="platform.example=$url" dotnet host/bin/Debug/net10.0/Host.dll "$@"

@@ -1,0 +1,117 @@
+using System.Net.Http;
+using System.Reflection;
+using System.Text;
+using System.Text.Json.Nodes;
+using Belvinia;
+using FenvaLin.Player;
+using Selrolor.Belvinia.Services;
+using Selrolor.Tests.Sdk;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Selrolor.Tests
+{
+    // The start-up job: the start scene as host/ makes it, run against the server stand-in until it asks for the next scene.
+    [Collection("Sdk")]
+    public class StartupTests : System.IDisposable
+    {
+        readonly SdkFixture server;
+        readonly string device = Path.Combine(Path.GetTempPath(), "startup-" + System.Guid.NewGuid().ToString("N"));
+
+        public StartupTests(SdkFixture server)
+        {
+            this.server = server;
+            server.Http.DeleteAsync(server.Url + "/_test/faults").Wait();
+            StubsNet.HostMap.Set("platform.example", server.Url); // other fixtures point it at their servers
+
+            // the server's content as data/ has it: no initialization zip (an SDK test uploads one)
+            var initialization = server.Http.GetAsync(server.Url + "/resources/YOUR_APPLICATION_ID/GAME_INITIALIZATION").Result;
+            if (initialization.IsSuccessStatusCode)
+            {
+                string id = (string)JsonNode.Parse(initialization.Content.ReadAsStringAsync().Result)[0]["id"];
+                Send(new HttpRequestMessage(HttpMethod.Delete, server.Url + "/resources/" + id));
+            }
+        }
+
+        // Work a launch left running ends before the next one starts (the server time's synchronization)
+        public void Dispose()
+        {
+            Engine.RunUntil(() => ServerTime.IsUpdated, 300);
+        }
+
+        // A request to the server with a session of a new account
+        void Send(HttpRequestMessage request)
+        {
+            var account = JsonNode.Parse(server.Http.PostAsync(server.Url + "/accounts/tmp", null).Result.Content.ReadAsStringAsync().Result);
+            var login = new StringContent(new JsonObject { ["email"] = (string)account["email"], ["password"] = (string)account["password"] }.ToJsonString(), Encoding.UTF8, "application/json");
+            var session = JsonNode.Parse(server.Http.PostAsync(server.Url + "/sessions", login).Result.Content.ReadAsStringAsync().Result);
+            request.Headers.TryAddWithoutValidation("Authorization", (string)session["id"]);
+            server.Http.SendAsync(request).Result.EnsureSuccessStatusCode();
+        }
+
+        // A launch of the app on this device: a new process's statics, the device's folder
+        void NewProcess()
+        {
+            Dispose();
+            Engine.Reset();
+            Engine.SetRoot(device);
+            typeof(BelviniaControllerAttacher).GetField("belviniaControllerInstantiated", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            global::Belvinia.Services.SessionsService.Instance.CurrentSession = null;
+            global::FenvaLin.ResourcesManagement.DownloadedSpreadsheetData.SpreadsheetsLoaded = false;
+            global::FenvaLin.ResourcesManagement.DownloadedEncogData.NeuralNetworksLoaded = false;
+            BelviniaManager.ResourcesInitializer = null;
+        }
+
+        StartScene Start(int frames)
+        {
+            NewProcess();
+            StartScene scene = StartScene.Create();
+            Engine.RunUntil(() => SceneManager.LoadedScenes.Count > 0 || Application.QuitRequested, frames);
+            return scene;
+        }
+
+        // GAME_MAINTENANCE_INFO as the server hands it out, changed for one test
+        void Maintenance(string start, string end, string android)
+        {
+            var data = new JsonObject { ["maintenance_start"] = start, ["maintenance_end"] = end, ["android"] = android, ["ios"] = android };
+            var resource = new JsonObject { ["id"] = "GAME_MAINTENANCE_INFO", ["content"] = new JsonObject { ["type"] = "JSON", ["data"] = data } };
+            Send(new HttpRequestMessage(HttpMethod.Put, server.Url + "/resources") { Content = new StringContent(resource.ToJsonString(), Encoding.UTF8, "application/json") });
+        }
+
+        [Fact]
+        public void AMaintenanceWindowOrARequiredUpdateShowsItsPopupInsteadOfTheGame()
+        {
+            try
+            {
+                Maintenance(System.DateTime.UtcNow.AddHours(-1).ToString("o"), System.DateTime.UtcNow.AddHours(2).ToString("o"), "2.3.3");
+                StartScene scene = Start(300);
+                Assert.True(scene.Modals.GetModal<AbstractModalController>("MaintenancePopupModal").gameObject.activeSelf);
+                Assert.False(scene.Loader.gameObject.activeSelf);
+
+                Maintenance("2020-01-01T00:00:00Z", "2020-01-01T02:00:00Z", "2.4.0");
+                scene = Start(300);
+                var update = scene.Modals.GetModal<AbstractModalController>("UpdateRequiredPopupModal");
+                Assert.True(update.gameObject.activeSelf);
+                Assert.False(scene.Loader.gameObject.activeSelf);
+                update.onConfirm();
+                Assert.Equal(new[] { Globals.RATE_APP_LINK }, Application.OpenedURLs);
+                Assert.True(Application.QuitRequested);
+            }
+            finally
+            {
+                Maintenance("2020-01-01T00:00:00Z", "2020-01-01T02:00:00Z", "2.3.3");
+            }
+        }
+
+        [Fact]
+        public void ALostConnectionInTheDownloadsShowsItsPopupAndFortySecondsWithoutProgressRestartWithClearedCache()
+        {
+            server.Fault("{\"path\":\"/files/fenvalin2016_static_jerseys\",\"status\":0,\"count\":6}");
+            StartScene scene = Start(36000);
+            Assert.True(scene.Loader.NoInternetPopup.activeSelf);
+            Assert.Equal(new[] { "StartScene" }, SceneManager.LoadedScenes);
+            Assert.True(Time.time >= 40);
+        }
+    }
+}
