@@ -112,6 +112,7 @@ namespace Selrolor.Tests
             Assert.True(scene.Loader.NoInternetPopup.activeSelf);
             Assert.Equal(new[] { "StartScene" }, SceneManager.LoadedScenes);
             Assert.True(Time.time >= 40);
+            Assert.False(global::FenvaLin.FileManagement.FileManager.Instance.FileExists("fenvalin2017_static_start_files"));
         }
     }
 }
