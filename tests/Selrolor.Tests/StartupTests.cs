@@ -34,10 +34,14 @@ namespace Selrolor.Tests
             }
         }
 
-        // Work a launch left running ends before the next one starts (the server time's synchronization)
+        // Work a launch left running ends (the server time's synchronization), then its objects go
         public void Dispose()
         {
             Engine.RunUntil(() => ServerTime.IsUpdated, 300);
+            Engine.Reset();
+            // the store connection is kept for the process's life; the next test is another process
+            foreach (string store in new[] { "m_StoreController", "m_StoreExtensionProvider" })
+                typeof(global::FenvaLin.Shop.IAPManager).GetField(store, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         }
 
         // A request to the server with a session of a new account
@@ -54,7 +58,6 @@ namespace Selrolor.Tests
         void NewProcess()
         {
             Dispose();
-            Engine.Reset();
             Engine.SetRoot(device);
             typeof(BelviniaControllerAttacher).GetField("belviniaControllerInstantiated", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
             global::Belvinia.Services.SessionsService.Instance.CurrentSession = null;
@@ -69,6 +72,34 @@ namespace Selrolor.Tests
             StartScene scene = StartScene.Create();
             Engine.RunUntil(() => SceneManager.LoadedScenes.Count > 0 || Application.QuitRequested, frames);
             return scene;
+        }
+
+        [Fact]
+        public void FirstLaunchLoadsEverythingAndAsksForTheMainMenuTheNextReusesTheAccount()
+        {
+            NewProcess();
+            Assert.Equal("MainMenu", Program.Run(0));
+            string account = Registry.SessionProvider.Session.AccountId;
+            string profile = PlayerProfile.Instance.GetProfile().Id;
+            Assert.Equal(account, PlayerProfile.Instance.GetProfile().AccountId);
+            Assert.NotNull(PlayerInventory.Instance.GetInventory());
+            Assert.NotEmpty(GameDataManager.Instance.CyclistsStaticDataList);
+
+            // the next launch logs in to the same account and finds the same profile
+            NewProcess();
+            StartScene.Create();
+            Assert.True(Engine.RunUntil(() => PlayerProfile.Instance.GetProfile() != null, 36000));
+            Assert.Equal(account, Registry.SessionProvider.Session.AccountId);
+            Assert.Equal(profile, PlayerProfile.Instance.GetProfile().Id);
+        }
+
+        [Fact]
+        public void ALostConnectionAtLoginIsRetriedUntilTheAccountIsMade()
+        {
+            server.Fault("{\"path\":\"/accounts/tmp\",\"status\":0,\"count\":6}");
+            Start(36000);
+            Assert.Equal(new[] { "MainMenu" }, SceneManager.LoadedScenes);
+            Assert.NotNull(Registry.SessionProvider.Session);
         }
 
         // GAME_MAINTENANCE_INFO as the server hands it out, changed for one test
