@@ -54,6 +54,9 @@ public static class TeamScene
             DownloadedSpreadsheetData.SaveSpreadsheet(Path.GetFileNameWithoutExtension(file), Helpers.JSONUtility.DeserializeMany(System.Text.Encoding.Unicode.GetString(File.ReadAllBytes(file))).ToList());
         }
         DownloadedSpreadsheetData.SpreadsheetsLoaded = true;
+        // an engine reset ends a server-time request under way without clearing its flag; the game loads it afresh here
+        typeof(ServerTime).GetField("isSynchronizing", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+        ServerTime.InvalidateServerTime();
         GameDataManager.Instance.Load();
 
         BelviniaManager.ResourcesInitializer = null;
