@@ -22,7 +22,7 @@ namespace Selrolor.Tests
 {
     // Clan jobs driven from their handlers, with the game's player loaded from the server stand-in and in a clan.
     [Collection("Sdk")]
-    public class ClanJobTests
+    public class ClanJobTests : System.IDisposable
     {
         readonly SdkFixture server;
         readonly Profile me;
@@ -45,6 +45,12 @@ namespace Selrolor.Tests
             PlayerProfile.Instance.LoadPlayerProfile(() => loaded = true, null);
             Assert.True(Engine.RunUntil(() => loaded, 2000));
             clanId = "clan-" + me.Id;
+        }
+
+        // GameDataManager asks the server for its time every frame: let an asked time arrive before the next test resets the engine.
+        public void Dispose()
+        {
+            Engine.RunUntil(() => ServerTime.IsUpdated, 300);
         }
 
         string Member(string name, string kickedOut, string bikePartRequest = null)
@@ -141,19 +147,20 @@ namespace Selrolor.Tests
             return child.GetComponent<T>();
         }
 
-        [Fact]
-        public void MarketRefusesANewRequestWhileOneIsOpenAndADonationToOnesOwnRequest()
+        // The player's inventory (a level 2 frame, coins) and the market's time limits, as start-up loads them.
+        void LoadInventory()
         {
-            long hourAgo = ServerTime.Now.AddHours(-1).Ticks;
-            string owner = Member("Owner", "", Request("owner-id", "Owner", hourAgo));
-            Clan(owner, me.Id);
-            ClanSystem.myClansID = clanId;
-            PlayerProfile.Instance.SetBikePartRequest(Request(me.Id, "Me", hourAgo));
-            SdkFixture.Send(Registry.InventoryRequestFactory.PrepareAddToInventoryRequest(me.Id, new ItemsCollection { { "I_Frame_2", 1 }, { "TrainingSlots_1", 1 } }, "clan-test-" + me.Id));
+            SdkFixture.Send(Registry.InventoryRequestFactory.PrepareAddToInventoryRequest(me.Id, new ItemsCollection { { "I_Frame_2", 1 }, { "TrainingSlots_1", 1 }, { "C_SOFT", 500 }, { "C_HARD", 10 } }, "clan-test-" + me.Id));
             bool loaded = false;
             ItemDatabase.Instance.LoadItemDatabase(() => PlayerInventory.Instance.LoadPlayerInventory(() => loaded = true), null);
             Assert.True(Engine.RunUntil(() => loaded, 2000));
             GameDataManager.Instance.ClanMarketTimeLimitations = new MarketTimeLimitations();
+        }
+
+        // The clan market view: the clan's requests list and the player's request panel (inactive until shown).
+        ClanMarketController Market(out ClanMarketMakingRequestsController requests, out ScrollRect list)
+        {
+            LoadInventory();
             GameDataManager.Instance.BikePartsMarketDataList = new List<BikePartMarketData> { new BikePartMarketData("I_Frame_2", 3, 300) };
 
             GameObject element = Engine.NewPrefab("ClanMarketElement", typeof(ClanMarketElementView));
@@ -174,10 +181,10 @@ namespace Selrolor.Tests
 
             var market = new GameObject("ClanMarket");
             market.SetActive(false);
-            var list = new GameObject("List").AddComponent<ScrollRect>();
+            list = new GameObject("List").AddComponent<ScrollRect>();
             list.content = new GameObject("Content").AddComponent<RectTransform>();
             var listController = list.gameObject.AddComponent<ClanMarketListController>();
-            var requests = new GameObject("Requests").AddComponent<ClanMarketMakingRequestsController>();
+            requests = new GameObject("Requests").AddComponent<ClanMarketMakingRequestsController>();
             var controller = market.AddComponent<ClanMarketController>();
             Set(listController, "marketController", controller);
             Set(listController, "elementListPrefab", element.GetComponent<ClanMarketElementView>());
@@ -192,7 +199,22 @@ namespace Selrolor.Tests
             new GameObject("ClansInstaller").AddComponent<ClansInstaller>().InstallBindings(container);
             container.Inject(controller);
 
-            market.SetActive(true);
+            return controller;
+        }
+
+        [Fact]
+        public void MarketRefusesANewRequestWhileOneIsOpenAndADonationToOnesOwnRequest()
+        {
+            long hourAgo = ServerTime.Now.AddHours(-1).Ticks;
+            string owner = Member("Owner", "", Request("owner-id", "Owner", hourAgo));
+            Clan(owner, me.Id);
+            ClanSystem.myClansID = clanId;
+            PlayerProfile.Instance.SetBikePartRequest(Request(me.Id, "Me", hourAgo));
+            ClanMarketMakingRequestsController requests;
+            ScrollRect list;
+            ClanMarketController controller = Market(out requests, out list);
+
+            controller.gameObject.SetActive(true);
             Assert.True(Engine.RunUntil(() => list.content.childCount == 2 && Field<Transform>(requests, "container").childCount > 0, 2000));
 
             Assert.False(controller.CanMakeNewRequest);
@@ -200,6 +222,40 @@ namespace Selrolor.Tests
             var views = list.content.GetComponentsInChildren<ClanMarketElementView>();
             Assert.Equal(new[] { false, true }, views.Select(v => Field<Button>(v, "donateButton").interactable).OrderBy(b => b));
             Assert.False(views.Single(v => Field<TextMeshProUGUI>(v, "membersName").text == "Me").GetComponentInChildren<Button>().interactable);
+        }
+
+        [Fact]
+        public void ConfirmedRequestIsPaidAndShownToTheClan()
+        {
+            Clan(Member("Owner", ""), me.Id);
+            ClanSystem.myClansID = clanId;
+            ClanMarketMakingRequestsController requests;
+            ScrollRect list;
+            ClanMarketController controller = Market(out requests, out list);
+            var popup = new GameObject("MarketRequestConfirmationPopup").AddComponent<MarketRequestConfirmationPopup>();
+            Set(popup, "canvasGroup", popup.gameObject.AddComponent<CanvasGroup>());
+            foreach (string text in new[] { "bodyText", "priceOfRequest" })
+                Set(popup, text, Text<TextMeshProUGUI>(text));
+            Set(popup, "bikePartImage", new GameObject("Image").AddComponent<Image>());
+            foreach (string button in new[] { "confirmationButton", "cancelButton" })
+                Set(popup, button, new GameObject(button).AddComponent<Button>());
+            Set(popup, "loadingIndicator", new GameObject("Loading"));
+            Set(requests, "requestConfirmationPopup", popup);
+            TopBar();
+            controller.gameObject.SetActive(true);
+            Assert.True(Engine.RunUntil(() => Field<Transform>(requests, "container").childCount > 0, 2000));
+            int coins = PlayerInventory.Instance.SoftCurrencyAmount;
+
+            requests.MakeRequest("I_Frame_2");
+            Assert.True(ClanSystem.PopupOpened);
+            Field<Button>(popup, "confirmationButton").onClick.Invoke();
+
+            Assert.True(Engine.RunUntil(() => PlayerProfile.Instance.GetBikePartRequest() != null, 2000));
+            Assert.Equal(coins - 300, PlayerInventory.Instance.SoftCurrencyAmount);
+            BikePartRequest request = Assert.Single(JsonUtility.FromJson<ClanMembersBikePartRequests>(PlayerProfile.Instance.GetBikePartRequest()).requests);
+            Assert.Equal((me.Id, "I_Frame_2", 3), (request.askerID, request.bikePartName, request.ammountOfElementsRequested));
+            Assert.Equal(1, list.content.childCount);
+            Assert.False(controller.CanMakeNewRequest);
         }
 
         [Fact]
@@ -253,6 +309,63 @@ namespace Selrolor.Tests
             Assert.Equal(other, PlayerProfile.Instance.GetClanKickedList());
             Assert.False(kickOut.interactable);
             Assert.False(popup.gameObject.activeSelf);
+        }
+
+        // The menu's top bar, refreshed after currency changes, with the static data it shows.
+        static void TopBar()
+        {
+            var screens = new GameObject("FENVALINScreenManager");
+            screens.SetActive(false);
+            var manager = screens.AddComponent<FENVALINScreenManager>();
+            ScreenManager.Instance = manager;
+            var hud = new GameObject("MainHUD");
+            hud.SetActive(false);
+            manager.topUI = hud.AddComponent<MainHUD>();
+            Set(manager.topUI, "currencyController", new GameObject("Currency").AddComponent<CurrencyController>());
+            var stamina = new GameObject("Stamina").AddComponent<StaminaController>();
+            Set(stamina, "labelCounter", Text<TextMeshProUGUI>("Counter"));
+            Set(stamina, "labelTimer", Text<TextMeshProUGUI>("Timer"));
+            Set(stamina, "progressBarImage", new GameObject("Bar").AddComponent<Image>());
+            Set(manager.topUI, "staminaController", stamina);
+            var level = new GameObject("Level").AddComponent<LevelXpController>();
+            Set(level, "levelLabel", Text<TextMeshProUGUI>("Level"));
+            Set(level, "levelProgressNumbersLabel", Text<TextMeshProUGUI>("Numbers"));
+            Set(level, "levelProgressBar", new GameObject("LevelBar").AddComponent<Image>());
+            Set(manager.topUI, "levelXpController", level);
+            foreach (string badge in new[] { "bikeUpgradeToClaimRedExclamation", "trainingsToClaimRedExclamation" })
+                Set(manager.topUI, badge, new GameObject(badge));
+            foreach (string count in new[] { "bikeUpgradesAwaitingCountLabel", "trainingsAwaitingCountLabel" })
+                Set(manager.topUI, count, Text<TextMeshProUGUI>(count));
+            GameDataManager.Instance.TicketsStaticData = new List<TicketsStaticData> { new TicketsStaticData { MaxTickets = 5, MinutesToRefill = 60 } };
+            GameDataManager.Instance.LevelStaticData = new LevelStaticData(new List<object> { new Dictionary<string, object> { { "level", "1" }, { "points_req", "100" }, { "belvinia_items", "\"C_SOFT\":100" } } });
+            PlayerProfile.Instance.LoadPlayerStateData(false);
+        }
+
+        [Fact]
+        public void DonationGivesTheBikePartForCoinsAndIsKeptOnTheDonorsProfile()
+        {
+            LoadInventory();
+            TopBar();
+            int coins = PlayerInventory.Instance.SoftCurrencyAmount;
+
+            var view = new GameObject("ClanMarketElement").AddComponent<ClanMarketElementView>();
+            foreach (string text in new[] { "membersName", "bikePartName", "donatedAndRequestedPartsCount", "statusText", "timer" })
+                Set(view, text, Text<TextMeshProUGUI>(text));
+            Set(view, "bikePartImage", new GameObject("Image").AddComponent<Image>());
+            Button donate = new GameObject("Donate").AddComponent<Button>();
+            donate.image = donate.gameObject.AddComponent<Image>();
+            Set(view, "donateButton", donate);
+            Set(view, "timerContainer", new GameObject("TimerContainer"));
+            var request = new BikePartRequest("owner-id", "Owner", new BikePartMarketData("I_Frame_2", 3, 300), ServerTime.Now.AddHours(-1).Ticks, false);
+            view.SetData(new ClanMarketElementData(request, 0));
+
+            donate.onClick.Invoke();
+
+            Assert.True(Engine.RunUntil(() => PlayerInventory.Instance.GetAmountOfBikeParts(BikePartType.FRAME, 2) == 0, 2000));
+            Assert.Equal(coins + 100, PlayerInventory.Instance.SoftCurrencyAmount);
+            var donations = new ClanMembersBikePartDonations();
+            donations.LoadFromJSON(PlayerProfile.Instance.GetBikePartDonations(1));
+            Assert.Equal("owner-id", Assert.Single(donations.donations).receiverID);
         }
 
         [Fact]
