@@ -129,4 +129,43 @@ public class ShopPurchaseTests
             Assert.Contains(bronze.GenerateSoftCurrencyReward(), new uint[] { 100, 300 });
         }
     }
+
+    class SpinEvents : Selrolor.WheelOfFortune.ISpinEventsHandler
+    {
+        public List<string> Seen = new List<string>();
+        public void OnSpinStarted() { Seen.Add("started"); }
+        public void OnSpinFailure() { Seen.Add("failure"); }
+        public void OnSpinFinished() { Seen.Add("finished"); }
+    }
+
+    static Selrolor.WheelOfFortune.WheelOfFortune Wheel(SpinEvents events)
+    {
+        var reward = new List<Selrolor.WheelOfFortune.WoFReward> { new WoFRewardFenvaLin(1, "C_SOFT", 100, 1f) };
+        var configs = new List<Selrolor.WheelOfFortune.WoFConfiguration>
+        {
+            new Selrolor.WheelOfFortune.WoFConfiguration(1, reward, 0), new Selrolor.WheelOfFortune.WoFConfiguration(2, reward, 1),
+        };
+        var keeper = (Selrolor.WheelOfFortune.IRewardKeeper)Activator.CreateInstance(typeof(WoFSpinTokenHandler).Assembly.GetType("Selrolor.FenvaLin.WoFRewardKeeper"));
+        var wheel = new GameObject("wheel").AddComponent<Selrolor.WheelOfFortune.WheelOfFortune>();
+        wheel.Init(configs, new WoFSpinTokenHandler(), new WoFDateProvider(), keeper, events);
+        return wheel;
+    }
+
+    [Fact]
+    public void TheDaysFreeSpinKeepsItsRewardOnTheProfileAndASpinWithNoTokensFails()
+    {
+        OpenStore("IAP_Gems_Small");
+        var events = new SpinEvents();
+
+        Wheel(events).SpinTheWheel();
+        Assert.True(Engine.RunUntil(() => events.Seen.Contains("finished"), 2000));
+
+        var reopened = Wheel(events);
+        Assert.True(reopened.RestorePendingReward());
+        Assert.Equal("C_SOFT", reopened.GetWonReward().Name);
+        reopened.CleanAndRefreshRewards();
+        Assert.Equal(2, reopened.GetCurrentConfiguration().Id);
+        reopened.SpinTheWheel();
+        Assert.Equal("failure", events.Seen.Last());
+    }
 }
