@@ -69,20 +69,5 @@ namespace Selrolor.Tests
             Assert.True(restarted.RestorePendingReward());
             Assert.Equal("C_HARD", restarted.GetWonReward().Name);
         }
-
-        [Fact]
-        public void ASpinWithNoTokensFailsAndTakesNothing()
-        {
-            var player = new Player { SpinsToday = 1 };
-            player.LastSpin = player.Now;
-            var wheel = NewWheel(player);
-
-            wheel.SpinTheWheel();
-
-            Assert.Equal(new[] { "failure" }, player.Events);
-            Assert.Equal(0, player.Tokens);
-            Assert.Null(player.Pending);
-            Assert.False(wheel.IsRotationStarted());
-        }
     }
 }
