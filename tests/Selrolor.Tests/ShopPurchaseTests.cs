@@ -27,7 +27,8 @@ public class ShopPurchaseTests
         server.Configure();
     }
 
-    // The player logged in, the profile, the shop's items and the store loaded, as the start-up leaves them.
+    // A new player (with 500 coins more than a new profile gets) logged in, the profile, the shop's items and the store
+    // loaded, as the start-up leaves them.
     IAPPackage OpenStore(string label)
     {
         var creator = new TemporaryAccountCreator(Registry.AccountRequestFactory);
@@ -37,8 +38,7 @@ public class ShopPurchaseTests
         Profile profile = null;
         Run(new BelviniaProfileRequests().CreateProfileCoroutine(p => profile = p, null));
         var start = new ItemsCollection();
-        start.Add("TrainingSlots_1", 1);
-        start.Add("C_HARD", 20);
+        start.Add("C_SOFT", 500);
         Run(Registry.InventoryRequestFactory.PrepareAddToInventoryRequest(profile.Id, start, Guid.NewGuid().ToString()).Send());
         bool loaded = false;
         Exception error = null;
@@ -167,5 +167,25 @@ public class ShopPurchaseTests
         Assert.Equal(2, reopened.GetCurrentConfiguration().Id);
         reopened.SpinTheWheel();
         Assert.Equal("failure", events.Seen.Last());
+    }
+
+    [Fact]
+    public void APackBoughtWithCoinsIsPaidOnTheServerAndOneTooDearIsRefused()
+    {
+        OpenStore("IAP_Gems_Small");
+        ShopPackItem bronze = ItemDatabase.Instance.GetShopPacksList().Find(p => p.NameLocId == "Pack_Bronze");
+        uint coins = Singleton<PlayerInventory>.Instance.GetInventory()["C_SOFT"];
+        Exception failure = null;
+        bool bought = false, reloaded = false;
+
+        ShopManager.Instance.BuyPackage(bronze.Package, bronze.Prices[0], () => bought = true, ex => failure = ex);
+        Assert.True(Engine.RunUntil(() => bought || failure != null, 20000));
+        Assert.Null(failure);
+        Singleton<PlayerInventory>.Instance.LoadPlayerInventory(() => reloaded = true);
+        Assert.True(Engine.RunUntil(() => reloaded, 20000));
+        Assert.Equal(coins - 1000, Singleton<PlayerInventory>.Instance.GetInventory()["C_SOFT"]);
+
+        ShopManager.Instance.BuyPackage(bronze.Package, bronze.Prices[0], () => bought = false, ex => failure = ex);
+        Assert.Contains("Not enough", failure.Message);
     }
 }
