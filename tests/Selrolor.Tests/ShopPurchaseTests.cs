@@ -27,7 +27,8 @@ public class ShopPurchaseTests
         server.Configure();
     }
 
-    // The player logged in, the profile, the shop's items and the store loaded, as the start-up leaves them.
+    // A new player (with 500 coins more than a new profile gets) logged in, the profile, the shop's items and the store
+    // loaded, as the start-up leaves them.
     IAPPackage OpenStore(string label)
     {
         var creator = new TemporaryAccountCreator(Registry.AccountRequestFactory);
@@ -37,8 +38,7 @@ public class ShopPurchaseTests
         Profile profile = null;
         Run(new BelviniaProfileRequests().CreateProfileCoroutine(p => profile = p, null));
         var start = new ItemsCollection();
-        start.Add("TrainingSlots_1", 1);
-        start.Add("C_HARD", 20);
+        start.Add("C_SOFT", 500);
         Run(Registry.InventoryRequestFactory.PrepareAddToInventoryRequest(profile.Id, start, Guid.NewGuid().ToString()).Send());
         bool loaded = false;
         Exception error = null;
@@ -128,5 +128,64 @@ public class ShopPurchaseTests
             Assert.Equal(1, bronze.GenerateCyclistRewardedSlow().CyclistId);
             Assert.Contains(bronze.GenerateSoftCurrencyReward(), new uint[] { 100, 300 });
         }
+    }
+
+    class SpinEvents : Selrolor.WheelOfFortune.ISpinEventsHandler
+    {
+        public List<string> Seen = new List<string>();
+        public void OnSpinStarted() { Seen.Add("started"); }
+        public void OnSpinFailure() { Seen.Add("failure"); }
+        public void OnSpinFinished() { Seen.Add("finished"); }
+    }
+
+    static Selrolor.WheelOfFortune.WheelOfFortune Wheel(SpinEvents events)
+    {
+        var reward = new List<Selrolor.WheelOfFortune.WoFReward> { new WoFRewardFenvaLin(1, "C_SOFT", 100, 1f) };
+        var configs = new List<Selrolor.WheelOfFortune.WoFConfiguration>
+        {
+            new Selrolor.WheelOfFortune.WoFConfiguration(1, reward, 0), new Selrolor.WheelOfFortune.WoFConfiguration(2, reward, 1),
+        };
+        var keeper = (Selrolor.WheelOfFortune.IRewardKeeper)Activator.CreateInstance(typeof(WoFSpinTokenHandler).Assembly.GetType("Selrolor.FenvaLin.WoFRewardKeeper"));
+        var wheel = new GameObject("wheel").AddComponent<Selrolor.WheelOfFortune.WheelOfFortune>();
+        wheel.Init(configs, new WoFSpinTokenHandler(), new WoFDateProvider(), keeper, events);
+        return wheel;
+    }
+
+    [Fact]
+    public void TheDaysFreeSpinKeepsItsRewardOnTheProfileAndASpinWithNoTokensFails()
+    {
+        OpenStore("IAP_Gems_Small");
+        var events = new SpinEvents();
+
+        Wheel(events).SpinTheWheel();
+        Assert.True(Engine.RunUntil(() => events.Seen.Contains("finished"), 2000));
+
+        var reopened = Wheel(events);
+        Assert.True(reopened.RestorePendingReward());
+        Assert.Equal("C_SOFT", reopened.GetWonReward().Name);
+        reopened.CleanAndRefreshRewards();
+        Assert.Equal(2, reopened.GetCurrentConfiguration().Id);
+        reopened.SpinTheWheel();
+        Assert.Equal("failure", events.Seen.Last());
+    }
+
+    [Fact]
+    public void APackBoughtWithCoinsIsPaidOnTheServerAndOneTooDearIsRefused()
+    {
+        OpenStore("IAP_Gems_Small");
+        ShopPackItem bronze = ItemDatabase.Instance.GetShopPacksList().Find(p => p.NameLocId == "Pack_Bronze");
+        uint coins = Singleton<PlayerInventory>.Instance.GetInventory()["C_SOFT"];
+        Exception failure = null;
+        bool bought = false, reloaded = false;
+
+        ShopManager.Instance.BuyPackage(bronze.Package, bronze.Prices[0], () => bought = true, ex => failure = ex);
+        Assert.True(Engine.RunUntil(() => bought || failure != null, 20000));
+        Assert.Null(failure);
+        Singleton<PlayerInventory>.Instance.LoadPlayerInventory(() => reloaded = true);
+        Assert.True(Engine.RunUntil(() => reloaded, 20000));
+        Assert.Equal(coins - 1000, Singleton<PlayerInventory>.Instance.GetInventory()["C_SOFT"]);
+
+        ShopManager.Instance.BuyPackage(bronze.Package, bronze.Prices[0], () => bought = false, ex => failure = ex);
+        Assert.Contains("Not enough", failure.Message);
     }
 }
