@@ -608,7 +608,7 @@ S.MapPost("/inventories/{app}/{pid}/{op}", async (string app, string pid, string
             case "claim":
                 var id = Str(b["message_id"]) ?? "";
                 if (!st.Messages.TryGetValue(id, out var message)) return NotFound("message");
-                var reward = (message["properties"] as JsonObject)?["reward"] as JsonObject ?? new JsonObject();
+                var reward = ((message["properties"] as JsonObject)?["attachments"] ?? (message["properties"] as JsonObject)?["reward"]) as JsonObject ?? new JsonObject();
                 st.AddItems(pid, reward);
                 st.Messages.Remove(id);
                 foreach (var kv in reward) st.AddTransaction("Credit", profile, app, new JsonObject { ["item_label"] = kv.Key, ["quantity"] = kv.Value.DeepClone() });
@@ -760,6 +760,7 @@ S.MapPost("/messages", async (HttpContext c) =>
             ["expires"] = Str(b["expires"]), ["delivery_mode"] = Str(b["delivery_mode"]), ["schedule_id"] = Str(b["schedule_id"]),
             ["properties"] = b["properties"]?.DeepClone() ?? new JsonObject(),
         };
+        foreach (var unset in m.Where(kv => kv.Value == null).Select(kv => kv.Key).ToList()) m.Remove(unset); // no expiry: no "expires" key
         st.Messages[Str(m["id"])] = m;
         return Created(m);
     }

@@ -7,14 +7,16 @@ using Selrolor.Belvinia.Services;
 using Selrolor.Tests.Sdk;
 using UnityEngine;
 using Xunit;
+using static CareerTests;
 using static Selrolor.Tests.Sdk.SdkFixture;
 
-// Leagues and head-to-head against the server stand-in: a new player's league, its group ranking, the fans a match
-// result moves, promotion and relegation when the season's league differs from the one kept, league rewards.
+// Leagues and head-to-head against the server stand-in: a player's league and group rank, rivals picked by league
+// and the match messages they exchange, promotion and relegation when the league changes, league rewards.
 [Collection("Sdk")]
 public class CareerLeaguesTests
 {
     readonly SdkFixture server;
+    static BelviniaManager Belvinia => Singleton<BelviniaManager>.Instance;
 
     public CareerLeaguesTests(SdkFixture server)
     {
@@ -23,29 +25,22 @@ public class CareerLeaguesTests
         server.Configure();
     }
 
-    // A new guest logged in with its profile loaded, and the league reward sheet's rows.
-    static PlayerProfile NewPlayer()
-    {
-        var creator = new TemporaryAccountCreator(Registry.AccountRequestFactory);
-        Run(creator.CreateAccount());
-        Registry.SessionProvider.LoginData = new EmailPasswordLoginData(Registry.ApplicationId, creator.EmailAddress, creator.Password);
-        Run(Registry.SessionProvider.CreateSession());
-        Run(new BelviniaProfileRequests().CreateProfileCoroutine(p => { }, null));
-        bool loaded = false;
-        Singleton<PlayerProfile>.Instance.LoadPlayerProfile(() => loaded = true, null);
-        Assert.True(Engine.RunUntil(() => loaded, 2000));
-        Singleton<GameDataManager>.Instance.LeagueStaticDataList = new List<BelviniaLeagueStaticData>
-        {
-            new BelviniaLeagueStaticData("bronze", 500, 5, 50, 10, 5),
-            new BelviniaLeagueStaticData("silver", 1000, 10, 100, 20, 10),
-        };
-        return Singleton<PlayerProfile>.Instance;
-    }
-
     static void SetupLeagues()
     {
-        Singleton<BelviniaManager>.Instance.SetupLeagues();
-        Assert.True(Engine.RunUntil(() => Singleton<BelviniaManager>.Instance.AllLeaguesDataInitialized(), 2000));
+        Belvinia.SetupLeagues();
+        Wait(() => Belvinia.AllLeaguesDataInitialized());
+    }
+
+    static void SetupHeadToHead()
+    {
+        Wait(() => { Belvinia.UpdateHeadToHead(); return Belvinia.AllHeadToHeadDataInitialized(); });
+    }
+
+    static void Save(PlayerProfile player)
+    {
+        bool saved = false;
+        player.UpdateProfile(() => saved = true);
+        Wait(() => saved);
     }
 
     [Fact]
@@ -53,15 +48,118 @@ public class CareerLeaguesTests
     {
         PlayerProfile player = NewPlayer();
         SetupLeagues();
-        Assert.Equal("bronze", Singleton<BelviniaManager>.Instance.GetPlayerLeague().Name);
+        Assert.Equal("bronze", Belvinia.GetPlayerLeague().Name);
         Assert.Equal(200, player.GetLeagueScore());
-        Assert.Equal(-1, Singleton<BelviniaManager>.Instance.GetPlayerLeagueRank());
+        Assert.Equal(-1, Belvinia.GetPlayerLeagueRank());
 
         Score submitted = null;
-        Singleton<BelviniaManager>.Instance.SubmitLeagueScore(5, s => submitted = s);
-        Assert.True(Engine.RunUntil(() => submitted != null, 2000));
+        Belvinia.SubmitLeagueScore(5, s => submitted = s);
+        Wait(() => submitted != null);
         SetupLeagues();
-        Assert.Equal(1, Singleton<BelviniaManager>.Instance.GetPlayerLeagueRank());
+        Assert.Equal(1, Belvinia.GetPlayerLeagueRank());
         Assert.Equal(205, player.GetLeagueScore());
+    }
+
+    [Fact]
+    public void ARivalIsPickedFromThePlayersLeagueAndGetsTheMatchPlayedAgainstHim()
+    {
+        PlayerProfile rival = NewPlayer();
+        rival.SetLeagueInternalName("bronze");
+        Save(rival);
+        string rivalId = rival.GetProfile().Id;
+        var rivalLogin = Registry.SessionProvider.LoginData;
+
+        string me = NewPlayer().GetProfile().Id;
+        HeadToHeadRivalData picked = null;
+        Belvinia.SelectNewRival(r => picked = r, "bronze");
+        Wait(() => picked != null);
+        Assert.Equal(rivalId, picked.ProfileId);
+        Belvinia.PlayRivalStarted(picked);
+        Belvinia.PlayRivalFinished(picked, true);
+        SetupHeadToHead();
+        Assert.Equal(0, Belvinia.GetHeadToHeadMatchesAwaiting());
+
+        Engine.Reset();
+        server.Configure();
+        Registry.SessionProvider.LoginData = rivalLogin;
+        Run(Registry.SessionProvider.CreateSession());
+        LoadGame();
+        SetupLeagues();
+        SetupHeadToHead();
+        HeadToHeadRivalData challenger = Assert.Single(Belvinia.GetCurrentRivalsData());
+        Assert.Equal(me, challenger.ProfileId);
+        Assert.Equal(1, Belvinia.GetHeadToHeadMatchesAwaiting());
+    }
+
+    [Fact]
+    public void ARivalSearchThatFindsNoneGivesAStandInRival()
+    {
+        NewPlayer();
+        SetupLeagues();
+        server.Fault("{\"path\":\"/profiles/\",\"method\":\"GET\",\"status\":404,\"count\":10}");
+        HeadToHeadRivalData picked = null;
+        Belvinia.SelectNewRival(r => picked = r, "bronze");
+        Wait(() => picked != null);
+        Assert.EndsWith("_substitute", picked.ProfileId);
+        Assert.Contains(Singleton<GameDataManager>.Instance.TournamentsFakePlayerList, fake => fake.Name == picked.Name);
+    }
+
+    // the league the server puts the player in, against the one the profile keeps: the modal that tells of the change
+    static LeagueRewardsModal LeagueChange(string keptLeague, int fans)
+    {
+        PlayerProfile player = NewPlayer();
+        MenuScene();
+        LeagueRewardsModal modal = Modal<LeagueRewardsModal>("LeagueRewardsModal");
+        player.SetLeagueInternalName(keptLeague);
+        player.SetLeagueScore(fans, false);
+        Save(player);
+        SetupLeagues();
+        Belvinia.CheckLeagueSeasonEnd();
+        Assert.True(modal.IsStillOpen());
+        return modal;
+    }
+
+    [Fact]
+    public void AHigherLeagueIsConfirmedWithItsPromotionReward()
+    {
+        LeagueRewardsModal modal = LeagueChange("bronze", 1200);
+        Assert.True(modal.transform.Find("laurels").gameObject.activeSelf);
+        modal.CustomConfirm();
+        Wait(() => Singleton<PlayerProfile>.Instance.GetLeagueInternalName() == "silver");
+        Assert.Equal(1100, Singleton<PlayerInventory>.Instance.SoftCurrencyAmount);
+        Assert.Equal("silver", Singleton<PlayerProfile>.Instance.GetHighestEverLeagueInternalName());
+    }
+
+    [Fact]
+    public void ALowerLeagueIsShownAsARelegation()
+    {
+        LeagueRewardsModal modal = LeagueChange("silver", 500);
+        Assert.False(modal.transform.Find("laurels").gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void ALeagueRewardIsClaimedOnce()
+    {
+        PlayerProfile player = NewPlayer();
+        MenuScene();
+        LeagueRewardsModal modal = Modal<LeagueRewardsModal>("LeagueRewardsModal");
+        player.SetLeagueInternalName("bronze");
+        Save(player);
+        var reward = new MessageCreation
+        {
+            SenderProfileId = player.GetProfile().Id, Destination = player.GetProfile().Id, Body = "", DeliveryMode = MessageDeliveryModes.Message,
+            Properties = new Dictionary<string, object> { { "type", "league_reward" }, { "rank", 2 }, { "attachments", new Dictionary<string, object> { { "C_SOFT", 300 } } } },
+        };
+        Run(Registry.MessageRequestFactory.PrepareSendMessageRequest(reward).Send());
+        SetupLeagues();
+        Belvinia.CheckLeagueSeasonEnd();
+        Assert.True(modal.IsStillOpen());
+        modal.CustomConfirm();
+        Wait(() => Singleton<PlayerInventory>.Instance.SoftCurrencyAmount == 400);
+
+        SetupLeagues();
+        Belvinia.CheckLeagueSeasonEnd();
+        Assert.False(modal.IsStillOpen());
+        Assert.Equal(400, Singleton<PlayerInventory>.Instance.SoftCurrencyAmount);
     }
 }

@@ -34,11 +34,15 @@ public class CareerTests
         Run(creator.CreateAccount());
         Registry.SessionProvider.LoginData = new EmailPasswordLoginData(Registry.ApplicationId, creator.EmailAddress, creator.Password);
         Run(Registry.SessionProvider.CreateSession());
-        Run(new BelviniaProfileRequests().CreateProfileCoroutine(p => { }, null));
+        Profile profile = null;
+        Run(new BelviniaProfileRequests().CreateProfileCoroutine(p => profile = p, null));
+        // the slots and purse a first level gives
+        var starter = new ItemsCollection { { "C_SOFT", 100 }, { "C_HARD", 10 }, { "TrainingSlots_1", 1 }, { "BikeSlot_1", 1 } };
+        Run(Registry.InventoryRequestFactory.PrepareAddToInventoryRequest(profile.Id, starter, Guid.NewGuid().ToString()).Send());
         return LoadGame();
     }
 
-    // The start-up's loading: the static data from the spreadsheets, the profile, then the player's saved data.
+    // The start-up's loading: the static data from the spreadsheets, the profile, the inventory, then the player's saved data.
     internal static PlayerProfile LoadGame()
     {
         string dir = Path.Combine(Root(), "data", "files");
@@ -52,39 +56,59 @@ public class CareerTests
         Engine.RunUntil(() => loaded || error != null, 2000);
         Assert.Null(error);
         Assert.True(Engine.RunUntil(() => loaded, 2000));
+        bool inventory = false;
+        Singleton<ItemDatabase>.Instance.LoadItemDatabase(() => Singleton<PlayerInventory>.Instance.LoadPlayerInventory(() => inventory = true, null), null);
+        Wait(() => inventory);
         Singleton<GameDataManager>.Instance.LoadDynamicData();
         return Singleton<PlayerProfile>.Instance;
     }
 
-    // A modal of the menu scene, its serialized texts, panels and images made, known to the ModalManager by name.
+    // The menu scene's screen manager, as far as modals are reached through it.
+    internal static void MenuScene()
+    {
+        var scene = new GameObject("MenuScene");
+        scene.SetActive(false);
+        ScreenManager.Instance = scene.AddComponent<FENVALINScreenManager>();
+    }
+
+    internal static void Wait(Func<bool> done) => Assert.True(Engine.RunUntil(done, 2000));
+
+    // A closed modal of the menu scene, its serialized texts, panels and images made, known to the ModalManager by name.
     internal static T Modal<T>(string name) where T : AbstractModalController
     {
         ModalManager manager = ModalManager.Instance ?? new GameObject("ModalManager").AddComponent<ModalManager>();
         T modal = new GameObject(name).AddComponent<T>();
-        Wire(modal);
+        Wire(modal, modal.transform);
+        modal.gameObject.SetActive(false);
         manager.modalNames.Add(name);
         manager.modals.Add(modal);
         return modal;
     }
 
-    static void Wire(object target)
+    static void Wire(object target, Transform root)
     {
         for (Type type = target.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType)
             foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             {
                 if (field.GetValue(target) != null || field.FieldType.IsAbstract) continue;
-                if (field.FieldType == typeof(GameObject)) field.SetValue(target, new GameObject(field.Name));
+                if (field.FieldType == typeof(GameObject))
+                {
+                    var child = new GameObject(field.Name);
+                    child.transform.SetParent(root);
+                    field.SetValue(target, child);
+                }
                 else if (typeof(Component).IsAssignableFrom(field.FieldType) && field.FieldType.Namespace != null)
                 {
                     var holder = new GameObject(field.Name);
                     holder.transform.SetParent(new GameObject("parent").transform);
                     holder.transform.parent.SetParent(new GameObject("grandparent").transform);
+                    holder.transform.parent.parent.SetParent(root);
                     field.SetValue(target, holder.AddComponent(field.FieldType));
                 }
                 else if (field.FieldType.IsSerializable && field.FieldType.IsClass && field.FieldType.Namespace == null)
                 {
                     object inner = Activator.CreateInstance(field.FieldType);
-                    Wire(inner);
+                    Wire(inner, root);
                     field.SetValue(target, inner);
                 }
             }
@@ -129,9 +153,7 @@ public class CareerTests
     public void AStageWonBringsTheWinnersTweetAndALostOneNone()
     {
         NewPlayer();
-        var screens = new GameObject("MenuScene");
-        screens.SetActive(false);
-        ScreenManager.Instance = screens.AddComponent<FENVALINScreenManager>();
+        MenuScene();
         CareerTweetModal modal = Modal<CareerTweetModal>("CareerTweetModal");
         Singleton<GameDataManager>.Instance.CareerStateData.InitInside();
         CompetitionStateData competition = Singleton<GameDataManager>.Instance.CareerStateData.GetSelectedCompetition();
@@ -145,8 +167,6 @@ public class CareerTests
         Singleton<TweetsManager>.Instance.DisplayTweetMessages();
         Assert.True(modal.IsStillOpen());
     }
-
-    static void Wait(Func<bool> done) => Assert.True(Engine.RunUntil(done, 2000));
 
     [Fact]
     public void AMultiEventsScoresGoToItsJerseyLeaderboardsAndItsPastOnesAreNamedByItsDates()
