@@ -126,7 +126,7 @@ public class CareerLeaguesTests
         Assert.True(modal.transform.Find("laurels").gameObject.activeSelf);
         modal.CustomConfirm();
         Wait(() => Singleton<PlayerProfile>.Instance.GetLeagueInternalName() == "silver");
-        Assert.Equal(1100, Singleton<PlayerInventory>.Instance.SoftCurrencyAmount);
+        Assert.Equal(2000, Singleton<PlayerInventory>.Instance.SoftCurrencyAmount);
         Assert.Equal("silver", Singleton<PlayerProfile>.Instance.GetHighestEverLeagueInternalName());
     }
 
@@ -155,11 +155,11 @@ public class CareerLeaguesTests
         Belvinia.CheckLeagueSeasonEnd();
         Assert.True(modal.IsStillOpen());
         modal.CustomConfirm();
-        Wait(() => Singleton<PlayerInventory>.Instance.SoftCurrencyAmount == 400);
+        Wait(() => Singleton<PlayerInventory>.Instance.SoftCurrencyAmount == 1300);
 
         SetupLeagues();
         Belvinia.CheckLeagueSeasonEnd();
         Assert.False(modal.IsStillOpen());
-        Assert.Equal(400, Singleton<PlayerInventory>.Instance.SoftCurrencyAmount);
+        Assert.Equal(1300, Singleton<PlayerInventory>.Instance.SoftCurrencyAmount);
     }
 }

@@ -36,9 +36,8 @@ public class CareerTests
         Run(Registry.SessionProvider.CreateSession());
         Profile profile = null;
         Run(new BelviniaProfileRequests().CreateProfileCoroutine(p => profile = p, null));
-        // the slots and purse a first level gives
-        var starter = new ItemsCollection { { "C_SOFT", 100 }, { "C_HARD", 10 }, { "TrainingSlots_1", 1 }, { "BikeSlot_1", 1 } };
-        Run(Registry.InventoryRequestFactory.PrepareAddToInventoryRequest(profile.Id, starter, Guid.NewGuid().ToString()).Send());
+        // no team chosen yet, so no team slot held (the template gives one; an unchosen team fails to save)
+        Run(Registry.InventoryRequestFactory.PrepareRemoveFromInventoryRequest(profile.Id, new ItemsCollection { { "TeamSlot_1", 1 } }, Guid.NewGuid().ToString()).Send());
         return LoadGame();
     }
 
