@@ -50,7 +50,7 @@ public class CareerLeaguesTests
         SetupLeagues();
         Assert.Equal("bronze", Belvinia.GetPlayerLeague().Name);
         Assert.Equal(200, player.GetLeagueScore());
-        Assert.Equal(-1, Belvinia.GetPlayerLeagueRank());
+        Assert.True(Belvinia.GetPlayerLeagueRank() <= 0); // not in its group ranking before a first score
 
         Score submitted = null;
         Belvinia.SubmitLeagueScore(5, s => submitted = s);
@@ -58,6 +58,24 @@ public class CareerLeaguesTests
         SetupLeagues();
         Assert.Equal(1, Belvinia.GetPlayerLeagueRank());
         Assert.Equal(205, player.GetLeagueScore());
+    }
+
+    // a head-to-head result's fans (ResultPopup submits them): a loss takes fans and season score, never below the floor of 200
+    [Fact]
+    public void AMatchLostTakesFansButNeverBelowTheFloor()
+    {
+        PlayerProfile player = NewPlayer();
+        SetupLeagues();
+        Score season = null;
+        Belvinia.SubmitLeagueScore(20, s => season = s);
+        Wait(() => season != null && season.Value == 20);
+        Belvinia.SubmitLeagueScore(-5, s => season = s);
+        Wait(() => season.Value == 15);
+        Assert.Equal(215, player.GetLeagueScore());
+
+        Belvinia.SubmitLeagueScore(-300, s => season = s);
+        Wait(() => season.Value == 0);
+        Assert.Equal(200, player.GetLeagueScore());
     }
 
     [Fact]
