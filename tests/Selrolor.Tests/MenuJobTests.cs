@@ -87,5 +87,27 @@ namespace Selrolor.Tests
             Assert.Equal("FREE RIDERS", saved.Properties["UniqueTeamName"]);
             Assert.Equal("FREE RIDERS", saved.Name);
         }
+    
+
+        [Fact]
+        public void TheMenuOpensOnTheScreenTheLastSceneAskedFor()
+        {
+            new GameObject("modals").AddComponent<ModalManager>();
+            var root = new GameObject("menu");
+            root.SetActive(false);
+            var menu = root.AddComponent<FENVALINScreenManager>();
+            menu.MainScreen = new GameObject("main_screen").AddComponent<MainScreen>();
+            menu.LeaguesScreen = new GameObject("leagues").AddComponent<AbstractScreen>();
+            menu.screenList = new AbstractScreen[] { menu.MainScreen, menu.LeaguesScreen };
+            menu.TutorialController = new GameObject("tutorial").AddComponent<TutorialController>();
+            menu.TutorialController.ListTutorial = new List<AbstractOutgameTutorialScenario>();
+            menu.TutorialController.TutorialResultsPopup = new GameObject("results").AddComponent<TutorialResultsPopup>();
+            Singleton<GameDataManager>.Instance.TicketsStaticData = new List<TicketsStaticData> { new TicketsStaticData { MaxTickets = 5 } };
+            PlayerProfile.Instance.PlayerStateData = new PlayerStateData();
+            FENVALINScreenManager.SCREEN_TO_REDIRECT = FENVALINScreenManager.ScreenToRedirectType.HEAD_TO_HEAD;
+
+            root.SetActive(true);
+            Assert.Same(menu.LeaguesScreen, menu.currentScreen);
+        }
     }
 }
