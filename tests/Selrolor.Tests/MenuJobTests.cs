@@ -109,5 +109,42 @@ namespace Selrolor.Tests
             root.SetActive(true);
             Assert.Same(menu.LeaguesScreen, menu.currentScreen);
         }
+    
+
+        static SliderButton Slider(string name)
+        {
+            var slider = new GameObject(name).AddComponent<SliderButton>();
+            slider.button = slider.gameObject.AddComponent<Button>();
+            slider.button.image = slider.gameObject.AddComponent<Image>();
+            return slider;
+        }
+
+        [Fact]
+        public void OptionsTogglesKeepSoundAndMusicInPlayerPrefs()
+        {
+            Singleton<GameDataManager>.Instance.TicketsStaticData = new List<TicketsStaticData> { new TicketsStaticData { MaxTickets = 5 } };
+            PlayerProfile.Instance.PlayerStateData = new PlayerStateData();
+            PlayerPrefs.SetInt("SOUND_ON", 1);
+            PlayerPrefs.SetInt("MUSIC_ON", 1);
+            var root = new GameObject("options");
+            root.SetActive(false);
+            var options = root.AddComponent<OptionsScreen>();
+            options.ButtonSFX = Slider("sfx");
+            options.ButtonMusic = Slider("music");
+            options.ButtonNotifications = Slider("notifications");
+            options.ButtonLogin = new GameObject("login").AddComponent<Button>();
+            options.ButtonLogOut = new GameObject("logout").AddComponent<Button>();
+            typeof(OptionsScreen).GetField("teamName", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(options, new GameObject("name").AddComponent<TMPro.TextMeshProUGUI>());
+            typeof(OptionsScreen).GetField("changeTeamNameDisabledState", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(options, new GameObject("disabled"));
+            root.SetActive(true);
+
+            options.ButtonSFX.button.onClick.Invoke();
+            Assert.Equal(0, PlayerPrefs.GetInt("SOUND_ON"));
+            Assert.Equal(1, PlayerPrefs.GetInt("MUSIC_ON"));
+            options.ButtonMusic.button.onClick.Invoke();
+            Assert.Equal(0, PlayerPrefs.GetInt("MUSIC_ON"));
+            options.ButtonSFX.button.onClick.Invoke();
+            Assert.Equal(1, PlayerPrefs.GetInt("SOUND_ON"));
+        }
     }
 }
