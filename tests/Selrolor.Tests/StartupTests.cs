@@ -117,13 +117,14 @@ namespace Selrolor.Tests
             {
                 Maintenance(System.DateTime.UtcNow.AddHours(-1).ToString("o"), System.DateTime.UtcNow.AddHours(2).ToString("o"), "2.3.3");
                 StartScene scene = Start(300);
-                Assert.True(scene.Modals.GetModal<AbstractModalController>("MaintenancePopupModal").gameObject.activeSelf);
+                var maintenance = scene.Modals.GetModal<AbstractModalController>("MaintenancePopupModal");
+                Assert.True(Engine.RunUntil(() => maintenance.gameObject.activeSelf, 3000));
                 Assert.False(scene.Loader.gameObject.activeSelf);
 
                 Maintenance("2020-01-01T00:00:00Z", "2020-01-01T02:00:00Z", "2.4.0");
                 scene = Start(300);
                 var update = scene.Modals.GetModal<AbstractModalController>("UpdateRequiredPopupModal");
-                Assert.True(update.gameObject.activeSelf);
+                Assert.True(Engine.RunUntil(() => update.gameObject.activeSelf, 3000));
                 Assert.False(scene.Loader.gameObject.activeSelf);
                 update.onConfirm();
                 Assert.Equal(new[] { Globals.RATE_APP_LINK }, Application.OpenedURLs);
