@@ -29,10 +29,11 @@ public static class TeamScene
         Assert.Null(error);
     }
 
-    // The riders a player has after the first packs; the profile template gives the slots, the mechanic and currencies.
+    // The riders and the first team slot a player has once his team is chosen; the profile template gives the other
+    // slots, the mechanic and currencies.
     public static ItemsCollection StartingInventory()
     {
-        return new ItemsCollection { { "I_Cyclist_1", 1 }, { "I_Cyclist_2", 1 }, { "I_Cyclist_3", 1 }, { "I_Cyclist_4", 1 }, { "I_Cyclist_5", 1 }, { "I_Cyclist_6", 1 } };
+        return new ItemsCollection { { "TeamSlot_1", 1 }, { "I_Cyclist_1", 1 }, { "I_Cyclist_2", 1 }, { "I_Cyclist_3", 1 }, { "I_Cyclist_4", 1 }, { "I_Cyclist_5", 1 }, { "I_Cyclist_6", 1 } };
     }
 
     // A new account logged in, its profile made, the game's data loaded and the player's inventory holding these items
