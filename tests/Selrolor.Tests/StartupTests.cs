@@ -91,6 +91,8 @@ namespace Selrolor.Tests
             Assert.True(Engine.RunUntil(() => PlayerProfile.Instance.GetProfile() != null, 36000));
             Assert.Equal(account, Registry.SessionProvider.Session.AccountId);
             Assert.Equal(profile, PlayerProfile.Instance.GetProfile().Id);
+            Assert.True(Engine.RunUntil(() => SceneManager.LoadedScenes.Count > 0, 36000));
+            Assert.Equal(new[] { "MainMenu" }, SceneManager.LoadedScenes);
         }
 
         [Fact]
