@@ -67,7 +67,7 @@ public class CareerTests
         return modal;
     }
 
-    static void Wire(object target)
+    internal static void Wire(object target)
     {
         for (Type type = target.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType)
             foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))

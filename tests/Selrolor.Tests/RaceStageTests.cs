@@ -1,0 +1,120 @@
+using System.Linq;
+using System.Reflection;
+using FenvaLin.Player;
+using Selrolor.Tests.Sdk;
+using UnityEngine;
+using Xunit;
+
+// A career stage run from the player loop: the Gameplay scene's controller with its prefabs, the first competition
+// started with the player's team, frames until the stage is finished: groups form, gates give points, all finish ranked.
+// The in-race UI is built only as far as GameplayUI's Awake finds it (its controllers' inner widgets stay unset).
+[Collection("Sdk")]
+public class RaceStageTests
+{
+    public RaceStageTests(SdkFixture server)
+    {
+        Engine.Reset();
+        server.Configure();
+    }
+
+    // the cyclist prefab's parts that the cyclist's animation finds by name
+    static readonly (string, System.Type[])[] CyclistParts =
+    {
+        ("Container/Animation/Main", new[] { typeof(CyclistAnimationMain), typeof(SpriteRenderer) }),
+        ("Container/Animation/Jersey", new[] { typeof(CyclistAnimationJersey), typeof(SpriteRenderer) }),
+        ("Container/Animation/Outline", new[] { typeof(Animator) }),
+        ("Container/Shadow/Sprite", new[] { typeof(SpriteRenderer) }),
+        ("Container/Shadow/LeaderIndicator", new System.Type[0]),
+        ("Container/EffortIndicator/Sprite", new[] { typeof(SpriteRenderer) }),
+        ("Container/TrailsConteiner", new[] { typeof(Animation) }),
+        ("Container/TrailsConteiner/Trail/Sprite0", new[] { typeof(SpriteRenderer) }),
+        ("Container/TrailsConteiner/Trail/Sprite1", new[] { typeof(SpriteRenderer) }),
+        ("Container/TrailsConteiner/Trail/Sprite2", new[] { typeof(SpriteRenderer) }),
+        ("Container/NameLabelsParent/NameLabel", new[] { typeof(TextMesh) }),
+        ("Container/NameLabelsParent/NameShadowLabel", new[] { typeof(TextMesh) }),
+        ("Container/SelectionIndicator/Sprite", new[] { typeof(SpriteRenderer), typeof(Animation) }),
+        ("Container/PointsAquiredAnimation", new[] { typeof(CyclistPointsAquiredAnimation) }),
+        ("Container/MoraleParticles", new[] { typeof(ParticleSystem) }),
+        ("Container/EnergySpendingParticleAnimation", new[] { typeof(ParticleSystem) }),
+        ("Container/SpecialityImage/Sprinter", new[] { typeof(SpriteRenderer) }),
+        ("Container/SpecialityImage/Climber", new[] { typeof(SpriteRenderer) }),
+        ("Container/SpecialityImage/Rouler", new[] { typeof(SpriteRenderer) }),
+        ("Container/SpecialityImage/Barouder", new[] { typeof(SpriteRenderer) }),
+    };
+
+    // a UI prefab with its named controllers, their serialized fields filled
+    static GameObject UIPrefab(string name, params (string child, System.Type controller)[] children)
+    {
+        GameObject prefab = Engine.NewPrefab(name);
+        foreach (var c in children)
+        {
+            GameObject child = Engine.NewPrefab(c.child, c.controller);
+            CareerTests.Wire(child.GetComponent(c.controller));
+            child.transform.SetParent(prefab.transform);
+        }
+        return prefab;
+    }
+
+    [Fact]
+    public void AStageRunsFromTheStartToItsResults()
+    {
+        CareerTests.NewPlayer();
+        bool items = false;
+        FenvaLin.ResourcesManagement.ItemDatabase.Instance.LoadItemDatabase(() => PlayerInventory.Instance.LoadPlayerInventory(() => items = true), null);
+        Assert.True(Engine.RunUntil(() => items, 2000));
+        CareerStateData career = Singleton<GameDataManager>.Instance.CareerStateData;
+        career.InitInside();
+        CompetitionStateData competition = career.CompetitionStateDataList[0];
+        competition.InitializeWithTeam(new TeamData(Singleton<GameDataManager>.Instance.TeamsStaticDataList[0], true, false));
+        career.SetSelectedCompetition(competition.StaticData.CompetitionId);
+        EtapeData etape = competition.EtapesDataList.First(e => !Singleton<GameDataManager>.Instance.TutorialAdvicesData.AvailableAdvices.ContainsKey((int)e.StaticData.EtapeId));
+        competition.SelectedEtapeId = etape.StaticData.EtapeId;
+
+        string environment = etape.StaticData.EnvironmentTypeName;
+        GameObject sprites = Engine.NewPrefab("MapSpritesReferences_" + environment, typeof(MapSpritesReferences));
+        foreach (FieldInfo list in typeof(MapSpritesReferences).GetFields().Where(f => f.FieldType.IsGenericType)) // serialized lists are empty, not null
+            list.SetValue(sprites.GetComponent<MapSpritesReferences>(), System.Activator.CreateInstance(list.FieldType));
+        new GameObject("PrefabDatabase").AddComponent<FenvaLin.ResourcesManagement.PrefabDatabase>().Prefabs.Add(sprites);
+        GameObject scene = new GameObject("GameplayController");
+        scene.SetActive(false);
+        GameplayController controller = scene.AddComponent<GameplayController>();
+        controller.CyclistPrefab = Engine.NewPrefab("Cyclist");
+        foreach (var (path, types) in CyclistParts)
+        {
+            Transform parent = controller.CyclistPrefab.transform;
+            foreach (string name in path.Split('/'))
+            {
+                Transform child = parent.Find(name) ?? Engine.NewPrefab(name).transform;
+                child.SetParent(parent);
+                parent = child;
+            }
+            foreach (System.Type type in types) parent.gameObject.AddComponent(type);
+        }
+        controller.GameplayUIPrefab = Engine.NewPrefab("GameplayUI", typeof(GameplayUI));
+        GameplayUI ui = controller.GameplayUIPrefab.GetComponent<GameplayUI>();
+        ui.MainGameplayUIPrefab = UIPrefab("MainGameplayUI", ("UIController", typeof(InGameTopUIController)), ("MiddleUIController", typeof(InGameMiddleUIController)));
+        ui.BottomGameplayUIPrefab = UIPrefab("BottomGameplayUI", ("BottomUIController", typeof(InGameBottomUIController)));
+        foreach (FieldInfo field in typeof(GameplayController).GetFields().Where(f => f.Name.StartsWith("TrackGate") || f.Name == "RestockZonePrefab"))
+            field.SetValue(controller, Engine.NewPrefab(field.Name));
+        controller.MainCamera = new GameObject("MainCamera").AddComponent<Camera>();
+        controller.CyclistCamera = new GameObject("CyclistCamera").AddComponent<Camera>();
+        controller.ForegroundsCamera = new GameObject("ForegroundsCamera").AddComponent<Camera>();
+        scene.SetActive(true);
+
+        // the environment bundle (the map's sprites) is not served: the scene goes on as once it is loaded
+        UnityEngine.Object.DestroyImmediate(GameObject.Find("EnvironmentDownloader"));
+        typeof(GameplayController).GetMethod("EnvironmentLoaded", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(controller, null);
+        Assert.True(controller.ScenePreparationStarted);
+        Assert.True(controller.Cyclists.Count > 0);
+        controller.StartGame();
+        Assert.True(Engine.RunUntil(() => controller.Groups.Count > 1, 3000));
+        Assert.True(Engine.RunUntil(() => controller.Finished, 30000));
+
+        EtapeGateData finish = Enumerable.Range(0, controller.Map.LengthInTiles).Select(controller.Map.GetGate).Last(g => g != null);
+        Assert.Equal(controller.Cyclists.Count, finish.Ranking.Count);
+        Assert.Contains(controller.Cyclists, c => c.VirtualSprintPoints > 0);
+        Cyclist[] ranking = Singleton<StatisticsHelper>.Instance.TimeRanking;
+        Assert.Equal(controller.Cyclists.Count, ranking.Length);
+        Assert.All(ranking, c => Assert.True(c.Finished));
+    }
+}
