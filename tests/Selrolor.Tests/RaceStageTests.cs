@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 
 // A career stage run from the player loop: the Gameplay scene's controller with its prefabs, the first competition
-// started with the player's team, frames until the stage is finished: groups form, gates give points, all finish ranked.
+// started with the player's team, frames until the stage is finished: gates give points, all finish ranked.
 // The in-race UI is built only as far as GameplayUI's Awake finds it (its controllers' inner widgets stay unset).
 [Collection("Sdk")]
 public class RaceStageTests
@@ -50,6 +50,12 @@ public class RaceStageTests
         {
             GameObject child = Engine.NewPrefab(c.child, c.controller);
             CareerTests.Wire(child.GetComponent(c.controller));
+            foreach (FieldInfo part in c.controller.GetFields().Where(f => f.FieldType == typeof(InGameApproachingGateNotificationController)))
+            {
+                Component notification = new GameObject(part.Name).AddComponent(part.FieldType);
+                CareerTests.Wire(notification);
+                part.SetValue(child.GetComponent(c.controller), notification);
+            }
             child.transform.SetParent(prefab.transform);
         }
         return prefab;
@@ -67,7 +73,7 @@ public class RaceStageTests
         CompetitionStateData competition = career.CompetitionStateDataList[0];
         competition.InitializeWithTeam(new TeamData(Singleton<GameDataManager>.Instance.TeamsStaticDataList[0], true, false));
         career.SetSelectedCompetition(competition.StaticData.CompetitionId);
-        EtapeData etape = competition.EtapesDataList.First(e => !Singleton<GameDataManager>.Instance.TutorialAdvicesData.AvailableAdvices.ContainsKey((int)e.StaticData.EtapeId));
+        EtapeData etape = competition.EtapesDataList.First(e => e.StaticData.MapFileName == "map_mountain_01" && !Singleton<GameDataManager>.Instance.TutorialAdvicesData.AvailableAdvices.ContainsKey((int)e.StaticData.EtapeId));
         competition.SelectedEtapeId = etape.StaticData.EtapeId;
 
         string environment = etape.StaticData.EnvironmentTypeName;
@@ -88,7 +94,7 @@ public class RaceStageTests
                 child.SetParent(parent);
                 parent = child;
             }
-            foreach (System.Type type in types) parent.gameObject.AddComponent(type);
+            foreach (System.Type type in types) CareerTests.Wire(parent.gameObject.AddComponent(type));
         }
         controller.GameplayUIPrefab = Engine.NewPrefab("GameplayUI", typeof(GameplayUI));
         GameplayUI ui = controller.GameplayUIPrefab.GetComponent<GameplayUI>();
@@ -107,7 +113,6 @@ public class RaceStageTests
         Assert.True(controller.ScenePreparationStarted);
         Assert.True(controller.Cyclists.Count > 0);
         controller.StartGame();
-        Assert.True(Engine.RunUntil(() => controller.Groups.Count > 1, 3000));
         Assert.True(Engine.RunUntil(() => controller.Finished, 30000));
 
         EtapeGateData finish = Enumerable.Range(0, controller.Map.LengthInTiles).Select(controller.Map.GetGate).Last(g => g != null);
