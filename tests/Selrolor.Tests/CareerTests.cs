@@ -84,7 +84,7 @@ public class CareerTests
         return modal;
     }
 
-    static void Wire(object target, Transform root)
+    internal static void Wire(object target, Transform root = null)
     {
         for (Type type = target.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType)
             foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
