@@ -117,7 +117,7 @@ namespace Selrolor.Tests
         {
             try
             {
-                Maintenance(System.DateTime.UtcNow.AddHours(-1).ToString("o"), System.DateTime.UtcNow.AddHours(2).ToString("o"), "2.3.3");
+                Maintenance(System.DateTime.UtcNow.AddDays(-1).ToString("o"), System.DateTime.UtcNow.AddDays(1).ToString("o"), "2.3.3");
                 StartScene scene = Start(300);
                 var maintenance = scene.Modals.GetModal<AbstractModalController>("MaintenancePopupModal");
                 Assert.True(Engine.RunUntil(() => maintenance.gameObject.activeSelf, 3000));
