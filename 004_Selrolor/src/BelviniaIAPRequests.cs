@@ -13,13 +13,13 @@ public class BelviniaIAPRequests
 {
     public IEnumerator GetIAPPackagesCoroutine(Action<IList<IAPPackage>> onSuccess, Action<Exception> onFail)
     {
-        yield return SendCoroutine(Registry.IAPPackageResourceRequestFactory.PrepareGetResourcesRequest(new Criteria()), onSuccess, onFail);
+        yield return BelviniaRelationRequests.SendCoroutine(Registry.IAPPackageResourceRequestFactory.PrepareGetResourcesRequest(new Criteria()), onSuccess, onFail);
     }
 
     public IEnumerator StartIAPTransactionCoroutine(IAPPackage package, Action<IAPTransaction> onSuccess, Action<Exception> onFail)
     {
         var profileId = FenvaLin.Player.PlayerProfile.Instance.GetProfile().Id;
-        yield return SendCoroutine(Registry.IAPGoogleRequestFactory.PrepareStartTransactionRequest(profileId, package), onSuccess, onFail);
+        yield return BelviniaRelationRequests.SendCoroutine(Registry.IAPGoogleRequestFactory.PrepareStartTransactionRequest(profileId, package), onSuccess, onFail);
     }
 
     /// <summary>
@@ -43,27 +43,13 @@ public class BelviniaIAPRequests
 
     public IEnumerator IAPBuyiOSCoroutine(string transactionID, string payload, string localizedPriceString, Action<IAPTransaction> onSuccess, Action<Exception> onFail)
     {
-        yield return SendCoroutine(Registry.IAPAppleRequestFactory.PrepareVerifyPurchaseRequest(transactionID, payload, localizedPriceString), onSuccess, onFail);
+        yield return BelviniaRelationRequests.SendCoroutine(Registry.IAPAppleRequestFactory.PrepareVerifyPurchaseRequest(transactionID, payload, localizedPriceString), onSuccess, onFail);
     }
 
     /// <param name="payloadDecode">Google Play's purchase: its "json" purchase data and their "signature"</param>
     public IEnumerator IAPBuyGoogleCoroutine(string transactionID, Hashtable payloadDecode, string localizedPriceString, Action<IAPTransaction> onSuccess, Action<Exception> onFail)
     {
         var request = Registry.IAPGoogleRequestFactory.PrepareVerifyPurchaseRequest(transactionID, (string)payloadDecode["json"], (string)payloadDecode["signature"], localizedPriceString);
-        yield return SendCoroutine(request, onSuccess, onFail);
-    }
-
-    private static IEnumerator SendCoroutine<T>(IRequest<T> request, Action<T> onSuccess, Action<Exception> onFail)
-    {
-        yield return request.Send();
-
-        if (request.IsSuccessful)
-        {
-            onSuccess(request.Result);
-        }
-        else
-        {
-            onFail(request.Error);
-        }
+        yield return BelviniaRelationRequests.SendCoroutine(request, onSuccess, onFail);
     }
 }

@@ -13,12 +13,12 @@ public static class BelviniaLeaderboardsRequests
 {
     public static void GetLeaderboard(string name, Action<Leaderboard> onSuccess, Action<Exception> onFail)
     {
-        Coroutiner.StartCoroutine(SendCoroutine(Registry.LeaderboardRequestFactory.PrepareGetLeaderboardRequest(name), onSuccess, onFail));
+        Coroutiner.StartCoroutine(BelviniaRelationRequests.SendCoroutine(Registry.LeaderboardRequestFactory.PrepareGetLeaderboardRequest(name), onSuccess, onFail));
     }
 
     public static void GetLeaderboardScores(ScoreFilteringParameters parameters, Action<List<Score>> onSuccess, Action<Exception> onFail)
     {
-        Coroutiner.StartCoroutine(SendCoroutine(Registry.ScoreRequestFactory.PrepareGetScoresRequest(parameters),
+        Coroutiner.StartCoroutine(BelviniaRelationRequests.SendCoroutine(Registry.ScoreRequestFactory.PrepareGetScoresRequest(parameters),
             (IList<Score> scores) =>
             {
                 if (onSuccess != null)
@@ -33,28 +33,11 @@ public static class BelviniaLeaderboardsRequests
     /// </summary>
     public static void SubmitLeaderboardScore(Leaderboard leaderboard, int score, string profileId, Action<Score> onSuccess, Action<Exception> onFail)
     {
-        Coroutiner.StartCoroutine(SendCoroutine(Registry.ScoreRequestFactory.PrepareSubmitScoreRequest(leaderboard.Id, profileId, score), onSuccess, onFail));
+        Coroutiner.StartCoroutine(BelviniaRelationRequests.SendCoroutine(Registry.ScoreRequestFactory.PrepareSubmitScoreRequest(leaderboard.Id, profileId, score), onSuccess, onFail));
     }
 
     public static void GetScoreOfPlayer(Leaderboard leaderboard, string profileId, Action<Score> onSuccess, Action<Exception> onFail)
     {
-        Coroutiner.StartCoroutine(SendCoroutine(Registry.ScoreRequestFactory.PrepareGetScoreRequest(leaderboard.Id, profileId), onSuccess, onFail));
-    }
-
-    private static IEnumerator SendCoroutine<T>(IRequest<T> request, Action<T> onSuccess, Action<Exception> onFail)
-    {
-        yield return request.Send();
-
-        if (request.IsSuccessful)
-        {
-            if (onSuccess != null)
-            {
-                onSuccess(request.Result);
-            }
-        }
-        else if (onFail != null)
-        {
-            onFail(request.Error);
-        }
+        Coroutiner.StartCoroutine(BelviniaRelationRequests.SendCoroutine(Registry.ScoreRequestFactory.PrepareGetScoreRequest(leaderboard.Id, profileId), onSuccess, onFail));
     }
 }

@@ -64,7 +64,8 @@ public static class BelviniaRelationRequests
         }
     }
 
-    private static IEnumerator SendCoroutine<T>(IRequest<T> request, Action<T> onSuccess, Action<Exception> onFail)
+    // Sends the request and hands on its result or its error; the other Belvinia*Requests helpers send through it too
+    internal static IEnumerator SendCoroutine<T>(IRequest<T> request, Action<T> onSuccess, Action<Exception> onFail)
     {
         yield return request.Send();
 

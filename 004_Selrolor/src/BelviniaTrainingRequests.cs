@@ -18,7 +18,7 @@ public class BelviniaTrainingRequests
     /// </summary>
     public IEnumerator LoadStaticDataCoroutine(string itemNamePrefix, Action<IList<Item>> onSuccess, Action<Exception> onFail, bool labelContains)
     {
-        yield return SendCoroutine(Registry.ItemResourceRequestFactory.PrepareGetResourcesRequest(LabelCriteria(itemNamePrefix, labelContains)), onSuccess, onFail);
+        yield return BelviniaRelationRequests.SendCoroutine(Registry.ItemResourceRequestFactory.PrepareGetResourcesRequest(LabelCriteria(itemNamePrefix, labelContains)), onSuccess, onFail);
     }
 
     /// <summary>
@@ -26,27 +26,27 @@ public class BelviniaTrainingRequests
     /// </summary>
     public IEnumerator GetSettingsCoroutine(string settingName, Action<IList<Setting>> onSuccess, Action<Exception> onFail)
     {
-        yield return SendCoroutine(Registry.SettingResourceRequestFactory.PrepareGetResourcesRequest(LabelCriteria(settingName, true)), onSuccess, onFail);
+        yield return BelviniaRelationRequests.SendCoroutine(Registry.SettingResourceRequestFactory.PrepareGetResourcesRequest(LabelCriteria(settingName, true)), onSuccess, onFail);
     }
 
     public IEnumerator StartTrainingCoroutine(Item targetItem, Action<ItemUpgrade> onSuccess, Action<Exception> onFail)
     {
-        yield return SendCoroutine(Registry.ItemUpgradeRequestFactory.PrepareStartUpgradeRequest(ProfileId, targetItem.Label), onSuccess, onFail);
+        yield return BelviniaRelationRequests.SendCoroutine(Registry.ItemUpgradeRequestFactory.PrepareStartUpgradeRequest(ProfileId, targetItem.Label), onSuccess, onFail);
     }
 
     public IEnumerator FinishTrainingCoroutine(ItemUpgrade upgradedItem, Action<ItemUpgradeTransaction> onSuccess, Action<Exception> onFail)
     {
-        yield return SendCoroutine(Registry.ItemUpgradeRequestFactory.PrepareFinishUpgradeRequest(ProfileId, upgradedItem.Id, null), onSuccess, onFail);
+        yield return BelviniaRelationRequests.SendCoroutine(Registry.ItemUpgradeRequestFactory.PrepareFinishUpgradeRequest(ProfileId, upgradedItem.Id, null), onSuccess, onFail);
     }
 
     public IEnumerator SpeedUpTrainingCoroutine(ItemUpgrade upgradedItem, Price speedupFee, Action<ItemUpgradeTransaction> onSuccess, Action<Exception> onFail)
     {
-        yield return SendCoroutine(Registry.ItemUpgradeRequestFactory.PrepareFinishUpgradeRequest(ProfileId, upgradedItem.Id, speedupFee), onSuccess, onFail);
+        yield return BelviniaRelationRequests.SendCoroutine(Registry.ItemUpgradeRequestFactory.PrepareFinishUpgradeRequest(ProfileId, upgradedItem.Id, speedupFee), onSuccess, onFail);
     }
 
     public IEnumerator GetRunningTrainingsCoroutine(Action<IList<ItemUpgrade>> onSuccess, Action<Exception> onFail)
     {
-        yield return SendCoroutine(Registry.ItemUpgradeRequestFactory.PrepareGetUpgradesRequest(ProfileId), onSuccess, onFail);
+        yield return BelviniaRelationRequests.SendCoroutine(Registry.ItemUpgradeRequestFactory.PrepareGetUpgradesRequest(ProfileId), onSuccess, onFail);
     }
 
     private static string ProfileId
@@ -59,19 +59,5 @@ public class BelviniaTrainingRequests
         var criteria = new Criteria();
         criteria.SetFieldFilter(LabelField, label, labelContains ? "contains" : null);
         return criteria;
-    }
-
-    private static IEnumerator SendCoroutine<T>(IRequest<T> request, Action<T> onSuccess, Action<Exception> onFail)
-    {
-        yield return request.Send();
-
-        if (request.IsSuccessful)
-        {
-            onSuccess(request.Result);
-        }
-        else
-        {
-            onFail(request.Error);
-        }
     }
 }
