@@ -1,2 +1,0 @@
-// Namespaces the clan files import and never use.
-namespace FenvaLin.Game.Events {}
