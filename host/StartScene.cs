@@ -62,6 +62,7 @@ public class StartScene
         scene.Loader.NoInternetPopup = Child<Transform>(loaderObject, "NoInternetPopup").gameObject;
         scene.Loader.NoInternetPopup.SetActive(false);
         scene.Loader.downloadPanel = Child<Transform>(loaderObject, "downloadPanel").gameObject;
+        Set(scene.Loader, "downloadController", download);
 
         // The SDK bootstrap with its two prefabs; its Awake checks maintenance and then enables the loader
         var attacherObject = Inactive("BelviniaControllerAttacher");

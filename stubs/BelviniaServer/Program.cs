@@ -15,7 +15,8 @@
 //                           "price": [...], ...}. A File names its bytes with "file": "<name under files/>" and is
 //                           answered with "path": "<public url>/files/<name>". Files sharing a label with other
 //                           "version"s: ?version=N picks the highest version <= N.
-//   files/<name>            file bytes (spreadsheets, nets, bundles, zips), served at GET /files/<name>.
+//   files/<name>            file bytes (spreadsheets, nets, bundles, zips), served at GET /files/<name>; a folder
+//                           is served as a zip of its files (GAME_INITIALIZATION: <section>.json, each a list of resources).
 //   maintenance.json        optional planned platform maintenance {"start_time", "end_time"} (GET /maintenance/{game}).
 //   clans/<id>.json, leaderboards/<name>.json   optional seeds: {id, name, properties, members: [profile ids]}, {id, name, type}.
 //
@@ -386,6 +387,12 @@ app.MapGet("/files/{**name}", (string name) =>
     {
         var full = Path.GetFullPath(Path.Combine(st.FilesDir, name));
         if (full.StartsWith(st.FilesDir) && File.Exists(full)) bytes = File.ReadAllBytes(full);
+        if (full.StartsWith(st.FilesDir) && Directory.Exists(full))
+        {
+            using var zip = new MemoryStream();
+            System.IO.Compression.ZipFile.CreateFromDirectory(full, zip);
+            return Results.Bytes(zip.ToArray(), "application/zip");
+        }
     }
     if (bytes == null) return NotFound("file " + name);
     return Results.Bytes(bytes, new FileExtensionContentTypeProvider().TryGetContentType(name, out var type) ? type : "application/octet-stream");

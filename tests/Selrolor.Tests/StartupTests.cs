@@ -24,14 +24,6 @@ namespace Selrolor.Tests
             this.server = server;
             server.Http.DeleteAsync(server.Url + "/_test/faults").Wait();
             StubsNet.HostMap.Set("platform.example", server.Url); // other fixtures point it at their servers
-
-            // the server's content as data/ has it: no initialization zip (an SDK test uploads one)
-            var initialization = server.Http.GetAsync(server.Url + "/resources/YOUR_APPLICATION_ID/GAME_INITIALIZATION").Result;
-            if (initialization.IsSuccessStatusCode)
-            {
-                string id = (string)JsonNode.Parse(initialization.Content.ReadAsStringAsync().Result)[0]["id"];
-                Send(new HttpRequestMessage(HttpMethod.Delete, server.Url + "/resources/" + id));
-            }
         }
 
         // Work a launch left running ends (the server time's synchronization), then its objects go
@@ -84,6 +76,7 @@ namespace Selrolor.Tests
             Assert.Equal(account, PlayerProfile.Instance.GetProfile().AccountId);
             Assert.NotNull(PlayerInventory.Instance.GetInventory());
             Assert.NotEmpty(GameDataManager.Instance.CyclistsStaticDataList);
+            Assert.True(BelviniaManager.ResourcesInitializer.IsSuccessful); // items and settings came through GAME_INITIALIZATION
 
             // the next launch logs in to the same account and finds the same profile
             NewProcess();

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
-using ICSharpCode.SharpZipLib.Zip;
 using Selrolor.Belvinia;
 using Selrolor.Belvinia.Entities;
 using Selrolor.Belvinia.Services;
@@ -148,30 +147,13 @@ namespace Selrolor.Tests.Sdk
         [Fact]
         public void ResourcesInitializerReadsTheInitializationZip()
         {
-            var zip = new MemoryStream();
-            using (var writer = new ZipOutputStream(zip) { IsStreamOwner = false })
-            {
-                foreach (var entry in new Dictionary<string, string>
-                {
-                    { "items.json", "[{\"id\":\"1\",\"label\":\"C_TrainConfig_1_1\",\"resource_type\":\"Item\",\"content\":{\"name\":\"Training\",\"price\":[{\"C_SOFT\":100}]}}]" },
-                    { "settings.json", "[{\"id\":\"2\",\"label\":\"SpeedupFactors\",\"content\":{\"type\":\"Float\",\"data\":1.5}}]" },
-                    { "leagues_config.json", "[{\"id\":\"3\",\"label\":\"LEAGUES\",\"content\":{\"rating_property_name\":\"rating\",\"leagues\":[{\"name\":\"Bronze\",\"min_rating\":0,\"max_rating\":99}]}}]" },
-                })
-                {
-                    writer.PutNextEntry(new ZipEntry(entry.Key));
-                    var bytes = Encoding.UTF8.GetBytes(entry.Value);
-                    writer.Write(bytes, 0, bytes.Length);
-                }
-            }
-            Upload(ResourcesInitializer.AcceleratedDownloadResourceLabel, zip.ToArray(), "application/zip");
-
             var initializer = new ResourcesInitializer(Registry.FileResourceRequestFactory, Registry.ExternalDownloadRequestFactory, Registry.ProtocolSerializer, Registry.PlatformURL.Scheme);
             Run(initializer.Initialize());
 
             Assert.True(initializer.IsSuccessful, initializer.Error?.ToString());
-            Assert.Equal(100u, Assert.Single(initializer.Items).Content.Price[0]["C_SOFT"]);
-            Assert.Equal(1.5, Assert.Single(initializer.Settings).Content.Data);
-            Assert.Equal("Bronze", initializer.LeaguesConfig.Content.Leagues[0].Name);
+            Assert.Equal(200u, initializer.Items.Single(item => item.Label == "I_Frame_1").Content.Price[0]["C_SOFT"]);
+            Assert.Contains(initializer.Settings, setting => setting.Label == "SpeedupFactors");
+            Assert.Equal("bronze", initializer.LeaguesConfig.Content.Leagues[0].Name);
         }
     }
 }
