@@ -199,7 +199,8 @@ public class CompetitionStateData
 			TourTeams.Clear();
 			for (int i = 0; i < data.TourTeamsJson.Count; i++)
 			{
-				TeamData team = new TeamData();
+				// five riders made first, as for the rivals' teams: the saved ones take their places with their skills
+				TeamData team = new TeamData(null, false, false, new int[] { 1, 1, 1, 1, 1 });
 				team.LoadFromJson(data.TourTeamsJson[i], -1);
 				TourTeams.Add(team);
 			}

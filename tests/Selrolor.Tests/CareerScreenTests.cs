@@ -1,0 +1,77 @@
+using System.Linq;
+using FenvaLin.Player;
+using Selrolor.Tests.Sdk;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+using static TeamScene;
+
+// Career, weekly events, the daily challenge, head-to-head and leagues driven from their screens' handlers, the
+// screens made as the menu scene holds them, against the server stand-in.
+[Collection("Sdk")]
+public class CareerScreenTests
+{
+    readonly SdkFixture server;
+
+    public CareerScreenTests(SdkFixture server)
+    {
+        this.server = server;
+    }
+
+    // a menu screen as the scene holds it: its canvas and animator, its serialized objects made
+    static T Screen<T>(string name) where T : AbstractScreen
+    {
+        T screen = Make<T>(name);
+        screen.gameObject.AddComponent<Canvas>();
+        screen.gameObject.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController();
+        screen.gameObject.SetActive(true);
+        return screen;
+    }
+
+    // a serialized list of the scene holding n made objects
+    static void Items<T>(object target, string field, int n) where T : Component
+    {
+        Get<System.Collections.Generic.List<T>>(target, field).AddRange(Enumerable.Range(0, n).Select(i => Make<T>(field + i)));
+    }
+
+    // the menu scene's screen manager showing the hub
+    static FENVALINScreenManager MenuOnHub(params System.Type[] modals)
+    {
+        FENVALINScreenManager menu = Menu(modals);
+        menu.currentScreen = Screen<AbstractScreen>("main_screen");
+        menu.currentScreen.Build();
+        return menu;
+    }
+
+    [Fact]
+    public void ACompetitionsCardOpensItsStagesWhoseStartButtonAsksForTheRaceOfTheStageReached()
+    {
+        NewPlayer(server, StartingInventory());
+        FENVALINScreenManager menu = MenuOnHub();
+        CareerStateData career = GameDataManager.Instance.CareerStateData;
+        career.InitInside();
+        CompetitionStateData competition = career.CompetitionStateDataList[0];
+        competition.InitializeWithTeam(new TeamData(null, true, false));
+        competition.UnlockNextEtapeIfNeeded(competition.EtapesDataList[0].StaticData.EtapeId, 1);
+        Wait((ok, fail) => competition.SaveDynamicData(ok, true));
+        competition.Reset(false, false, false);
+
+        StagesScreen stages = Screen<StagesScreen>("StagesScreen");
+        stages.EnergyFill.PrefabCard = Card().gameObject;
+        stages.EnergyFill.PrefabCard.SetActive(true);
+        stages.EnergyFill.cardList = new CyclistCardView[0];
+        Items<TwoStatesButton>(stages.EnergyFill, "Buttons", 5);
+        Items<Button>(Get<Selrolor.FenvaLin.MoraleFillController>(stages.EnergyFill, "moraleFillController"), "moraleButtons", 5);
+        var cards = Make<CareersCardsList>("CareersCardsList");
+        cards.targetScreen = stages;
+        cards.Redirect(competition.StaticData.CompetitionId);
+        Assert.True(Engine.RunUntil(() => menu.currentScreen == stages, 2000));
+        Assert.Equal(competition.PlayerTeam.Cyclists.Count, stages.EnergyFill.cardList.Length);
+
+        SceneManager.LoadedScenes.Clear();
+        Get<Button>(stages.EnergyFill, "startButton").onClick.Invoke();
+        Assert.Equal(new[] { "Gameplay" }, SceneManager.LoadedScenes);
+        Assert.Equal(competition.EtapesDataList[1].StaticData.EtapeId, competition.SelectedEtapeId);
+    }
+}
