@@ -35,11 +35,20 @@ public class CareerScreenTests
         Get<System.Collections.Generic.List<T>>(target, field).AddRange(Enumerable.Range(0, n).Select(i => Make<T>(field + i)));
     }
 
-    // the menu scene's screen manager showing the hub
+    // the menu scene's screen manager showing the hub, whose buttons lead to the leagues and the multi-events
     static FENVALINScreenManager MenuOnHub(params System.Type[] modals)
     {
         FENVALINScreenManager menu = Menu(modals);
-        menu.currentScreen = Screen<AbstractScreen>("main_screen");
+        menu.MainScreen = Make<MainScreen>("main_screen");
+        foreach (string button in new[] { "leaguesButton", "multiplayerButton" })
+        {
+            Get<Component>(menu.MainScreen, button).gameObject.AddComponent<Button>();
+            Get<Component>(menu.MainScreen, button).gameObject.AddComponent<Animator>();
+        }
+        menu.MainScreen.gameObject.AddComponent<Canvas>();
+        menu.MainScreen.gameObject.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController();
+        menu.MainScreen.gameObject.SetActive(true);
+        menu.currentScreen = menu.MainScreen;
         menu.currentScreen.Build();
         return menu;
     }
@@ -73,5 +82,34 @@ public class CareerScreenTests
         Get<Button>(stages.EnergyFill, "startButton").onClick.Invoke();
         Assert.Equal(new[] { "Gameplay" }, SceneManager.LoadedScenes);
         Assert.Equal(competition.EtapesDataList[1].StaticData.EtapeId, competition.SelectedEtapeId);
+    }
+
+    [Fact]
+    public void TheHubsMultiEventButtonOpensTheEventWhoseLaunchEntersItsLeaderboardsAndAsksForTheRace()
+    {
+        NewPlayer(server, StartingInventory());
+        MultiEventStaticData bronze = GameDataManager.Instance.BronzeEventsStaticDataList[0];
+        bronze.StartTime = ServerTime.Now.AddDays(-1);
+        bronze.EndTime = ServerTime.Now.AddDays(1);
+        MultiplayerStateData multiplayer = GameDataManager.Instance.MultiplayerStateData;
+        Assert.False(multiplayer.IsPlayerEventOutdated(TournamentType.BRONZE_ONLY));
+        FENVALINScreenManager menu = MenuOnHub();
+        WeeklyScreen weekly = Screen<WeeklyScreen>("WeeklyScreen");
+        menu.WeeklyEventScreen = weekly;
+        weekly.WeeklyEventLaunchStage.WeeklyScreen = weekly;
+        var multiplayerButton = Get<MainHubMultiplayerButton>(menu.MainScreen, "multiplayerButton");
+
+        Assert.True(Engine.RunUntil(() => Get<TournamentType>(multiplayerButton, "currentContentType") == TournamentType.BRONZE_ONLY, 2000));
+        multiplayerButton.GetComponent<Button>().onClick.Invoke();
+        Assert.Same(weekly, menu.currentScreen);
+        Assert.Equal("0/" + bronze.MaxStageParticipations, weekly.WeeklyEventLaunchStage.ParticipationsLabel.text);
+
+        SceneManager.LoadedScenes.Clear();
+        weekly.WeeklyEventLaunchStage.LaunchButton.onClick.Invoke();
+        Assert.Equal(new[] { "Gameplay" }, SceneManager.LoadedScenes);
+        MultiEventData launched = multiplayer.SelectedMultiEventData;
+        Assert.Equal(TournamentType.BRONZE_ONLY, launched.TournamentType);
+        Assert.Equal(1, launched.StageParticipations);
+        Assert.True(Engine.RunUntil(() => launched.YellowScore == 0 && launched.GreenScore == 0 && launched.PolkaScore == 0, 2000));
     }
 }
