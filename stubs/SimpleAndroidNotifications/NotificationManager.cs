@@ -1,5 +1,6 @@
 // Stand-in for Simple Android Notifications (Assets.SimpleAndroidNotifications), a plain service stand-in: nothing is
-// shown; a scheduled notification is kept in NotificationManager.Scheduled (stand-in only) and CancelAll empties it.
+// shown; a scheduled notification is kept in NotificationManager.Scheduled (stand-in only), replacing the one of the
+// same id as the device's alarm does, and CancelAll empties it.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -32,6 +33,7 @@ namespace Assets.SimpleAndroidNotifications
 
         public static int SendCustom(NotificationParams notificationParams)
         {
+            Scheduled.RemoveAll(n => n.Id == notificationParams.Id);
             Scheduled.Add(notificationParams);
             return notificationParams.Id;
         }
