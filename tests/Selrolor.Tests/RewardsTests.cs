@@ -93,8 +93,8 @@ public class RewardsTests
         Assert.Empty(NotificationManager.Scheduled);
     }
 
-    // Reaching a level opens its modal with the rewards of the levels passed; claiming adds them once, and more
-    // experience within the same level gives nothing again.
+    // Reaching a level opens its modal with the rewards of the levels passed; a claim the server refuses says so and
+    // can be tried again, the rewards are added once, and more experience within the same level gives nothing again.
     [Fact]
     public void ALevelUpRewardIsClaimedFromItsModalOnce()
     {
@@ -110,6 +110,11 @@ public class RewardsTests
         state.GrantXP(GameDataManager.Instance.LevelStaticData.ExpRequiredForNextLevel[level - 1] - state.XP, () => saved = true);
         Assert.True(modal.gameObject.activeSelf);
         Assert.Equal((level + 1).ToString(), modal.levelReachedLabel.text);
+        server.Fault("{\"path\":\"/inventories/\",\"method\":\"POST\",\"status\":500,\"count\":10}");
+        modal.ClaimedClicked();
+        Assert.True(Engine.RunUntil(() => menu.DisappearingMessageModal.gameObject.activeSelf, 20000));
+        Assert.True(Get<GameObject>(modal, "claimButtonReference").activeSelf);
+        server.Http.DeleteAsync(server.Url + "/_test/faults").Wait();
         modal.ClaimedClicked();
         modal.ClaimedClicked();
         Assert.True(Engine.RunUntil(() => saved, 20000));
