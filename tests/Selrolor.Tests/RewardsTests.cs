@@ -128,4 +128,24 @@ public class RewardsTests
         Wait((ok, fail) => PlayerInventory.Instance.LoadPlayerInventory(ok, fail));
         Assert.Equal(1000 + (int)reward["C_SOFT"], PlayerInventory.Instance.SoftCurrencyAmount);
     }
+
+    // The first-week reward opened through the profile's callback pays once; a second claim only closes it.
+    [Fact]
+    public void TheSpecialRewardIsPaidOnce()
+    {
+        NewPlayer(server, StartingInventory(), soft: 1000, hard: 10);
+        var menu = Menu(typeof(SpecialRewardModalController));
+        Call(menu, "InitializePopups");
+        var modal = ModalManager.Instance.GetModal<SpecialRewardModalController>("SpecialRewardModal");
+        for (int i = 0; i < 2; i++)
+        {
+            PlayerProfile.Instance.SpecialRewardCallback();
+            Assert.True(modal.gameObject.activeSelf);
+            modal.Claim();
+            Assert.True(Engine.RunUntil(() => !modal.gameObject.activeSelf, 20000));
+        }
+        Wait((ok, fail) => PlayerInventory.Instance.LoadPlayerInventory(ok, fail));
+        Assert.Equal(101000, PlayerInventory.Instance.SoftCurrencyAmount);
+        Assert.Equal(1010, PlayerInventory.Instance.HardCurrencyAmount);
+    }
 }
