@@ -216,6 +216,7 @@ namespace Selrolor.Tests
 
             controller.gameObject.SetActive(true);
             Assert.True(Engine.RunUntil(() => list.content.childCount == 2 && Field<Transform>(requests, "container").childCount > 0, 2000));
+            Assert.Equal(9, Field<Transform>(requests, "container").childCount); // the frame it can ask for, then the locked levels up to 9
 
             Assert.False(controller.CanMakeNewRequest);
             Assert.False(Field<Transform>(requests, "container").GetChild(0).GetComponentInChildren<Button>().interactable);
@@ -258,21 +259,22 @@ namespace Selrolor.Tests
             Assert.False(controller.CanMakeNewRequest);
         }
 
-        [Fact]
-        public void ClubViewOffersNoClaimOfAClaimedGoalAndTheOwnerKicksOutAMember()
+        // The player's clan goal, a Pack_Bronze with the clan's and the player's fans reached, claimed or not.
+        void ReachedGoal(bool claimed)
         {
-            string other = Member("Other", "");
-            Clan(other, me.Id);
             GameDataManager.Instance.ClanRewardStaticDataList = new List<ClanRewardStaticData> { new ClanRewardStaticData { PlayerFansGoalMultiplier = 1, PackRewardName = "Pack_Bronze", ClanRewardLengthInMinutes = 10080 } };
-            var goal = new System.Collections.Hashtable { { "date", ServerTime.Now.AddDays(1).ToString() }, { "goalG", "100" }, { "rewardName", "Pack_Bronze" }, { "reachedP", "100" }, { "goalP", "100" }, { "claimedP", "1" } };
+            var goal = new System.Collections.Hashtable { { "date", ServerTime.Now.AddDays(1).ToString() }, { "goalG", "100" }, { "rewardName", "Pack_Bronze" }, { "reachedP", "100" }, { "goalP", "100" } };
+            if (claimed) goal["claimedP"] = "1";
             var history = new System.Collections.Hashtable { { "ClanGD_UpdateTime", ServerTime.Now.ToString() }, { "ClanGD_0", MiniJSON.JsonEncode(goal) } };
             PlayerProfile.Instance.SetProperty("ClanData", MiniJSON.JsonEncode(history));
             bool saved = false;
             PlayerProfile.Instance.UpdateProfile(() => saved = true);
             Assert.True(Engine.RunUntil(() => saved, 2000));
-            PlayerPrefs.SetInt("ClubOwner", 1);
-            new GameObject("ClanKickedoutChecker").AddComponent<ClanKickedoutChecker>();
+        }
 
+        // The club view: the goals' progress, the pack's claim button, the members' list with its kick-out popup (inactive).
+        static ClanProgress ProgressView()
+        {
             var view = new GameObject("ClanProgress");
             view.SetActive(false);
             ClanProgress progress = view.AddComponent<ClanProgress>();
@@ -295,8 +297,22 @@ namespace Selrolor.Tests
             Set(members, "elementPrefab", element.GetComponent<ClanMemberListElementView>());
             Set(members, "content", new GameObject("Content").transform);
             Set(progress, "memberList", members);
+            return progress;
+        }
 
-            view.SetActive(true);
+        [Fact]
+        public void ClubViewOffersNoClaimOfAClaimedGoalAndTheOwnerKicksOutAMember()
+        {
+            string other = Member("Other", "");
+            Clan(other, me.Id);
+            ReachedGoal(true);
+            PlayerPrefs.SetInt("ClubOwner", 1);
+            new GameObject("ClanKickedoutChecker").AddComponent<ClanKickedoutChecker>();
+            ClanProgress progress = ProgressView();
+            var members = Field<ClanMemberListController>(progress, "memberList");
+            var popup = Field<ClanKickOutConfirmationPopup>(progress, "kickOutPanel");
+
+            progress.gameObject.SetActive(true);
             Transform content = Field<Transform>(members, "content");
             Assert.True(Engine.RunUntil(() => content.childCount == 2, 2000));
             Assert.False(Field<Button>(progress, "packClaimButton").interactable);
@@ -309,6 +325,44 @@ namespace Selrolor.Tests
             Assert.Equal(other, PlayerProfile.Instance.GetClanKickedList());
             Assert.False(kickOut.interactable);
             Assert.False(popup.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void AReachedGoalsPackIsClaimedThroughItsButtonOnce()
+        {
+            Clan(Member("Other", ""), me.Id);
+            ReachedGoal(false);
+            LoadInventory();
+            TopBar();
+            GameDataManager.Instance.CyclistsStaticDataList = new List<CyclistStaticData>(); // no rider in the pack: its coins count thrice
+            GameDataManager.Instance.DailyRewardsList = new List<DailyRewardData>();
+            var main = new GameObject("MainScreen");
+            main.SetActive(false);
+            Set(main.AddComponent<MainScreen>(), "dailyRewardsContainer", main.AddComponent<DailyRewardsContainer>());
+            Set(main.GetComponent<DailyRewardsContainer>(), "dayEntries", new List<DailyRewardDayEntry>());
+            ((FENVALINScreenManager)ScreenManager.Instance).MainScreen = main.GetComponent<MainScreen>();
+            var pack = new GameObject("PackOpenModal").AddComponent<PackOpenModalController>();
+            pack.Title = Text<TextMeshProUGUI>("Title");
+            pack.Content = Text<TextMeshProUGUI>("Content");
+            pack.RewardCards = new List<ShopPackRewardCardView>();
+            pack.confirmButton = new GameObject("Confirm").AddComponent<Button>();
+            var modals = new GameObject("ModalManager").AddComponent<ModalManager>();
+            modals.modalNames.Add("PackOpenModal");
+            modals.modals.Add(pack);
+            ClanProgress progress = ProgressView();
+            Button claim = Field<Button>(progress, "packClaimButton");
+
+            progress.gameObject.SetActive(true);
+            Assert.True(Engine.RunUntil(() => claim.interactable, 2000));
+            int coins = PlayerInventory.Instance.SoftCurrencyAmount;
+            claim.onClick.Invoke();
+            claim.onClick.Invoke();
+
+            Assert.True(Engine.RunUntil(() => SdkFixture.Send(Registry.ProfileRequestFactory.PrepareGetProfileRequest(me.Id)).Properties["ClanData"].ToString().Contains("claimedP"), 50));
+            Assert.Contains(PlayerInventory.Instance.SoftCurrencyAmount - coins, new[] { 300, 900 });
+            var parts = new[] { BikePartType.FRAME, BikePartType.HANDLEBAR, BikePartType.PEDAL, BikePartType.SHIFTER, BikePartType.WHEEL };
+            Assert.Equal(1 + 3, parts.Sum(type => PlayerInventory.Instance.GetAmountOfBikeParts(type, 2))); // its frame and the pack's three level 2 parts
+            Assert.False(claim.interactable);
         }
 
         // The menu's top bar, refreshed after currency changes, with the static data it shows.
