@@ -101,14 +101,22 @@ public class RewardsTests
         NewPlayer(server, StartingInventory(), soft: 1000, hard: 10);
         var menu = Menu(typeof(LevelUpModalController), typeof(DisappearingMessageModal));
         Call(menu, "InitializePopups");
+        Set(menu.DisappearingMessageModal, "timeOfVisibility", 2f);
         PlayerStateData state = GameDataManager.Instance.PlayerStateData;
         int level = state.Level;
         ItemsCollection reward = GameDataManager.Instance.LevelStaticData.RewardsForLevels[level - 1];
         var modal = ModalManager.Instance.GetModal<LevelUpModalController>("LevelUpModal");
+        foreach (var icon in new[] { modal.softCurrencyIcon, modal.hardCurrencyIcon })
+        {
+            // each currency in its row's box, as the prefab holds it (the modal shows or hides the row)
+            icon.transform.SetParent(new GameObject("box").transform);
+            icon.transform.parent.SetParent(new GameObject("row").transform);
+            icon.transform.parent.parent.SetParent(modal.transform);
+        }
 
         bool saved = false;
         state.GrantXP(GameDataManager.Instance.LevelStaticData.ExpRequiredForNextLevel[level - 1] - state.XP, () => saved = true);
-        Assert.True(modal.gameObject.activeSelf);
+        Assert.True(modal.gameObject.activeInHierarchy);
         Assert.Equal((level + 1).ToString(), modal.levelReachedLabel.text);
         server.Fault("{\"path\":\"/inventories/\",\"method\":\"POST\",\"status\":500,\"count\":10}");
         modal.ClaimedClicked();
