@@ -8,7 +8,7 @@ using UnityEngine;
 using Xunit;
 using static TeamScene;
 
-// Surveys, local notifications and the level-up reward, each from its handler in the menu scene's objects through the
+// Surveys, local notifications, the level-up and special rewards, each from its handler in the menu scene's objects through the
 // player loop against the server stand-in.
 [Collection("Sdk")]
 public class RewardsTests
