@@ -8,8 +8,8 @@ using UnityEngine;
 using Xunit;
 using static TeamScene;
 
-// Surveys, local notifications, the level-up and special rewards, each from its handler in the menu scene's objects through the
-// player loop against the server stand-in.
+// Surveys, local notifications, the level-up and special rewards, each from its handler in the menu scene's objects
+// through the player loop against the server stand-in.
 [Collection("Sdk")]
 public class RewardsTests
 {
