@@ -21,7 +21,10 @@ public class InGameActionButton : MonoBehaviour
         Button.onClick.RemoveAllListeners();
         Button.onClick.AddListener(Clicked);
 
-        Show(show, immediate);
+        if (show)
+        {
+            Show(true, immediate);
+        }
     }
 
     public void Show(bool show, bool immediate = false)

@@ -61,8 +61,7 @@ public class RaceStageTests
         return prefab;
     }
 
-    [Fact]
-    public void AStageRunsFromTheStartToItsResults()
+    internal static GameplayController Stage()
     {
         CareerTests.NewPlayer();
         bool items = false;
@@ -106,7 +105,13 @@ public class RaceStageTests
         controller.CyclistCamera = new GameObject("CyclistCamera").AddComponent<Camera>();
         controller.ForegroundsCamera = new GameObject("ForegroundsCamera").AddComponent<Camera>();
         scene.SetActive(true);
+        return controller;
+    }
 
+    [Fact]
+    public void AStageRunsFromTheStartToItsResults()
+    {
+        GameplayController controller = Stage();
         // the environment bundle (the map's sprites) is not served: the scene goes on as once it is loaded
         UnityEngine.Object.DestroyImmediate(GameObject.Find("EnvironmentDownloader"));
         typeof(GameplayController).GetMethod("EnvironmentLoaded", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(controller, null);

@@ -1,0 +1,215 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Selrolor.Tests.Sdk;
+using UnityEngine;
+using Xunit;
+
+// The in-race HUD of a career stage, driven through the handlers its buttons call: pause, fast-forward, autoplay,
+// an action chosen in the action box, the morale booster.
+[Collection("Sdk")]
+public class RaceHudTests
+{
+    public RaceHudTests(SdkFixture server)
+    {
+        Engine.Reset();
+        server.Configure();
+    }
+
+    // the prefabs the HUD instantiates, by field name, with the controller the code takes from them
+    static readonly Dictionary<string, Type> Prefabs = new Dictionary<string, Type>
+    {
+        { "InGameCardPrefab", typeof(InGameCardController) },
+        { "PrefabActionButton", typeof(InGameActionButton) },
+        { "prefabActionButton", typeof(InGameActionButton) },
+        { "PrefabPeloton", typeof(InGameGroupUIController) },
+        { "PrefabPin", typeof(TopologyPinController) },
+        { "InGameObjectivePrefab", typeof(InGameObjectives) },
+        { "PrefabSmallNotification", typeof(InGameSmallNotificationController) },
+    };
+
+    // A UI asset object holding `controller` with its serialized fields set as the scene sets them: engine widgets and
+    // the game's own widgets (wired in turn) each on its own object, the prefabs it instantiates, empty lists; all
+    // inside it, so each copy has its own.
+    static Component Part(string name, Type controller, Transform parent = null)
+    {
+        GameObject part = Engine.NewPrefab(name, typeof(RectTransform));
+        part.transform.SetParent(parent);
+        Component component = part.AddComponent(controller);
+        for (Type type = controller; type != typeof(MonoBehaviour); type = type.BaseType)
+            foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                if (field.GetValue(component) != null || (field.IsPrivate && !field.IsDefined(typeof(SerializeField)))) continue;
+                if (field.FieldType == typeof(GameObject) && Prefabs.ContainsKey(field.Name))
+                    field.SetValue(component, Part(field.Name, Prefabs[field.Name]).gameObject);
+                else if (field.FieldType == typeof(UnityEngine.UI.Graphic)) // the graphic a widget animates
+                    field.SetValue(component, Widget(field.Name, typeof(UnityEngine.UI.Image), part.transform));
+                else if (typeof(Component).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract
+                    && !typeof(Cyclist).IsAssignableFrom(field.FieldType) && field.FieldType != typeof(InGameCardController)) // set in the race
+                    field.SetValue(component, Widget(field.Name, field.FieldType, part.transform));
+                else if (field.FieldType.IsGenericType && field.FieldType.GetGenericTypeDefinition() == typeof(List<>))
+                    field.SetValue(component, Activator.CreateInstance(field.FieldType));
+            }
+        CareerTests.Wire(component, part.transform);
+        return component;
+    }
+
+    // a widget under the levels of the button or panel holding it (the code reaches up to four of them)
+    static Component Widget(string name, Type type, Transform part)
+    {
+        Transform holder = part;
+        for (int level = 0; level < 4; level++)
+        {
+            Transform parent = holder;
+            holder = Engine.NewPrefab(name + level, typeof(RectTransform)).transform;
+            holder.SetParent(parent);
+        }
+        return type.Assembly == typeof(GameplayUI).Assembly ? Part(name, type, holder) : holder.gameObject.AddComponent(type);
+    }
+
+    // The Gameplay scene's UI prefab: the top part (cyclist cards, action box) and the info bubbles, the bottom part
+    // (minimap, group boxes, gate pins, objectives, pause/speed/autoplay).
+    internal static GameObject GameplayUIPrefab()
+    {
+        GameObject prefab = Engine.NewPrefab("GameplayUI", typeof(GameplayUI));
+        GameplayUI ui = prefab.GetComponent<GameplayUI>();
+        ui.MainGameplayUIPrefab = Engine.NewPrefab("MainGameplayUI");
+        Part("UIController", typeof(InGameTopUIController), ui.MainGameplayUIPrefab.transform);
+        Part("MiddleUIController", typeof(InGameMiddleUIController), ui.MainGameplayUIPrefab.transform);
+        ui.BottomGameplayUIPrefab = Engine.NewPrefab("BottomGameplayUI");
+        var bottom = (InGameBottomUIController)Part("BottomUIController", typeof(InGameBottomUIController), ui.BottomGameplayUIPrefab.transform);
+        bottom.PrefabPin.GetComponent<TopologyPinController>().Colors.AddRange(Enumerable.Repeat(Color.white, 9)); // a line colour per gate type
+        return prefab;
+    }
+
+    static GameplayController StartedStage()
+    {
+        // the start scene's Controller, awake before the static data is there (it reads the minimal localization)
+        FenvaLin.ResourcesManagement.DownloadedSpreadsheetData.SpreadsheetsLoaded = false;
+        Singleton<Controller>.Instance.InitCheck();
+        GameplayController controller = RaceStageTests.Stage();
+        controller.GameplayUIPrefab = GameplayUIPrefab();
+        // the environment bundle (the map's sprites) is not served: the scene goes on as once it is loaded
+        UnityEngine.Object.DestroyImmediate(GameObject.Find("EnvironmentDownloader"));
+        typeof(GameplayController).GetMethod("EnvironmentLoaded", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(controller, null);
+        controller.StartGame();
+        return controller;
+    }
+
+    // every frame of a stage, the HUD shows the race: a card per rider of the player's team, a pin per sprint or climb
+    // on the minimap, the race clock
+    [Fact]
+    public void TheHudFollowsAStageToItsEndWithoutAnError()
+    {
+        var errors = new List<string>();
+        Application.LogCallback log = (condition, stack, type) => { if (type == LogType.Exception || type == LogType.Error) errors.Add(condition + stack); };
+        Application.logMessageReceived += log;
+        GameplayController controller;
+        try
+        {
+            controller = StartedStage();
+            Assert.True(Engine.RunUntil(() => controller.Finished, 30000));
+        }
+        finally { Application.logMessageReceived -= log; }
+        Assert.Empty(errors);
+
+        Assert.Equal(controller.PlayerLeader.Team.Cyclists.Select(c => c.Data.Name).OrderBy(n => n),
+            GameplayUI.Instance.TopUI.CardsParent.GetComponentsInChildren<InGameCardController>(true).Select(c => c.LabelName.text).OrderBy(n => n));
+        InGameBottomUIController bottom = GameplayUI.Instance.BottomUI;
+        Assert.Equal(controller.Map.EtapeData.EtapeGatesData.Count(g => g.StaticData.Type == EtapeGateType.GATE_TYPE_INTERMEDIATE_SPRINT || g.StaticData.IsMountainGate()),
+            bottom.RectElementsContainer.GetComponentsInChildren<TopologyPinController>(true).Length);
+        Assert.NotEqual("0:00:00", bottom.LabelTimer.text);
+    }
+
+    static InGameCardController Card(Cyclist cyclist) => GameplayUI.Instance.TopUI.GetRectTransformOfCard(cyclist).GetComponent<InGameCardController>();
+
+    // a tap on the rider's card opens the action box; the action's button orders it
+    static void ChooseAction(Cyclist cyclist, CyclistActionType action)
+    {
+        Card(cyclist).ToggleOpening();
+        InGameActionButton button = GameplayUI.Instance.TopUI.InGameNotificationController.ListActionButtons.Single(b => b.Action == action);
+        Assert.True(button.gameObject.activeSelf);
+        button.Button.onClick.Invoke();
+    }
+
+    [Fact]
+    public void PauseStopsTheRaceUntilItIsResumed()
+    {
+        GameplayController controller = StartedStage();
+        Engine.RunFrames(30);
+        InGameBottomUIController bottom = GameplayUI.Instance.BottomUI;
+
+        bottom.TogglePause();
+        Assert.True(controller.IsPaused());
+        Dictionary<Cyclist, float> positions = controller.Cyclists.ToDictionary(c => c, c => c.Position.x);
+        Engine.RunFrames(30);
+        Assert.All(controller.Cyclists, c => Assert.Equal(positions[c], c.Position.x));
+
+        bottom.TogglePause();
+        Engine.RunFrames(30);
+        Assert.All(controller.Cyclists, c => Assert.True(c.Position.x > positions[c]));
+    }
+
+    [Fact]
+    public void FastForwardRunsTheRaceClockFasterUntilAGateIsNear()
+    {
+        GameplayController controller = StartedStage();
+        InGameBottomUIController bottom = GameplayUI.Instance.BottomUI;
+        Assert.Equal("1.0x", bottom.FastForwardingLabel.text);
+        Engine.RunFrames(30);
+
+        bottom.ToogleFastForwarding();
+        Assert.Equal("2.0x", bottom.FastForwardingLabel.text);
+        float start = controller.EndTime;
+        Engine.RunFrames(3);
+        Assert.Equal(2 * 3 / 30f, controller.EndTime - start, 4);
+        Assert.True(Engine.RunUntil(() => controller.GetFastForwardingSpeed() == 1f, 5000)); // a sprint or climb ahead
+        Assert.Equal("1.0x", bottom.FastForwardingLabel.text);
+    }
+
+    [Fact]
+    public void UnderAutoplayATappedCardOpensNoActionBox()
+    {
+        GameplayController controller = StartedStage();
+        Engine.RunFrames(30);
+        InGameNotificationController actionBox = GameplayUI.Instance.TopUI.InGameNotificationController;
+
+        GameplayUI.Instance.BottomUI.ToogleAutoplay();
+        Assert.True(controller.AutoplayOn);
+        Card(controller.PlayerCyclists[0]).ToggleOpening();
+        Assert.False(actionBox.IsVisible());
+
+        GameplayUI.Instance.BottomUI.ToogleAutoplay();
+        Card(controller.PlayerCyclists[0]).ToggleOpening();
+        Assert.True(actionBox.IsVisible());
+    }
+
+    [Fact]
+    public void AnActionButtonOrdersTheRiderTheAction()
+    {
+        GameplayController controller = StartedStage();
+        Engine.RunFrames(30);
+        Cyclist rider = controller.PlayerCyclists[0];
+
+        ChooseAction(rider, CyclistActionType.OFFENSIVE_TRY_ESCAPE);
+        Assert.Equal(CyclistActionType.OFFENSIVE_TRY_ESCAPE, rider.State.GetActionType());
+        Engine.RunFrames(10);
+        Assert.False(GameplayUI.Instance.TopUI.IsActionDialogBoxVisible());
+    }
+
+    [Fact]
+    public void TheMoraleBoosterOfAnAttackingRiderSpendsItsMoraleForEnergy()
+    {
+        GameplayController controller = StartedStage();
+        Engine.RunFrames(30);
+        Cyclist rider = controller.PlayerCyclists.First(c => c.MoralePoints > 0);
+        ChooseAction(rider, CyclistActionType.OFFENSIVE_TRY_ESCAPE);
+        float energy = rider.VirtualEnergy;
+
+        Card(rider).UseMoraleClicked();
+        Assert.True(rider.IsUsingMoraleBooster());
+        Assert.Equal(0, rider.MoralePoints);
+        Assert.True(rider.VirtualEnergy > energy);
+    }
+}
