@@ -212,4 +212,45 @@ public class RaceHudTests
         Assert.Equal(0, rider.MoralePoints);
         Assert.True(rider.VirtualEnergy > energy);
     }
+
+    [Fact]
+    public void ALeaderBadgeDraggedOntoAnotherCardMakesThatRiderTheLeader()
+    {
+        GameplayController controller = StartedStage();
+        Engine.RunFrames(30);
+        InGameTopUIController top = GameplayUI.Instance.TopUI;
+        Cyclist leader = controller.GameCamera.CameraFollowedCyclist;
+        int order = Enumerable.Range(0, 5).First(o => top.GetCyclistBasedOnOrder(o) != leader);
+
+        Card(leader).OnPointerDown();
+        Assert.True(controller.LeaderIsBeingSelected);
+        Assert.Equal(0.2f, Time.timeScale); // slowed while the finger is down
+        Input.SetTouches(new Touch { position = new Vector2((0.14f + 0.18f * order) * Screen.width, 100), phase = TouchPhase.Moved });
+        Engine.Frame();
+        Input.SetTouches(); // the finger lifted over the card
+        Engine.Frame();
+
+        Assert.False(controller.LeaderIsBeingSelected);
+        Assert.Equal(1f, Time.timeScale);
+        Assert.Equal(top.GetCyclistBasedOnOrder(order), controller.GameCamera.CameraFollowedCyclist);
+        Assert.NotEqual(leader, controller.GameCamera.CameraFollowedCyclist);
+    }
+
+    [Fact]
+    public void ARiderAwayFromTheMainGroupGetsItsActionsInTheSideBox()
+    {
+        GameplayController controller = StartedStage();
+        Engine.RunFrames(30);
+        Cyclist rider = controller.PlayerCyclists.First(c => c != controller.GameCamera.CameraFollowedCyclist);
+        ChooseAction(rider, CyclistActionType.OFFENSIVE_TRY_ESCAPE);
+        Assert.True(Engine.RunUntil(() => rider.IsInFrontOfMainPlayerGroup(), 5000));
+
+        Card(rider).ToggleOpening();
+        var sideBox = GameplayUI.Instance.TopUI.InGameNotificationController.cyclistInFrontActionSelection;
+        Assert.True(sideBox.IsVisible());
+        InGameActionButton[] buttons = sideBox.GetComponentsInChildren<InGameActionButton>();
+        Assert.Equal(CyclistExecutorStrategyHandler.GetPossibleActions(rider), buttons.Select(b => b.Action));
+        buttons.Last().Button.onClick.Invoke();
+        Assert.Equal(buttons.Last().Action, rider.State.GetActionType());
+    }
 }
