@@ -7,7 +7,7 @@ using UnityEngine;
 using Xunit;
 
 // The in-race HUD of a career stage, driven through the handlers its buttons call: pause, fast-forward, autoplay,
-// an action chosen in the action box, the morale booster.
+// the action box and its buttons, the morale booster, the leader badge, the minimap's group boxes.
 [Collection("Sdk")]
 public class RaceHudTests
 {
@@ -98,7 +98,7 @@ public class RaceHudTests
     }
 
     // every frame of a stage, the HUD shows the race: a card per rider of the player's team, a pin per sprint or climb
-    // on the minimap, the race clock
+    // on the minimap, the stage's objective, the race clock
     [Fact]
     public void TheHudFollowsAStageToItsEndWithoutAnError()
     {
@@ -119,6 +119,7 @@ public class RaceHudTests
         InGameBottomUIController bottom = GameplayUI.Instance.BottomUI;
         Assert.Equal(controller.Map.EtapeData.EtapeGatesData.Count(g => g.StaticData.Type == EtapeGateType.GATE_TYPE_INTERMEDIATE_SPRINT || g.StaticData.IsMountainGate()),
             bottom.RectElementsContainer.GetComponentsInChildren<TopologyPinController>(true).Length);
+        Assert.Single(bottom.ListInGameObjectives);
         Assert.NotEqual("0:00:00", bottom.LabelTimer.text);
     }
 
@@ -236,14 +237,20 @@ public class RaceHudTests
         Assert.NotEqual(leader, controller.GameCamera.CameraFollowedCyclist);
     }
 
-    [Fact]
-    public void ARiderAwayFromTheMainGroupGetsItsActionsInTheSideBox()
+    // a rider of the player's team, not the leader, ordered to escape until out of the leader's sight
+    static Cyclist Escaped(GameplayController controller)
     {
-        GameplayController controller = StartedStage();
         Engine.RunFrames(30);
         Cyclist rider = controller.PlayerCyclists.First(c => c != controller.GameCamera.CameraFollowedCyclist);
         ChooseAction(rider, CyclistActionType.OFFENSIVE_TRY_ESCAPE);
         Assert.True(Engine.RunUntil(() => rider.IsInFrontOfMainPlayerGroup(), 5000));
+        return rider;
+    }
+
+    [Fact]
+    public void ARiderAwayFromTheMainGroupGetsItsActionsInTheSideBox()
+    {
+        Cyclist rider = Escaped(StartedStage());
 
         Card(rider).ToggleOpening();
         var sideBox = GameplayUI.Instance.TopUI.InGameNotificationController.cyclistInFrontActionSelection;
@@ -252,5 +259,23 @@ public class RaceHudTests
         Assert.Equal(CyclistExecutorStrategyHandler.GetPossibleActions(rider), buttons.Select(b => b.Action));
         buttons.Last().Button.onClick.Invoke();
         Assert.Equal(buttons.Last().Action, rider.State.GetActionType());
+    }
+
+    [Fact]
+    public void HoldingAGroupBoxOfTheMinimapShowsThatGroup()
+    {
+        GameplayController controller = StartedStage();
+        Cyclist rider = Escaped(controller);
+        Cyclist leader = controller.GameCamera.CameraFollowedCyclist;
+        Engine.RunFrames(30);
+        InGameGroupUIController box = GameplayUI.Instance.BottomUI.RectElementsContainer.GetComponentsInChildren<InGameGroupUIController>(true).Single(g => g.ContainsCyclist(rider));
+        Func<Cyclist, float> distance = c => Math.Abs(controller.GameCamera.Position.x - c.Position.x);
+
+        box.OnPointerDown();
+        Engine.RunFrames(60);
+        Assert.True(distance(rider) < distance(leader));
+        box.OnPointerUp();
+        Engine.RunFrames(60);
+        Assert.True(distance(leader) < distance(rider));
     }
 }
