@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using FenvaLin.Player;
@@ -6,7 +7,8 @@ using UnityEngine;
 using Xunit;
 
 // A career stage run from the player loop: the Gameplay scene's controller with its prefabs, the first competition
-// started with the player's team, frames until the stage is finished: gates give points, all finish ranked.
+// started with the player's team after the start's files are loaded, frames until the stage is finished: the riders split into
+// groups and join again, gates give points, all finish ranked.
 // The in-race UI is built only as far as GameplayUI's Awake finds it (its controllers' inner widgets stay unset).
 [Collection("Sdk")]
 public class RaceStageTests
@@ -61,9 +63,10 @@ public class RaceStageTests
         return prefab;
     }
 
-    [Fact]
-    public void AStageRunsFromTheStartToItsResults()
+    internal static GameplayController Stage()
     {
+        // the start's files: the spreadsheets, the AI networks and the asset bundle manifest
+        Assert.True(Selrolor.Tests.StartFilesTests.RunFilesLoading());
         CareerTests.NewPlayer();
         bool items = false;
         FenvaLin.ResourcesManagement.ItemDatabase.Instance.LoadItemDatabase(() => PlayerInventory.Instance.LoadPlayerInventory(() => items = true), null);
@@ -106,14 +109,39 @@ public class RaceStageTests
         controller.CyclistCamera = new GameObject("CyclistCamera").AddComponent<Camera>();
         controller.ForegroundsCamera = new GameObject("ForegroundsCamera").AddComponent<Camera>();
         scene.SetActive(true);
+        return controller;
+    }
 
-        // the environment bundle (the map's sprites) is not served: the scene goes on as once it is loaded
-        UnityEngine.Object.DestroyImmediate(GameObject.Find("EnvironmentDownloader"));
-        typeof(GameplayController).GetMethod("EnvironmentLoaded", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(controller, null);
-        Assert.True(controller.ScenePreparationStarted);
+    [Fact]
+    public void AStageRunsFromTheStartToItsResults()
+    {
+        GameplayController controller = Stage();
+        // the environment bundle is downloaded and loaded (its PrefabDatabase a blank placeholder: the one above holds the map's sprites)
+        Assert.True(Engine.RunUntil(() => controller.ScenePreparationStarted, 100000));
         Assert.True(controller.Cyclists.Count > 0);
         controller.StartGame();
-        Assert.True(Engine.RunUntil(() => controller.Finished, 30000));
+
+        // at each regrouping before the finish, riders next to each other are in one group within the splitting gap, in two past the merging gap
+        List<Group> groups = controller.Groups;
+        int mostGroups = 1;
+        bool merged = false;
+        Assert.True(Engine.RunUntil(() =>
+        {
+            if (controller.Groups != groups && !controller.Cyclists.Any(c => c.Finished))
+            {
+                groups = controller.Groups;
+                List<Cyclist> order = controller.Cyclists.OrderByDescending(c => c.Position.x).ToList();
+                for (int i = 1; i < order.Count; i++)
+                {
+                    float gap = order[i - 1].Position.x - order[i].Position.x;
+                    Assert.True(order[i].Group == order[i - 1].Group ? gap < Globals.GROUPS_SPLITTING_GAP + 0.1f : gap > Globals.GROUPS_MERGING_GAP - 0.1f);
+                }
+                merged |= groups.Count < mostGroups;
+                mostGroups = System.Math.Max(mostGroups, groups.Count);
+            }
+            return controller.Finished;
+        }, 30000));
+        Assert.True(mostGroups > 1 && merged);
 
         EtapeGateData finish = Enumerable.Range(0, controller.Map.LengthInTiles).Select(controller.Map.GetGate).Last(g => g != null);
         Assert.Equal(controller.Cyclists.Count, finish.Ranking.Count);

@@ -45,7 +45,7 @@ namespace Selrolor.Tests
         }
 
         // As the start scene wires it: the start files sheet hands its lists to the other three downloaders.
-        static bool RunFilesLoading()
+        internal static bool RunFilesLoading()
         {
             var go = new GameObject("FilesLoading");
             var startFiles = go.AddComponent<BelviniaStartFilesSheetDownloader>();
