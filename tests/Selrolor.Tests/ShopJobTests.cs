@@ -2,6 +2,7 @@ using System;
 using System.Reflection;
 using FenvaLin.Player;
 using FenvaLin.Shop;
+using UnityEngine.Purchasing;
 using Selrolor.FenvaLin;
 using Selrolor.Tests.Sdk;
 using UnityEngine;
@@ -30,6 +31,27 @@ public class ShopJobTests
         IAPManager.Instance.InitializePurchasing();
     }
 
+    // The wheel's screen as the menu scene holds it (its curves, lights, colours and reward entry prefab), not yet set up.
+    static WheelOfFortuneScreen WheelScreen()
+    {
+        var screen = Make<WheelOfFortuneScreen>("WheelOfFortuneScreen");
+        screen.gameObject.AddComponent<Selrolor.WheelOfFortune.WheelOfFortune>();
+        var ui = Get<WoFScreenUIHandler>(screen, "UIHandler");
+        foreach (string curve in new[] { "BgGlowAnimation", "TitleColorAnimation", "ClaimButtonSizeAnimation" })
+            Set(ui, curve, new AnimationCurve());
+        foreach (string lights in new[] { "FreeLightsAnimator", "PaidLightsAnimator" })
+            Set(Get<WoFLightsAnimator>(ui, lights), "LightObjects", Array.CreateInstance(typeof(WoFLightsAnimator).GetNestedType("LightObject", BindingFlags.NonPublic), 0));
+        var view = Get<WoFWheelView>(ui, "WheelView");
+        var entry = Make<WoFRewardEntry>("WoFRewardEntry");
+        entry.gameObject.AddComponent<RectTransform>();
+        Set(view, "EntryPrefab", entry);
+        Set(view, "freeBgColors", new[] { Color.white });
+        Set(view, "premiumBgColors", new[] { Color.white });
+        return screen;
+    }
+
+    string Transactions() => server.Http.GetStringAsync(server.Url + "/_test/log").Result;
+
     [Fact]
     public void TheMainScreenOffersTodaysDailyRewardOnceAndClaimingItGivesItOnTheServer()
     {
@@ -56,20 +78,9 @@ public class ShopJobTests
     {
         OpenStore();
         Menu();
-        var screen = Make<WheelOfFortuneScreen>("WheelOfFortuneScreen");
-        screen.gameObject.AddComponent<Selrolor.WheelOfFortune.WheelOfFortune>();
+        WheelOfFortuneScreen screen = WheelScreen();
         var wheel = screen.GetComponent<Selrolor.WheelOfFortune.WheelOfFortune>();
         var ui = Get<WoFScreenUIHandler>(screen, "UIHandler");
-        foreach (string curve in new[] { "BgGlowAnimation", "TitleColorAnimation", "ClaimButtonSizeAnimation" })
-            Set(ui, curve, new AnimationCurve());
-        foreach (string lights in new[] { "FreeLightsAnimator", "PaidLightsAnimator" })
-            Set(Get<WoFLightsAnimator>(ui, lights), "LightObjects", Array.CreateInstance(typeof(WoFLightsAnimator).GetNestedType("LightObject", BindingFlags.NonPublic), 0));
-        var view = Get<WoFWheelView>(ui, "WheelView");
-        var entry = Make<WoFRewardEntry>("WoFRewardEntry");
-        entry.gameObject.AddComponent<RectTransform>();
-        Set(view, "EntryPrefab", entry);
-        Set(view, "freeBgColors", new[] { Color.white });
-        Set(view, "premiumBgColors", new[] { Color.white });
         // a pack won opens in the shop screen, which this scene does not hold
         GameDataManager.Instance.WheelOfFortuneConfigs[0].RewardsList.RemoveAll(r => ((WoFRewardFenvaLin)r).IsPack);
         screen.Init();
@@ -86,6 +97,86 @@ public class ShopJobTests
         Assert.False(spin.interactable);
         Assert.True(Engine.RunUntil(() => spin.interactable, 20000));
         Assert.Null(wheel.GetWonReward());
-        Assert.Contains("POST /iap/", server.Http.GetStringAsync(server.Url + "/_test/log").Result);
+        Assert.Contains("POST /iap/", Transactions());
+    }
+
+    // Leaving the hub starts the sheet's first promotion (its pack of coins, cash, parts and a silver pack, sold through
+    // the store): its popup opens, the hub's panel turns to it while it runs and back to the daily reward once it ends.
+    [Fact]
+    public void APromotionStartedOnLeavingTheHubIsOfferedAndShownWhileItRunsAndItsStorePurchaseRefusedGivesNothing()
+    {
+        OpenStore();
+        FENVALINScreenManager manager = Menu(typeof(GenericPromotionPopup));
+        var popup = ModalManager.Instance.GetModal<GenericPromotionPopup>("GenericPromotionPopupModal");
+        PlayerStateData state = GameDataManager.Instance.PlayerStateData;
+        var hub = Make<MainHubPromotionsAndDailyRewardButton>("PromotionsAndDailyReward");
+        hub.gameObject.AddComponent<Animator>();
+        Set(hub, "exchangeContentTime", 1f);
+        hub.gameObject.SetActive(true);
+
+        // a player back the same day (as a launch loading his saved state counts), first seen two days ago
+        state.DaysNotPlayed = 0;
+        PlayerProfile.Instance.SetProperty("Promo_TT_0", ServerTime.Now.AddDays(-2).ToString());
+
+        state.CheckForPromotions("MainScreen", PromotionWhenToStart.SCREEN_EXIT);
+        PromotionData promotion = Assert.Single(state.CurrentPlayerPromotions);
+        Assert.True(popup.IsStillOpen());
+        Assert.True(Engine.RunUntil(() => Get<GameObject>(hub, "promotionContainer").activeSelf, 5000));
+
+        int cash = PlayerInventory.Instance.HardCurrencyAmount;
+        StandInStore.NextPurchaseSucceeds = true;
+        popup.onConfirm();
+        Assert.True(Engine.RunUntil(() => Transactions().Contains("/google"), 20000));
+        Engine.RunFrames(10);
+        Assert.True(popup.IsStillOpen());
+        Wait((ok, fail) => PlayerInventory.Instance.LoadPlayerInventory(ok, fail));
+        Assert.Equal(cash, PlayerInventory.Instance.HardCurrencyAmount);
+
+        promotion.PromotionEndTime = ServerTime.Now; // its time is over
+        Assert.True(Engine.RunUntil(() => Get<GameObject>(hub, "dailyRewardsContainer").activeSelf, 5000));
+    }
+
+    // Leaving the wheel with no token offers its token pack for the settings' offer time; the store's purchase refused
+    // leaves the offer open and no token given.
+    [Fact]
+    public void LeavingTheWheelWithNoTokenOffersItsTokenPackForItsTimeAndAPurchaseTheServerRefusesGivesNoToken()
+    {
+        OpenStore();
+        FENVALINScreenManager manager = Menu(typeof(WheelOfFortunePromotionModal));
+        var offer = ModalManager.Instance.GetModal<WheelOfFortunePromotionModal>("WheelOfFortunePromotionModal");
+        WheelOfFortuneScreen screen = WheelScreen();
+        manager.WheelOfFortuneScreen = screen;
+        screen.Init();
+        Engine.RunFrames(20); // the offer's settings arrive
+
+        manager.ChangeScreenDetected(screen, null);
+        Assert.True(offer.IsStillOpen());
+        Assert.InRange((PlayerProfile.Instance.GetLastWoFPromotionDate() - ServerTime.Now).TotalHours, 23.9, 24);
+
+        StandInStore.NextPurchaseSucceeds = true;
+        offer.ConfirmTapped();
+        Assert.True(Engine.RunUntil(() => Transactions().Contains("/google"), 20000));
+        Engine.RunFrames(10);
+        Assert.True(offer.IsStillOpen());
+        Wait((ok, fail) => PlayerInventory.Instance.LoadPlayerInventory(ok, fail));
+        Assert.Equal(0, WoFSpinTokenHandler.GetAmountOfSpinTokens());
+    }
+
+    // The starter pack's panel runs for the sheet's time after the tutorial's end, the clans' panel after.
+    [Fact]
+    public void TheStarterPackIsOfferedForItsTimeAfterTheTutorialAndTheClansAfter()
+    {
+        var starter = Make<StarterPackManager>("StarterPack");
+        Set(starter, "testFlag", false);
+        var panel = Get<MainHubStarterPackButton>(starter, "mainScreenElement");
+        PlayerProfile.Instance.SetTutorialFinishTicks();
+        starter.gameObject.SetActive(true);
+        Assert.True(Get<GameObject>(panel, "starterPackPanel").activeSelf);
+
+        starter.gameObject.SetActive(false);
+        PlayerProfile.Instance.SetProperty("TutorialFinishTicks", ServerTime.Now.AddMinutes(-2881).Ticks.ToString()); // two days ago
+        starter.gameObject.SetActive(true);
+        Assert.True(Get<GameObject>(panel, "clansPanel").activeSelf);
+        Assert.False(Get<GameObject>(panel, "starterPackPanel").activeSelf);
     }
 }
