@@ -1,7 +1,9 @@
 using System;
 using System.Reflection;
 using FenvaLin.Player;
+using FenvaLin.ResourcesManagement;
 using FenvaLin.Shop;
+using Selrolor.Belvinia.Entities;
 using UnityEngine.Purchasing;
 using Selrolor.FenvaLin;
 using Selrolor.Tests.Sdk;
@@ -178,5 +180,40 @@ public class ShopJobTests
         starter.gameObject.SetActive(true);
         Assert.True(Get<GameObject>(panel, "clansPanel").activeSelf);
         Assert.False(Get<GameObject>(panel, "starterPackPanel").activeSelf);
+    }
+
+    // A purchase the store paid and the server refused is found again as the menu starts and offered to claim: the claim
+    // is validated anew and refused anew. Restoring finds no bought non-consumable to give back.
+    [Fact]
+    public void APaidPurchaseTheServerRefusedIsOfferedAgainAtTheMenusStartAndItsClaimAndARestoreGiveNothing()
+    {
+        OpenStore();
+        IAPPackage gems = ItemDatabase.Instance.GetIAPShopList(IAPShopViewEnum.HardCurrency).Find(p => p.Label == "IAP_Gems_Big");
+        int cash = PlayerInventory.Instance.HardCurrencyAmount;
+        StandInStore.NextPurchaseSucceeds = true;
+        Exception refused = null;
+        ShopManager.Instance.BuyIAPPackage(gems, () => { }, ex => refused = ex);
+        Assert.True(Engine.RunUntil(() => refused != null, 20000));
+
+        FENVALINScreenManager manager = Menu(typeof(IAPGrantedClaimModal));
+        var waiting = Make<AbstractModalController>("WaitingModal", ModalManager.Instance.transform);
+        ModalManager.Instance.modalNames.Add("WaitingModal");
+        ModalManager.Instance.modals.Add(waiting);
+        manager.WheelOfFortuneScreen = WheelScreen();
+        manager.currentScreen = manager.WheelOfFortuneScreen;
+        Set(manager, "startTransition", false);
+        manager.Start();
+        var claim = ModalManager.Instance.GetModal<IAPGrantedClaimModal>("IAPGrantedClaimModal");
+        Assert.True(Engine.RunUntil(() => claim.IsStillOpen(), 20000));
+
+        claim.ClaimClicked();
+        Assert.True(waiting.enabled);
+        Assert.True(Engine.RunUntil(() => !waiting.enabled, 20000));
+
+        bool restored = false;
+        IAPManager.Instance.RestorePurchases(() => restored = true);
+        Assert.True(restored);
+        Wait((ok, fail) => PlayerInventory.Instance.LoadPlayerInventory(ok, fail));
+        Assert.Equal(cash, PlayerInventory.Instance.HardCurrencyAmount);
     }
 }
