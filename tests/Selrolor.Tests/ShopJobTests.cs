@@ -216,4 +216,38 @@ public class ShopJobTests
         Wait((ok, fail) => PlayerInventory.Instance.LoadPlayerInventory(ok, fail));
         Assert.Equal(cash, PlayerInventory.Instance.HardCurrencyAmount);
     }
+
+    // The ad network stand-in has no ad to show: a player whose gameplays earned a rewarded ad meets no ad offer on the
+    // stamina modal or on a won match's results, watching gives nothing more, and a due interstitial stays due.
+    [Fact]
+    public void WithNoAdToShowAnEarnedRewardedAdIsNotOfferedGivesNothingAndADueInterstitialStaysDue()
+    {
+        AdsManager ads = Singleton<AdsManager>.Instance;
+        Assert.True(Engine.RunUntil(() => ads.rewardsConfiguration != null, 20000));
+        PlayerProfile profile = PlayerProfile.Instance;
+        profile.SetRequiredGameplaysToRefill(0, false);
+        profile.SetRequiredGameplaysToReward(0, false);
+        for (int i = 0; i < 3; i++) ads.IncreaseGameplaysSinceLastReward(false, false);
+        Assert.True(ads.ConditionsForRewardFulfilled(AdsManager.TypeOfRewardedAdvertisement.INCREASE_REWARD));
+        Menu(typeof(NotEnoughStaminaModalController), typeof(ResultPopup));
+
+        var stamina = ModalManager.Instance.GetModal<NotEnoughStaminaModalController>("NotEnoughStaminaModal");
+        stamina.SetModalType();
+        Assert.False(stamina.refillForAdButton.interactable);
+
+        var results = ModalManager.Instance.GetModal<ResultPopup>("ResultPopupModal");
+        profile.SetLeagueInternalName("bronze");
+        BelviniaManager.Instance.SetupLeagues();
+        Assert.True(Engine.RunUntil(() => BelviniaManager.Instance.AllLeaguesDataInitialized(), 20000));
+        GameDataManager.Instance.MultiplayerStateData.SelectedTeam = GameDataManager.Instance.PlayerStateData.TeamDataList[0]; // the team the match was played with
+        var rival = new HeadToHeadRivalData(GameDataManager.Instance.TournamentsFakePlayerList[0], null, true, true);
+        results.Setup(new HeadToHeadMatchResultsData { RivalReference = rival, RewardSoftCurrency = 100, RewardXp = 10, RewardFans = 5,
+            MatchResults = new HeadToHeadMatchData.HeadToHeadMatchResults { PlayerWon = true } }, 1);
+        Assert.False(Get<GameObject>(results, "softCurRewardedAdButton").activeSelf || Get<GameObject>(results, "bikePartsRewardedAdButton").activeSelf);
+        results.OnWatchRewardedVideo();
+        Assert.Equal(100, Get<int>(results, "softAmountToGive"));
+
+        ads.CheckIfInterstitialIsNeeded(FENVALINScreenManager.ScreenToRedirectType.STAGE); // 3 stages: one is due
+        Assert.Equal(3, profile.GetDefaultStagesSinceAd());
+    }
 }
