@@ -229,7 +229,7 @@ public class ShopJobTests
         profile.SetRequiredGameplaysToReward(0, false);
         for (int i = 0; i < 3; i++) ads.IncreaseGameplaysSinceLastReward(false, false);
         Assert.True(ads.ConditionsForRewardFulfilled(AdsManager.TypeOfRewardedAdvertisement.INCREASE_REWARD));
-        Menu(typeof(NotEnoughStaminaModalController), typeof(ResultPopup));
+        Menu(typeof(NotEnoughStaminaModalController), typeof(ResultPopup), typeof(CareerResultsPopup));
 
         var stamina = ModalManager.Instance.GetModal<NotEnoughStaminaModalController>("NotEnoughStaminaModal");
         stamina.SetModalType();
@@ -246,6 +246,19 @@ public class ShopJobTests
         Assert.False(Get<GameObject>(results, "softCurRewardedAdButton").activeSelf || Get<GameObject>(results, "bikePartsRewardedAdButton").activeSelf);
         results.OnWatchRewardedVideo();
         Assert.Equal(100, Get<int>(results, "softAmountToGive"));
+
+        CareerStateData career = GameDataManager.Instance.CareerStateData; // a career stage whose objective was met
+        career.InitInside();
+        CompetitionStateData competition = career.CompetitionStateDataList[0];
+        competition.InitializeWithTeam(new TeamData(GameDataManager.Instance.TeamsStaticDataList[0], true, false));
+        career.SetSelectedCompetition(competition.StaticData.CompetitionId);
+        competition.GetLastPlayedStageObjective().UpdateObjectives(1, 100, 100);
+        var stage = ModalManager.Instance.GetModal<CareerResultsPopup>("CareerResultsPopupModal");
+        stage.Setup(competition.GetLastPlayedStageData());
+        Assert.True(Get<GameObject>(stage, "stageObjectiveAchievedIcon").activeSelf);
+        Assert.False(Get<GameObject>(stage, "softCurRewardedAdButton").activeSelf || Get<GameObject>(stage, "moraleRewardedAdButton").activeSelf || Get<GameObject>(stage, "bikePartsRewardedAdButton").activeSelf);
+        stage.OnWatchRewardedVideo();
+        Assert.Equal(competition.GetLastPlayedStageData().StaticData.ObjectivesStaticData.RewardSoftCurrency, Get<int>(stage, "softAmountToGive"));
 
         ads.CheckIfInterstitialIsNeeded(FENVALINScreenManager.ScreenToRedirectType.STAGE); // 3 stages: one is due
         Assert.Equal(3, profile.GetDefaultStagesSinceAd());
