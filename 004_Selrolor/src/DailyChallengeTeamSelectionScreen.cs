@@ -1,4 +1,3 @@
-using GameAnalyticsSDK;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -62,9 +61,9 @@ public class DailyChallengeTeamSelectionScreen : MonoBehaviour
 
     private void Play()
     {
-        if (Singleton<GameDataManager>.Instance.PlayerStateData.TourTickets <= 0)
+        // the daily challenge screen asks for the race, or opens the play pass offer when no tour ticket is left
+        if (!DailyChallengeScreen.ToGame())
         {
-            OpenPlaypassModal();
             return;
         }
 
@@ -77,7 +76,5 @@ public class DailyChallengeTeamSelectionScreen : MonoBehaviour
             multiplayerData.CurrentDailyChallengeData.FetchCurrentLeaderboardsAndRanks(multiplayerData.CurrentDailyChallengeData.SubmitZeroScores);
         }
         multiplayerData.LaunchDailyChallenge(TeamController.currentTeamID);
-        GameAnalytics.NewDesignEvent("DailyChallenge:Play");
-        SceneRedirector.LoadScene("Gameplay", "gameplay-scene");
     }
 }

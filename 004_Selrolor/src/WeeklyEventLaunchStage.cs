@@ -28,9 +28,9 @@ public class WeeklyEventLaunchStage : MonoBehaviour
 
     public void Launch()
     {
-        if (Singleton<GameDataManager>.Instance.PlayerStateData.TourTickets <= 0)
+        // the weekly screen asks for the race, or opens the play pass offer when no tour ticket is left
+        if (!WeeklyScreen.toGame())
         {
-            WeeklyScreen.OpenPlaypassModal();
             return;
         }
 
@@ -44,6 +44,5 @@ public class WeeklyEventLaunchStage : MonoBehaviour
             data.FetchCurrentLeaderboardsAndRanks(data.SubmitZeroScores);
         }
         multiplayerData.LaunchStage(TournamentType, WeeklyScreen.teamController.currentTeamID);
-        SceneRedirector.LoadScene("Gameplay", "gameplay-scene");
     }
 }

@@ -1,5 +1,6 @@
 using System.Linq;
 using FenvaLin.Player;
+using TMPro;
 using Selrolor.Tests.Sdk;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -19,10 +20,12 @@ public class CareerScreenTests
         this.server = server;
     }
 
-    // a menu screen as the scene holds it: its canvas and animator, its serialized objects made
-    static T Screen<T>(string name) where T : AbstractScreen
+    // a menu screen as the scene holds it: its canvas and animator, its serialized objects made, these UI parts laid out
+    static T Screen<T>(string name, params string[] uiParts) where T : AbstractScreen
     {
         T screen = Make<T>(name);
+        foreach (string part in uiParts)
+            Get<Component>(screen, part).gameObject.AddComponent<RectTransform>();
         screen.gameObject.AddComponent<Canvas>();
         screen.gameObject.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController();
         screen.gameObject.SetActive(true);
@@ -111,5 +114,72 @@ public class CareerScreenTests
         Assert.Equal(TournamentType.BRONZE_ONLY, launched.TournamentType);
         Assert.Equal(1, launched.StageParticipations);
         Assert.True(Engine.RunUntil(() => launched.YellowScore == 0 && launched.GreenScore == 0 && launched.PolkaScore == 0, 2000));
+    }
+
+    // a player on the day of the first daily challenge, its data made as the hub's check makes it
+    DailyChallengeStaticData TodaysChallenge()
+    {
+        NewPlayer(server, StartingInventory());
+        DailyChallengeStaticData today = GameDataManager.Instance.DailyChallengesStaticDataList[0];
+        today.StartTime = ServerTime.Now.AddHours(-1);
+        today.EndTime = ServerTime.Now.AddHours(1);
+        Assert.False(GameDataManager.Instance.MultiplayerStateData.IsDailyChallengeOutdated());
+        return today;
+    }
+
+    [Fact]
+    public void TheHubsDailyChallengeWindowShowsTodaysChallengeAndTheRewardsOfItsRankTiers()
+    {
+        DailyChallengeStaticData today = TodaysChallenge();
+        var window = Make<DailyChallengeStartScreen>("DailyChallengeStartScreen");
+        Items<TextMeshProUGUI>(window, "rewardsRanks", 3);
+        Items<TextMeshProUGUI>(window, "rewardsQuantitySoft", 3);
+        Items<TextMeshProUGUI>(window, "rewardsQuantityHard", 3);
+        Items<RectTransform>(window, "bikePartsRewardsIconsParent", 3);
+        Set(window, "bikePartsRewardPrefab", Make<BikePartRewardUI>("BikePartReward").gameObject);
+        window.gameObject.SetActive(true);
+        Engine.RunFrames(2);
+
+        Assert.EndsWith(": 0/" + today.MaxParticipations, Get<TextMeshProUGUI>(window, "participationsLabel").text);
+        Assert.Equal("2-10", Get<System.Collections.Generic.List<TextMeshProUGUI>>(window, "rewardsRanks")[1].text);
+        Assert.Equal((today.Rewards[0].rewardMultiplierByXPLevel * GameDataManager.Instance.PlayerStateData.Level).ToString(), Get<System.Collections.Generic.List<TextMeshProUGUI>>(window, "rewardsQuantitySoft")[0].text);
+        BikePartRewardUI[] parts = Get<System.Collections.Generic.List<RectTransform>>(window, "bikePartsRewardsIconsParent")[0].GetComponentsInChildren<BikePartRewardUI>(true);
+        Assert.Equal(Selrolor.FenvaLin.BikeManager.GetAllPossibleRewards(today.Rewards[0].bikeRewardsDataReference, today.Rewards[0].bikeRewardsCountOverride).Count, parts.Length);
+        Assert.StartsWith("x", parts[0].Amount.text);
+    }
+
+    // the menu scene's daily challenge screen, set up as the hub opens it: its team page
+    static DailyChallengeTeamSelectionScreen DailyChallengeScreen()
+    {
+        MenuOnHub();
+        DailyChallengeScreen screen = Screen<DailyChallengeScreen>("DailyChallengeScreen", "myRanksAndLeaderboards");
+        Set(Get<DailyChallengeMyRankScreen>(screen, "myRanksAndLeaderboards"), "bikePartsRewardPrefab", Make<BikePartRewardUI>("BikePartReward").gameObject);
+        var teamPage = Get<DailyChallengeTeamSelectionScreen>(screen, "teamSelectionWithParticipationRewards");
+        teamPage.DailyChallengeScreen = screen;
+        screen.Build();
+        screen.Setup();
+        return teamPage;
+    }
+
+    [Fact]
+    public void PlayingTheDailyChallengeEntersItsLeaderboardAsksForTheRaceAndItsRankScreenShowsThePlayer()
+    {
+        DailyChallengeStaticData today = TodaysChallenge();
+        MultiplayerStateData multiplayer = GameDataManager.Instance.MultiplayerStateData;
+        SceneManager.LoadedScenes.Clear();
+        DailyChallengeScreen().PlayButton.onClick.Invoke();
+        Assert.Equal(new[] { "Gameplay" }, SceneManager.LoadedScenes);
+        Assert.True(multiplayer.IsPlayingDailyChallengeMode);
+        Assert.Equal(1, multiplayer.CurrentDailyChallengeData.Participations);
+        Assert.True(Engine.RunUntil(() => multiplayer.CurrentDailyChallengeData.Score == 0, 2000));
+
+        // back in the menu scene
+        var ranks = Get<DailyChallengeMyRankScreen>(DailyChallengeScreen().DailyChallengeScreen, "myRanksAndLeaderboards");
+        RankingDetailContainer player = Get<RankingDetailContainer>(ranks, "playerRank");
+        Assert.True(Engine.RunUntil(() => player.labelTime.text == "0", 2000));
+        int rank = multiplayer.CurrentDailyChallengeData.Rank;   // behind the other tests' players with a score
+        Assert.True(rank > 0);
+        Assert.Equal(rank.ToString(), player.labelRanking.text);
+        Assert.StartsWith(rank + "<", Get<TextMeshProUGUI>(ranks, "rankLabel").text);
     }
 }
