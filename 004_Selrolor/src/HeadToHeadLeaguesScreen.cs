@@ -12,16 +12,30 @@ public class HeadToHeadLeaguesScreen : AbstractScreen
 	[SerializeField]
 	private HeadToHeadLeaguesScreenRivals rivals;
 
+	// the matches are raced with the multiplayer modes' team; a new rival is looked for in the player's league
 	public void Refresh()
 	{
+		MultiplayerStateData multiplayerData = Singleton<GameDataManager>.Instance.MultiplayerStateData;
+		multiplayerData.SetSelectedTeam(multiplayerData.SelectedTeamNumber);
 		play.Refresh(StartGame, null);
 		rivals.Refresh(StartGame);
+		if (!play.IsRivalSelected())
+		{
+			Singleton<BelviniaManager>.Instance.SelectNewRival(play.OpponentChosen, GetPlayerLeagueStaticData().LeagueInternalName);
+		}
 	}
 
 	private void StartGame(HeadToHeadRivalData rival)
 	{
 		Singleton<BelviniaManager>.Instance.SetCurrentHeadToHeadRival(rival);
 		Singleton<BelviniaManager>.Instance.PlayRivalStarted(rival);
+		MultiplayerStateData multiplayerData = Singleton<GameDataManager>.Instance.MultiplayerStateData;
+		multiplayerData.StartMultiplayerWithCorrectTeam(multiplayerData.SelectedTeamNumber, true, false);
+		multiplayerData.IsPlayingDailyChallengeMode = false;
+		multiplayerData.IsPlayingPackEvent = false;
+		multiplayerData.IsPlayingHeadToHeadMode = true;
+		multiplayerData.MultiplayerGameStarted = true;
+		multiplayerData.Save(true);
 		SceneRedirector.LoadScene("Gameplay", "gameplay-scene");
 	}
 

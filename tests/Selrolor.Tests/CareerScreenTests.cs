@@ -41,7 +41,7 @@ public class CareerScreenTests
     // the menu scene's screen manager showing the hub, whose buttons lead to the leagues and the multi-events
     static FENVALINScreenManager MenuOnHub(params System.Type[] modals)
     {
-        FENVALINScreenManager menu = Menu(modals);
+        FENVALINScreenManager menu = Menu(modals.Concat(new[] { typeof(LeagueRewardsModal) }).ToArray());
         menu.MainScreen = Make<MainScreen>("main_screen");
         foreach (string button in new[] { "leaguesButton", "multiplayerButton" })
         {
@@ -181,5 +181,58 @@ public class CareerScreenTests
         Assert.True(rank > 0);
         Assert.Equal(rank.ToString(), player.labelRanking.text);
         Assert.StartsWith(rank + "<", Get<TextMeshProUGUI>(ranks, "rankLabel").text);
+    }
+
+    // the head-to-head screen of the menu scene, once the hub has the leagues: its play panel's loader in its own box,
+    // the rivals' row prefab, the scouting popup's card prefab and places
+    static HeadToHeadLeaguesScreen HeadToHeadScreen()
+    {
+        FENVALINScreenManager menu = MenuOnHub(typeof(HeadToHeadScoutingModal));
+        Assert.True(Engine.RunUntil(() => BelviniaManager.Instance.AllLeaguesDataInitialized(), 2000));
+        var scouting = ModalManager.Instance.GetModal<HeadToHeadScoutingModal>("HeadToHeadScoutingModal");
+        Set(scouting, "cyclistCardPrefab", Card().gameObject);
+        Set(scouting, "myTeamCardsParent", new GameObject("mine").transform);
+        Set(scouting, "theirTeamCardsParent", new GameObject("theirs").transform);
+        HeadToHeadLeaguesScreen screen = Screen<HeadToHeadLeaguesScreen>("LeaguesScreen");
+        Image loader = Get<Image>(Get<HeadToHeadLeaguesScreenPlay>(screen, "play"), "loaderIcon");
+        var box = new GameObject("loaderBox");
+        box.transform.SetParent(loader.transform.parent);
+        loader.transform.SetParent(box.transform);
+        Set(Get<HeadToHeadLeaguesScreenRivals>(screen, "rivals"), "rivalElementPrefab", Make<HeadToHeadLeaguesRivalRow>("RivalRow").gameObject);
+        menu.LeaguesScreen = screen;
+        return screen;
+    }
+
+    [Fact]
+    public void TheHeadToHeadScreenFindsARivalScoutsHisTeamAndPlaysTheMatchAgainstHim()
+    {
+        NewPlayer(server, StartingInventory());
+        string rivalName = "RIVALS " + System.Guid.NewGuid().ToString("N").Substring(0, 6);
+        PlayerProfile.Instance.SetLeagueInternalName("bronze");
+        Wait((ok, fail) => PlayerProfile.Instance.SetUniqueTeamName(false, rivalName, unique => ok()));
+        NewPlayer(server, StartingInventory());
+        HeadToHeadLeaguesScreen screen = HeadToHeadScreen();
+        var play = Get<HeadToHeadLeaguesScreenPlay>(screen, "play");
+        // the hub's leagues button leads there once the leagues and the matches are known
+        var leaguesButton = Get<MainHubLeaguesButton>(((FENVALINScreenManager)ScreenManager.Instance).MainScreen, "leaguesButton");
+        Assert.True(Engine.RunUntil(() => { leaguesButton.Clicked(); return ScreenManager.Instance.currentScreen == screen; }, 2000));
+        Assert.True(Engine.RunUntil(() => Get<bool>(play, "rivalSelectedAndLoaded"), 2000));
+        HeadToHeadRivalData rival = Get<HeadToHeadRivalData>(play, "selectedRival");
+        Assert.Equal(rivalName, rival.Name);   // the player of the league who played last
+        Assert.Equal(rival.Name, Get<TextMeshProUGUI>(play, "nameLabel").text);
+
+        play.ScoutTapped();
+        var scouting = ModalManager.Instance.GetModal<HeadToHeadScoutingModal>("HeadToHeadScoutingModal");
+        Assert.True(scouting.IsStillOpen());
+        Assert.Equal(rival.Name, Get<TextMeshProUGUI>(scouting, "theirTeamName").text);
+        Assert.Equal(rival.Team.Cyclists.Count, Get<Transform>(scouting, "theirTeamCardsParent").childCount);
+
+        SceneManager.LoadedScenes.Clear();
+        play.PlayTapped();
+        Assert.Equal(new[] { "Gameplay" }, SceneManager.LoadedScenes);
+        Assert.Same(rival, BelviniaManager.Instance.GetCurrentHeadToHeadRival());
+        MultiplayerStateData multiplayer = GameDataManager.Instance.MultiplayerStateData;
+        Assert.True(multiplayer.IsPlayingHeadToHeadMode && multiplayer.MultiplayerGameStarted);
+        Assert.Equal(GameDataManager.Instance.PlayerStateData.TeamDataList[0].GetCyclistIdsArray(), multiplayer.SelectedTeam.GetCyclistIdsArray());
     }
 }
