@@ -3,7 +3,8 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-// Head-to-head in leagues: the rival to play and the running matches, and the rival/team texts the rows and popups share
+// Head-to-head in leagues: the rival to play and the running matches, the player's group, the best players and the
+// leagues, and the rival/team texts the rows and popups share
 public class HeadToHeadLeaguesScreen : AbstractScreen
 {
 	[SerializeField]
@@ -12,6 +13,15 @@ public class HeadToHeadLeaguesScreen : AbstractScreen
 	[SerializeField]
 	private HeadToHeadLeaguesScreenRivals rivals;
 
+	[SerializeField]
+	private LeaguesScreenGroupRanking groupRanking;
+
+	[SerializeField]
+	private LeaguesScreenGlobalsRanking globalsRanking;
+
+	[SerializeField]
+	private LeaguesScreenLeaguesInfo leaguesInfo;
+
 	// the matches are raced with the multiplayer modes' team; a new rival is looked for in the player's league
 	public void Refresh()
 	{
@@ -19,6 +29,10 @@ public class HeadToHeadLeaguesScreen : AbstractScreen
 		multiplayerData.SetSelectedTeam(multiplayerData.SelectedTeamNumber);
 		play.Refresh(StartGame, null);
 		rivals.Refresh(StartGame);
+		BelviniaManager belvinia = Singleton<BelviniaManager>.Instance;
+		groupRanking.Refresh(belvinia.GetPlayerLeagueGroupScores(), belvinia.GetPlayerLeague());
+		globalsRanking.Refresh(belvinia.GetBestLeaguePlayersScores());
+		leaguesInfo.Refresh(belvinia.GetPlayerLeague(), Singleton<FenvaLin.Player.PlayerProfile>.Instance.GetLeagueScore());
 		if (!play.IsRivalSelected())
 		{
 			Singleton<BelviniaManager>.Instance.SelectNewRival(play.OpponentChosen, GetPlayerLeagueStaticData().LeagueInternalName);

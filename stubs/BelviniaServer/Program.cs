@@ -792,7 +792,7 @@ JsonObject RewardFor(JsonObject config, int day)
     return entry?["items"]?.DeepClone() as JsonObject ?? new JsonObject();
 }
 
-// join_with_profile_data: "true" for the whole profile, or the profile fields wanted, comma separated
+// join_with_profile_data: "true" for the whole profile, or the profile fields and properties wanted, comma separated
 void JoinProfiles(IEnumerable<JsonObject> scores, string fields)
 {
     if (string.IsNullOrEmpty(fields) || fields == "false") return;
@@ -802,6 +802,8 @@ void JoinProfiles(IEnumerable<JsonObject> scores, string fields)
         if (!st.Profiles.TryGetValue(Str(x["profile_id"]) ?? "", out var p)) continue;
         var copy = new JsonObject();
         foreach (var kv in p) if (wanted == null || wanted.Contains(kv.Key)) copy[kv.Key] = kv.Value?.DeepClone();
+        if (wanted != null && p["properties"] is JsonObject properties)
+            copy["properties"] = new JsonObject(properties.Where(kv => wanted.Contains(kv.Key)).Select(kv => KeyValuePair.Create(kv.Key, kv.Value?.DeepClone())));
         x["profile"] = copy;
     }
 }

@@ -41,6 +41,8 @@ public class CareerScreenTests
     // the menu scene's screen manager showing the hub, whose buttons lead to the leagues and the multi-events
     static FENVALINScreenManager MenuOnHub(params System.Type[] modals)
     {
+        // the jersey chosen with the team (the default one, 23, is not in data/files)
+        GameDataManager.Instance.PlayerStateData.PlayerDefinedTeamJersey = GameDataManager.Instance.JerseysStaticDataList[0];
         FENVALINScreenManager menu = Menu(modals.Concat(new[] { typeof(LeagueRewardsModal) }).ToArray());
         menu.MainScreen = Make<MainScreen>("main_screen");
         foreach (string button in new[] { "leaguesButton", "multiplayerButton" })
@@ -183,8 +185,8 @@ public class CareerScreenTests
         Assert.StartsWith(rank + "<", Get<TextMeshProUGUI>(ranks, "rankLabel").text);
     }
 
-    // the head-to-head screen of the menu scene, once the hub has the leagues: its play panel's loader in its own box,
-    // the rivals' row prefab, the scouting popup's card prefab and places
+    // the head-to-head and leagues screen of the menu scene, once the hub has the leagues: its play panel's loader in its
+    // own box, the row prefabs of its lists, the scouting popup's card prefab and places
     static HeadToHeadLeaguesScreen HeadToHeadScreen()
     {
         FENVALINScreenManager menu = MenuOnHub(typeof(HeadToHeadScoutingModal));
@@ -199,8 +201,18 @@ public class CareerScreenTests
         box.transform.SetParent(loader.transform.parent);
         loader.transform.SetParent(box.transform);
         Set(Get<HeadToHeadLeaguesScreenRivals>(screen, "rivals"), "rivalElementPrefab", Make<HeadToHeadLeaguesRivalRow>("RivalRow").gameObject);
+        Set(Get<LeaguesScreenGroupRanking>(screen, "groupRanking"), "rankingRowPrefab", Make<RankingDetailContainer>("GroupRow").gameObject);
+        Set(Get<LeaguesScreenGlobalsRanking>(screen, "globalsRanking"), "rankingRowPrefab", Make<RankingDetailContainer>("GlobalRow").gameObject);
+        Set(Get<LeaguesScreenLeaguesInfo>(screen, "leaguesInfo"), "leagueInfoPrefab", Make<LeagueInfoUI>("LeagueInfo").gameObject);
         menu.LeaguesScreen = screen;
         return screen;
+    }
+
+    // the hub's leagues button leads there once the leagues and the matches are known
+    static void GoToLeagues(HeadToHeadLeaguesScreen screen)
+    {
+        var leaguesButton = Get<MainHubLeaguesButton>(((FENVALINScreenManager)ScreenManager.Instance).MainScreen, "leaguesButton");
+        Assert.True(Engine.RunUntil(() => { leaguesButton.Clicked(); return ScreenManager.Instance.currentScreen == screen; }, 2000));
     }
 
     [Fact]
@@ -213,9 +225,7 @@ public class CareerScreenTests
         NewPlayer(server, StartingInventory());
         HeadToHeadLeaguesScreen screen = HeadToHeadScreen();
         var play = Get<HeadToHeadLeaguesScreenPlay>(screen, "play");
-        // the hub's leagues button leads there once the leagues and the matches are known
-        var leaguesButton = Get<MainHubLeaguesButton>(((FENVALINScreenManager)ScreenManager.Instance).MainScreen, "leaguesButton");
-        Assert.True(Engine.RunUntil(() => { leaguesButton.Clicked(); return ScreenManager.Instance.currentScreen == screen; }, 2000));
+        GoToLeagues(screen);
         Assert.True(Engine.RunUntil(() => Get<bool>(play, "rivalSelectedAndLoaded"), 2000));
         HeadToHeadRivalData rival = Get<HeadToHeadRivalData>(play, "selectedRival");
         Assert.Equal(rivalName, rival.Name);   // the player of the league who played last
@@ -234,5 +244,36 @@ public class CareerScreenTests
         MultiplayerStateData multiplayer = GameDataManager.Instance.MultiplayerStateData;
         Assert.True(multiplayer.IsPlayingHeadToHeadMode && multiplayer.MultiplayerGameStarted);
         Assert.Equal(GameDataManager.Instance.PlayerStateData.TeamDataList[0].GetCyclistIdsArray(), multiplayer.SelectedTeam.GetCyclistIdsArray());
+    }
+
+    [Fact]
+    public void ANewPlayersFirstLeagueIsAnnouncedAndTheLeaguesScreenShowsHisGroupRankTheBestPlayersAndTheLeagues()
+    {
+        NewPlayer(server, StartingInventory());
+        HeadToHeadLeaguesScreen screen = HeadToHeadScreen();
+        var announcement = ModalManager.Instance.GetModal<LeagueRewardsModal>("LeagueRewardsModal");
+        Assert.True(Engine.RunUntil(announcement.IsStillOpen, 2000));
+        Assert.True(Get<GameObject>(announcement, "laurels").activeSelf);
+        announcement.CustomConfirm();
+        Assert.True(Engine.RunUntil(() => PlayerProfile.Instance.GetLeagueInternalName() == "bronze", 2000));
+
+        // a match won: its fans submitted and the leagues set up again, as the result popup does (one fan, so that the
+        // other tests' players of the league keep their ranks)
+        Selrolor.Belvinia.Entities.Score season = null;
+        BelviniaManager.Instance.SubmitLeagueScore(1, score => season = score);
+        Assert.True(Engine.RunUntil(() => season != null, 2000));
+        BelviniaManager.Instance.SetupLeagues();
+        var leaguesButton = Get<MainHubLeaguesButton>(((FENVALINScreenManager)ScreenManager.Instance).MainScreen, "leaguesButton");
+        Assert.True(Engine.RunUntil(() => Get<TextMeshProUGUI>(leaguesButton, "fansLabel").text == "201", 2000));
+        GoToLeagues(screen);
+
+        var group = Get<LeaguesScreenGroupRanking>(screen, "groupRanking");
+        Assert.Equal(BelviniaManager.Instance.GetPlayerLeagueRank().ToString(), Get<TextMeshProUGUI>(group, "playerHighlightedRank").text);
+        Assert.Equal("1", Get<TextMeshProUGUI>(group, "playerHighlightedPoints").text);
+        var best = Get<LeaguesScreenGlobalsRanking>(screen, "globalsRanking");   // only the top league's players rank there
+        Assert.Equal(BelviniaManager.Instance.GetBestLeaguePlayersScores().Count, Get<GameObject>(best, "rankingRowsParent").transform.childCount);
+        Assert.Equal(BelviniaManager.Instance.GetBestLeaguePlayersScores().Count == 0, Get<GameObject>(best, "emptyRankingInfoParent").activeSelf);
+        var leagues = Get<LeaguesScreenLeaguesInfo>(screen, "leaguesInfo");
+        Assert.Equal(GameDataManager.Instance.LeagueInfoList.Count, Get<GameObject>(leagues, "leagueInfoParent").transform.childCount);
     }
 }
