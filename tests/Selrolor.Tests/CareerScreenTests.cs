@@ -1,5 +1,6 @@
 using System.Linq;
 using FenvaLin.Player;
+using TMPro;
 using Selrolor.Tests.Sdk;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -19,10 +20,12 @@ public class CareerScreenTests
         this.server = server;
     }
 
-    // a menu screen as the scene holds it: its canvas and animator, its serialized objects made
-    static T Screen<T>(string name) where T : AbstractScreen
+    // a menu screen as the scene holds it: its canvas and animator, its serialized objects made, these UI parts laid out
+    static T Screen<T>(string name, params string[] uiParts) where T : AbstractScreen
     {
         T screen = Make<T>(name);
+        foreach (string part in uiParts)
+            Get<Component>(screen, part).gameObject.AddComponent<RectTransform>();
         screen.gameObject.AddComponent<Canvas>();
         screen.gameObject.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController();
         screen.gameObject.SetActive(true);
@@ -38,7 +41,9 @@ public class CareerScreenTests
     // the menu scene's screen manager showing the hub, whose buttons lead to the leagues and the multi-events
     static FENVALINScreenManager MenuOnHub(params System.Type[] modals)
     {
-        FENVALINScreenManager menu = Menu(modals);
+        // the jersey chosen with the team (the default one, 23, is not in data/files)
+        GameDataManager.Instance.PlayerStateData.PlayerDefinedTeamJersey = GameDataManager.Instance.JerseysStaticDataList[0];
+        FENVALINScreenManager menu = Menu(modals.Concat(new[] { typeof(LeagueRewardsModal) }).ToArray());
         menu.MainScreen = Make<MainScreen>("main_screen");
         foreach (string button in new[] { "leaguesButton", "multiplayerButton" })
         {
@@ -111,5 +116,164 @@ public class CareerScreenTests
         Assert.Equal(TournamentType.BRONZE_ONLY, launched.TournamentType);
         Assert.Equal(1, launched.StageParticipations);
         Assert.True(Engine.RunUntil(() => launched.YellowScore == 0 && launched.GreenScore == 0 && launched.PolkaScore == 0, 2000));
+    }
+
+    // a player on the day of the first daily challenge, its data made as the hub's check makes it
+    DailyChallengeStaticData TodaysChallenge()
+    {
+        NewPlayer(server, StartingInventory());
+        DailyChallengeStaticData today = GameDataManager.Instance.DailyChallengesStaticDataList[0];
+        today.StartTime = ServerTime.Now.AddHours(-1);
+        today.EndTime = ServerTime.Now.AddHours(1);
+        Assert.False(GameDataManager.Instance.MultiplayerStateData.IsDailyChallengeOutdated());
+        return today;
+    }
+
+    [Fact]
+    public void TheHubsDailyChallengeWindowShowsTodaysChallengeAndTheRewardsOfItsRankTiers()
+    {
+        DailyChallengeStaticData today = TodaysChallenge();
+        var window = Make<DailyChallengeStartScreen>("DailyChallengeStartScreen");
+        Items<TextMeshProUGUI>(window, "rewardsRanks", 3);
+        Items<TextMeshProUGUI>(window, "rewardsQuantitySoft", 3);
+        Items<TextMeshProUGUI>(window, "rewardsQuantityHard", 3);
+        Items<RectTransform>(window, "bikePartsRewardsIconsParent", 3);
+        Set(window, "bikePartsRewardPrefab", Make<BikePartRewardUI>("BikePartReward").gameObject);
+        window.gameObject.SetActive(true);
+        Engine.RunFrames(2);
+
+        Assert.EndsWith(": 0/" + today.MaxParticipations, Get<TextMeshProUGUI>(window, "participationsLabel").text);
+        Assert.Equal("2-10", Get<System.Collections.Generic.List<TextMeshProUGUI>>(window, "rewardsRanks")[1].text);
+        Assert.Equal((today.Rewards[0].rewardMultiplierByXPLevel * GameDataManager.Instance.PlayerStateData.Level).ToString(), Get<System.Collections.Generic.List<TextMeshProUGUI>>(window, "rewardsQuantitySoft")[0].text);
+        BikePartRewardUI[] parts = Get<System.Collections.Generic.List<RectTransform>>(window, "bikePartsRewardsIconsParent")[0].GetComponentsInChildren<BikePartRewardUI>(true);
+        Assert.Equal(Selrolor.FenvaLin.BikeManager.GetAllPossibleRewards(today.Rewards[0].bikeRewardsDataReference, today.Rewards[0].bikeRewardsCountOverride).Count, parts.Length);
+        Assert.StartsWith("x", parts[0].Amount.text);
+    }
+
+    // the menu scene's daily challenge screen, set up as the hub opens it: its team page
+    static DailyChallengeTeamSelectionScreen DailyChallengeScreen()
+    {
+        MenuOnHub();
+        DailyChallengeScreen screen = Screen<DailyChallengeScreen>("DailyChallengeScreen", "myRanksAndLeaderboards");
+        Set(Get<DailyChallengeMyRankScreen>(screen, "myRanksAndLeaderboards"), "bikePartsRewardPrefab", Make<BikePartRewardUI>("BikePartReward").gameObject);
+        var teamPage = Get<DailyChallengeTeamSelectionScreen>(screen, "teamSelectionWithParticipationRewards");
+        teamPage.DailyChallengeScreen = screen;
+        screen.Build();
+        screen.Setup();
+        return teamPage;
+    }
+
+    [Fact]
+    public void PlayingTheDailyChallengeEntersItsLeaderboardAsksForTheRaceAndItsRankScreenShowsThePlayer()
+    {
+        DailyChallengeStaticData today = TodaysChallenge();
+        MultiplayerStateData multiplayer = GameDataManager.Instance.MultiplayerStateData;
+        SceneManager.LoadedScenes.Clear();
+        DailyChallengeScreen().PlayButton.onClick.Invoke();
+        Assert.Equal(new[] { "Gameplay" }, SceneManager.LoadedScenes);
+        Assert.True(multiplayer.IsPlayingDailyChallengeMode);
+        Assert.Equal(1, multiplayer.CurrentDailyChallengeData.Participations);
+        Assert.True(Engine.RunUntil(() => multiplayer.CurrentDailyChallengeData.Score == 0, 2000));
+
+        // back in the menu scene
+        var ranks = Get<DailyChallengeMyRankScreen>(DailyChallengeScreen().DailyChallengeScreen, "myRanksAndLeaderboards");
+        RankingDetailContainer player = Get<RankingDetailContainer>(ranks, "playerRank");
+        Assert.True(Engine.RunUntil(() => player.labelTime.text == "0", 2000));
+        int rank = multiplayer.CurrentDailyChallengeData.Rank;   // behind the other tests' players with a score
+        Assert.True(rank > 0);
+        Assert.Equal(rank.ToString(), player.labelRanking.text);
+        Assert.StartsWith(rank + "<", Get<TextMeshProUGUI>(ranks, "rankLabel").text);
+    }
+
+    // the head-to-head and leagues screen of the menu scene, once the hub has the leagues: its play panel's loader in its
+    // own box, the row prefabs of its lists, the scouting popup's card prefab and places
+    static HeadToHeadLeaguesScreen HeadToHeadScreen()
+    {
+        FENVALINScreenManager menu = MenuOnHub(typeof(HeadToHeadScoutingModal));
+        Assert.True(Engine.RunUntil(() => BelviniaManager.Instance.AllLeaguesDataInitialized(), 2000));
+        var scouting = ModalManager.Instance.GetModal<HeadToHeadScoutingModal>("HeadToHeadScoutingModal");
+        Set(scouting, "cyclistCardPrefab", Card().gameObject);
+        Set(scouting, "myTeamCardsParent", new GameObject("mine").transform);
+        Set(scouting, "theirTeamCardsParent", new GameObject("theirs").transform);
+        HeadToHeadLeaguesScreen screen = Screen<HeadToHeadLeaguesScreen>("LeaguesScreen");
+        Image loader = Get<Image>(Get<HeadToHeadLeaguesScreenPlay>(screen, "play"), "loaderIcon");
+        var box = new GameObject("loaderBox");
+        box.transform.SetParent(loader.transform.parent);
+        loader.transform.SetParent(box.transform);
+        Set(Get<HeadToHeadLeaguesScreenRivals>(screen, "rivals"), "rivalElementPrefab", Make<HeadToHeadLeaguesRivalRow>("RivalRow").gameObject);
+        Set(Get<LeaguesScreenGroupRanking>(screen, "groupRanking"), "rankingRowPrefab", Make<RankingDetailContainer>("GroupRow").gameObject);
+        Set(Get<LeaguesScreenGlobalsRanking>(screen, "globalsRanking"), "rankingRowPrefab", Make<RankingDetailContainer>("GlobalRow").gameObject);
+        Set(Get<LeaguesScreenLeaguesInfo>(screen, "leaguesInfo"), "leagueInfoPrefab", Make<LeagueInfoUI>("LeagueInfo").gameObject);
+        menu.LeaguesScreen = screen;
+        return screen;
+    }
+
+    // the hub's leagues button leads there once the leagues and the matches are known
+    static void GoToLeagues(HeadToHeadLeaguesScreen screen)
+    {
+        var leaguesButton = Get<MainHubLeaguesButton>(((FENVALINScreenManager)ScreenManager.Instance).MainScreen, "leaguesButton");
+        Assert.True(Engine.RunUntil(() => { leaguesButton.Clicked(); return ScreenManager.Instance.currentScreen == screen; }, 2000));
+    }
+
+    [Fact]
+    public void TheHeadToHeadScreenFindsARivalScoutsHisTeamAndPlaysTheMatchAgainstHim()
+    {
+        NewPlayer(server, StartingInventory());
+        string rivalName = "RIVALS " + System.Guid.NewGuid().ToString("N").Substring(0, 6);
+        PlayerProfile.Instance.SetLeagueInternalName("bronze");
+        Wait((ok, fail) => PlayerProfile.Instance.SetUniqueTeamName(false, rivalName, unique => ok()));
+        NewPlayer(server, StartingInventory());
+        HeadToHeadLeaguesScreen screen = HeadToHeadScreen();
+        var play = Get<HeadToHeadLeaguesScreenPlay>(screen, "play");
+        GoToLeagues(screen);
+        Assert.True(Engine.RunUntil(() => Get<bool>(play, "rivalSelectedAndLoaded"), 2000));
+        HeadToHeadRivalData rival = Get<HeadToHeadRivalData>(play, "selectedRival");
+        Assert.Equal(rivalName, rival.Name);   // the player of the league who played last
+        Assert.Equal(rival.Name, Get<TextMeshProUGUI>(play, "nameLabel").text);
+
+        play.ScoutTapped();
+        var scouting = ModalManager.Instance.GetModal<HeadToHeadScoutingModal>("HeadToHeadScoutingModal");
+        Assert.True(scouting.IsStillOpen());
+        Assert.Equal(rival.Name, Get<TextMeshProUGUI>(scouting, "theirTeamName").text);
+        Assert.Equal(rival.Team.Cyclists.Count, Get<Transform>(scouting, "theirTeamCardsParent").childCount);
+
+        SceneManager.LoadedScenes.Clear();
+        play.PlayTapped();
+        Assert.Equal(new[] { "Gameplay" }, SceneManager.LoadedScenes);
+        Assert.Same(rival, BelviniaManager.Instance.GetCurrentHeadToHeadRival());
+        MultiplayerStateData multiplayer = GameDataManager.Instance.MultiplayerStateData;
+        Assert.True(multiplayer.IsPlayingHeadToHeadMode && multiplayer.MultiplayerGameStarted);
+        Assert.Equal(GameDataManager.Instance.PlayerStateData.TeamDataList[0].GetCyclistIdsArray(), multiplayer.SelectedTeam.GetCyclistIdsArray());
+    }
+
+    [Fact]
+    public void ANewPlayersFirstLeagueIsAnnouncedAndTheLeaguesScreenShowsHisGroupRankTheBestPlayersAndTheLeagues()
+    {
+        NewPlayer(server, StartingInventory());
+        HeadToHeadLeaguesScreen screen = HeadToHeadScreen();
+        var announcement = ModalManager.Instance.GetModal<LeagueRewardsModal>("LeagueRewardsModal");
+        Assert.True(Engine.RunUntil(announcement.IsStillOpen, 2000));
+        Assert.True(Get<GameObject>(announcement, "laurels").activeSelf);
+        announcement.CustomConfirm();
+        Assert.True(Engine.RunUntil(() => PlayerProfile.Instance.GetLeagueInternalName() == "bronze", 2000));
+
+        // a match won: its fans submitted and the leagues set up again, as the result popup does (one fan, so that the
+        // other tests' players of the league keep their ranks)
+        Selrolor.Belvinia.Entities.Score season = null;
+        BelviniaManager.Instance.SubmitLeagueScore(1, score => season = score);
+        Assert.True(Engine.RunUntil(() => season != null, 2000));
+        BelviniaManager.Instance.SetupLeagues();
+        var leaguesButton = Get<MainHubLeaguesButton>(((FENVALINScreenManager)ScreenManager.Instance).MainScreen, "leaguesButton");
+        Assert.True(Engine.RunUntil(() => Get<TextMeshProUGUI>(leaguesButton, "fansLabel").text == "201", 2000));
+        GoToLeagues(screen);
+
+        var group = Get<LeaguesScreenGroupRanking>(screen, "groupRanking");
+        Assert.Equal(BelviniaManager.Instance.GetPlayerLeagueRank().ToString(), Get<TextMeshProUGUI>(group, "playerHighlightedRank").text);
+        Assert.Equal("1", Get<TextMeshProUGUI>(group, "playerHighlightedPoints").text);
+        var best = Get<LeaguesScreenGlobalsRanking>(screen, "globalsRanking");   // only the top league's players rank there
+        Assert.Equal(BelviniaManager.Instance.GetBestLeaguePlayersScores().Count, Get<GameObject>(best, "rankingRowsParent").transform.childCount);
+        Assert.Equal(BelviniaManager.Instance.GetBestLeaguePlayersScores().Count == 0, Get<GameObject>(best, "emptyRankingInfoParent").activeSelf);
+        var leagues = Get<LeaguesScreenLeaguesInfo>(screen, "leaguesInfo");
+        Assert.Equal(GameDataManager.Instance.LeagueInfoList.Count, Get<GameObject>(leagues, "leagueInfoParent").transform.childCount);
     }
 }
