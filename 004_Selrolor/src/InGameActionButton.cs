@@ -45,10 +45,5 @@ public class InGameActionButton : MonoBehaviour
 
         cyclist.Team.ActionChosenByPlayer(Action, cyclist);
         GameplayUI.Instance.TopUI.HideNotification();
-
-        if (GameplayController.Instance.IsTutorial)
-        {
-            GameplayController.Instance.TutorialActionDone();
-        }
     }
 }

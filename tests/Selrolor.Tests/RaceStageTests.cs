@@ -61,22 +61,9 @@ public class RaceStageTests
         return prefab;
     }
 
-    [Fact]
-    public void AStageRunsFromTheStartToItsResults()
+    // The Gameplay scene of the selected stage: its controller with its prefabs, the environment's bundle taken as loaded.
+    internal static GameplayController Stage(string environment)
     {
-        CareerTests.NewPlayer();
-        bool items = false;
-        FenvaLin.ResourcesManagement.ItemDatabase.Instance.LoadItemDatabase(() => PlayerInventory.Instance.LoadPlayerInventory(() => items = true), null);
-        Assert.True(Engine.RunUntil(() => items, 2000));
-        CareerStateData career = Singleton<GameDataManager>.Instance.CareerStateData;
-        career.InitInside();
-        CompetitionStateData competition = career.CompetitionStateDataList[0];
-        competition.InitializeWithTeam(new TeamData(Singleton<GameDataManager>.Instance.TeamsStaticDataList[0], true, false));
-        career.SetSelectedCompetition(competition.StaticData.CompetitionId);
-        EtapeData etape = competition.EtapesDataList.First(e => e.StaticData.MapFileName == "map_mountain_01" && !Singleton<GameDataManager>.Instance.TutorialAdvicesData.AvailableAdvices.ContainsKey((int)e.StaticData.EtapeId));
-        competition.SelectedEtapeId = etape.StaticData.EtapeId;
-
-        string environment = etape.StaticData.EnvironmentTypeName;
         GameObject sprites = Engine.NewPrefab("MapSpritesReferences_" + environment, typeof(MapSpritesReferences));
         foreach (FieldInfo list in typeof(MapSpritesReferences).GetFields().Where(f => f.FieldType.IsGenericType)) // serialized lists are empty, not null
             list.SetValue(sprites.GetComponent<MapSpritesReferences>(), System.Activator.CreateInstance(list.FieldType));
@@ -110,6 +97,25 @@ public class RaceStageTests
         // the environment bundle (the map's sprites) is not served: the scene goes on as once it is loaded
         UnityEngine.Object.DestroyImmediate(GameObject.Find("EnvironmentDownloader"));
         typeof(GameplayController).GetMethod("EnvironmentLoaded", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(controller, null);
+        return controller;
+    }
+
+    [Fact]
+    public void AStageRunsFromTheStartToItsResults()
+    {
+        CareerTests.NewPlayer();
+        bool items = false;
+        FenvaLin.ResourcesManagement.ItemDatabase.Instance.LoadItemDatabase(() => PlayerInventory.Instance.LoadPlayerInventory(() => items = true), null);
+        Assert.True(Engine.RunUntil(() => items, 2000));
+        CareerStateData career = Singleton<GameDataManager>.Instance.CareerStateData;
+        career.InitInside();
+        CompetitionStateData competition = career.CompetitionStateDataList[0];
+        competition.InitializeWithTeam(new TeamData(Singleton<GameDataManager>.Instance.TeamsStaticDataList[0], true, false));
+        career.SetSelectedCompetition(competition.StaticData.CompetitionId);
+        EtapeData etape = competition.EtapesDataList.First(e => e.StaticData.MapFileName == "map_mountain_01" && !Singleton<GameDataManager>.Instance.TutorialAdvicesData.AvailableAdvices.ContainsKey((int)e.StaticData.EtapeId));
+        competition.SelectedEtapeId = etape.StaticData.EtapeId;
+
+        GameplayController controller = Stage(etape.StaticData.EnvironmentTypeName);
         Assert.True(controller.ScenePreparationStarted);
         Assert.True(controller.Cyclists.Count > 0);
         controller.StartGame();

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using FenvaLin.Player;
+using Selrolor.Belvinia.Entities;
 using Selrolor.Tests.Sdk;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -10,13 +11,23 @@ using static TeamScene;
 // The mandatory tutorial (#13): the menu scene starting the step the profile holds, an outgame scenario, an in-game
 // tutorial stage and the results popup that follows it.
 [Collection("Sdk")]
-public class TutorialTests
+public class TutorialTests : System.IDisposable
 {
     readonly SdkFixture server;
 
     public TutorialTests(SdkFixture server)
     {
         this.server = server;
+    }
+
+    // the tutorial's flags and the start's resources are statics the next test must not find
+    public void Dispose()
+    {
+        TutorialController.INGAME_TUTORIAL_V = TutorialController.INGAME_TUTORIAL_IV = TutorialController.INGAME_TUTORIAL_III = TutorialController.INGAME_TUTORIAL_II = TutorialController.INGAME_TUTORIAL_I = false;
+        TutorialController.OUTGAME_TUTORIAL_V = TutorialController.OUTGAME_TUTORIAL_IV = TutorialController.OUTGAME_TUTORIAL_III = TutorialController.OUTGAME_TUTORIAL_II = TutorialController.OUTGAME_TUTORIAL_I = false;
+        TutorialController.TUTORIAL_BREAK_I = false;
+        BelviniaManager.ResourcesInitializer = null;
+        Time.timeScale = 1;
     }
 
     // The menu scene's screen manager with its tutorial objects, the tutorial on as the scene has it.
@@ -26,6 +37,8 @@ public class TutorialTests
         ModalManager.Instance.transform.SetParent(menu.transform);   // its modals shown for their Awake, then hidden on Start
         menu.TutorialController = Make<TutorialController>("TutorialController");
         menu.TutorialController.TutorialResultsPopup = Make<TutorialResultsPopup>("TutorialResultsPopup");
+        menu.TutorialController.TutorialResultsPopup.ScreenManager = menu;
+        menu.TutorialController.tutorialRewards = null;   // Setting is not serializable: the scene leaves the list unset
         menu.TutorialController.EnabledTutorial = true;
         menu.TutorialController.gameObject.SetActive(true);
         menu.screenList = new AbstractScreen[0];
@@ -101,5 +114,64 @@ public class TutorialTests
         scenario.ClaimBenefitsClicked();
         Assert.True(Engine.RunUntil(() => TutorialController.INGAME_TUTORIAL_IV, 2000));
         Assert.True(Engine.RunUntil(() => SceneManager.LoadedScenes.Contains("Gameplay"), 200));
+    }
+
+    // In-game tutorial III from the menu: the stage paused on each explanation until tapped, a rider sent for supplies
+    // by his action, the race to its end; back in the menu the results popup gives the ingame_part_3 reward.
+    [Fact]
+    public void TheThirdInGameTutorialRunsItsStageAndItsResultsPopupGivesItsReward()
+    {
+        NewPlayer(server, StartingInventory());
+        GameDataManager.Instance.PlayerStateData.TeamDataList[0] = new TeamData(null, true, false, PlayerInventory.Instance.BoughtCyclistsIds.Take(5).ToArray());
+        // the settings as the start's initialization zip hands them to ResourcesInitializer (data/ serves no zip)
+        IList<Setting> settings = null;
+        BelviniaManager.Instance.GetSettingsByName("ingame_part", found => settings = found, null);
+        Assert.True(Engine.RunUntil(() => settings != null, 2000));
+        BelviniaManager.ResourcesInitializer = new Selrolor.Resources.ResourcesInitializer(null, null, null, null);
+        typeof(Selrolor.Resources.ResourcesInitializer).GetProperty("Settings").SetValue(BelviniaManager.ResourcesInitializer, settings.ToList());
+        PlayerProfile.Instance.SetTutorialStep(9);
+        TutorialMenu().gameObject.SetActive(true);
+        Assert.True(Engine.RunUntil(() => SceneManager.LoadedScenes.Contains("Gameplay"), 2000));
+        Engine.Frame();   // the load clears the menu scene
+
+        GameplayController controller = RaceStageTests.Stage("CountrysideUnitedKingdom");
+        // the top of the race UI with its widgets (the riders' cards, the action choice), which the tutorial points at
+        InGameTopUIController top = Make<InGameTopUIController>("UIController", GameplayUI.Instance.transform);
+        top.InGameCardPrefab = Make<InGameCardController>("InGameCard").gameObject;
+        top.InGameNotificationController.PrefabActionButton = Make<InGameActionButton>("ActionButton").gameObject;
+        top.InGameNotificationController.PrefabActionButton.AddComponent<RectTransform>();
+        top.gameObject.SetActive(true);
+        GameplayUI.Instance.TopUI = top;
+        Engine.Frame();
+        Make<TutorialUI>("TutorialUI").gameObject.SetActive(true);
+        TutorialUI.Instance.I3_BRING_SUPPLIES = Make<IngameTutorialStepUIWithMovingRectangle>("I3_BRING_SUPPLIES");
+        TutorialUI.Instance.I3_WAIT_FOR_RIDER_COMBACK = Make<IngameTutorialStepUIWithMovingRectangle>("I3_WAIT_FOR_RIDER_COMBACK");
+        var tutorial = (GameplayControllerHandlerTutorial)controller.Adaptee;
+        controller.StartGame();
+        Assert.Equal(IngameTutorialStep.I3_PELETON_EXPLANATION, tutorial.TutorialStep);
+        var tapped = new[] { IngameTutorialStep.I3_PELETON_EXPLANATION, IngameTutorialStep.I3_CYCLIST_BOX_BARS_EXPLANATION, IngameTutorialStep.I3_POWER_BAR_WARNING, IngameTutorialStep.I3_END_THE_RACE, IngameTutorialStep.I3_WAITING_FOR_END };
+        var seen = new List<IngameTutorialStep>();
+        int soft = PlayerInventory.Instance.SoftCurrencyAmount, xp = GameDataManager.Instance.PlayerStateData.XP;
+        Assert.True(Engine.RunUntil(() =>
+        {
+            if (seen.LastOrDefault() != tutorial.TutorialStep) seen.Add(tutorial.TutorialStep);
+            if (tapped.Contains(tutorial.TutorialStep) && TutorialController.INGAME_TUTORIAL_III)
+                TutorialUI.Instance.Tapped();
+            else if (tutorial.TutorialStep == IngameTutorialStep.I3_BRING_SUPPLIES)
+                top.InGameNotificationController.ListActionButtons.Find(b => b.Action == CyclistActionType.RECOVER_BRING_SUPPLIES).Clicked();
+            return SceneManager.LoadedScenes.Contains("MainMenu");
+        }, 30000));
+        Assert.Equal(Enumerable.Range((int)IngameTutorialStep.I3_PELETON_EXPLANATION, 8).Select(i => (IngameTutorialStep)i), seen);
+        Assert.Equal(10, PlayerProfile.Instance.GetTutorialStep());
+
+        Engine.Frame();   // the load clears the race scene
+        FENVALINScreenManager menu = TutorialMenu();
+        menu.gameObject.SetActive(true);
+        TutorialResultsPopup popup = menu.TutorialController.TutorialResultsPopup;
+        Assert.True(popup.gameObject.activeSelf);
+        popup.CustomClose();
+        Assert.True(Engine.RunUntil(() => PlayerProfile.Instance.GetTutorialStep() == 11, 2000));
+        Assert.Equal(soft + 1000, PlayerInventory.Instance.SoftCurrencyAmount);
+        Assert.Equal(xp + 15, GameDataManager.Instance.PlayerStateData.XP);
     }
 }
