@@ -37,6 +37,9 @@ public class MenuHudTests
         menu.TutorialController.TutorialResultsPopup = Make<TutorialResultsPopup>("TutorialResultsPopup");
         menu.MainScreen = Screen<MainScreen>("main_screen");
         menu.LeaguesScreen = Screen<HeadToHeadLeaguesScreen>("HeadToHeadLeaguesScreen");
+        Set(Get<LeaguesScreenGroupRanking>(menu.LeaguesScreen, "groupRanking"), "rankingRowPrefab", Make<RankingDetailContainer>("GroupRow").gameObject);
+        Set(Get<LeaguesScreenGlobalsRanking>(menu.LeaguesScreen, "globalsRanking"), "rankingRowPrefab", Make<RankingDetailContainer>("GlobalRow").gameObject);
+        Set(Get<LeaguesScreenLeaguesInfo>(menu.LeaguesScreen, "leaguesInfo"), "leagueInfoPrefab", Make<LeagueInfoUI>("LeagueInfo").gameObject);
         menu.TeamManagment = Screen<AbstractScreen>("team_managment");
         menu.BikeScreen = Screen<AbstractScreen>("bike_screen");
         menu.ShopScreen = Screen<ShopScreen>("shop_screen");
@@ -59,6 +62,7 @@ public class MenuHudTests
     public void TheBurgerMenuAndTheBottomButtonsLeadToTheirScreensAndTheHudFollowsLevelAndCurrency()
     {
         NewPlayer(server, StartingInventory(), soft: 900, hard: 67);
+        GameDataManager.Instance.PlayerStateData.PlayerDefinedTeamJersey = GameDataManager.Instance.JerseysStaticDataList[0];
         var menu = Hub(typeof(LeagueRewardsModal), typeof(ClaimDailyRewardModal));
         MainHUD hud = menu.topUI;
         var soft = Get<TMPro.TextMeshProUGUI>(Get<CurrencyController>(hud, "currencyController"), "softCurrencyLabel");

@@ -90,9 +90,7 @@ public class RaceHudTests
         Singleton<Controller>.Instance.InitCheck();
         GameplayController controller = RaceStageTests.Stage();
         controller.GameplayUIPrefab = GameplayUIPrefab();
-        // the environment bundle (the map's sprites) is not served: the scene goes on as once it is loaded
-        UnityEngine.Object.DestroyImmediate(GameObject.Find("EnvironmentDownloader"));
-        typeof(GameplayController).GetMethod("EnvironmentLoaded", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(controller, null);
+        Assert.True(Engine.RunUntil(() => controller.ScenePreparationStarted, 100000));
         controller.StartGame();
         return controller;
     }

@@ -79,7 +79,12 @@ public class RaceStageTests
         EtapeData etape = competition.EtapesDataList.First(e => e.StaticData.MapFileName == "map_mountain_01" && !Singleton<GameDataManager>.Instance.TutorialAdvicesData.AvailableAdvices.ContainsKey((int)e.StaticData.EtapeId));
         competition.SelectedEtapeId = etape.StaticData.EtapeId;
 
-        string environment = etape.StaticData.EnvironmentTypeName;
+        return Stage(etape.StaticData.EnvironmentTypeName);
+    }
+
+    // The Gameplay scene of the selected stage: its controller with its prefabs; it then downloads and loads the environment's bundle.
+    internal static GameplayController Stage(string environment)
+    {
         GameObject sprites = Engine.NewPrefab("MapSpritesReferences_" + environment, typeof(MapSpritesReferences));
         foreach (FieldInfo list in typeof(MapSpritesReferences).GetFields().Where(f => f.FieldType.IsGenericType)) // serialized lists are empty, not null
             list.SetValue(sprites.GetComponent<MapSpritesReferences>(), System.Activator.CreateInstance(list.FieldType));
