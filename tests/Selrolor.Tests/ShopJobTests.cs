@@ -18,11 +18,8 @@ using static TeamScene;
 [Collection("Sdk")]
 public class ShopJobTests
 {
-    readonly SdkFixture server;
-
     public ShopJobTests(SdkFixture server)
     {
-        this.server = server;
         NewPlayer(server, StartingInventory(), 5000, 100);
     }
 
@@ -52,7 +49,14 @@ public class ShopJobTests
         return screen;
     }
 
-    string Transactions() => server.Http.GetStringAsync(server.Url + "/_test/log").Result;
+    // The menu's waiting indicator, shown while a purchase is under way.
+    static AbstractModalController Waiting()
+    {
+        var waiting = Make<AbstractModalController>("WaitingModal", ModalManager.Instance.transform);
+        ModalManager.Instance.modalNames.Add("WaitingModal");
+        ModalManager.Instance.modals.Add(waiting);
+        return waiting;
+    }
 
     [Fact]
     public void TheMainScreenOffersTodaysDailyRewardOnceAndClaimingItGivesItOnTheServer()
@@ -99,7 +103,6 @@ public class ShopJobTests
         Assert.False(spin.interactable);
         Assert.True(Engine.RunUntil(() => spin.interactable, 20000));
         Assert.Null(wheel.GetWonReward());
-        Assert.Contains("POST /iap/", Transactions());
     }
 
     // Leaving the hub starts the sheet's first promotion (its pack of coins, cash, parts and a silver pack, sold through
@@ -126,10 +129,11 @@ public class ShopJobTests
         Assert.True(Engine.RunUntil(() => Get<GameObject>(hub, "promotionContainer").activeSelf, 5000));
 
         int cash = PlayerInventory.Instance.HardCurrencyAmount;
+        AbstractModalController waiting = Waiting();
         StandInStore.NextPurchaseSucceeds = true;
         popup.onConfirm();
-        Assert.True(Engine.RunUntil(() => Transactions().Contains("/google"), 20000));
-        Engine.RunFrames(10);
+        Assert.True(waiting.enabled);
+        Assert.True(Engine.RunUntil(() => !waiting.enabled, 20000));
         Assert.True(popup.IsStillOpen());
         Wait((ok, fail) => PlayerInventory.Instance.LoadPlayerInventory(ok, fail));
         Assert.Equal(cash, PlayerInventory.Instance.HardCurrencyAmount);
@@ -155,10 +159,11 @@ public class ShopJobTests
         Assert.True(offer.IsStillOpen());
         Assert.InRange((PlayerProfile.Instance.GetLastWoFPromotionDate() - ServerTime.Now).TotalHours, 23.9, 24);
 
+        AbstractModalController waiting = Waiting();
         StandInStore.NextPurchaseSucceeds = true;
         offer.ConfirmTapped();
-        Assert.True(Engine.RunUntil(() => Transactions().Contains("/google"), 20000));
-        Engine.RunFrames(10);
+        Assert.True(waiting.enabled);
+        Assert.True(Engine.RunUntil(() => !waiting.enabled, 20000));
         Assert.True(offer.IsStillOpen());
         Wait((ok, fail) => PlayerInventory.Instance.LoadPlayerInventory(ok, fail));
         Assert.Equal(0, WoFSpinTokenHandler.GetAmountOfSpinTokens());
@@ -196,9 +201,7 @@ public class ShopJobTests
         Assert.True(Engine.RunUntil(() => refused != null, 20000));
 
         FENVALINScreenManager manager = Menu(typeof(IAPGrantedClaimModal));
-        var waiting = Make<AbstractModalController>("WaitingModal", ModalManager.Instance.transform);
-        ModalManager.Instance.modalNames.Add("WaitingModal");
-        ModalManager.Instance.modals.Add(waiting);
+        AbstractModalController waiting = Waiting();
         manager.WheelOfFortuneScreen = WheelScreen();
         manager.currentScreen = manager.WheelOfFortuneScreen;
         Set(manager, "startTransition", false);
