@@ -16,7 +16,7 @@ using static TeamScene;
 // reward, promotions, the wheel of fortune, restoring purchases and the ads on result popups. The store answers
 // unpaid unless a test pays, and the server refuses the stand-in store's unsigned receipts.
 [Collection("Sdk")]
-public class ShopJobTests
+public class ShopJobTests : IDisposable
 {
     public ShopJobTests(SdkFixture server)
     {
@@ -26,9 +26,13 @@ public class ShopJobTests
     // The store as a launch finds it: the engine reset ended the IAPManager the store answered, so it is set up anew.
     static void OpenStore()
     {
-        typeof(IAPManager).GetField("m_StoreController", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        CloseStore();
         IAPManager.Instance.InitializePurchasing();
     }
+
+    static void CloseStore() => typeof(IAPManager).GetField("m_StoreController", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+
+    public void Dispose() => CloseStore(); // no later test's purchase answered to this test's ended IAPManager
 
     // The wheel's screen as the menu scene holds it (its curves, lights, colours and reward entry prefab), not yet set up.
     static WheelOfFortuneScreen WheelScreen()
