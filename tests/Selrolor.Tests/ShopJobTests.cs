@@ -246,7 +246,7 @@ public class ShopJobTests : IDisposable
         profile.SetLeagueInternalName("bronze");
         BelviniaManager.Instance.SetupLeagues();
         Assert.True(Engine.RunUntil(() => BelviniaManager.Instance.AllLeaguesDataInitialized(), 20000));
-        GameDataManager.Instance.MultiplayerStateData.SelectedTeam = GameDataManager.Instance.PlayerStateData.TeamDataList[0]; // the team the match was played with
+        GameDataManager.Instance.MultiplayerStateData.SetSelectedTeam(0); // the team the match was played with
         var rival = new HeadToHeadRivalData(GameDataManager.Instance.TournamentsFakePlayerList[0], null, true, true);
         results.Setup(new HeadToHeadMatchResultsData { RivalReference = rival, RewardSoftCurrency = 100, RewardXp = 10, RewardFans = 5,
             MatchResults = new HeadToHeadMatchData.HeadToHeadMatchResults { PlayerWon = true } }, 1);
