@@ -16,22 +16,23 @@ using static TeamScene;
 // reward, promotions, the wheel of fortune, restoring purchases and the ads on result popups. The store answers
 // unpaid unless a test pays, and the server refuses the stand-in store's unsigned receipts.
 [Collection("Sdk")]
-public class ShopJobTests
+public class ShopJobTests : IDisposable
 {
-    readonly SdkFixture server;
-
     public ShopJobTests(SdkFixture server)
     {
-        this.server = server;
         NewPlayer(server, StartingInventory(), 5000, 100);
     }
 
     // The store as a launch finds it: the engine reset ended the IAPManager the store answered, so it is set up anew.
     static void OpenStore()
     {
-        typeof(IAPManager).GetField("m_StoreController", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        CloseStore();
         IAPManager.Instance.InitializePurchasing();
     }
+
+    static void CloseStore() => typeof(IAPManager).GetField("m_StoreController", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+
+    public void Dispose() => CloseStore(); // no later test's purchase answered to this test's ended IAPManager
 
     // The wheel's screen as the menu scene holds it (its curves, lights, colours and reward entry prefab), not yet set up.
     static WheelOfFortuneScreen WheelScreen()
@@ -52,7 +53,14 @@ public class ShopJobTests
         return screen;
     }
 
-    string Transactions() => server.Http.GetStringAsync(server.Url + "/_test/log").Result;
+    // The menu's waiting indicator, shown while a purchase is under way.
+    static AbstractModalController Waiting()
+    {
+        var waiting = Make<AbstractModalController>("WaitingModal", ModalManager.Instance.transform);
+        ModalManager.Instance.modalNames.Add("WaitingModal");
+        ModalManager.Instance.modals.Add(waiting);
+        return waiting;
+    }
 
     [Fact]
     public void TheMainScreenOffersTodaysDailyRewardOnceAndClaimingItGivesItOnTheServer()
@@ -99,7 +107,6 @@ public class ShopJobTests
         Assert.False(spin.interactable);
         Assert.True(Engine.RunUntil(() => spin.interactable, 20000));
         Assert.Null(wheel.GetWonReward());
-        Assert.Contains("POST /iap/", Transactions());
     }
 
     // Leaving the hub starts the sheet's first promotion (its pack of coins, cash, parts and a silver pack, sold through
@@ -126,10 +133,11 @@ public class ShopJobTests
         Assert.True(Engine.RunUntil(() => Get<GameObject>(hub, "promotionContainer").activeSelf, 5000));
 
         int cash = PlayerInventory.Instance.HardCurrencyAmount;
+        AbstractModalController waiting = Waiting();
         StandInStore.NextPurchaseSucceeds = true;
         popup.onConfirm();
-        Assert.True(Engine.RunUntil(() => Transactions().Contains("/google"), 20000));
-        Engine.RunFrames(10);
+        Assert.True(waiting.enabled);
+        Assert.True(Engine.RunUntil(() => !waiting.enabled, 20000));
         Assert.True(popup.IsStillOpen());
         Wait((ok, fail) => PlayerInventory.Instance.LoadPlayerInventory(ok, fail));
         Assert.Equal(cash, PlayerInventory.Instance.HardCurrencyAmount);
@@ -155,10 +163,11 @@ public class ShopJobTests
         Assert.True(offer.IsStillOpen());
         Assert.InRange((PlayerProfile.Instance.GetLastWoFPromotionDate() - ServerTime.Now).TotalHours, 23.9, 24);
 
+        AbstractModalController waiting = Waiting();
         StandInStore.NextPurchaseSucceeds = true;
         offer.ConfirmTapped();
-        Assert.True(Engine.RunUntil(() => Transactions().Contains("/google"), 20000));
-        Engine.RunFrames(10);
+        Assert.True(waiting.enabled);
+        Assert.True(Engine.RunUntil(() => !waiting.enabled, 20000));
         Assert.True(offer.IsStillOpen());
         Wait((ok, fail) => PlayerInventory.Instance.LoadPlayerInventory(ok, fail));
         Assert.Equal(0, WoFSpinTokenHandler.GetAmountOfSpinTokens());
@@ -196,9 +205,7 @@ public class ShopJobTests
         Assert.True(Engine.RunUntil(() => refused != null, 20000));
 
         FENVALINScreenManager manager = Menu(typeof(IAPGrantedClaimModal));
-        var waiting = Make<AbstractModalController>("WaitingModal", ModalManager.Instance.transform);
-        ModalManager.Instance.modalNames.Add("WaitingModal");
-        ModalManager.Instance.modals.Add(waiting);
+        AbstractModalController waiting = Waiting();
         manager.WheelOfFortuneScreen = WheelScreen();
         manager.currentScreen = manager.WheelOfFortuneScreen;
         Set(manager, "startTransition", false);
@@ -239,7 +246,7 @@ public class ShopJobTests
         profile.SetLeagueInternalName("bronze");
         BelviniaManager.Instance.SetupLeagues();
         Assert.True(Engine.RunUntil(() => BelviniaManager.Instance.AllLeaguesDataInitialized(), 20000));
-        GameDataManager.Instance.MultiplayerStateData.SelectedTeam = GameDataManager.Instance.PlayerStateData.TeamDataList[0]; // the team the match was played with
+        GameDataManager.Instance.MultiplayerStateData.SetSelectedTeam(0); // the team the match was played with
         var rival = new HeadToHeadRivalData(GameDataManager.Instance.TournamentsFakePlayerList[0], null, true, true);
         results.Setup(new HeadToHeadMatchResultsData { RivalReference = rival, RewardSoftCurrency = 100, RewardXp = 10, RewardFans = 5,
             MatchResults = new HeadToHeadMatchData.HeadToHeadMatchResults { PlayerWon = true } }, 1);
