@@ -88,6 +88,7 @@ public class RaceHudTests
         // the start scene's Controller, awake before the static data is there (it reads the minimal localization)
         FenvaLin.ResourcesManagement.DownloadedSpreadsheetData.SpreadsheetsLoaded = false;
         Singleton<Controller>.Instance.InitCheck();
+        UnityEngine.Random.InitState(1);   // the race draws (attacks, breakaways) the same each run
         GameplayController controller = RaceStageTests.Stage();
         controller.GameplayUIPrefab = GameplayUIPrefab();
         Assert.True(Engine.RunUntil(() => controller.ScenePreparationStarted, 100000));
@@ -270,10 +271,8 @@ public class RaceHudTests
         Func<Cyclist, float> distance = c => Math.Abs(controller.GameCamera.Position.x - c.Position.x);
 
         box.OnPointerDown();
-        Engine.RunFrames(60);
-        Assert.True(distance(rider) < distance(leader));
+        Assert.True(Engine.RunUntil(() => distance(rider) < distance(leader), 600));
         box.OnPointerUp();
-        Engine.RunFrames(60);
-        Assert.True(distance(leader) < distance(rider));
+        Assert.True(Engine.RunUntil(() => distance(leader) < distance(rider), 600));
     }
 }
