@@ -1,6 +1,8 @@
 // Stand-in for the Facebook SDK for Unity (Facebook.Unity), a plain sign-in stand-in: Init completes at once, nobody
-// is ever logged in (AccessToken.CurrentAccessToken is null), and Graph API calls and app requests answer with an
-// error on the next frame, as the SDK does when there is no session. App events are logged, not sent.
+// is logged in (AccessToken.CurrentAccessToken is null) unless a test's own call signs a user in, LogOut signs out.
+// Graph API calls answer on the next frame: "/me" with the signed-in user's id and name, anything else (and anything
+// without a user) with an error, as the SDK does when there is no session. App requests answer with an error. App
+// events are logged, not sent.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -39,11 +41,26 @@ namespace Facebook.Unity
         public string RawResult => "{\"error\":{\"message\":\"Not logged in to Facebook\"}}";
     }
 
+    internal class UserResult : IGraphResult
+    {
+        public UserResult(string id, string name) => RawResult = Newtonsoft.Json.JsonConvert.SerializeObject(new { id, name });
+        public string Error => null;
+        public string RawResult { get; }
+    }
+
     public class AccessToken
     {
         public static AccessToken CurrentAccessToken { get; private set; }
         public string TokenString { get; private set; }
         public string UserId { get; private set; }
+
+        internal string UserName { get; private set; }
+
+        // Stand-in only, for a test's own call: a Facebook user signed in on the device.
+        public static void SignInForTest(string userId, string userName) =>
+            CurrentAccessToken = new AccessToken { UserId = userId, UserName = userName, TokenString = "token-" + userId };
+
+        internal static void SignOut() => CurrentAccessToken = null;
     }
 
     public static class FB
@@ -64,6 +81,7 @@ namespace Facebook.Unity
 
         public static void LogOut()
         {
+            AccessToken.SignOut();
         }
 
         public static void LogPurchase(float logPurchase, string currency = null, Dictionary<string, object> parameters = null)
@@ -73,7 +91,9 @@ namespace Facebook.Unity
 
         public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null, IDictionary<string, string> formData = null)
         {
-            if (callback != null) Engine.Post(() => callback(new NotLoggedInResult()));
+            AccessToken user = AccessToken.CurrentAccessToken;
+            IGraphResult result = user != null && query.StartsWith("/me?") ? new UserResult(user.UserId, user.UserName) : (IGraphResult)new NotLoggedInResult();
+            if (callback != null) Engine.Post(() => callback(result));
         }
 
         public static void AppRequest(string message, IEnumerable<string> to = null, IEnumerable<object> filters = null, IEnumerable<string> excludeIds = null, int? maxRecipients = null, string data = "", string title = "", FacebookDelegate<IAppRequestResult> callback = null)

@@ -1,24 +1,35 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using Facebook.Unity;
+using FenvaLin.Account;
 using FenvaLin.Player;
 using Selrolor.Belvinia.Entities;
+using Selrolor.Belvinia.Services;
 using Selrolor.FenvaLin;
 using Selrolor.Social.Clans;
 using Selrolor.Tests.Sdk;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 using static TeamScene;
 
 // The menu scene's hub: the top HUD's burger menu and buttons, the way back with the Escape key, the options'
 // Facebook account, and the modals the hub opens, each through its handler against the server stand-in.
 [Collection("Sdk")]
-public class MenuHudTests
+public class MenuHudTests : IDisposable
 {
     readonly SdkFixture server;
 
     public MenuHudTests(SdkFixture server)
     {
         this.server = server;
+    }
+
+    public void Dispose()
+    {
+        FB.LogOut();
     }
 
     static T Screen<T>(string name) where T : AbstractScreen
@@ -115,5 +126,92 @@ public class MenuHudTests
         Input.SetKeyDown(KeyCode.Escape);
         Assert.True(Engine.RunUntil(() => ClanSystem.CurrentView == ClanView.MAIN && menu.MainScreen.gameObject.activeSelf, 300));
         Assert.Equal(MainHUD.ECurrentScene.MainMenu, menu.topUI.CurrentScene);
+    }
+
+    // A device's first start: the account flow makes its guest account and profile, and the player is loaded.
+    static string Guest(SdkFixture server)
+    {
+        Engine.Reset();
+        server.Configure();
+        Engine.SetRoot(Path.Combine(Path.GetTempPath(), "menu-hud-" + Guid.NewGuid().ToString("N")));
+        Controller.Instance.InitCheck();
+        Wait((ok, fail) => AccountFlowManager.Instance.TryToLogin(method => ok(), fail));
+        Wait((ok, fail) => PlayerProfile.Instance.LoadPlayerProfile(ok, fail));
+        GameDataManager.Instance.TicketsStaticData = new List<TicketsStaticData> { new TicketsStaticData { MaxTickets = 5 } };
+        PlayerProfile.Instance.PlayerStateData = new PlayerStateData();
+        return Registry.SessionProvider.Session.AccountId;
+    }
+
+    // The options screen of the menu scene, with the modals its Facebook buttons open.
+    static OptionsScreen Options()
+    {
+        var menu = Menu(typeof(GenericInformationPopup), typeof(AbstractModalController));
+        ModalManager.Instance.modalNames = new List<string> { "ServerErrorModal", "MergeModal" };
+        var options = Make<OptionsScreen>("options_screen");
+        options.screenManager = menu;
+        foreach (SliderButton slider in new[] { options.ButtonSFX, options.ButtonMusic, options.ButtonNotifications })
+        {
+            slider.button = slider.gameObject.AddComponent<UnityEngine.UI.Button>();
+            slider.button.image = slider.gameObject.AddComponent<UnityEngine.UI.Image>();
+        }
+        options.gameObject.SetActive(true);
+        return options;
+    }
+
+    static LoginMethodType LoginMethod()
+    {
+        return (LoginMethodType)PlayerPrefs.GetInt("USER_LOGIN_METHOD_KEY");
+    }
+
+    [Fact]
+    public void AttachingFacebookWithNobodySignedInShowsTheErrorAndKeepsTheGuestAccount()
+    {
+        string guest = Guest(server);
+        OptionsScreen options = Options();
+
+        options.ButtonLogin.onClick.Invoke();
+        var error = ModalManager.Instance.GetModal<GenericInformationPopup>("ServerError");
+        Assert.True(Engine.RunUntil(() => error.gameObject.activeSelf, 300));
+        Assert.False(ScreenManager.Instance.LoadingScreen.activeSelf);
+        Assert.True(options.FBLogInContainer.activeSelf);
+        Assert.Equal(guest, Registry.SessionProvider.Session.AccountId);
+        Assert.Equal(LoginMethodType.Device, LoginMethod());
+    }
+
+    [Fact]
+    public void AFacebookUserWithHisOwnAccountIsMergedKeepingHisProgressAndDetachingReturnsToTheGuest()
+    {
+        string guest = Guest(server);
+        OptionsScreen options = Options();
+        AccessToken.SignInForTest("fb-" + Guid.NewGuid().ToString("N"), "Rider");
+
+        options.ButtonLogin.onClick.Invoke();
+        var merge = ModalManager.Instance.GetModal<AbstractModalController>("MergeModal");
+        Assert.True(Engine.RunUntil(() => merge.gameObject.activeSelf, 3000));
+        Assert.Equal(guest, Registry.SessionProvider.Session.AccountId);
+
+        SceneManager.LoadedScenes.Clear();
+        merge.onConfirm();
+        Assert.True(Engine.RunUntil(() => SceneManager.LoadedScenes.Contains("StartScene"), 3000));
+        string facebookAccount = Registry.SessionProvider.Session.AccountId;
+        Assert.NotEqual(guest, facebookAccount);
+        Assert.Equal(LoginMethodType.Facebook, LoginMethod());
+
+        Wait((ok, fail) => AccountFlowManager.Instance.DetachFacebook(ok, fail));
+        Assert.Equal(guest, Registry.SessionProvider.Session.AccountId);
+        Assert.Equal(LoginMethodType.Device, LoginMethod());
+    }
+
+    [Fact]
+    public void LoggingOutOfFacebookForgetsTheDeviceAndReloadsTheGame()
+    {
+        Guest(server);
+        OptionsScreen options = Options();
+        SceneManager.LoadedScenes.Clear();
+
+        options.ButtonLogOut.onClick.Invoke();
+        Assert.True(Engine.RunUntil(() => SceneManager.LoadedScenes.Contains("StartScene"), 300));
+        Assert.Equal(FENVALINScreenManager.ScreenToRedirectType.MAIN, FENVALINScreenManager.SCREEN_TO_REDIRECT);
+        Assert.False(PlayerPrefs.HasKey(Registry.ApplicationId + "_email"));
     }
 }
