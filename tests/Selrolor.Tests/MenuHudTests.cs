@@ -4,7 +4,9 @@ using System.IO;
 using System.Linq;
 using Facebook.Unity;
 using FenvaLin.Account;
+using FenvaLin.Localization;
 using FenvaLin.Player;
+using FenvaLin.UI;
 using Selrolor.Belvinia.Entities;
 using Selrolor.Belvinia.Services;
 using Selrolor.FenvaLin;
@@ -213,5 +215,82 @@ public class MenuHudTests : IDisposable
         Assert.True(Engine.RunUntil(() => SceneManager.LoadedScenes.Contains("StartScene"), 300));
         Assert.Equal(FENVALINScreenManager.ScreenToRedirectType.MAIN, FENVALINScreenManager.SCREEN_TO_REDIRECT);
         Assert.False(PlayerPrefs.HasKey(Registry.ApplicationId + "_email"));
+    }
+
+    [Fact]
+    public void TheRatePromptOpensTheStoreOrAfterARefusalAsksForFeedbackByMailAndIsNotOfferedAgain()
+    {
+        Guest(server);
+        RateAppModalController rate = Menu(typeof(RateAppModalController)).RateAppModal;
+        rate.Open();
+        rate.RateApp();
+        Assert.Equal(Globals.RATE_APP_LINK, Application.OpenedURLs.Last());
+        Assert.Equal(0, PlayerPrefs.GetInt("showRateApp", 1));
+
+        PlayerPrefs.DeleteKey("showRateApp");
+        rate.Open();
+        rate.NotRate();
+        Assert.Equal(0, PlayerPrefs.GetInt("showRateApp", 1));
+        Assert.True(rate.gameObject.activeSelf);
+        Assert.True(Get<GameObject>(rate, "FeedbackButtonContainer").activeSelf);
+        rate.GiveFeedback();
+        Assert.Equal("mailto:support@studio.example?subject=FENVALIN2017%20-%20My%20improvement%20feedbacks", Application.OpenedURLs.Last());
+        Assert.False(rate.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void TheLevelTappedInTheHudShowsTheProgressAndEachLevelsRewardsTheReachedOnesMarked()
+    {
+        NewPlayer(server, StartingInventory());
+        Menu(typeof(PlayerProfileModal));
+        var modal = ScreenManager.Instance.PlayerProfileModal;
+        var row = Make<PlayerProfileXPLevelInfo>("row");
+        Set(row, "levelReachedBackgroundColor1", Color.green);
+        Set(row, "levelReachedBackgroundColor2", Color.green);
+        Set(modal, "levelXpInfoPrefab", row.gameObject);
+        Get<RectTransform>(modal, "levelXpInfoScrollviewParent").gameObject.AddComponent<UnityEngine.UI.GridLayoutGroup>();
+        LevelStaticData levels = GameDataManager.Instance.LevelStaticData;
+        GameDataManager.Instance.PlayerStateData.GrantXP(levels.ExpRequiredForNextLevel[0] + 10, null, false);
+
+        Make<MainHUD>("hud").LevelXpTapped();
+        Assert.True(modal.gameObject.activeSelf);
+        Assert.Equal("2", Get<TMPro.TextMeshProUGUI>(modal, "levelLabel").text);
+        Assert.Equal("10 / " + (levels.ExpRequiredForNextLevel[1] - levels.ExpRequiredForNextLevel[0]), Get<TMPro.TextMeshProUGUI>(modal, "progressBarText").text);
+        var rows = Get<List<PlayerProfileXPLevelInfo>>(modal, "rows");
+        Assert.Equal(levels.RewardsForLevels.Length + 1, rows.Count);
+        PlayerProfileXPLevelInfo second = rows[rows.Count - 2], third = rows[rows.Count - 3];
+        Assert.Equal("2", Get<TMPro.TextMeshProUGUI>(second, "levelLabel").text);
+        Assert.Equal(levels.ExpRequiredForNextLevel[0].ToString(), Get<TMPro.TextMeshProUGUI>(second, "pointsNeededLabel").text);
+        Assert.Equal(levels.GetHardCurrencyRewardForLevel(1) > 0, Get<GameObject>(second, "hardCurrencyRewardParent").activeSelf);
+        Assert.Equal(Color.green, Get<UnityEngine.UI.Image>(second, "background").color);
+        Assert.NotEqual(Color.green, Get<UnityEngine.UI.Image>(third, "background").color);
+    }
+
+    [Fact]
+    public void ACurrentEnterGameMessageIsShownOnceAndConfirmingItGivesItsRewards()
+    {
+        NewPlayer(server, StartingInventory(), soft: 1000, hard: 10);
+        Hub(typeof(LeagueRewardsModal), typeof(ClaimDailyRewardModal));   // the menu scene's start ends a tutorial left running
+        var messages = Make<Selrolor.FenvaLin.CustomMessageController>("messages");
+        var modal = Make<CustomMessageModal>("CustomMessageModal");
+        Set(messages, "customMessageModal", modal);
+        var confirm = Get<UnityEngine.UI.Button>(modal, "bottomButton");
+        confirm.image = confirm.gameObject.AddComponent<UnityEngine.UI.Image>();
+        PlayerProfile.Instance.PlayerStateData.ConsumeTourTicket();
+
+        messages.gameObject.SetActive(true);
+        Engine.Frame();
+        Assert.True(modal.gameObject.activeSelf);
+        Assert.Equal(LocalizationManager.Instance.GetLocalizedString("ID_MESSAGE_TITLE_2"), Get<TMPro.TextMeshProUGUI>(modal, "titleText").text);
+        confirm.onClick.Invoke();
+        Assert.False(modal.gameObject.activeSelf);
+        Assert.True(Engine.RunUntil(() => PlayerInventory.Instance.SoftCurrencyAmount == 1200, 3000));
+        Assert.Equal(15, PlayerInventory.Instance.HardCurrencyAmount);
+        Assert.True(PlayerProfile.Instance.PlayerStateData.IsTickesFull());
+        Assert.Equal(new List<int> { 2 }, PlayerProfile.Instance.GetSeenCustomMessages());
+
+        Make<Selrolor.FenvaLin.CustomMessageController>("next start").gameObject.SetActive(true);
+        Engine.Frame();
+        Assert.False(modal.gameObject.activeSelf);
     }
 }
