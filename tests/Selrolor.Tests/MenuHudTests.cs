@@ -43,7 +43,7 @@ public class MenuHudTests : IDisposable
     }
 
     // The menu scene as the last scene asked for the hub: its screens, the HUD above them.
-    static FENVALINScreenManager Hub(params System.Type[] modals)
+    static FENVALINScreenManager Hub(params Type[] modals)
     {
         ClanSystem.ClearCurrentView();
         var menu = Menu(modals);
@@ -102,7 +102,6 @@ public class MenuHudTests : IDisposable
         int before = GameDataManager.Instance.PlayerStateData.XP;
         GameDataManager.Instance.PlayerStateData.GrantXP(5, null);
         Assert.Equal((before + 5) + "/" + GameDataManager.Instance.PlayerStateData.XPNeededForNextLevel, xp.text);
-
     }
 
     [Fact]
@@ -180,28 +179,41 @@ public class MenuHudTests : IDisposable
         Assert.Equal(LoginMethodType.Device, LoginMethod());
     }
 
-    [Fact]
-    public void AFacebookUserWithHisOwnAccountIsMergedKeepingHisProgressAndDetachingReturnsToTheGuest()
+    // Attaches a Facebook user who has his own account: the merge modal asks whose progress stays.
+    static AbstractModalController AskToMerge(OptionsScreen options)
     {
-        string guest = Guest(server);
-        OptionsScreen options = Options();
         AccessToken.SignInForTest("fb-" + Guid.NewGuid().ToString("N"), "Rider");
-
         options.ButtonLogin.onClick.Invoke();
         var merge = ModalManager.Instance.GetModal<AbstractModalController>("MergeModal");
         Assert.True(Engine.RunUntil(() => merge.gameObject.activeSelf, 3000));
+        SceneManager.LoadedScenes.Clear();
+        return merge;
+    }
+
+    [Fact]
+    public void KeepingTheFacebookUsersOwnAccountMovesTheDeviceToItAndDetachingReturnsToTheGuest()
+    {
+        string guest = Guest(server);
+        AbstractModalController merge = AskToMerge(Options());
         Assert.Equal(guest, Registry.SessionProvider.Session.AccountId);
 
-        SceneManager.LoadedScenes.Clear();
         merge.onConfirm();
         Assert.True(Engine.RunUntil(() => SceneManager.LoadedScenes.Contains("StartScene"), 3000));
-        string facebookAccount = Registry.SessionProvider.Session.AccountId;
-        Assert.NotEqual(guest, facebookAccount);
+        Assert.NotEqual(guest, Registry.SessionProvider.Session.AccountId);
         Assert.Equal(LoginMethodType.Facebook, LoginMethod());
 
         Wait((ok, fail) => AccountFlowManager.Instance.DetachFacebook(ok, fail));
         Assert.Equal(guest, Registry.SessionProvider.Session.AccountId);
         Assert.Equal(LoginMethodType.Device, LoginMethod());
+    }
+
+    [Fact]
+    public void KeepingTheLocalProgressStaysOnTheGuestAccount()
+    {
+        string guest = Guest(server);
+        AskToMerge(Options()).onCancel();
+        Assert.True(Engine.RunUntil(() => SceneManager.LoadedScenes.Contains("StartScene"), 3000));
+        Assert.Equal(guest, Registry.SessionProvider.Session.AccountId);
     }
 
     [Fact]
@@ -270,7 +282,7 @@ public class MenuHudTests : IDisposable
     public void ACurrentEnterGameMessageIsShownOnceAndConfirmingItGivesItsRewards()
     {
         NewPlayer(server, StartingInventory(), soft: 1000, hard: 10);
-        Hub(typeof(LeagueRewardsModal), typeof(ClaimDailyRewardModal));   // the menu scene's start ends a tutorial left running
+        Hub(typeof(LeagueRewardsModal), typeof(ClaimDailyRewardModal));   // the menu scene the messages open in
         var messages = Make<Selrolor.FenvaLin.CustomMessageController>("messages");
         var modal = Make<CustomMessageModal>("CustomMessageModal");
         Set(messages, "customMessageModal", modal);
