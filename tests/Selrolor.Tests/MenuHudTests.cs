@@ -95,6 +95,8 @@ public class MenuHudTests : IDisposable
         Assert.True(Engine.RunUntil(() => menu.MainScreen.gameObject.activeSelf, 300));
         Engine.RunFrames(60);
         Assert.Equal(1, Get<int>(menu.MainScreen.DraggedPanel, "currentID"));   // the daily challenge's window between
+        hud.BurgerMenuItemTapped(4);
+        Assert.Equal(2, Get<int>(menu.MainScreen.DraggedPanel, "currentID"));
         hud.BurgerMenuItemTapped(0);
         Engine.RunFrames(60);
         Assert.Equal(3, Get<int>(menu.MainScreen.DraggedPanel, "currentID"));
