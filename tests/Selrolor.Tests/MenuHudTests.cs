@@ -1,24 +1,37 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using Facebook.Unity;
+using FenvaLin.Account;
+using FenvaLin.Localization;
 using FenvaLin.Player;
+using FenvaLin.UI;
 using Selrolor.Belvinia.Entities;
+using Selrolor.Belvinia.Services;
 using Selrolor.FenvaLin;
 using Selrolor.Social.Clans;
 using Selrolor.Tests.Sdk;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 using static TeamScene;
 
 // The menu scene's hub: the top HUD's burger menu and buttons, the way back with the Escape key, the options'
 // Facebook account, and the modals the hub opens, each through its handler against the server stand-in.
 [Collection("Sdk")]
-public class MenuHudTests
+public class MenuHudTests : IDisposable
 {
     readonly SdkFixture server;
 
     public MenuHudTests(SdkFixture server)
     {
         this.server = server;
+    }
+
+    public void Dispose()
+    {
+        FB.LogOut();
     }
 
     static T Screen<T>(string name) where T : AbstractScreen
@@ -30,7 +43,7 @@ public class MenuHudTests
     }
 
     // The menu scene as the last scene asked for the hub: its screens, the HUD above them.
-    static FENVALINScreenManager Hub(params System.Type[] modals)
+    static FENVALINScreenManager Hub(params Type[] modals)
     {
         ClanSystem.ClearCurrentView();
         var menu = Menu(modals);
@@ -86,6 +99,8 @@ public class MenuHudTests
         Assert.True(Engine.RunUntil(() => menu.MainScreen.gameObject.activeSelf, 300));
         Engine.RunFrames(60);
         Assert.Equal(1, Get<int>(menu.MainScreen.DraggedPanel, "currentID"));   // the daily challenge's window between
+        hud.BurgerMenuItemTapped(4);
+        Assert.Equal(2, Get<int>(menu.MainScreen.DraggedPanel, "currentID"));
         hud.BurgerMenuItemTapped(0);
         Engine.RunFrames(60);
         Assert.Equal(3, Get<int>(menu.MainScreen.DraggedPanel, "currentID"));
@@ -93,7 +108,6 @@ public class MenuHudTests
         int before = GameDataManager.Instance.PlayerStateData.XP;
         GameDataManager.Instance.PlayerStateData.GrantXP(5, null);
         Assert.Equal((before + 5) + "/" + GameDataManager.Instance.PlayerStateData.XPNeededForNextLevel, xp.text);
-
     }
 
     [Fact]
@@ -119,5 +133,182 @@ public class MenuHudTests
         Input.SetKeyDown(KeyCode.Escape);
         Assert.True(Engine.RunUntil(() => ClanSystem.CurrentView == ClanView.MAIN && menu.MainScreen.gameObject.activeSelf, 300));
         Assert.Equal(MainHUD.ECurrentScene.MainMenu, menu.topUI.CurrentScene);
+    }
+
+    // A device's first start: the account flow makes its guest account and profile, and the player is loaded.
+    static string Guest(SdkFixture server)
+    {
+        Engine.Reset();
+        server.Configure();
+        Engine.SetRoot(Path.Combine(Path.GetTempPath(), "menu-hud-" + Guid.NewGuid().ToString("N")));
+        Controller.Instance.InitCheck();
+        Wait((ok, fail) => AccountFlowManager.Instance.TryToLogin(method => ok(), fail));
+        Wait((ok, fail) => PlayerProfile.Instance.LoadPlayerProfile(ok, fail));
+        GameDataManager.Instance.TicketsStaticData = new List<TicketsStaticData> { new TicketsStaticData { MaxTickets = 5 } };
+        PlayerProfile.Instance.PlayerStateData = new PlayerStateData();
+        return Registry.SessionProvider.Session.AccountId;
+    }
+
+    // The options screen of the menu scene, with the modals its Facebook buttons open.
+    static OptionsScreen Options()
+    {
+        var menu = Menu(typeof(GenericInformationPopup), typeof(AbstractModalController));
+        ModalManager.Instance.modalNames = new List<string> { "ServerErrorModal", "MergeModal" };
+        var options = Make<OptionsScreen>("options_screen");
+        options.screenManager = menu;
+        foreach (SliderButton slider in new[] { options.ButtonSFX, options.ButtonMusic, options.ButtonNotifications })
+        {
+            slider.button = slider.gameObject.AddComponent<UnityEngine.UI.Button>();
+            slider.button.image = slider.gameObject.AddComponent<UnityEngine.UI.Image>();
+        }
+        options.gameObject.SetActive(true);
+        return options;
+    }
+
+    static LoginMethodType LoginMethod()
+    {
+        return (LoginMethodType)PlayerPrefs.GetInt("USER_LOGIN_METHOD_KEY");
+    }
+
+    [Fact]
+    public void AttachingFacebookWithNobodySignedInShowsTheErrorAndKeepsTheGuestAccount()
+    {
+        string guest = Guest(server);
+        OptionsScreen options = Options();
+
+        options.ButtonLogin.onClick.Invoke();
+        var error = ModalManager.Instance.GetModal<GenericInformationPopup>("ServerError");
+        Assert.True(Engine.RunUntil(() => error.gameObject.activeSelf, 300));
+        Assert.False(ScreenManager.Instance.LoadingScreen.activeSelf);
+        Assert.True(options.FBLogInContainer.activeSelf);
+        Assert.Equal(guest, Registry.SessionProvider.Session.AccountId);
+        Assert.Equal(LoginMethodType.Device, LoginMethod());
+    }
+
+    // Attaches a Facebook user who has his own account: the merge modal asks whose progress stays.
+    static AbstractModalController AskToMerge(OptionsScreen options)
+    {
+        AccessToken.SignInForTest("fb-" + Guid.NewGuid().ToString("N"), "Rider");
+        options.ButtonLogin.onClick.Invoke();
+        var merge = ModalManager.Instance.GetModal<AbstractModalController>("MergeModal");
+        Assert.True(Engine.RunUntil(() => merge.gameObject.activeSelf, 3000));
+        SceneManager.LoadedScenes.Clear();
+        return merge;
+    }
+
+    [Fact]
+    public void KeepingTheFacebookUsersOwnAccountMovesTheDeviceToItAndDetachingReturnsToTheGuest()
+    {
+        string guest = Guest(server);
+        AbstractModalController merge = AskToMerge(Options());
+        Assert.Equal(guest, Registry.SessionProvider.Session.AccountId);
+
+        merge.onConfirm();
+        Assert.True(Engine.RunUntil(() => SceneManager.LoadedScenes.Contains("StartScene"), 3000));
+        Assert.NotEqual(guest, Registry.SessionProvider.Session.AccountId);
+        Assert.Equal(LoginMethodType.Facebook, LoginMethod());
+
+        Wait((ok, fail) => AccountFlowManager.Instance.DetachFacebook(ok, fail));
+        Assert.Equal(guest, Registry.SessionProvider.Session.AccountId);
+        Assert.Equal(LoginMethodType.Device, LoginMethod());
+    }
+
+    [Fact]
+    public void KeepingTheLocalProgressStaysOnTheGuestAccount()
+    {
+        string guest = Guest(server);
+        AskToMerge(Options()).onCancel();
+        Assert.True(Engine.RunUntil(() => SceneManager.LoadedScenes.Contains("StartScene"), 3000));
+        Assert.Equal(guest, Registry.SessionProvider.Session.AccountId);
+    }
+
+    [Fact]
+    public void LoggingOutOfFacebookForgetsTheDeviceAndReloadsTheGame()
+    {
+        Guest(server);
+        OptionsScreen options = Options();
+        SceneManager.LoadedScenes.Clear();
+
+        options.ButtonLogOut.onClick.Invoke();
+        Assert.True(Engine.RunUntil(() => SceneManager.LoadedScenes.Contains("StartScene"), 300));
+        Assert.Equal(FENVALINScreenManager.ScreenToRedirectType.MAIN, FENVALINScreenManager.SCREEN_TO_REDIRECT);
+        Assert.False(PlayerPrefs.HasKey(Registry.ApplicationId + "_email"));
+    }
+
+    [Fact]
+    public void TheRatePromptOpensTheStoreOrAfterARefusalAsksForFeedbackByMailAndIsNotOfferedAgain()
+    {
+        Guest(server);
+        RateAppModalController rate = Menu(typeof(RateAppModalController)).RateAppModal;
+        rate.Open();
+        rate.RateApp();
+        Assert.Equal(Globals.RATE_APP_LINK, Application.OpenedURLs.Last());
+        Assert.Equal(0, PlayerPrefs.GetInt("showRateApp", 1));
+
+        PlayerPrefs.DeleteKey("showRateApp");
+        rate.Open();
+        rate.NotRate();
+        Assert.Equal(0, PlayerPrefs.GetInt("showRateApp", 1));
+        Assert.True(rate.gameObject.activeSelf);
+        Assert.True(Get<GameObject>(rate, "FeedbackButtonContainer").activeSelf);
+        rate.GiveFeedback();
+        Assert.Equal("mailto:support@studio.example?subject=FENVALIN2017%20-%20My%20improvement%20feedbacks", Application.OpenedURLs.Last());
+        Assert.False(rate.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void TheLevelTappedInTheHudShowsTheProgressAndEachLevelsRewardsTheReachedOnesMarked()
+    {
+        NewPlayer(server, StartingInventory());
+        Menu(typeof(PlayerProfileModal));
+        var modal = ScreenManager.Instance.PlayerProfileModal;
+        var row = Make<PlayerProfileXPLevelInfo>("row");
+        Set(row, "levelReachedBackgroundColor1", Color.green);
+        Set(row, "levelReachedBackgroundColor2", Color.green);
+        Set(modal, "levelXpInfoPrefab", row.gameObject);
+        Get<RectTransform>(modal, "levelXpInfoScrollviewParent").gameObject.AddComponent<UnityEngine.UI.GridLayoutGroup>();
+        LevelStaticData levels = GameDataManager.Instance.LevelStaticData;
+        GameDataManager.Instance.PlayerStateData.GrantXP(levels.ExpRequiredForNextLevel[0] + 10, null, false);
+
+        Make<MainHUD>("hud").LevelXpTapped();
+        Assert.True(modal.gameObject.activeSelf);
+        Assert.Equal("2", Get<TMPro.TextMeshProUGUI>(modal, "levelLabel").text);
+        Assert.Equal("10 / " + (levels.ExpRequiredForNextLevel[1] - levels.ExpRequiredForNextLevel[0]), Get<TMPro.TextMeshProUGUI>(modal, "progressBarText").text);
+        var rows = Get<List<PlayerProfileXPLevelInfo>>(modal, "rows");
+        Assert.Equal(levels.RewardsForLevels.Length + 1, rows.Count);
+        PlayerProfileXPLevelInfo second = rows[rows.Count - 2], third = rows[rows.Count - 3];
+        Assert.Equal("2", Get<TMPro.TextMeshProUGUI>(second, "levelLabel").text);
+        Assert.Equal(levels.ExpRequiredForNextLevel[0].ToString(), Get<TMPro.TextMeshProUGUI>(second, "pointsNeededLabel").text);
+        Assert.Equal(levels.GetHardCurrencyRewardForLevel(1) > 0, Get<GameObject>(second, "hardCurrencyRewardParent").activeSelf);
+        Assert.Equal(Color.green, Get<UnityEngine.UI.Image>(second, "background").color);
+        Assert.NotEqual(Color.green, Get<UnityEngine.UI.Image>(third, "background").color);
+    }
+
+    [Fact]
+    public void ACurrentEnterGameMessageIsShownOnceAndConfirmingItGivesItsRewards()
+    {
+        NewPlayer(server, StartingInventory(), soft: 1000, hard: 10);
+        Hub(typeof(LeagueRewardsModal), typeof(ClaimDailyRewardModal));   // the menu scene the messages open in
+        var messages = Make<Selrolor.FenvaLin.CustomMessageController>("messages");
+        var modal = Make<CustomMessageModal>("CustomMessageModal");
+        Set(messages, "customMessageModal", modal);
+        var confirm = Get<UnityEngine.UI.Button>(modal, "bottomButton");
+        confirm.image = confirm.gameObject.AddComponent<UnityEngine.UI.Image>();
+        PlayerProfile.Instance.PlayerStateData.ConsumeTourTicket();
+
+        messages.gameObject.SetActive(true);
+        Engine.Frame();
+        Assert.True(modal.gameObject.activeSelf);
+        Assert.Equal(LocalizationManager.Instance.GetLocalizedString("ID_MESSAGE_TITLE_2"), Get<TMPro.TextMeshProUGUI>(modal, "titleText").text);
+        confirm.onClick.Invoke();
+        Assert.False(modal.gameObject.activeSelf);
+        Assert.True(Engine.RunUntil(() => PlayerInventory.Instance.SoftCurrencyAmount == 1200, 3000));
+        Assert.Equal(15, PlayerInventory.Instance.HardCurrencyAmount);
+        Assert.True(PlayerProfile.Instance.PlayerStateData.IsTickesFull());
+        Assert.Equal(new List<int> { 2 }, PlayerProfile.Instance.GetSeenCustomMessages());
+
+        Make<Selrolor.FenvaLin.CustomMessageController>("next start").gameObject.SetActive(true);
+        Engine.Frame();
+        Assert.False(modal.gameObject.activeSelf);
     }
 }
