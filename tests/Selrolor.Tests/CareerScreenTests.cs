@@ -58,28 +58,43 @@ public class CareerScreenTests
         return menu;
     }
 
-    [Fact]
-    public void ACompetitionsCardOpensItsStagesWhoseStartButtonAsksForTheRaceOfTheStageReached()
+    // the first competition run with the player's team
+    static CompetitionStateData CareerRun()
     {
-        NewPlayer(server, StartingInventory());
-        FENVALINScreenManager menu = MenuOnHub();
         CareerStateData career = GameDataManager.Instance.CareerStateData;
         career.InitInside();
         CompetitionStateData competition = career.CompetitionStateDataList[0];
+        career.SetSelectedCompetition(competition.StaticData.CompetitionId);
         competition.InitializeWithTeam(new TeamData(null, true, false));
-        competition.UnlockNextEtapeIfNeeded(competition.EtapesDataList[0].StaticData.EtapeId, 1);
-        Wait((ok, fail) => competition.SaveDynamicData(ok, true));
-        competition.Reset(false, false, false);
+        return competition;
+    }
 
+    // the menu scene's stages screen: the energy panel's card prefab, fill and morale buttons for five riders
+    static StagesScreen StagesScreen(FENVALINScreenManager menu)
+    {
         StagesScreen stages = Screen<StagesScreen>("StagesScreen");
         stages.EnergyFill.PrefabCard = Card().gameObject;
         stages.EnergyFill.PrefabCard.SetActive(true);
         stages.EnergyFill.cardList = new CyclistCardView[0];
         Items<TwoStatesButton>(stages.EnergyFill, "Buttons", 5);
         Items<Button>(Get<Selrolor.FenvaLin.MoraleFillController>(stages.EnergyFill, "moraleFillController"), "moraleButtons", 5);
-        var cards = Make<CareersCardsList>("CareersCardsList");
-        cards.targetScreen = stages;
-        cards.Redirect(competition.StaticData.CompetitionId);
+        menu.StageScreen = stages;
+        menu.MainScreen.CareerCardList.targetScreen = stages;
+        return stages;
+    }
+
+    [Fact]
+    public void ACompetitionsCardOpensItsStagesWhoseStartButtonAsksForTheRaceOfTheStageReached()
+    {
+        NewPlayer(server, StartingInventory());
+        FENVALINScreenManager menu = MenuOnHub();
+        CompetitionStateData competition = CareerRun();
+        competition.UnlockNextEtapeIfNeeded(competition.EtapesDataList[0].StaticData.EtapeId, 1);
+        Wait((ok, fail) => competition.SaveDynamicData(ok, true));
+        competition.Reset(false, false, false);
+
+        StagesScreen stages = StagesScreen(menu);
+        menu.MainScreen.CareerCardList.Redirect(competition.StaticData.CompetitionId);
         Assert.True(Engine.RunUntil(() => menu.currentScreen == stages, 2000));
         Assert.Equal(competition.PlayerTeam.Cyclists.Count, stages.EnergyFill.cardList.Length);
 
@@ -275,5 +290,30 @@ public class CareerScreenTests
         Assert.Equal(BelviniaManager.Instance.GetBestLeaguePlayersScores().Count == 0, Get<GameObject>(best, "emptyRankingInfoParent").activeSelf);
         var leagues = Get<LeaguesScreenLeaguesInfo>(screen, "leaguesInfo");
         Assert.Equal(GameDataManager.Instance.LeagueInfoList.Count, Get<GameObject>(leagues, "leagueInfoParent").transform.childCount);
+    }
+
+    [Fact]
+    public void BackFromAStageWonTheResultsPopupTweetsAndGivesTheStageObjectivesRewards()
+    {
+        NewPlayer(server, StartingInventory(), soft: 5000);
+        FENVALINScreenManager menu = MenuOnHub(typeof(CareerResultsPopup));
+        CareerTweetModal tweets = CareerTests.Modal<CareerTweetModal>("CareerTweetModal");
+        CompetitionStateData competition = CareerRun();
+        EtapeObjectivesStaticData objective = competition.EtapesDataList[0].StaticData.ObjectivesStaticData;
+        competition.GetLastPlayedStageObjective().UpdateObjectives(1, 0, 0);   // the race's result: the stage won
+        competition.PlayerWonLastStage = true;
+        competition.ClosestEnemyTeam = "RIVALS";
+        int xp = GameDataManager.Instance.PlayerStateData.XP;
+        StagesScreen(menu).ShowResults();
+
+        CareerResultsPopup results = menu.CareerResultsPopup;
+        Assert.True(results.IsStillOpen());
+        Assert.True(tweets.IsStillOpen());
+        Assert.StartsWith("+" + objective.RewardSoftCurrency + " ", Get<TextMeshProUGUI>(results, "softRewardLabel").text);
+        results.CustomClose();
+        Assert.True(Engine.RunUntil(() => !results.IsStillOpen(), 2000));
+        Assert.Equal(5000 + objective.RewardSoftCurrency, PlayerInventory.Instance.SoftCurrencyAmount);
+        Assert.Equal(xp + objective.RewardPlayerExperience, GameDataManager.Instance.PlayerStateData.XP);
+        Assert.True(competition.GetLastPlayedStageObjective().RewardsClaimed);
     }
 }
