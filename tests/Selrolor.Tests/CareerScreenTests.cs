@@ -104,19 +104,33 @@ public class CareerScreenTests
         Assert.Equal(competition.EtapesDataList[1].StaticData.EtapeId, competition.SelectedEtapeId);
     }
 
+    // the bronze event of the week, its data made as the hub's check makes it
+    static MultiEventStaticData BronzeEvent()
+    {
+        MultiEventStaticData bronze = GameDataManager.Instance.BronzeEventsStaticDataList[0];
+        bronze.StartTime = ServerTime.Now.AddDays(-1);
+        bronze.EndTime = ServerTime.Now.AddDays(1);
+        Assert.False(GameDataManager.Instance.MultiplayerStateData.IsPlayerEventOutdated(TournamentType.BRONZE_ONLY));
+        return bronze;
+    }
+
+    // the menu scene's weekly event screen, its start box knowing it
+    static WeeklyScreen WeeklyScreen(FENVALINScreenManager menu)
+    {
+        WeeklyScreen weekly = Screen<WeeklyScreen>("WeeklyScreen", "WeeklyEventMultiplayerRanking");
+        menu.WeeklyEventScreen = weekly;
+        weekly.WeeklyEventLaunchStage.WeeklyScreen = weekly;
+        return weekly;
+    }
+
     [Fact]
     public void TheHubsMultiEventButtonOpensTheEventWhoseLaunchEntersItsLeaderboardsAndAsksForTheRace()
     {
         NewPlayer(server, StartingInventory());
-        MultiEventStaticData bronze = GameDataManager.Instance.BronzeEventsStaticDataList[0];
-        bronze.StartTime = ServerTime.Now.AddDays(-1);
-        bronze.EndTime = ServerTime.Now.AddDays(1);
+        MultiEventStaticData bronze = BronzeEvent();
         MultiplayerStateData multiplayer = GameDataManager.Instance.MultiplayerStateData;
-        Assert.False(multiplayer.IsPlayerEventOutdated(TournamentType.BRONZE_ONLY));
         FENVALINScreenManager menu = MenuOnHub();
-        WeeklyScreen weekly = Screen<WeeklyScreen>("WeeklyScreen");
-        menu.WeeklyEventScreen = weekly;
-        weekly.WeeklyEventLaunchStage.WeeklyScreen = weekly;
+        WeeklyScreen weekly = WeeklyScreen(menu);
         var multiplayerButton = Get<MainHubMultiplayerButton>(menu.MainScreen, "multiplayerButton");
 
         Assert.True(Engine.RunUntil(() => Get<TournamentType>(multiplayerButton, "currentContentType") == TournamentType.BRONZE_ONLY, 2000));
@@ -131,6 +145,33 @@ public class CareerScreenTests
         Assert.Equal(TournamentType.BRONZE_ONLY, launched.TournamentType);
         Assert.Equal(1, launched.StageParticipations);
         Assert.True(Engine.RunUntil(() => launched.YellowScore == 0 && launched.GreenScore == 0 && launched.PolkaScore == 0, 2000));
+    }
+
+    [Fact]
+    public void BackFromAnEventsStageTheWeeklyScreenShowsThePlayersRanksAndScoresInTheEventsRankings()
+    {
+        NewPlayer(server, StartingInventory());
+        Wait((ok, fail) => PlayerProfile.Instance.SetUniqueTeamName(false, "WEEKLY " + System.Guid.NewGuid().ToString("N").Substring(0, 6), unique => ok()));
+        BronzeEvent();
+        MultiplayerStateData multiplayer = GameDataManager.Instance.MultiplayerStateData;
+        multiplayer.StartEvent(TournamentType.BRONZE_ONLY);
+        MultiEventData bronze = multiplayer.GetMultiEventData(TournamentType.BRONZE_ONLY);
+        bronze.FetchCurrentLeaderboardsAndRanks(bronze.SubmitZeroScores);
+        Assert.True(Engine.RunUntil(() => bronze.PolkaScore == 0, 2000));
+        bronze.SubmitScores(1, 5, 3);   // the stage's points, as its end submits them
+        Assert.True(Engine.RunUntil(() => bronze.YellowScore == 1 && bronze.GreenScore == 5 && bronze.PolkaScore == 3, 2000));
+
+        WeeklyScreen weekly = WeeklyScreen(MenuOnHub());
+        weekly.Setup(TournamentType.BRONZE_ONLY);
+        Assert.Equal("5", weekly.WeeklyEventMyRanksScreen.GreenScoreLabel.text);
+        Assert.Equal(bronze.PolkaRank.ToString(), weekly.WeeklyEventMyRanksScreen.PolkaRankLabel.text);
+        WeeklyEventMultiplayerRanking rankings = weekly.WeeklyEventMultiplayerRanking;
+        Assert.True(Engine.RunUntil(() => rankings.PlayerRank.labelTime.text == "1" && rankings.rankInfoList.Count > 0, 2000));
+        Assert.Equal(bronze.YellowRank.ToString(), rankings.PlayerRank.labelRanking.text);
+        Assert.Contains(rankings.rankInfoList, row => row.team == PlayerProfile.Instance.UniqueTeamName && row.value == 1);
+
+        rankings.ShowGreenRanking();
+        Assert.True(Engine.RunUntil(() => rankings.PlayerRank.labelTime.text == "5" && rankings.rankInfoList.Exists(row => row.value == 5), 2000));
     }
 
     // a player on the day of the first daily challenge, its data made as the hub's check makes it
