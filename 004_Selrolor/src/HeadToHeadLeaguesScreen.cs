@@ -66,7 +66,7 @@ public class HeadToHeadLeaguesScreen : AbstractScreen
 		string separator = inOneLine ? "  " : "\n";
 		FenvaLin.Localization.LocalizationManager localization = Singleton<FenvaLin.Localization.LocalizationManager>.Instance;
 		label.text = teamRating + separator + bikeLevel + separator
-			+ localization.GetLocalizedString(leagueInternalName) + separator
+			+ BelviniaLeaguesManager.GetLeagueLocalizedName(leagueInternalName) + separator
 			+ fans + " " + localization.GetLocalizedString("ID_FANS").ToLower();
 	}
 

@@ -303,6 +303,30 @@ public class CareerScreenTests
     }
 
     [Fact]
+    public void AMatchPlayedAgainstARivalIsListedAsHisTurnWithItsScore()
+    {
+        NewPlayer(server, StartingInventory());
+        string rivalName = "RIVAL " + System.Guid.NewGuid().ToString("N").Substring(0, 6);
+        PlayerProfile.Instance.SetLeagueInternalName("bronze");
+        Wait((ok, fail) => PlayerProfile.Instance.SetUniqueTeamName(false, rivalName, unique => ok()));
+        NewPlayer(server, StartingInventory());
+        HeadToHeadRivalData rival = null;
+        BelviniaManager.Instance.SelectNewRival(r => rival = r, "bronze");
+        Assert.True(Engine.RunUntil(() => rival != null, 2000));
+        BelviniaManager.Instance.PlayRivalStarted(rival);
+        BelviniaManager.Instance.PlayRivalFinished(rival, true);   // the first match won
+
+        HeadToHeadLeaguesScreen screen = HeadToHeadScreen();
+        GoToLeagues(screen);
+        HeadToHeadLeaguesRivalRow row = Get<System.Collections.Generic.List<GameObject>>(Get<HeadToHeadLeaguesScreenRivals>(screen, "rivals"), "rows")
+            .Select(r => r.GetComponent<HeadToHeadLeaguesRivalRow>()).Single(r => r != null);
+        Assert.Equal(rivalName, Get<TextMeshProUGUI>(row, "rivalNameLabel").text);
+        Assert.False(Get<Button>(row, "playButton").gameObject.activeSelf);
+        Assert.EndsWith(" 1", Get<TextMeshProUGUI>(row, "winsCountLabel").text);
+        Assert.EndsWith("\n1/" + GameDataManager.Instance.HeadToHeadStaticData.RemachesCount, Get<TextMeshProUGUI>(row, "matchesCountLabel").text);
+    }
+
+    [Fact]
     public void ANewPlayersFirstLeagueIsAnnouncedAndTheLeaguesScreenShowsHisGroupRankTheBestPlayersAndTheLeagues()
     {
         NewPlayer(server, StartingInventory());
