@@ -58,28 +58,43 @@ public class CareerScreenTests
         return menu;
     }
 
-    [Fact]
-    public void ACompetitionsCardOpensItsStagesWhoseStartButtonAsksForTheRaceOfTheStageReached()
+    // the first competition run with the player's team
+    static CompetitionStateData CareerRun()
     {
-        NewPlayer(server, StartingInventory());
-        FENVALINScreenManager menu = MenuOnHub();
         CareerStateData career = GameDataManager.Instance.CareerStateData;
         career.InitInside();
         CompetitionStateData competition = career.CompetitionStateDataList[0];
+        career.SetSelectedCompetition(competition.StaticData.CompetitionId);
         competition.InitializeWithTeam(new TeamData(null, true, false));
-        competition.UnlockNextEtapeIfNeeded(competition.EtapesDataList[0].StaticData.EtapeId, 1);
-        Wait((ok, fail) => competition.SaveDynamicData(ok, true));
-        competition.Reset(false, false, false);
+        return competition;
+    }
 
+    // the menu scene's stages screen: the energy panel's card prefab, fill and morale buttons for five riders
+    static StagesScreen StagesScreen(FENVALINScreenManager menu)
+    {
         StagesScreen stages = Screen<StagesScreen>("StagesScreen");
         stages.EnergyFill.PrefabCard = Card().gameObject;
         stages.EnergyFill.PrefabCard.SetActive(true);
         stages.EnergyFill.cardList = new CyclistCardView[0];
         Items<TwoStatesButton>(stages.EnergyFill, "Buttons", 5);
         Items<Button>(Get<Selrolor.FenvaLin.MoraleFillController>(stages.EnergyFill, "moraleFillController"), "moraleButtons", 5);
-        var cards = Make<CareersCardsList>("CareersCardsList");
-        cards.targetScreen = stages;
-        cards.Redirect(competition.StaticData.CompetitionId);
+        menu.StageScreen = stages;
+        menu.MainScreen.CareerCardList.targetScreen = stages;
+        return stages;
+    }
+
+    [Fact]
+    public void ACompetitionsCardOpensItsStagesWhoseStartButtonAsksForTheRaceOfTheStageReached()
+    {
+        NewPlayer(server, StartingInventory());
+        FENVALINScreenManager menu = MenuOnHub();
+        CompetitionStateData competition = CareerRun();
+        competition.UnlockNextEtapeIfNeeded(competition.EtapesDataList[0].StaticData.EtapeId, 1);
+        Wait((ok, fail) => competition.SaveDynamicData(ok, true));
+        competition.Reset(false, false, false);
+
+        StagesScreen stages = StagesScreen(menu);
+        menu.MainScreen.CareerCardList.Redirect(competition.StaticData.CompetitionId);
         Assert.True(Engine.RunUntil(() => menu.currentScreen == stages, 2000));
         Assert.Equal(competition.PlayerTeam.Cyclists.Count, stages.EnergyFill.cardList.Length);
 
@@ -89,19 +104,33 @@ public class CareerScreenTests
         Assert.Equal(competition.EtapesDataList[1].StaticData.EtapeId, competition.SelectedEtapeId);
     }
 
+    // the bronze event of the week, its data made as the hub's check makes it
+    static MultiEventStaticData BronzeEvent()
+    {
+        MultiEventStaticData bronze = GameDataManager.Instance.BronzeEventsStaticDataList[0];
+        bronze.StartTime = ServerTime.Now.AddDays(-1);
+        bronze.EndTime = ServerTime.Now.AddDays(1);
+        Assert.False(GameDataManager.Instance.MultiplayerStateData.IsPlayerEventOutdated(TournamentType.BRONZE_ONLY));
+        return bronze;
+    }
+
+    // the menu scene's weekly event screen, its start box knowing it
+    static WeeklyScreen WeeklyScreen(FENVALINScreenManager menu)
+    {
+        WeeklyScreen weekly = Screen<WeeklyScreen>("WeeklyScreen", "WeeklyEventMultiplayerRanking");
+        menu.WeeklyEventScreen = weekly;
+        weekly.WeeklyEventLaunchStage.WeeklyScreen = weekly;
+        return weekly;
+    }
+
     [Fact]
     public void TheHubsMultiEventButtonOpensTheEventWhoseLaunchEntersItsLeaderboardsAndAsksForTheRace()
     {
         NewPlayer(server, StartingInventory());
-        MultiEventStaticData bronze = GameDataManager.Instance.BronzeEventsStaticDataList[0];
-        bronze.StartTime = ServerTime.Now.AddDays(-1);
-        bronze.EndTime = ServerTime.Now.AddDays(1);
+        MultiEventStaticData bronze = BronzeEvent();
         MultiplayerStateData multiplayer = GameDataManager.Instance.MultiplayerStateData;
-        Assert.False(multiplayer.IsPlayerEventOutdated(TournamentType.BRONZE_ONLY));
         FENVALINScreenManager menu = MenuOnHub();
-        WeeklyScreen weekly = Screen<WeeklyScreen>("WeeklyScreen");
-        menu.WeeklyEventScreen = weekly;
-        weekly.WeeklyEventLaunchStage.WeeklyScreen = weekly;
+        WeeklyScreen weekly = WeeklyScreen(menu);
         var multiplayerButton = Get<MainHubMultiplayerButton>(menu.MainScreen, "multiplayerButton");
 
         Assert.True(Engine.RunUntil(() => Get<TournamentType>(multiplayerButton, "currentContentType") == TournamentType.BRONZE_ONLY, 2000));
@@ -116,6 +145,33 @@ public class CareerScreenTests
         Assert.Equal(TournamentType.BRONZE_ONLY, launched.TournamentType);
         Assert.Equal(1, launched.StageParticipations);
         Assert.True(Engine.RunUntil(() => launched.YellowScore == 0 && launched.GreenScore == 0 && launched.PolkaScore == 0, 2000));
+    }
+
+    [Fact]
+    public void BackFromAnEventsStageTheWeeklyScreenShowsThePlayersRanksAndScoresInTheEventsRankings()
+    {
+        NewPlayer(server, StartingInventory());
+        Wait((ok, fail) => PlayerProfile.Instance.SetUniqueTeamName(false, "WEEKLY " + System.Guid.NewGuid().ToString("N").Substring(0, 6), unique => ok()));
+        BronzeEvent();
+        MultiplayerStateData multiplayer = GameDataManager.Instance.MultiplayerStateData;
+        multiplayer.StartEvent(TournamentType.BRONZE_ONLY);
+        MultiEventData bronze = multiplayer.GetMultiEventData(TournamentType.BRONZE_ONLY);
+        bronze.FetchCurrentLeaderboardsAndRanks(bronze.SubmitZeroScores);
+        Assert.True(Engine.RunUntil(() => bronze.PolkaScore == 0, 2000));
+        bronze.SubmitScores(1, 5, 3);   // the stage's points, as its end submits them
+        Assert.True(Engine.RunUntil(() => bronze.YellowScore == 1 && bronze.GreenScore == 5 && bronze.PolkaScore == 3, 2000));
+
+        WeeklyScreen weekly = WeeklyScreen(MenuOnHub());
+        weekly.Setup(TournamentType.BRONZE_ONLY);
+        Assert.Equal("5", weekly.WeeklyEventMyRanksScreen.GreenScoreLabel.text);
+        Assert.Equal(bronze.PolkaRank.ToString(), weekly.WeeklyEventMyRanksScreen.PolkaRankLabel.text);
+        WeeklyEventMultiplayerRanking rankings = weekly.WeeklyEventMultiplayerRanking;
+        Assert.True(Engine.RunUntil(() => rankings.PlayerRank.labelTime.text == "1" && rankings.rankInfoList.Count > 0, 2000));
+        Assert.Equal(bronze.YellowRank.ToString(), rankings.PlayerRank.labelRanking.text);
+        Assert.Contains(rankings.rankInfoList, row => row.team == PlayerProfile.Instance.UniqueTeamName && row.value == 1);
+
+        rankings.ShowGreenRanking();
+        Assert.True(Engine.RunUntil(() => rankings.PlayerRank.labelTime.text == "5" && rankings.rankInfoList.Exists(row => row.value == 5), 2000));
     }
 
     // a player on the day of the first daily challenge, its data made as the hub's check makes it
@@ -247,6 +303,30 @@ public class CareerScreenTests
     }
 
     [Fact]
+    public void AMatchPlayedAgainstARivalIsListedAsHisTurnWithItsScore()
+    {
+        NewPlayer(server, StartingInventory());
+        string rivalName = "RIVAL " + System.Guid.NewGuid().ToString("N").Substring(0, 6);
+        PlayerProfile.Instance.SetLeagueInternalName("bronze");
+        Wait((ok, fail) => PlayerProfile.Instance.SetUniqueTeamName(false, rivalName, unique => ok()));
+        NewPlayer(server, StartingInventory());
+        HeadToHeadRivalData rival = null;
+        BelviniaManager.Instance.SelectNewRival(r => rival = r, "bronze");
+        Assert.True(Engine.RunUntil(() => rival != null, 2000));
+        BelviniaManager.Instance.PlayRivalStarted(rival);
+        BelviniaManager.Instance.PlayRivalFinished(rival, true);   // the first match won
+
+        HeadToHeadLeaguesScreen screen = HeadToHeadScreen();
+        GoToLeagues(screen);
+        HeadToHeadLeaguesRivalRow row = Get<System.Collections.Generic.List<GameObject>>(Get<HeadToHeadLeaguesScreenRivals>(screen, "rivals"), "rows")
+            .Select(r => r.GetComponent<HeadToHeadLeaguesRivalRow>()).Single(r => r != null);
+        Assert.Equal(rivalName, Get<TextMeshProUGUI>(row, "rivalNameLabel").text);
+        Assert.False(Get<Button>(row, "playButton").gameObject.activeSelf);
+        Assert.EndsWith(" 1", Get<TextMeshProUGUI>(row, "winsCountLabel").text);
+        Assert.EndsWith("\n1/" + GameDataManager.Instance.HeadToHeadStaticData.RemachesCount, Get<TextMeshProUGUI>(row, "matchesCountLabel").text);
+    }
+
+    [Fact]
     public void ANewPlayersFirstLeagueIsAnnouncedAndTheLeaguesScreenShowsHisGroupRankTheBestPlayersAndTheLeagues()
     {
         NewPlayer(server, StartingInventory());
@@ -275,5 +355,30 @@ public class CareerScreenTests
         Assert.Equal(BelviniaManager.Instance.GetBestLeaguePlayersScores().Count == 0, Get<GameObject>(best, "emptyRankingInfoParent").activeSelf);
         var leagues = Get<LeaguesScreenLeaguesInfo>(screen, "leaguesInfo");
         Assert.Equal(GameDataManager.Instance.LeagueInfoList.Count, Get<GameObject>(leagues, "leagueInfoParent").transform.childCount);
+    }
+
+    [Fact]
+    public void BackFromAStageWonTheResultsPopupTweetsAndGivesTheStageObjectivesRewards()
+    {
+        NewPlayer(server, StartingInventory(), soft: 5000);
+        FENVALINScreenManager menu = MenuOnHub(typeof(CareerResultsPopup));
+        CareerTweetModal tweets = CareerTests.Modal<CareerTweetModal>("CareerTweetModal");
+        CompetitionStateData competition = CareerRun();
+        EtapeObjectivesStaticData objective = competition.EtapesDataList[0].StaticData.ObjectivesStaticData;
+        competition.GetLastPlayedStageObjective().UpdateObjectives(1, 0, 0);   // the race's result: the stage won
+        competition.PlayerWonLastStage = true;
+        competition.ClosestEnemyTeam = "RIVALS";
+        int xp = GameDataManager.Instance.PlayerStateData.XP;
+        StagesScreen(menu).ShowResults();
+
+        CareerResultsPopup results = menu.CareerResultsPopup;
+        Assert.True(results.IsStillOpen());
+        Assert.True(tweets.IsStillOpen());
+        Assert.StartsWith("+" + objective.RewardSoftCurrency + " ", Get<TextMeshProUGUI>(results, "softRewardLabel").text);
+        results.CustomClose();
+        Assert.True(Engine.RunUntil(() => !results.IsStillOpen(), 2000));
+        Assert.Equal(5000 + objective.RewardSoftCurrency, PlayerInventory.Instance.SoftCurrencyAmount);
+        Assert.Equal(xp + objective.RewardPlayerExperience, GameDataManager.Instance.PlayerStateData.XP);
+        Assert.True(competition.GetLastPlayedStageObjective().RewardsClaimed);
     }
 }
