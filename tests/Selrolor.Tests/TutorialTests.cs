@@ -28,6 +28,7 @@ public class TutorialTests : System.IDisposable
         TutorialController.TUTORIAL_BREAK_I = false;
         BelviniaManager.ResourcesInitializer = null;
         Time.timeScale = 1;
+        FENVALINScreenManager.SCREEN_TO_REDIRECT = FENVALINScreenManager.ScreenToRedirectType.NONE;
     }
 
     // The menu scene's screen manager with its tutorial objects, the tutorial on as the scene has it.
@@ -44,6 +45,31 @@ public class TutorialTests : System.IDisposable
         menu.screenList = new AbstractScreen[0];
         menu.interactiveElementsList = null;
         return menu;
+    }
+
+    // The race scene the tutorial menu loads (the stage RaceStageTests sets up) with the top of the race UI and its
+    // widgets (the riders' cards, the action choice) and the tutorial's UI, which the tutorial points at.
+    static GameplayController TutorialStage(out InGameTopUIController top)
+    {
+        Assert.True(Engine.RunUntil(() => SceneManager.LoadedScenes.Contains("Gameplay"), 2000));
+        Engine.Frame();   // the load clears the menu scene
+        Make<TutorialUI>("TutorialUI").gameObject.SetActive(true);
+        GameplayController controller = RaceStageTests.Stage("CountrysideUnitedKingdom");
+        // what a player's win plays: particles, the UI fading, the bottom bar (the speed label four levels in) hidden
+        Set(controller, "winParticlesAnimation", new GameObject("WinParticles"));
+        Set(GameplayUI.Instance, "canvasGroup", GameplayUI.Instance.gameObject.AddComponent<CanvasGroup>());
+        Transform bar = new GameObject("SpeedBar").transform;
+        bar.SetParent(new GameObject("BottomBar").transform);
+        GameplayUI.Instance.BottomUI.FastForwardingLabel.transform.parent.parent.SetParent(bar);
+        top = Make<InGameTopUIController>("UIController", GameplayUI.Instance.transform);
+        top.InGameCardPrefab = Make<InGameCardController>("InGameCard").gameObject;
+        top.InGameCardPrefab.AddComponent<RectTransform>();
+        top.InGameNotificationController.PrefabActionButton = Make<InGameActionButton>("ActionButton").gameObject;
+        top.InGameNotificationController.PrefabActionButton.AddComponent<RectTransform>();
+        top.gameObject.SetActive(true);
+        GameplayUI.Instance.TopUI = top;
+        Engine.Frame();
+        return controller;
     }
 
     [Fact]
@@ -131,19 +157,8 @@ public class TutorialTests : System.IDisposable
         typeof(Selrolor.Resources.ResourcesInitializer).GetProperty("Settings").SetValue(BelviniaManager.ResourcesInitializer, settings.ToList());
         PlayerProfile.Instance.SetTutorialStep(9);
         TutorialMenu().gameObject.SetActive(true);
-        Assert.True(Engine.RunUntil(() => SceneManager.LoadedScenes.Contains("Gameplay"), 2000));
-        Engine.Frame();   // the load clears the menu scene
 
-        GameplayController controller = RaceStageTests.Stage("CountrysideUnitedKingdom");
-        // the top of the race UI with its widgets (the riders' cards, the action choice), which the tutorial points at
-        InGameTopUIController top = Make<InGameTopUIController>("UIController", GameplayUI.Instance.transform);
-        top.InGameCardPrefab = Make<InGameCardController>("InGameCard").gameObject;
-        top.InGameNotificationController.PrefabActionButton = Make<InGameActionButton>("ActionButton").gameObject;
-        top.InGameNotificationController.PrefabActionButton.AddComponent<RectTransform>();
-        top.gameObject.SetActive(true);
-        GameplayUI.Instance.TopUI = top;
-        Engine.Frame();
-        Make<TutorialUI>("TutorialUI").gameObject.SetActive(true);
+        GameplayController controller = TutorialStage(out InGameTopUIController top);
         TutorialUI.Instance.I3_BRING_SUPPLIES = Make<IngameTutorialStepUIWithMovingRectangle>("I3_BRING_SUPPLIES");
         TutorialUI.Instance.I3_WAIT_FOR_RIDER_COMBACK = Make<IngameTutorialStepUIWithMovingRectangle>("I3_WAIT_FOR_RIDER_COMBACK");
         var tutorial = (GameplayControllerHandlerTutorial)controller.Adaptee;
@@ -173,5 +188,28 @@ public class TutorialTests : System.IDisposable
         Assert.True(Engine.RunUntil(() => PlayerProfile.Instance.GetTutorialStep() == 11, 2000));
         Assert.Equal(soft + 1000, PlayerInventory.Instance.SoftCurrencyAmount);
         Assert.Equal(xp + 15, GameDataManager.Instance.PlayerStateData.XP);
+    }
+
+    // In-game tutorial V: a normal stage of the first competition, its advices read first, then a hint frame pointing
+    // at a card with an action to take, until the stage is finished.
+    [Fact]
+    public void TheFifthInGameTutorialPointsAtActionsThroughItsStage()
+    {
+        NewPlayer(server, StartingInventory());
+        GameDataManager.Instance.PlayerStateData.TeamDataList[0] = new TeamData(null, true, false, PlayerInventory.Instance.BoughtCyclistsIds.Take(5).ToArray());
+        PlayerProfile.Instance.SetTutorialStep(15);
+        TutorialMenu().gameObject.SetActive(true);
+        GameplayController controller = TutorialStage(out InGameTopUIController top);
+        Assert.IsType<GameplayControllerHandlerNormal>(controller.Adaptee);
+        controller.StartGame();
+        IngameTutorialAdvices advices = TutorialUI.Instance.I6_ADDITIONAL_ADVICES;
+        Assert.True(advices.gameObject.activeSelf);   // the stage's advices first, the race waiting until they are read
+        bool pointed = false;
+        Assert.True(Engine.RunUntil(() =>
+        {
+            if (advices.gameObject.activeSelf) advices.Tapped();
+            pointed |= TutorialUI.Instance.I5_MOVING_RECTANGLE.targetObject != null;
+            return pointed && controller.Finished;
+        }, 30000));
     }
 }
