@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using FenvaLin.Player;
@@ -6,7 +7,8 @@ using UnityEngine;
 using Xunit;
 
 // A career stage run from the player loop: the Gameplay scene's controller with its prefabs, the first competition
-// started with the player's team, frames until the stage is finished: gates give points, all finish ranked.
+// started with the player's team after the start's files are loaded, frames until the stage is finished: the riders split into
+// groups and join again, gates give points, all finish ranked.
 // The in-race UI is built only as far as GameplayUI's Awake finds it (its controllers' inner widgets stay unset).
 [Collection("Sdk")]
 public class RaceStageTests
@@ -61,7 +63,26 @@ public class RaceStageTests
         return prefab;
     }
 
-    // The Gameplay scene of the selected stage: its controller with its prefabs, the environment's bundle taken as loaded.
+    internal static GameplayController Stage()
+    {
+        // the start's files: the spreadsheets, the AI networks and the asset bundle manifest
+        Assert.True(Selrolor.Tests.StartFilesTests.RunFilesLoading());
+        CareerTests.NewPlayer();
+        bool items = false;
+        FenvaLin.ResourcesManagement.ItemDatabase.Instance.LoadItemDatabase(() => PlayerInventory.Instance.LoadPlayerInventory(() => items = true), null);
+        Assert.True(Engine.RunUntil(() => items, 2000));
+        CareerStateData career = Singleton<GameDataManager>.Instance.CareerStateData;
+        career.InitInside();
+        CompetitionStateData competition = career.CompetitionStateDataList[0];
+        competition.InitializeWithTeam(new TeamData(Singleton<GameDataManager>.Instance.TeamsStaticDataList[0], true, false));
+        career.SetSelectedCompetition(competition.StaticData.CompetitionId);
+        EtapeData etape = competition.EtapesDataList.First(e => e.StaticData.MapFileName == "map_mountain_01" && !Singleton<GameDataManager>.Instance.TutorialAdvicesData.AvailableAdvices.ContainsKey((int)e.StaticData.EtapeId));
+        competition.SelectedEtapeId = etape.StaticData.EtapeId;
+
+        return Stage(etape.StaticData.EnvironmentTypeName);
+    }
+
+    // The Gameplay scene of the selected stage: its controller with its prefabs; it then downloads and loads the environment's bundle.
     internal static GameplayController Stage(string environment)
     {
         GameObject sprites = Engine.NewPrefab("MapSpritesReferences_" + environment, typeof(MapSpritesReferences));
@@ -93,33 +114,39 @@ public class RaceStageTests
         controller.CyclistCamera = new GameObject("CyclistCamera").AddComponent<Camera>();
         controller.ForegroundsCamera = new GameObject("ForegroundsCamera").AddComponent<Camera>();
         scene.SetActive(true);
-
-        // the environment bundle (the map's sprites) is not served: the scene goes on as once it is loaded
-        UnityEngine.Object.DestroyImmediate(GameObject.Find("EnvironmentDownloader"));
-        typeof(GameplayController).GetMethod("EnvironmentLoaded", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(controller, null);
         return controller;
     }
 
     [Fact]
     public void AStageRunsFromTheStartToItsResults()
     {
-        CareerTests.NewPlayer();
-        bool items = false;
-        FenvaLin.ResourcesManagement.ItemDatabase.Instance.LoadItemDatabase(() => PlayerInventory.Instance.LoadPlayerInventory(() => items = true), null);
-        Assert.True(Engine.RunUntil(() => items, 2000));
-        CareerStateData career = Singleton<GameDataManager>.Instance.CareerStateData;
-        career.InitInside();
-        CompetitionStateData competition = career.CompetitionStateDataList[0];
-        competition.InitializeWithTeam(new TeamData(Singleton<GameDataManager>.Instance.TeamsStaticDataList[0], true, false));
-        career.SetSelectedCompetition(competition.StaticData.CompetitionId);
-        EtapeData etape = competition.EtapesDataList.First(e => e.StaticData.MapFileName == "map_mountain_01" && !Singleton<GameDataManager>.Instance.TutorialAdvicesData.AvailableAdvices.ContainsKey((int)e.StaticData.EtapeId));
-        competition.SelectedEtapeId = etape.StaticData.EtapeId;
-
-        GameplayController controller = Stage(etape.StaticData.EnvironmentTypeName);
-        Assert.True(controller.ScenePreparationStarted);
+        GameplayController controller = Stage();
+        // the environment bundle is downloaded and loaded (its PrefabDatabase a blank placeholder: the one above holds the map's sprites)
+        Assert.True(Engine.RunUntil(() => controller.ScenePreparationStarted, 100000));
         Assert.True(controller.Cyclists.Count > 0);
         controller.StartGame();
-        Assert.True(Engine.RunUntil(() => controller.Finished, 30000));
+
+        // at each regrouping before the finish, riders next to each other are in one group within the splitting gap, in two past the merging gap
+        List<Group> groups = controller.Groups;
+        int mostGroups = 1;
+        bool merged = false;
+        Assert.True(Engine.RunUntil(() =>
+        {
+            if (controller.Groups != groups && !controller.Cyclists.Any(c => c.Finished))
+            {
+                groups = controller.Groups;
+                List<Cyclist> order = controller.Cyclists.OrderByDescending(c => c.Position.x).ToList();
+                for (int i = 1; i < order.Count; i++)
+                {
+                    float gap = order[i - 1].Position.x - order[i].Position.x;
+                    Assert.True(order[i].Group == order[i - 1].Group ? gap < Globals.GROUPS_SPLITTING_GAP + 0.1f : gap > Globals.GROUPS_MERGING_GAP - 0.1f);
+                }
+                merged |= groups.Count < mostGroups;
+                mostGroups = System.Math.Max(mostGroups, groups.Count);
+            }
+            return controller.Finished;
+        }, 30000));
+        Assert.True(mostGroups > 1 && merged);
 
         EtapeGateData finish = Enumerable.Range(0, controller.Map.LengthInTiles).Select(controller.Map.GetGate).Last(g => g != null);
         Assert.Equal(controller.Cyclists.Count, finish.Ranking.Count);

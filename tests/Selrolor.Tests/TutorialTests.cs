@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using FenvaLin.Player;
-using Selrolor.Belvinia.Entities;
+using Selrolor.Belvinia.Services;
 using Selrolor.Tests.Sdk;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -47,28 +47,21 @@ public class TutorialTests : System.IDisposable
         return menu;
     }
 
-    // The race scene the tutorial menu loads (the stage RaceStageTests sets up) with the top of the race UI and its
-    // widgets (the riders' cards, the action choice) and the tutorial's UI, which the tutorial points at.
+    // The race scene the tutorial menu loads: the stage and its UI as the race tests set them up, and the tutorial's UI.
     static GameplayController TutorialStage(out InGameTopUIController top)
     {
         Assert.True(Engine.RunUntil(() => SceneManager.LoadedScenes.Contains("Gameplay"), 2000));
         Engine.Frame();   // the load clears the menu scene
         Make<TutorialUI>("TutorialUI").gameObject.SetActive(true);
         GameplayController controller = RaceStageTests.Stage("CountrysideUnitedKingdom");
-        // what a player's win plays: particles, the UI fading, the bottom bar (the speed label four levels in) hidden
-        Set(controller, "winParticlesAnimation", new GameObject("WinParticles"));
-        Set(GameplayUI.Instance, "canvasGroup", GameplayUI.Instance.gameObject.AddComponent<CanvasGroup>());
-        Transform bar = new GameObject("SpeedBar").transform;
-        bar.SetParent(new GameObject("BottomBar").transform);
-        GameplayUI.Instance.BottomUI.FastForwardingLabel.transform.parent.parent.SetParent(bar);
-        top = Make<InGameTopUIController>("UIController", GameplayUI.Instance.transform);
-        top.InGameCardPrefab = Make<InGameCardController>("InGameCard").gameObject;
-        top.InGameCardPrefab.AddComponent<RectTransform>();
-        top.InGameNotificationController.PrefabActionButton = Make<InGameActionButton>("ActionButton").gameObject;
-        top.InGameNotificationController.PrefabActionButton.AddComponent<RectTransform>();
-        top.gameObject.SetActive(true);
-        GameplayUI.Instance.TopUI = top;
+        controller.GameplayUIPrefab = RaceHudTests.GameplayUIPrefab();
+        Set(controller, "winParticlesAnimation", new GameObject("WinParticles"));   // a player's win plays it
+        // the environment bundle (the map's sprites) is not served: the scene goes on as once it is loaded
+        UnityEngine.Object.DestroyImmediate(GameObject.Find("EnvironmentDownloader"));
+        Call(controller, "EnvironmentLoaded");
         Engine.Frame();
+        Set(GameplayUI.Instance, "canvasGroup", GameplayUI.Instance.gameObject.AddComponent<CanvasGroup>());   // faded by a win
+        top = GameplayUI.Instance.TopUI;
         return controller;
     }
 
@@ -149,12 +142,9 @@ public class TutorialTests : System.IDisposable
     {
         NewPlayer(server, StartingInventory());
         GameDataManager.Instance.PlayerStateData.TeamDataList[0] = new TeamData(null, true, false, PlayerInventory.Instance.BoughtCyclistsIds.Take(5).ToArray());
-        // the settings as the start's initialization zip hands them to ResourcesInitializer (data/ serves no zip)
-        IList<Setting> settings = null;
-        BelviniaManager.Instance.GetSettingsByName("ingame_part", found => settings = found, null);
-        Assert.True(Engine.RunUntil(() => settings != null, 2000));
-        BelviniaManager.ResourcesInitializer = new Selrolor.Resources.ResourcesInitializer(null, null, null, null);
-        typeof(Selrolor.Resources.ResourcesInitializer).GetProperty("Settings").SetValue(BelviniaManager.ResourcesInitializer, settings.ToList());
+        // the start's resources as ItemDatabaseLoading loads them, with the tutorial rewards' settings
+        BelviniaManager.ResourcesInitializer = new Selrolor.Resources.ResourcesInitializer(Registry.FileResourceRequestFactory, Registry.ExternalDownloadRequestFactory, Registry.ProtocolSerializer, Registry.PlatformURL.Scheme);
+        SdkFixture.Run(BelviniaManager.ResourcesInitializer.Initialize());
         PlayerProfile.Instance.SetTutorialStep(9);
         TutorialMenu().gameObject.SetActive(true);
 
