@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using FenvaLin.Player;
-using Selrolor.Belvinia.Entities;
+using Selrolor.Belvinia.Services;
 using Selrolor.Tests.Sdk;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -28,6 +28,7 @@ public class TutorialTests : System.IDisposable
         TutorialController.TUTORIAL_BREAK_I = false;
         BelviniaManager.ResourcesInitializer = null;
         Time.timeScale = 1;
+        FENVALINScreenManager.SCREEN_TO_REDIRECT = FENVALINScreenManager.ScreenToRedirectType.NONE;
     }
 
     // The menu scene's screen manager with its tutorial objects, the tutorial on as the scene has it.
@@ -44,6 +45,24 @@ public class TutorialTests : System.IDisposable
         menu.screenList = new AbstractScreen[0];
         menu.interactiveElementsList = null;
         return menu;
+    }
+
+    // The race scene the tutorial menu loads: the stage and its UI as the race tests set them up, and the tutorial's UI.
+    static GameplayController TutorialStage(out InGameTopUIController top)
+    {
+        Assert.True(Engine.RunUntil(() => SceneManager.LoadedScenes.Contains("Gameplay"), 2000));
+        Engine.Frame();   // the load clears the menu scene
+        Make<TutorialUI>("TutorialUI").gameObject.SetActive(true);
+        GameplayController controller = RaceStageTests.Stage("CountrysideUnitedKingdom");
+        controller.GameplayUIPrefab = RaceHudTests.GameplayUIPrefab();
+        Set(controller, "winParticlesAnimation", new GameObject("WinParticles"));   // a player's win plays it
+        // the environment bundle (the map's sprites) is not served: the scene goes on as once it is loaded
+        UnityEngine.Object.DestroyImmediate(GameObject.Find("EnvironmentDownloader"));
+        Call(controller, "EnvironmentLoaded");
+        Engine.Frame();
+        Set(GameplayUI.Instance, "canvasGroup", GameplayUI.Instance.gameObject.AddComponent<CanvasGroup>());   // faded by a win
+        top = GameplayUI.Instance.TopUI;
+        return controller;
     }
 
     [Fact]
@@ -123,30 +142,13 @@ public class TutorialTests : System.IDisposable
     {
         NewPlayer(server, StartingInventory());
         GameDataManager.Instance.PlayerStateData.TeamDataList[0] = new TeamData(null, true, false, PlayerInventory.Instance.BoughtCyclistsIds.Take(5).ToArray());
-        // the settings as the start's initialization zip hands them to ResourcesInitializer (data/ serves no zip)
-        IList<Setting> settings = null;
-        BelviniaManager.Instance.GetSettingsByName("ingame_part", found => settings = found, null);
-        Assert.True(Engine.RunUntil(() => settings != null, 2000));
-        BelviniaManager.ResourcesInitializer = new Selrolor.Resources.ResourcesInitializer(null, null, null, null);
-        typeof(Selrolor.Resources.ResourcesInitializer).GetProperty("Settings").SetValue(BelviniaManager.ResourcesInitializer, settings.ToList());
+        // the start's resources as ItemDatabaseLoading loads them, with the tutorial rewards' settings
+        BelviniaManager.ResourcesInitializer = new Selrolor.Resources.ResourcesInitializer(Registry.FileResourceRequestFactory, Registry.ExternalDownloadRequestFactory, Registry.ProtocolSerializer, Registry.PlatformURL.Scheme);
+        SdkFixture.Run(BelviniaManager.ResourcesInitializer.Initialize());
         PlayerProfile.Instance.SetTutorialStep(9);
         TutorialMenu().gameObject.SetActive(true);
-        Assert.True(Engine.RunUntil(() => SceneManager.LoadedScenes.Contains("Gameplay"), 2000));
-        Engine.Frame();   // the load clears the menu scene
 
-        GameplayController controller = RaceStageTests.Stage("CountrysideUnitedKingdom");
-        // the environment bundle (the map's sprites) is not served: the scene goes on as once it is loaded
-        UnityEngine.Object.DestroyImmediate(GameObject.Find("EnvironmentDownloader"));
-        typeof(GameplayController).GetMethod("EnvironmentLoaded", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(controller, null);
-        // the top of the race UI with its widgets (the riders' cards, the action choice), which the tutorial points at
-        InGameTopUIController top = Make<InGameTopUIController>("UIController", GameplayUI.Instance.transform);
-        top.InGameCardPrefab = Make<InGameCardController>("InGameCard").gameObject;
-        top.InGameNotificationController.PrefabActionButton = Make<InGameActionButton>("ActionButton").gameObject;
-        top.InGameNotificationController.PrefabActionButton.AddComponent<RectTransform>();
-        top.gameObject.SetActive(true);
-        GameplayUI.Instance.TopUI = top;
-        Engine.Frame();
-        Make<TutorialUI>("TutorialUI").gameObject.SetActive(true);
+        GameplayController controller = TutorialStage(out InGameTopUIController top);
         TutorialUI.Instance.I3_BRING_SUPPLIES = Make<IngameTutorialStepUIWithMovingRectangle>("I3_BRING_SUPPLIES");
         TutorialUI.Instance.I3_WAIT_FOR_RIDER_COMBACK = Make<IngameTutorialStepUIWithMovingRectangle>("I3_WAIT_FOR_RIDER_COMBACK");
         var tutorial = (GameplayControllerHandlerTutorial)controller.Adaptee;
@@ -176,5 +178,28 @@ public class TutorialTests : System.IDisposable
         Assert.True(Engine.RunUntil(() => PlayerProfile.Instance.GetTutorialStep() == 11, 2000));
         Assert.Equal(soft + 1000, PlayerInventory.Instance.SoftCurrencyAmount);
         Assert.Equal(xp + 15, GameDataManager.Instance.PlayerStateData.XP);
+    }
+
+    // In-game tutorial V: a normal stage of the first competition, its advices read first, then a hint frame pointing
+    // at a card with an action to take, until the stage is finished.
+    [Fact]
+    public void TheFifthInGameTutorialPointsAtActionsThroughItsStage()
+    {
+        NewPlayer(server, StartingInventory());
+        GameDataManager.Instance.PlayerStateData.TeamDataList[0] = new TeamData(null, true, false, PlayerInventory.Instance.BoughtCyclistsIds.Take(5).ToArray());
+        PlayerProfile.Instance.SetTutorialStep(15);
+        TutorialMenu().gameObject.SetActive(true);
+        GameplayController controller = TutorialStage(out InGameTopUIController top);
+        Assert.IsType<GameplayControllerHandlerNormal>(controller.Adaptee);
+        controller.StartGame();
+        IngameTutorialAdvices advices = TutorialUI.Instance.I6_ADDITIONAL_ADVICES;
+        Assert.True(advices.gameObject.activeSelf);   // the stage's advices first, the race waiting until they are read
+        bool pointed = false;
+        Assert.True(Engine.RunUntil(() =>
+        {
+            if (advices.gameObject.activeSelf) advices.Tapped();
+            pointed |= TutorialUI.Instance.I5_MOVING_RECTANGLE.targetObject != null;
+            return pointed && controller.Finished;
+        }, 30000));
     }
 }
