@@ -100,6 +100,40 @@ public class RaceRulesTests
         Assert.InRange(leader.ExecutorStrategy.Effort, 0.01f, 0.99f);
     }
 
+    // A stage of a ten-team competition ridden (at the game's fast-forward) to its results: the next stage is unlocked,
+    // the riders keep their energy (at least 5000) and the player has 12 energy points to give for the next one, the
+    // morale items won wait for the career results, the riders' morale is saved, and the menu is asked for on the stage screen.
+    [Fact]
+    public void TheResultsUnlockTheNextStageKeepTheEnergyAndGoBackToTheStageScreen()
+    {
+        Engine.Reset();
+        server.Configure();
+        GameplayController race = RaceStageTests.Stage(1);
+        Singleton<FenvaLin.Player.PlayerProfile>.Instance.SetTutorialStep(4); // past the tutorial that gives the player's energy points for him
+        Assert.True(Engine.RunUntil(() => race.ScenePreparationStarted, 100000));
+        race.StartGame();
+        GameObject miniMap = new GameObject("MiniMap"); // the bottom bar's minimap, its panel (two levels up) hidden by the results
+        miniMap.transform.SetParent(new GameObject("Panel").transform);
+        miniMap.transform.parent.SetParent(new GameObject("Bar").transform);
+        GameplayUI.Instance.BottomUI.MiniMap = miniMap.AddComponent<MiniMap>();
+        CompetitionStateData competition = Singleton<GameDataManager>.Instance.CareerStateData.GetSelectedCompetition();
+        EtapeData played = competition.GetSelectedEtapeData();
+        CareerResultsPopup.MoraleItemsToGive.Clear();
+        FENVALINScreenManager.SCREEN_TO_REDIRECT = FENVALINScreenManager.ScreenToRedirectType.NONE;
+        race.SetFastForwardingSpeed(4f);
+
+        Assert.True(Engine.RunUntil(() => race.Finished, 30000));
+        Dictionary<CyclistData, float> energy = race.PlayerCyclists.ToDictionary(c => c.Data, c => c.VirtualEnergy);
+        Assert.True(Engine.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "MainMenu", 3000));
+
+        Assert.Equal(FENVALINScreenManager.ScreenToRedirectType.STAGE, FENVALINScreenManager.SCREEN_TO_REDIRECT);
+        Assert.Equal(competition.EtapesDataList.Single(e => e.StaticData.EtapeNumber == played.StaticData.EtapeNumber + 1).StaticData.EtapeId, competition.CurrentEtapeId);
+        Assert.All(energy, e => Assert.Equal(Mathf.Max(5000f, e.Value), e.Key.Energy));
+        Assert.Equal(12, competition.EnergyPointsAvailable);
+        Assert.NotEmpty(CareerResultsPopup.MoraleItemsToGive);
+        Assert.All(energy.Keys, d => Assert.Equal(Singleton<BelviniaManager>.Instance.GetCyclistMoraleData(d.StaticData.CyclistId).MoraleValue.ToString(), SaveHelper.LoadData("CMorale_" + d.StaticData.CyclistId)));
+    }
+
     // A player's rider takes the action (his teammates riding at the peloton's pace), then eight seconds are ridden: an attack
     // leaves the peloton and spends energy, riding in the peloton recovers it (a spent rider's too), supplies brought
     // from the team car give each teammate 3500.

@@ -65,6 +65,12 @@ public class RaceStageTests
 
     internal static GameplayController Stage()
     {
+        return Stage(0);
+    }
+
+    // the stage of the career's competition at this place (the second has ten teams, as many as its results rank)
+    internal static GameplayController Stage(int competitionIndex)
+    {
         // the start's files: the spreadsheets, the AI networks and the asset bundle manifest
         Assert.True(Selrolor.Tests.StartFilesTests.RunFilesLoading());
         CareerTests.NewPlayer();
@@ -73,7 +79,7 @@ public class RaceStageTests
         Assert.True(Engine.RunUntil(() => items, 2000));
         CareerStateData career = Singleton<GameDataManager>.Instance.CareerStateData;
         career.InitInside();
-        CompetitionStateData competition = career.CompetitionStateDataList[0];
+        CompetitionStateData competition = career.CompetitionStateDataList[competitionIndex];
         competition.InitializeWithTeam(new TeamData(Singleton<GameDataManager>.Instance.TeamsStaticDataList[0], true, false));
         career.SetSelectedCompetition(competition.StaticData.CompetitionId);
         EtapeData etape = competition.EtapesDataList.First(e => e.StaticData.MapFileName == "map_mountain_01" && !Singleton<GameDataManager>.Instance.TutorialAdvicesData.AvailableAdvices.ContainsKey((int)e.StaticData.EtapeId));
