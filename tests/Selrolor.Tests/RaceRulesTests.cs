@@ -154,7 +154,7 @@ public class RaceRulesTests
         CyclistState.MakeAction(rider, action);
         Engine.RunFrames(240);
 
-        Assert.Equal(leavesThePeloton, rider.Group != race.Peloton && rider.Position.x > race.Peloton.GroupBegining);
+        Assert.Equal(leavesThePeloton, rider.Position.x - race.Peloton.GroupBegining > Globals.GROUPS_SPLITTING_GAP);
         Assert.Equal(riderEnergy, System.Math.Sign(rider.VirtualEnergy - energy));
         Assert.All(mates, c => Assert.True(matesEnergy > 1 ? c.VirtualEnergy >= 5000 + matesEnergy : System.Math.Sign(c.VirtualEnergy - 5000) == matesEnergy));
     }
