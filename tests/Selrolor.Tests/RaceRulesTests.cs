@@ -77,7 +77,9 @@ public class RaceRulesTests
         CompetitionStateData competition = Singleton<GameDataManager>.Instance.CareerStateData.GetSelectedCompetition();
         EtapeData etape = competition.EtapesDataList.First(e => (e.StaticData.SubType == EtapeSubType.NORMAL_MOUNTAIN) == mountain);
 
-        CyclistAIObjectiveStaticData objective = AIManager.SelectObjectiveForTeam(new TeamData(new TeamStaticData { TeamId = teamId }, false, false), etape);
+        TeamStaticData team = new TeamStaticData { TeamId = teamId, CyclistsStaticDataReferencesList = Singleton<GameDataManager>.Instance.TeamsStaticDataList[0].CyclistsStaticDataReferencesList };
+
+        CyclistAIObjectiveStaticData objective = AIManager.SelectObjectiveForTeam(new TeamData(team, false, false), etape);
 
         Assert.Equal(expected, objective.Type);
         Assert.NotNull(objective.GetNeuralNetwork());
@@ -115,6 +117,7 @@ public class RaceRulesTests
         GameObject miniMap = new GameObject("MiniMap"); // the bottom bar's minimap, its panel (two levels up) hidden by the results
         miniMap.transform.SetParent(new GameObject("Panel").transform);
         miniMap.transform.parent.SetParent(new GameObject("Bar").transform);
+        miniMap.SetActive(false);
         GameplayUI.Instance.BottomUI.MiniMap = miniMap.AddComponent<MiniMap>();
         CompetitionStateData competition = Singleton<GameDataManager>.Instance.CareerStateData.GetSelectedCompetition();
         EtapeData played = competition.GetSelectedEtapeData();
