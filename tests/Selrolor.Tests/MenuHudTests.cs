@@ -260,7 +260,7 @@ public class MenuHudTests : IDisposable
     public void TheLevelTappedInTheHudShowsTheProgressAndEachLevelsRewardsTheReachedOnesMarked()
     {
         NewPlayer(server, StartingInventory());
-        Menu(typeof(PlayerProfileModal));
+        Menu(typeof(PlayerProfileModal), typeof(LevelUpModalController));
         var modal = ScreenManager.Instance.PlayerProfileModal;
         var row = Make<PlayerProfileXPLevelInfo>("row");
         Set(row, "levelReachedBackgroundColor1", Color.green);
