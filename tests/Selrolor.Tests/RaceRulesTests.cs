@@ -139,7 +139,7 @@ public class RaceRulesTests
 
     // A player's rider takes the action (his teammates riding at the peloton's pace), then eight seconds are ridden: an attack
     // leaves the peloton and spends energy, riding in the peloton recovers it (a spent rider's too), supplies brought
-    // from the team car give each teammate 3500.
+    // from the team car give each teammate 3500 (mates' energy: the sign of its change, or at least this much more).
     [Theory]
     [InlineData(CyclistActionType.OFFENSIVE_TRY_ESCAPE, 5000, true, -1, 1)]
     [InlineData(CyclistActionType.OFFENSIVE_GIVE_ALL_YOU_HAVE, 5000, true, -1, 1)]
