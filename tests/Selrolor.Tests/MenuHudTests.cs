@@ -264,7 +264,7 @@ public class MenuHudTests : IDisposable
         Set(modal, "levelXpInfoPrefab", row.gameObject);
         Get<RectTransform>(modal, "levelXpInfoScrollviewParent").gameObject.AddComponent<UnityEngine.UI.GridLayoutGroup>();
         LevelStaticData levels = GameDataManager.Instance.LevelStaticData;
-        GameDataManager.Instance.PlayerStateData.GrantXP(levels.ExpRequiredForNextLevel[0] + 10, null, false);
+        PlayerProfile.Instance.SetXP(levels.ExpRequiredForNextLevel[0] + 10, false);
 
         Make<MainHUD>("hud").LevelXpTapped();
         Assert.True(modal.gameObject.activeSelf);
