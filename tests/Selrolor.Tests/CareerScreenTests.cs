@@ -157,7 +157,7 @@ public class CareerScreenTests
         multiplayer.StartEvent(TournamentType.BRONZE_ONLY);
         MultiEventData bronze = multiplayer.GetMultiEventData(TournamentType.BRONZE_ONLY);
         bronze.FetchCurrentLeaderboardsAndRanks(bronze.SubmitZeroScores);
-        Assert.True(Engine.RunUntil(() => bronze.PolkaScore == 0, 2000));
+        Assert.True(Engine.RunUntil(() => bronze.YellowScore == 0 && bronze.GreenScore == 0 && bronze.PolkaScore == 0, 2000));
         bronze.SubmitScores(1, 5, 3);   // the stage's points, as its end submits them
         Assert.True(Engine.RunUntil(() => bronze.YellowScore == 1 && bronze.GreenScore == 5 && bronze.PolkaScore == 3, 2000));
 
@@ -314,7 +314,9 @@ public class CareerScreenTests
         BelviniaManager.Instance.SelectNewRival(r => rival = r, "bronze");
         Assert.True(Engine.RunUntil(() => rival != null, 2000));
         BelviniaManager.Instance.PlayRivalStarted(rival);
+        Engine.RunFrames(30);   // the race: the finished match's message comes after the started one's
         BelviniaManager.Instance.PlayRivalFinished(rival, true);   // the first match won
+        Assert.True(Engine.RunUntil(() => { BelviniaManager.Instance.UpdateHeadToHead(); return BelviniaManager.Instance.AllHeadToHeadDataInitialized(); }, 2000));
 
         HeadToHeadLeaguesScreen screen = HeadToHeadScreen();
         GoToLeagues(screen);
@@ -355,6 +357,38 @@ public class CareerScreenTests
         Assert.Equal(BelviniaManager.Instance.GetBestLeaguePlayersScores().Count == 0, Get<GameObject>(best, "emptyRankingInfoParent").activeSelf);
         var leagues = Get<LeaguesScreenLeaguesInfo>(screen, "leaguesInfo");
         Assert.Equal(GameDataManager.Instance.LeagueInfoList.Count, Get<GameObject>(leagues, "leagueInfoParent").transform.childCount);
+    }
+
+    [Fact]
+    public void TheHubsCareerHasACardPerCompetitionOnlyTheSeasonsCurrentOneOpenAndItsTapEntersIt()
+    {
+        NewPlayer(server, StartingInventory());
+        FENVALINScreenManager menu = MenuOnHub();
+        StagesScreen stages = StagesScreen(menu);
+        CareerRun();
+        CareersCardsList list = menu.MainScreen.CareerCardList;
+        var card = Make<CompetitionStepCardView>("CareerStepCard");
+        card.gameObject.AddComponent<RectTransform>();
+        card.gameObject.AddComponent<LayoutElement>();
+        card.gameObject.SetActive(true);
+        list.cardPrefab = card.gameObject;
+        list.draggedPanel.parentPanel = new GameObject("panel").AddComponent<RectTransform>();
+        Items<RectTransform>(list.draggedPanel, "starterContents", 2);   // the hub's windows
+        list.draggedPanel.placedControllers = new RectTransform[0];
+        list.draggedPanel.gameObject.AddComponent<RectTransform>();
+        list.Build();
+
+        Assert.Equal(GameDataManager.Instance.CareerStateData.CompetitionStateDataList.Count, list.CareerStepsCards.Count);
+        CompetitionStepCardView first = list.CareerStepsCards[0], second = list.CareerStepsCards[1];
+        Assert.True(first.LetsGoParent.activeSelf && !first.lockPanel.activeSelf);
+        Assert.True(second.lockPanel.activeSelf && !second.LetsGoParent.activeSelf);
+        var ordered = GameDataManager.Instance.CareerStateData.CompetitionStateDataList.OrderBy(c => c.StaticData.Order).ToList();
+        Assert.Equal(ordered[0].StaticData.Name, first.competitionStepLabel.text);
+
+        GameDataManager.Instance.CareerStateData.SetSelectedCompetition(ordered[1].StaticData.CompetitionId);
+        first.mainButton.onClick.Invoke();
+        Assert.True(Engine.RunUntil(() => menu.currentScreen == stages, 2000));
+        Assert.Same(ordered[0], GameDataManager.Instance.CareerStateData.GetSelectedCompetition());
     }
 
     [Fact]
