@@ -119,6 +119,7 @@ public class CareerScreenTests
     {
         WeeklyScreen weekly = Screen<WeeklyScreen>("WeeklyScreen", "WeeklyEventMultiplayerRanking");
         menu.WeeklyEventScreen = weekly;
+        weekly.setScreenManager(menu);
         weekly.WeeklyEventLaunchStage.WeeklyScreen = weekly;
         return weekly;
     }
@@ -145,6 +146,24 @@ public class CareerScreenTests
         Assert.Equal(TournamentType.BRONZE_ONLY, launched.TournamentType);
         Assert.Equal(1, launched.StageParticipations);
         Assert.True(Engine.RunUntil(() => launched.YellowScore == 0 && launched.GreenScore == 0 && launched.PolkaScore == 0, 2000));
+    }
+
+    [Fact]
+    public void WithNoTourTicketLeftTheEventsLaunchOffersThePlayPassInsteadOfTheRace()
+    {
+        NewPlayer(server, StartingInventory());
+        BronzeEvent();
+        WeeklyScreen weekly = WeeklyScreen(MenuOnHub(typeof(NotEnoughStaminaModalController)));
+        weekly.Setup(TournamentType.BRONZE_ONLY);
+        GameDataManager.Instance.PlayerStateData.ConsumeTourTicket(GameDataManager.Instance.PlayerStateData.TourTickets, false);
+
+        SceneManager.LoadedScenes.Clear();
+        weekly.WeeklyEventLaunchStage.LaunchButton.onClick.Invoke();
+        Assert.Empty(SceneManager.LoadedScenes);
+        Assert.True(ModalManager.Instance.GetModal<NotEnoughStaminaModalController>("NotEnoughStaminaModal").IsStillOpen());
+        MultiEventData bronze = GameDataManager.Instance.MultiplayerStateData.GetMultiEventData(TournamentType.BRONZE_ONLY);
+        Assert.False(bronze.IsStarted);
+        Assert.Equal(0, bronze.StageParticipations);
     }
 
     [Fact]
