@@ -42,6 +42,7 @@ public class StagesScreen : AbstractScreen
     public void ShowRankingsFromTeamScreen()
     {
         Rankings.gameObject.SetActive(true);
+        Rankings.Build();
         Rankings.Reload(JerseyType.TIME_RANKING_JERSEY);
     }
 }

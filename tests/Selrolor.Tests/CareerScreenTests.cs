@@ -379,6 +379,30 @@ public class CareerScreenTests
     }
 
     [Fact]
+    public void FromTheSecondStageTheStagesScreenShowsTheTourTimeRanking()
+    {
+        NewPlayer(server, StartingInventory());
+        FENVALINScreenManager menu = MenuOnHub();
+        CompetitionStateData competition = CareerRun();
+        competition.UnlockNextEtapeIfNeeded(competition.EtapesDataList[0].StaticData.EtapeId, 1);
+        var riders = competition.TourCyclists;
+        for (int i = 0; i < riders.Count; i++)
+            riders[i].TotalTime = 14400 + (riders.Count - i) * 30;   // the first stage's times: the last rider the fastest
+        StagesScreen stages = StagesScreen(menu);
+        stages.Rankings.DetailPrefab = Make<RankingDetailContainer>("RankingRow").gameObject;
+        Items<TeamButtonsTabs>(stages.Rankings, "FiltersButtonList", 5);   // time, mountain, sprint, additional, team
+        stages.Build();
+
+        Assert.True(Get<Button>(stages.EnergyFill, "rankingButton").gameObject.activeSelf);
+        stages.EnergyFill.RankingsButtonTapped();
+        Assert.True(stages.Rankings.gameObject.activeSelf);
+        RankingDetailContainer[] rows = stages.Rankings.DetailList.GetComponentsInChildren<RankingDetailContainer>(true);
+        Assert.Equal(riders.Count, rows.Length);
+        Assert.Equal("1", rows[0].labelRanking.text);
+        Assert.Equal(riders[riders.Count - 1].StaticData.Name, rows[0].labelRider.text);
+    }
+
+    [Fact]
     public void TheHubsCareerHasACardPerCompetitionOnlyTheSeasonsCurrentOneOpenAndItsTapEntersIt()
     {
         NewPlayer(server, StartingInventory());
