@@ -403,6 +403,28 @@ public class CareerScreenTests
     }
 
     [Fact]
+    public void OnARestDayTheReplacementsLeftAreShownAndNoneLeftLocksTheTeam()
+    {
+        NewPlayer(server, StartingInventory());
+        MenuOnHub();
+        CompetitionStateData competition = CareerRun();
+        competition.ReplaceCyclist(0, competition.PlayerTeam.Cyclists[1]);
+        var restDay = Make<RestDaysController>("RestDays");
+        restDay.gameObject.SetActive(true);
+        Engine.Frame();
+        Assert.Equal((competition.StaticData.MaxReplacementsAllowed - 1).ToString(), restDay.PointsAvaliable1.text);
+        Assert.False(restDay.TeamController.blockListeners);
+
+        while (competition.ReplacementsLeft > 0)
+            competition.ReplaceCyclist(0, competition.PlayerTeam.Cyclists[1]);
+        restDay = Make<RestDaysController>("RestDays");
+        restDay.gameObject.SetActive(true);
+        Engine.Frame();
+        Assert.Equal("0", restDay.PointsAvaliable2.text);
+        Assert.True(restDay.TeamController.blockListeners);
+    }
+
+    [Fact]
     public void TheHubsCareerHasACardPerCompetitionOnlyTheSeasonsCurrentOneOpenAndItsTapEntersIt()
     {
         NewPlayer(server, StartingInventory());
