@@ -119,6 +119,7 @@ public class CareerScreenTests
     {
         WeeklyScreen weekly = Screen<WeeklyScreen>("WeeklyScreen", "WeeklyEventMultiplayerRanking");
         menu.WeeklyEventScreen = weekly;
+        weekly.setScreenManager(menu);
         weekly.WeeklyEventLaunchStage.WeeklyScreen = weekly;
         return weekly;
     }
@@ -148,6 +149,24 @@ public class CareerScreenTests
     }
 
     [Fact]
+    public void WithNoTourTicketLeftTheEventsLaunchOffersThePlayPassInsteadOfTheRace()
+    {
+        NewPlayer(server, StartingInventory());
+        BronzeEvent();
+        WeeklyScreen weekly = WeeklyScreen(MenuOnHub(typeof(NotEnoughStaminaModalController)));
+        weekly.Setup(TournamentType.BRONZE_ONLY);
+        GameDataManager.Instance.PlayerStateData.ConsumeTourTicket(GameDataManager.Instance.PlayerStateData.TourTickets, false);
+
+        SceneManager.LoadedScenes.Clear();
+        weekly.WeeklyEventLaunchStage.LaunchButton.onClick.Invoke();
+        Assert.Empty(SceneManager.LoadedScenes);
+        Assert.True(ModalManager.Instance.GetModal<NotEnoughStaminaModalController>("NotEnoughStaminaModal").IsStillOpen());
+        MultiEventData bronze = GameDataManager.Instance.MultiplayerStateData.GetMultiEventData(TournamentType.BRONZE_ONLY);
+        Assert.False(bronze.IsStarted);
+        Assert.Equal(0, bronze.StageParticipations);
+    }
+
+    [Fact]
     public void BackFromAnEventsStageTheWeeklyScreenShowsThePlayersRanksAndScoresInTheEventsRankings()
     {
         NewPlayer(server, StartingInventory());
@@ -157,7 +176,7 @@ public class CareerScreenTests
         multiplayer.StartEvent(TournamentType.BRONZE_ONLY);
         MultiEventData bronze = multiplayer.GetMultiEventData(TournamentType.BRONZE_ONLY);
         bronze.FetchCurrentLeaderboardsAndRanks(bronze.SubmitZeroScores);
-        Assert.True(Engine.RunUntil(() => bronze.PolkaScore == 0, 2000));
+        Assert.True(Engine.RunUntil(() => bronze.YellowScore == 0 && bronze.GreenScore == 0 && bronze.PolkaScore == 0, 2000));
         bronze.SubmitScores(1, 5, 3);   // the stage's points, as its end submits them
         Assert.True(Engine.RunUntil(() => bronze.YellowScore == 1 && bronze.GreenScore == 5 && bronze.PolkaScore == 3, 2000));
 
@@ -314,7 +333,9 @@ public class CareerScreenTests
         BelviniaManager.Instance.SelectNewRival(r => rival = r, "bronze");
         Assert.True(Engine.RunUntil(() => rival != null, 2000));
         BelviniaManager.Instance.PlayRivalStarted(rival);
+        Engine.RunFrames(30);   // the race: the finished match's message comes after the started one's
         BelviniaManager.Instance.PlayRivalFinished(rival, true);   // the first match won
+        Assert.True(Engine.RunUntil(() => { BelviniaManager.Instance.UpdateHeadToHead(); return BelviniaManager.Instance.AllHeadToHeadDataInitialized(); }, 2000));
 
         HeadToHeadLeaguesScreen screen = HeadToHeadScreen();
         GoToLeagues(screen);
@@ -355,6 +376,84 @@ public class CareerScreenTests
         Assert.Equal(BelviniaManager.Instance.GetBestLeaguePlayersScores().Count == 0, Get<GameObject>(best, "emptyRankingInfoParent").activeSelf);
         var leagues = Get<LeaguesScreenLeaguesInfo>(screen, "leaguesInfo");
         Assert.Equal(GameDataManager.Instance.LeagueInfoList.Count, Get<GameObject>(leagues, "leagueInfoParent").transform.childCount);
+    }
+
+    [Fact]
+    public void FromTheSecondStageTheStagesScreenShowsTheTourTimeRanking()
+    {
+        NewPlayer(server, StartingInventory());
+        FENVALINScreenManager menu = MenuOnHub();
+        CompetitionStateData competition = CareerRun();
+        competition.UnlockNextEtapeIfNeeded(competition.EtapesDataList[0].StaticData.EtapeId, 1);
+        var riders = competition.TourCyclists;
+        for (int i = 0; i < riders.Count; i++)
+            riders[i].TotalTime = 14400 + (riders.Count - i) * 30;   // the first stage's times: the last rider the fastest
+        StagesScreen stages = StagesScreen(menu);
+        stages.Rankings.DetailPrefab = Make<RankingDetailContainer>("RankingRow").gameObject;
+        Items<TeamButtonsTabs>(stages.Rankings, "FiltersButtonList", 5);   // time, mountain, sprint, additional, team
+        stages.Build();
+
+        Assert.True(Get<Button>(stages.EnergyFill, "rankingButton").gameObject.activeSelf);
+        stages.EnergyFill.RankingsButtonTapped();
+        Assert.True(stages.Rankings.gameObject.activeSelf);
+        RankingDetailContainer[] rows = stages.Rankings.DetailList.GetComponentsInChildren<RankingDetailContainer>(true);
+        Assert.Equal(riders.Count, rows.Length);
+        Assert.Equal("1", rows[0].labelRanking.text);
+        Assert.Equal(riders[riders.Count - 1].StaticData.Name, rows[0].labelRider.text);
+    }
+
+    [Fact]
+    public void OnARestDayTheReplacementsLeftAreShownAndNoneLeftLocksTheTeam()
+    {
+        NewPlayer(server, StartingInventory());
+        MenuOnHub();
+        CompetitionStateData competition = CareerRun();
+        competition.ReplaceCyclist(0, competition.PlayerTeam.Cyclists[1]);
+        var restDay = Make<RestDaysController>("RestDays");
+        restDay.gameObject.SetActive(true);
+        Engine.Frame();
+        Assert.Equal((competition.StaticData.MaxReplacementsAllowed - 1).ToString(), restDay.PointsAvaliable1.text);
+        Assert.False(restDay.TeamController.blockListeners);
+
+        while (competition.ReplacementsLeft > 0)
+            competition.ReplaceCyclist(0, competition.PlayerTeam.Cyclists[1]);
+        restDay = Make<RestDaysController>("RestDays");
+        restDay.gameObject.SetActive(true);
+        Engine.Frame();
+        Assert.Equal("0", restDay.PointsAvaliable2.text);
+        Assert.True(restDay.TeamController.blockListeners);
+    }
+
+    [Fact]
+    public void TheHubsCareerHasACardPerCompetitionOnlyTheSeasonsCurrentOneOpenAndItsTapEntersIt()
+    {
+        NewPlayer(server, StartingInventory());
+        FENVALINScreenManager menu = MenuOnHub();
+        StagesScreen stages = StagesScreen(menu);
+        CareerRun();
+        CareersCardsList list = menu.MainScreen.CareerCardList;
+        var card = Make<CompetitionStepCardView>("CareerStepCard");
+        card.gameObject.AddComponent<RectTransform>();
+        card.gameObject.AddComponent<LayoutElement>();
+        card.gameObject.SetActive(true);
+        list.cardPrefab = card.gameObject;
+        list.draggedPanel.parentPanel = new GameObject("panel").AddComponent<RectTransform>();
+        Items<RectTransform>(list.draggedPanel, "starterContents", 2);   // the hub's windows
+        list.draggedPanel.placedControllers = new RectTransform[0];
+        list.draggedPanel.gameObject.AddComponent<RectTransform>();
+        list.Build();
+
+        Assert.Equal(GameDataManager.Instance.CareerStateData.CompetitionStateDataList.Count, list.CareerStepsCards.Count);
+        CompetitionStepCardView first = list.CareerStepsCards[0], second = list.CareerStepsCards[1];
+        Assert.True(first.LetsGoParent.activeSelf && !first.lockPanel.activeSelf);
+        Assert.True(second.lockPanel.activeSelf && !second.LetsGoParent.activeSelf);
+        var ordered = GameDataManager.Instance.CareerStateData.CompetitionStateDataList.OrderBy(c => c.StaticData.Order).ToList();
+        Assert.Equal(ordered[0].StaticData.Name, first.competitionStepLabel.text);
+
+        GameDataManager.Instance.CareerStateData.SetSelectedCompetition(ordered[1].StaticData.CompetitionId);
+        first.mainButton.onClick.Invoke();
+        Assert.True(Engine.RunUntil(() => menu.currentScreen == stages, 2000));
+        Assert.Same(ordered[0], GameDataManager.Instance.CareerStateData.GetSelectedCompetition());
     }
 
     [Fact]
