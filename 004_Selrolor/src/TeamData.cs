@@ -31,8 +31,14 @@ public class TeamData
 
     float teamValueCache = -1f;
 
+    // A player's team slot: his riders once he has any (a blank to load into before)
     public TeamData()
     {
+        IsPlayerTeam = true;
+        if (PlayerInventory.Instance.BoughtCyclistsIds.Count > 0)
+        {
+            Reset();
+        }
     }
 
     public TeamData(TeamStaticData data, bool isPlayerTeam, bool isMultiplayerTeam

@@ -78,7 +78,15 @@ namespace Selrolor.Tests
             Assert.NotEmpty(GameDataManager.Instance.CyclistsStaticDataList);
             Assert.True(BelviniaManager.ResourcesInitializer.IsSuccessful); // items and settings came through GAME_INITIALIZATION
 
-            // the next launch logs in to the same account and finds the same profile
+            // the team chosen (its slot and riders given, the game reloaded) and saved after its first stage, in the menu scene
+            Engine.Frame();
+            TeamScene.Give(TeamScene.StartingInventory());
+            PlayerProfile.Instance.LoadPlayerStateData(false);
+            int[] team = GameDataManager.Instance.PlayerStateData.TeamDataList[0].GetCyclistIdsArray();
+            Assert.Equal(5, team.Intersect(PlayerInventory.Instance.BoughtCyclistsIds).Count());
+            TeamScene.Wait((ok, fail) => PlayerProfile.Instance.SavePlayerStateData(ok, true, () => fail(new Exception("not saved"))));
+
+            // the next launch logs in to the same account and finds the same profile and team
             NewProcess();
             StartScene.Create();
             Assert.True(Engine.RunUntil(() => PlayerProfile.Instance.GetProfile() != null, 36000));
@@ -86,6 +94,7 @@ namespace Selrolor.Tests
             Assert.Equal(profile, PlayerProfile.Instance.GetProfile().Id);
             Assert.True(Engine.RunUntil(() => SceneManager.LoadedScenes.Count > 0, 36000));
             Assert.Equal(new[] { "MainMenu" }, SceneManager.LoadedScenes);
+            Assert.Equal(team, GameDataManager.Instance.PlayerStateData.TeamDataList[0].GetCyclistIdsArray());
         }
 
         [Fact]
