@@ -36,8 +36,8 @@ public class CareerTests
         Run(Registry.SessionProvider.CreateSession());
         Profile profile = null;
         Run(new BelviniaProfileRequests().CreateProfileCoroutine(p => profile = p, null));
-        // no team chosen yet, so no team slot held (the template gives one; an unchosen team fails to save)
-        Run(Registry.InventoryRequestFactory.PrepareRemoveFromInventoryRequest(profile.Id, new ItemsCollection { { "TeamSlot_1", 1 } }, Guid.NewGuid().ToString()).Send());
+        // the template's first team taken back: these tests play one of the game's teams as his, no own riders to train
+        Run(Registry.InventoryRequestFactory.PrepareRemoveFromInventoryRequest(profile.Id, TeamScene.StartingInventory(), Guid.NewGuid().ToString()).Send());
         return LoadGame();
     }
 

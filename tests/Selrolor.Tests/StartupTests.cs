@@ -78,11 +78,10 @@ namespace Selrolor.Tests
             Assert.NotEmpty(GameDataManager.Instance.CyclistsStaticDataList);
             Assert.True(BelviniaManager.ResourcesInitializer.IsSuccessful); // items and settings came through GAME_INITIALIZATION
 
-            // the team chosen (its slot and riders given, the game reloaded) and saved after its first stage, in the menu scene
+            // the template's first team: his riders in team 1, saved after its first stage, in the menu scene
             Engine.Frame();
-            TeamScene.Give(TeamScene.StartingInventory());
-            PlayerProfile.Instance.LoadPlayerStateData(false);
             int[] team = GameDataManager.Instance.PlayerStateData.TeamDataList[0].GetCyclistIdsArray();
+            Assert.Equal(6, PlayerInventory.Instance.BoughtCyclistsIds.Count);
             Assert.Equal(5, team.Intersect(PlayerInventory.Instance.BoughtCyclistsIds).Count());
             TeamScene.Wait((ok, fail) => PlayerProfile.Instance.SavePlayerStateData(ok, true, () => fail(new Exception("not saved"))));
 

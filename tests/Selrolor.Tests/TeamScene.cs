@@ -29,8 +29,8 @@ public static class TeamScene
         Assert.Null(error);
     }
 
-    // The riders and the first team slot a player has once his team is chosen; the profile template gives the other
-    // slots, the mechanic and currencies.
+    // The first team's slot and riders, as the profile template gives them with the other slots, the mechanic and
+    // currencies.
     public static ItemsCollection StartingInventory()
     {
         return new ItemsCollection { { "TeamSlot_1", 1 }, { "I_Cyclist_1", 1 }, { "I_Cyclist_2", 1 }, { "I_Cyclist_3", 1 }, { "I_Cyclist_4", 1 }, { "I_Cyclist_5", 1 }, { "I_Cyclist_6", 1 } };
@@ -64,6 +64,7 @@ public static class TeamScene
         Wait((ok, fail) => ItemDatabase.Instance.LoadItemDatabase(ok, fail));
         Wait((ok, fail) => BelviniaManager.Instance.CreateProfileFromTemplate(p => ok(), fail));
         Wait((ok, fail) => PlayerProfile.Instance.LoadPlayerProfile(ok, fail));
+        Assert.True(Send(Registry.InventoryRequestFactory.PrepareRemoveFromInventoryRequest(PlayerProfile.Instance.GetProfile().Id, StartingInventory(), Guid.NewGuid().ToString())).Value); // the test gives its own
         Give(inventory);
         Give(new ItemsCollection { { "C_SOFT", (uint)soft }, { "C_HARD", (uint)hard } });
         ItemsCollection template = new ItemsCollection { { "C_SOFT", (uint)(PlayerInventory.Instance.SoftCurrencyAmount - soft) }, { "C_HARD", (uint)(PlayerInventory.Instance.HardCurrencyAmount - hard) } };
