@@ -44,9 +44,8 @@ public class TeamTests
 
         int price = training.CurrentSpeedUpPrice;
         card.SpeedUp();
-        Assert.True(Engine.RunUntil(() => TrainingManager.Instance.TrainingPopupsQueueFromSpeedUp.Count > 0, 20000));
+        Assert.True(Engine.RunUntil(() => TrainingManager.Instance.TrainingPopupsQueueFromSpeedUp.Count > 0 && TrainingManager.Instance.GetCurrentBenefitsForCyclist(rider.CyclistId).CardLevel == training.TargetLevel, 20000));
         Assert.Equal(1000 - price, PlayerInventory.Instance.HardCurrencyAmount);
-        Assert.Equal(training.TargetLevel, TrainingManager.Instance.GetCurrentBenefitsForCyclist(rider.CyclistId).CardLevel);
         Assert.Empty(TrainingManager.Instance.GetCurrentTrainings());
 
         Make<TeamManagmentScreen>("TeamManagmentScreen").gameObject.SetActive(true);
