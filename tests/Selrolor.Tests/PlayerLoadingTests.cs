@@ -18,6 +18,7 @@ public class PlayerLoadingTests
     public PlayerLoadingTests(SdkFixture server)
     {
         this.server = server;
+        UnityEngine.Engine.Reset(); // no race an earlier test left running loads its next scene over the runner
         server.Configure();
     }
 

@@ -28,6 +28,7 @@ public class RaceRulesTests
         server.Configure();
         GameplayController race = RaceStageTests.Stage();
         Assert.True(Engine.RunUntil(() => race.ScenePreparationStarted, 100000));
+        UnityEngine.Random.InitState(1); // the race draws (attacks, breakaways) the same each run
         race.StartGame();
         Engine.RunFrames(30);
         Assert.Single(race.Groups);

@@ -78,7 +78,7 @@ namespace Selrolor.Tests
         {
             Assert.True(RunFilesLoading());
 
-            Assert.Equal(2, DownloadedSpreadsheetData.LoadSpreadsheet(TeamsSheet).Count);
+            Assert.Equal(10, DownloadedSpreadsheetData.LoadSpreadsheet(TeamsSheet).Count);
             Assert.NotNull(DownloadedEncogData.LoadNeuralNetwork("fenvalin2016_static_cyclist_strategy_escape"));
             Assert.True(AssetBundleManager.Instance.IsManifestLoaded);
             Assert.True(FileManager.Instance.FileExists("menu-scene"));
@@ -104,7 +104,7 @@ namespace Selrolor.Tests
             Assert.False(FileManager.Instance.FileExists(TeamsSheet));
             Engine.Frame();
             Assert.True(RunFilesLoading());
-            Assert.Equal(2, DownloadedSpreadsheetData.LoadSpreadsheet(TeamsSheet).Count);
+            Assert.Equal(10, DownloadedSpreadsheetData.LoadSpreadsheet(TeamsSheet).Count);
         }
     }
 }
