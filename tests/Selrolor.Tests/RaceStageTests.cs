@@ -68,7 +68,7 @@ public class RaceStageTests
         return Stage(0);
     }
 
-    // the stage of the career's competition at this place (the second has ten teams, as many as its results rank)
+    // the stage of the career's competition at this place (each has ten teams, as many as its results rank)
     internal static GameplayController Stage(int competitionIndex)
     {
         // the start's files: the spreadsheets, the AI networks and the asset bundle manifest
