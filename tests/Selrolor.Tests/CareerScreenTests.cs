@@ -41,8 +41,6 @@ public class CareerScreenTests
     // the menu scene's screen manager showing the hub, whose buttons lead to the leagues and the multi-events
     static FENVALINScreenManager MenuOnHub(params System.Type[] modals)
     {
-        // the jersey chosen with the team (the default one, 23, is not in data/files)
-        GameDataManager.Instance.PlayerStateData.PlayerDefinedTeamJersey = GameDataManager.Instance.JerseysStaticDataList[0];
         FENVALINScreenManager menu = Menu(modals.Concat(new[] { typeof(LeagueRewardsModal) }).ToArray());
         menu.MainScreen = Make<MainScreen>("main_screen");
         foreach (string button in new[] { "leaguesButton", "multiplayerButton" })

@@ -75,7 +75,6 @@ public class MenuHudTests : IDisposable
     public void TheBurgerMenuAndTheBottomButtonsLeadToTheirScreensAndTheHudFollowsLevelAndCurrency()
     {
         NewPlayer(server, StartingInventory(), soft: 900, hard: 67);
-        GameDataManager.Instance.PlayerStateData.PlayerDefinedTeamJersey = GameDataManager.Instance.JerseysStaticDataList[0];
         var menu = Hub(typeof(LeagueRewardsModal), typeof(ClaimDailyRewardModal));
         MainHUD hud = menu.topUI;
         var soft = Get<TMPro.TextMeshProUGUI>(Get<CurrencyController>(hud, "currencyController"), "softCurrencyLabel");
