@@ -765,7 +765,7 @@ S.MapPost("/messages", async (HttpContext c) =>
         var m = new JsonObject
         {
             ["id"] = NewId(), ["application_id"] = Str(b["application_id"]) ?? Str(s["application_id"]), ["sender"] = sender,
-            ["destination"] = Str(b["destination"]), ["body"] = Str(b["body"]), ["status"] = "unread", ["created"] = Now(),
+            ["destination"] = Str(b["destination"]), ["body"] = Str(b["body"]), ["status"] = "unread", ["created"] = st.Stamp(),
             ["expires"] = Str(b["expires"]), ["delivery_mode"] = Str(b["delivery_mode"]), ["schedule_id"] = Str(b["schedule_id"]),
             ["properties"] = b["properties"]?.DeepClone() ?? new JsonObject(),
         };
@@ -968,6 +968,17 @@ class Store
     public readonly Dictionary<string, AsyncOp> Async = new();
     public readonly Queue<string> Log = new();
     public string FilesDir;
+    DateTime lastStamp;
+
+    // a message's or transaction's creation time, to the millisecond and strictly after the one made before it, so two
+    // made in the same millisecond still sort newest first
+    public string Stamp()
+    {
+        var now = DateTime.UtcNow;
+        now = new DateTime(now.Ticks - now.Ticks % TimeSpan.TicksPerMillisecond, DateTimeKind.Utc);
+        lastStamp = now > lastStamp ? now : lastStamp.AddMilliseconds(1);
+        return lastStamp.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'", CultureInfo.InvariantCulture);
+    }
 
     public void Load(string dataDir)
     {
@@ -1076,7 +1087,7 @@ class Store
         {
             ["id"] = Guid.NewGuid().ToString("N"), ["type"] = type, ["status"] = "completed",
             ["profile_id"] = profile["id"]?.DeepClone(), ["account_id"] = profile["account_id"]?.DeepClone(), ["application_id"] = app,
-            ["created"] = DateTime.UtcNow.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'"), ["properties"] = properties,
+            ["created"] = Stamp(), ["properties"] = properties,
         };
         Transactions.Add(t);
         return t;

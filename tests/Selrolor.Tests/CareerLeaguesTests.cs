@@ -92,7 +92,7 @@ public class CareerLeaguesTests
         Belvinia.SelectNewRival(r => picked = r, "bronze");
         Wait(() => picked != null);
         Assert.Equal(rivalId, picked.ProfileId);
-        Belvinia.PlayRivalStarted(picked);
+        MatchStarted(picked);
         Belvinia.PlayRivalFinished(picked, true);
         SetupHeadToHead();
         Assert.Equal(0, Belvinia.GetHeadToHeadMatchesAwaiting());

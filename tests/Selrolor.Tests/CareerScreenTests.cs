@@ -332,8 +332,7 @@ public class CareerScreenTests
         HeadToHeadRivalData rival = null;
         BelviniaManager.Instance.SelectNewRival(r => rival = r, "bronze");
         Assert.True(Engine.RunUntil(() => rival != null, 2000));
-        BelviniaManager.Instance.PlayRivalStarted(rival);
-        Engine.RunFrames(30);   // the race: the finished match's message comes after the started one's
+        CareerTests.MatchStarted(rival);
         BelviniaManager.Instance.PlayRivalFinished(rival, true);   // the first match won
         Assert.True(Engine.RunUntil(() => { BelviniaManager.Instance.UpdateHeadToHead(); return BelviniaManager.Instance.AllHeadToHeadDataInitialized(); }, 2000));
 

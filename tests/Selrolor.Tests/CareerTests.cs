@@ -72,6 +72,16 @@ public class CareerTests
 
     internal static void Wait(Func<bool> done) => Assert.True(Engine.RunUntil(done, 2000));
 
+    // A head-to-head match started, and the race it leads to: the started match's message is on the server before
+    // the race ends (messages sent at once may arrive in either order, and the newest one is the match's state).
+    internal static void MatchStarted(HeadToHeadRivalData rival)
+    {
+        Singleton<BelviniaManager>.Instance.PlayRivalStarted(rival);
+        var mine = new Criteria();
+        mine.SetFieldFilter(MessageFields.Destination, Singleton<PlayerProfile>.Instance.GetProfile().Id);
+        Wait(() => Send(Registry.MessageRequestFactory.PrepareGetIncomingMessagesRequest(mine)).Count > 0);
+    }
+
     // A closed modal of the menu scene, its serialized texts, panels and images made, known to the ModalManager by name.
     internal static T Modal<T>(string name) where T : AbstractModalController
     {
