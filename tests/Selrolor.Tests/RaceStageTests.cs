@@ -126,6 +126,7 @@ public class RaceStageTests
     [Fact]
     public void AStageRunsFromTheStartToItsResults()
     {
+        UnityEngine.Random.InitState(1);   // the race draws (attacks, breakaways) the same each run
         GameplayController controller = Stage();
         // the environment bundle is downloaded and loaded (its PrefabDatabase a blank placeholder: the one above holds the map's sprites)
         Assert.True(Engine.RunUntil(() => controller.ScenePreparationStarted, 100000));

@@ -44,7 +44,8 @@ public class TeamTests
 
         int price = training.CurrentSpeedUpPrice;
         card.SpeedUp();
-        Assert.True(Engine.RunUntil(() => TrainingManager.Instance.TrainingPopupsQueueFromSpeedUp.Count > 0, 20000));
+        // the benefits and the inventory reload in parallel once the speed-up is paid
+        Assert.True(Engine.RunUntil(() => TrainingManager.Instance.TrainingPopupsQueueFromSpeedUp.Count > 0 && PlayerInventory.Instance.HardCurrencyAmount != 1000, 20000));
         Assert.Equal(1000 - price, PlayerInventory.Instance.HardCurrencyAmount);
         Assert.Equal(training.TargetLevel, TrainingManager.Instance.GetCurrentBenefitsForCyclist(rider.CyclistId).CardLevel);
         Assert.Empty(TrainingManager.Instance.GetCurrentTrainings());
