@@ -48,6 +48,7 @@ namespace Selrolor.Tests
         public ClanServerTests(SdkFixture fixture)
         {
             server = fixture;
+            Engine.Reset();
             fixture.Configure();
         }
 

@@ -18,6 +18,7 @@ public class PlayerLoadingTests
     public PlayerLoadingTests(SdkFixture server)
     {
         this.server = server;
+        UnityEngine.Engine.Reset();
         server.Configure();
     }
 

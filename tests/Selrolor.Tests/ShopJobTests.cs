@@ -30,7 +30,7 @@ public class ShopJobTests : IDisposable
         IAPManager.Instance.InitializePurchasing();
     }
 
-    static void CloseStore() => typeof(IAPManager).GetField("m_StoreController", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+    internal static void CloseStore() => typeof(IAPManager).GetField("m_StoreController", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 
     public void Dispose() => CloseStore(); // no later test's purchase answered to this test's ended IAPManager
 

@@ -24,6 +24,8 @@ public class ShopPurchaseTests
     public ShopPurchaseTests(SdkFixture server)
     {
         this.server = server;
+        Engine.Reset();
+        ShopJobTests.CloseStore();   // a launch's store: not one an earlier test's ended IAPManager answered
         server.Configure();
     }
 

@@ -25,6 +25,7 @@ namespace Selrolor.Tests
         public StartFilesTests(SdkFixture sdk)
         {
             this.sdk = sdk;
+            Engine.Reset();
             sdk.Configure();
             Engine.SetRoot(Path.Combine(Path.GetTempPath(), "start-files-tests", Guid.NewGuid().ToString("N")));
             FileManager.Instance.ReloadFilesHistory();

@@ -15,6 +15,7 @@ namespace Selrolor.Tests.Sdk
         public PlatformRequestTests(SdkFixture fixture)
         {
             server = fixture;
+            UnityEngine.Engine.Reset();
             fixture.Configure();
         }
 

@@ -17,6 +17,8 @@ namespace Selrolor.Tests.Sdk
         public readonly string Url;
         public readonly HttpClient Http = new HttpClient();
         string email, password;
+        // the run's device: PlayerPrefs and saved files of an earlier run (or of a run beside it) are not read
+        readonly string device = Path.Combine(Path.GetTempPath(), "sdk-tests", System.Guid.NewGuid().ToString("N"));
 
         public SdkFixture()
         {
@@ -45,7 +47,7 @@ namespace Selrolor.Tests.Sdk
         // Registry set up as the game's BelviniaSDK prefab does it, logged in with a temporary account.
         public void Configure()
         {
-            Engine.SetRoot(Path.Combine(Path.GetTempPath(), "sdk-tests"));
+            Engine.SetRoot(device);
             new GameObject("BelviniaSDK").AddComponent<BelviniaSDK>();
             Http.DeleteAsync(Url + "/_test/faults").Wait();
             if (email == null)

@@ -18,6 +18,7 @@ namespace Selrolor.Tests.Sdk
     {
         public SdkRequestTests(SdkFixture fixture)
         {
+            UnityEngine.Engine.Reset();
             fixture.Configure();
         }
 
