@@ -48,6 +48,8 @@ namespace Selrolor.Tests.Sdk
         public void Configure()
         {
             Engine.SetRoot(device);
+            // a launch: no spreadsheets read yet (the start's files loading reads them; an earlier test's stay in memory)
+            global::FenvaLin.ResourcesManagement.DownloadedSpreadsheetData.SpreadsheetsLoaded = false;
             new GameObject("BelviniaSDK").AddComponent<BelviniaSDK>();
             Http.DeleteAsync(Url + "/_test/faults").Wait();
             if (email == null)
