@@ -302,8 +302,9 @@ public class MenuHudTests : IDisposable
         Assert.Equal(LocalizationManager.Instance.GetLocalizedString("ID_MESSAGE_TITLE_2"), Get<TMPro.TextMeshProUGUI>(modal, "titleText").text);
         confirm.onClick.Invoke();
         Assert.False(modal.gameObject.activeSelf);
-        Assert.True(Engine.RunUntil(() => PlayerInventory.Instance.SoftCurrencyAmount == 1200, 3000));
-        Assert.Equal(15, PlayerInventory.Instance.HardCurrencyAmount);
+        // its coins and cash in, and the tickets' refill it gives paid at the refill price (RefillTourTickets), in either order
+        int refill = (int)GameDataManager.Instance.TourTicketStaticData.RefillPrice;
+        Assert.True(Engine.RunUntil(() => PlayerInventory.Instance.SoftCurrencyAmount == 1200 && PlayerInventory.Instance.HardCurrencyAmount == 10 + 5 - refill, 3000));
         Assert.True(PlayerProfile.Instance.PlayerStateData.IsTickesFull());
         Assert.Equal(new List<int> { 2 }, PlayerProfile.Instance.GetSeenCustomMessages());
 
