@@ -50,6 +50,9 @@ namespace Selrolor.Tests.Sdk
             Engine.SetRoot(device);
             // a launch: no spreadsheets read yet (the start's files loading reads them; an earlier test's stay in memory)
             global::FenvaLin.ResourcesManagement.DownloadedSpreadsheetData.SpreadsheetsLoaded = false;
+            // nor the progress callbacks an earlier test's menu set (InitializePopups) on its now destroyed modals
+            global::FenvaLin.Player.PlayerProgress.OnSynchronizingCallback = null;
+            global::FenvaLin.Player.PlayerProgress.SynchronizationCompleteCallback = null;
             new GameObject("BelviniaSDK").AddComponent<BelviniaSDK>();
             Http.DeleteAsync(Url + "/_test/faults").Wait();
             if (email == null)
