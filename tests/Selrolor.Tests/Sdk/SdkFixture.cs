@@ -17,6 +17,8 @@ namespace Selrolor.Tests.Sdk
         public readonly string Url;
         public readonly HttpClient Http = new HttpClient();
         string email, password;
+        // the run's device: PlayerPrefs and saved files of an earlier run (or of a run beside it) are not read
+        readonly string device = Path.Combine(Path.GetTempPath(), "sdk-tests", System.Guid.NewGuid().ToString("N"));
 
         public SdkFixture()
         {
@@ -45,7 +47,12 @@ namespace Selrolor.Tests.Sdk
         // Registry set up as the game's BelviniaSDK prefab does it, logged in with a temporary account.
         public void Configure()
         {
-            Engine.SetRoot(Path.Combine(Path.GetTempPath(), "sdk-tests"));
+            Engine.SetRoot(device);
+            // a launch: no spreadsheets read yet (the start's files loading reads them; an earlier test's stay in memory)
+            global::FenvaLin.ResourcesManagement.DownloadedSpreadsheetData.SpreadsheetsLoaded = false;
+            // nor the progress callbacks an earlier test's menu set (InitializePopups) on its now destroyed modals
+            global::FenvaLin.Player.PlayerProgress.OnSynchronizingCallback = null;
+            global::FenvaLin.Player.PlayerProgress.SynchronizationCompleteCallback = null;
             new GameObject("BelviniaSDK").AddComponent<BelviniaSDK>();
             Http.DeleteAsync(Url + "/_test/faults").Wait();
             if (email == null)
