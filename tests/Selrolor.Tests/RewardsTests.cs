@@ -20,12 +20,19 @@ public class RewardsTests
         this.server = server;
     }
 
-    [Fact]
-    public void ASurveyTakenFromItsQuestionPaysItsRewardWhenItsAnswerPageLoads()
+    // A new player's menu with the survey modals and the web view's handler.
+    FENVALINScreenManager SurveyMenu()
     {
         NewPlayer(server, StartingInventory(), soft: 1000, hard: 10);
         var menu = Menu(typeof(SurveyQuestionModal), typeof(SurveyRewardModal));
         menu.PlayerSurveyHandler = Make<PlayerSurveyHandler>("PlayerSurveyHandler");
+        return menu;
+    }
+
+    [Fact]
+    public void ASurveyTakenFromItsQuestionPaysItsRewardWhenItsAnswerPageLoads()
+    {
+        var menu = SurveyMenu();
         SurveyStaticData survey = GameDataManager.Instance.Surveys[1];
 
         menu.SurveyQuestionModal.Setup(survey);
@@ -48,9 +55,7 @@ public class RewardsTests
     [Fact]
     public void ASkippedSurveyIsNotAskedAgainAndPaysNothingWhileOnePutOffStaysOpen()
     {
-        NewPlayer(server, StartingInventory(), soft: 1000, hard: 10);
-        var menu = Menu(typeof(SurveyQuestionModal), typeof(SurveyRewardModal));
-        menu.PlayerSurveyHandler = Make<PlayerSurveyHandler>("PlayerSurveyHandler");
+        var menu = SurveyMenu();
         SurveyStaticData survey = GameDataManager.Instance.Surveys[1];
 
         menu.SurveyQuestionModal.Setup(survey);
