@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using Selrolor.Tests.Sdk;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 // The in-race HUD of a career stage, driven through the handlers its buttons call: pause, fast-forward, autoplay,
@@ -120,6 +121,25 @@ public class RaceHudTests
             bottom.RectElementsContainer.GetComponentsInChildren<TopologyPinController>(true).Length);
         Assert.Single(bottom.ListInGameObjectives);
         Assert.NotEqual("0:00:00", bottom.LabelTimer.text);
+    }
+
+    // the quit button leaves the stage unfinished for the main menu (issue #7): the race stops, nothing of it is kept
+    [Fact]
+    public void QuittingAStageDropsItForTheMainMenu()
+    {
+        GameplayController controller = StartedStage();
+        Engine.RunFrames(30);
+        FENVALINScreenManager.SCREEN_TO_REDIRECT = FENVALINScreenManager.ScreenToRedirectType.STAGE;
+        SceneManager.LoadedScenes.Clear();
+
+        GameplayUI.Instance.OnQuitClick();
+        Assert.True(controller.Dropped);
+        Assert.Equal(FENVALINScreenManager.ScreenToRedirectType.NONE, FENVALINScreenManager.SCREEN_TO_REDIRECT);
+        Assert.Equal(new[] { "MainMenu" }, SceneManager.LoadedScenes);
+        Assert.Null(controller.Map);
+        Assert.DoesNotContain(FenvaLin.ResourcesManagement.PrefabDatabase.Instance.Prefabs, p => p.name.StartsWith("MapSpritesReferences_"));
+        Assert.Contains("CareerStageQuit(", FenvaLin.Player.PlayerProfile.Instance.GetPropertyAsString("LAST_STEPS"));
+        Assert.False(controller.IsPaused());
     }
 
     static InGameCardController Card(Cyclist cyclist) => GameplayUI.Instance.TopUI.GetRectTransformOfCard(cyclist).GetComponent<InGameCardController>();
