@@ -28,6 +28,8 @@ public class RaceHudTests
         { "PrefabPin", typeof(TopologyPinController) },
         { "InGameObjectivePrefab", typeof(InGameObjectives) },
         { "PrefabSmallNotification", typeof(InGameSmallNotificationController) },
+        { "PrefabStrategyCard", typeof(PreGameStrategyButtonController) },
+        { "PrefabCyclistCard", typeof(PreGameCyclistCardController) },
     };
 
     // A UI asset object holding `controller` with its serialized fields set as the scene sets them: engine widgets and
@@ -84,7 +86,8 @@ public class RaceHudTests
         return prefab;
     }
 
-    static GameplayController StartedStage()
+    // the stage's scene prepared: the riders on the start line, the race not started
+    static GameplayController PreparedStage()
     {
         // the start scene's Controller, awake before the static data is there (it reads the minimal localization)
         FenvaLin.ResourcesManagement.DownloadedSpreadsheetData.SpreadsheetsLoaded = false;
@@ -93,6 +96,12 @@ public class RaceHudTests
         GameplayController controller = RaceStageTests.Stage();
         controller.GameplayUIPrefab = GameplayUIPrefab();
         Assert.True(Engine.RunUntil(() => controller.ScenePreparationStarted, 100000));
+        return controller;
+    }
+
+    static GameplayController StartedStage()
+    {
+        GameplayController controller = PreparedStage();
         controller.StartGame();
         return controller;
     }
@@ -140,6 +149,33 @@ public class RaceHudTests
         Assert.DoesNotContain(FenvaLin.ResourcesManagement.PrefabDatabase.Instance.Prefabs, p => p.name.StartsWith("MapSpritesReferences_"));
         Assert.Contains("CareerStageQuit(", FenvaLin.Player.PlayerProfile.Instance.GetPropertyAsString("LAST_STEPS"));
         Assert.False(controller.IsPaused());
+    }
+
+    // the career's pre-race screen (issue #11), in its panel of the race scene: on its start it pauses the prepared
+    // stage with a card per rider of the player's team; an objective and a rider picked, its confirm button starts the race
+    [Fact]
+    public void ThePreRaceScreenStartsTheRaceOnConfirm()
+    {
+        GameplayController controller = PreparedStage();
+        Transform panel = new GameObject("PreGameplayUI").transform;
+        panel.SetParent(GameplayUI.Instance.transform);
+        var prefab = (PreGameController)Part("PreGameController", typeof(PreGameController));
+        prefab.PrefabCyclistCard.GetComponent<PreGameCyclistCardController>().ColorList.AddRange(Enumerable.Repeat(Color.white, 3)); // a label colour per league
+        PreGameController preGame = UnityEngine.Object.Instantiate(prefab, panel);
+        Engine.Frame();
+        Assert.True(controller.IsPaused());
+        Assert.False(GameplayUI.Instance.TopUI.transform.parent.gameObject.activeSelf);
+        PreGameCyclistCardController[] cards = preGame.RectCyclistList.GetComponentsInChildren<PreGameCyclistCardController>();
+        Assert.Equal(controller.PlayerCyclists.Select(c => c.Data.Name), cards.Select(c => c.LabelName.text));
+
+        preGame.RectStrategyList.GetComponentsInChildren<PreGameStrategyButtonController>()[0].Click();
+        cards[0].Click();
+        Assert.Equal(1f, preGame.CanvasGroupToRaceButton.alpha);
+        preGame.ConfirmButtonClicked();
+        Assert.True(controller.Started);
+        Assert.False(controller.IsPaused());
+        Assert.False(panel.gameObject.activeSelf);
+        Assert.True(GameplayUI.Instance.TopUI.transform.parent.gameObject.activeSelf);
     }
 
     static InGameCardController Card(Cyclist cyclist) => GameplayUI.Instance.TopUI.GetRectTransformOfCard(cyclist).GetComponent<InGameCardController>();
