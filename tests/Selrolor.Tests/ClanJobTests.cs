@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using FenvaLin.ResourcesManagement;
 using System.Net.Http;
-using System.Reflection;
 using System.Text;
 using FenvaLin.Player;
 using Selrolor.Belvinia;
@@ -16,6 +15,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static TeamScene;
 using Zenject;
 
 namespace Selrolor.Tests
@@ -64,16 +64,6 @@ namespace Selrolor.Tests
         {
             string json = "{\"id\":\"" + clanId + "\",\"name\":\"Riders\",\"properties\":{},\"members\":[\"" + string.Join("\",\"", members) + "\"]}";
             server.Http.PostAsync(server.Url + "/_test/clans", new StringContent(json, Encoding.UTF8, "application/json")).Result.EnsureSuccessStatusCode();
-        }
-
-        static T Field<T>(object target, string name)
-        {
-            return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
-        }
-
-        static void Set(object target, string name, object value)
-        {
-            target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
         }
 
         static T Text<T>(string name) where T : Component
@@ -215,14 +205,14 @@ namespace Selrolor.Tests
             ClanMarketController controller = Market(out requests, out list);
 
             controller.gameObject.SetActive(true);
-            Assert.True(Engine.RunUntil(() => list.content.childCount == 2 && Field<Transform>(requests, "container").childCount > 0, 2000));
-            Assert.Equal(9, Field<Transform>(requests, "container").childCount); // the frame it can ask for, then the locked levels up to 9
+            Assert.True(Engine.RunUntil(() => list.content.childCount == 2 && Get<Transform>(requests, "container").childCount > 0, 2000));
+            Assert.Equal(9, Get<Transform>(requests, "container").childCount); // the frame it can ask for, then the locked levels up to 9
 
             Assert.False(controller.CanMakeNewRequest);
-            Assert.False(Field<Transform>(requests, "container").GetChild(0).GetComponentInChildren<Button>().interactable);
+            Assert.False(Get<Transform>(requests, "container").GetChild(0).GetComponentInChildren<Button>().interactable);
             var views = list.content.GetComponentsInChildren<ClanMarketElementView>();
-            Assert.Equal(new[] { false, true }, views.Select(v => Field<Button>(v, "donateButton").interactable).OrderBy(b => b));
-            Assert.False(views.Single(v => Field<TextMeshProUGUI>(v, "membersName").text == "Me").GetComponentInChildren<Button>().interactable);
+            Assert.Equal(new[] { false, true }, views.Select(v => Get<Button>(v, "donateButton").interactable).OrderBy(b => b));
+            Assert.False(views.Single(v => Get<TextMeshProUGUI>(v, "membersName").text == "Me").GetComponentInChildren<Button>().interactable);
         }
 
         [Fact]
@@ -244,12 +234,12 @@ namespace Selrolor.Tests
             Set(requests, "requestConfirmationPopup", popup);
             TopBar();
             controller.gameObject.SetActive(true);
-            Assert.True(Engine.RunUntil(() => Field<Transform>(requests, "container").childCount > 0, 2000));
+            Assert.True(Engine.RunUntil(() => Get<Transform>(requests, "container").childCount > 0, 2000));
             int coins = PlayerInventory.Instance.SoftCurrencyAmount;
 
             requests.MakeRequest("I_Frame_2");
             Assert.True(ClanSystem.PopupOpened);
-            Field<Button>(popup, "confirmationButton").onClick.Invoke();
+            Get<Button>(popup, "confirmationButton").onClick.Invoke();
 
             Assert.True(Engine.RunUntil(() => PlayerProfile.Instance.GetBikePartRequest() != null, 2000));
             Assert.Equal(coins - 300, PlayerInventory.Instance.SoftCurrencyAmount);
@@ -309,18 +299,18 @@ namespace Selrolor.Tests
             PlayerPrefs.SetInt("ClubOwner", 1);
             new GameObject("ClanKickedoutChecker").AddComponent<ClanKickedoutChecker>();
             ClanProgress progress = ProgressView();
-            var members = Field<ClanMemberListController>(progress, "memberList");
-            var popup = Field<ClanKickOutConfirmationPopup>(progress, "kickOutPanel");
+            var members = Get<ClanMemberListController>(progress, "memberList");
+            var popup = Get<ClanKickOutConfirmationPopup>(progress, "kickOutPanel");
 
             progress.gameObject.SetActive(true);
-            Transform content = Field<Transform>(members, "content");
+            Transform content = Get<Transform>(members, "content");
             Assert.True(Engine.RunUntil(() => content.childCount == 2, 2000));
-            Assert.False(Field<Button>(progress, "packClaimButton").interactable);
+            Assert.False(Get<Button>(progress, "packClaimButton").interactable);
 
             Button kickOut = content.GetChild(0).GetComponentInChildren<Button>();
             kickOut.onClick.Invoke();
-            Assert.Equal(other, Field<TextMeshProUGUI>(popup, "memberLabel").text);
-            Field<Button>(progress, "confirmKickoutButton").onClick.Invoke();
+            Assert.Equal(other, Get<TextMeshProUGUI>(popup, "memberLabel").text);
+            Get<Button>(progress, "confirmKickoutButton").onClick.Invoke();
 
             Assert.Equal(other, PlayerProfile.Instance.GetClanKickedList());
             Assert.False(kickOut.interactable);
@@ -350,7 +340,7 @@ namespace Selrolor.Tests
             modals.modalNames.Add("PackOpenModal");
             modals.modals.Add(pack);
             ClanProgress progress = ProgressView();
-            Button claim = Field<Button>(progress, "packClaimButton");
+            Button claim = Get<Button>(progress, "packClaimButton");
 
             progress.gameObject.SetActive(true);
             Assert.True(Engine.RunUntil(() => claim.interactable, 2000));
@@ -461,7 +451,7 @@ namespace Selrolor.Tests
 
             Assert.True(Engine.RunUntil(() => ScreenManager.Instance.CurrentElement != null, 2000));
             var modal = (KickedOutOfClanModal)ScreenManager.Instance.CurrentElement;
-            Assert.Equal("Riders", Field<TextMeshProUGUI>(modal, "_clubName").text);
+            Assert.Equal("Riders", Get<TextMeshProUGUI>(modal, "_clubName").text);
             Assert.Empty(SdkFixture.Send(Registry.ClanRequestFactory.PrepareGetProfileClansRequest(me.Id)));
             Assert.EndsWith("," + clanId, PlayerProfile.Instance.GetListOfClansThatBannedPlayer());
         }

@@ -1,11 +1,11 @@
 using System.Collections.Generic;
-using System.Reflection;
 using Selrolor.Belvinia.Logging;
 using Selrolor.UI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static TeamScene;
 
 // The engine stand-in is one static world: tests run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -37,9 +37,6 @@ namespace Selrolor.Tests
 
             Assert.Equal(new[] { (LogType.Warning, "[Net] slow 3"), (LogType.Error, "no channel"), (LogType.Log, "[Net] back") }, output.Lines);
         }
-
-        static void Set(object target, string field, object value) =>
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
 
         [Fact]
         public void RangeCarouselStepsThroughItsRangeAndStopsAtItsEnds()

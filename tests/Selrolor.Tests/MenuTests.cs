@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using System.Text;
 using FenvaLin.FileManagement;
 using FenvaLin.Localization;
@@ -10,6 +9,7 @@ using FenvaLin.ResourcesManagement;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static TeamScene;
 
 // The menu: texts translated from the downloaded localization sheet, and the screen manager's way between screens and back.
 public class MenuTests
@@ -19,9 +19,6 @@ public class MenuTests
         Engine.Reset();
         Engine.SetRoot(Path.Combine(Path.GetTempPath(), "menu-tests-" + Guid.NewGuid().ToString("N")));
     }
-
-    static void Set(object target, string field, object value) =>
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
 
     static Text LocalizedLabel(string key)
     {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using FenvaLin.FileManagement;
 using FenvaLin.Loaders.Behaviours;
@@ -11,6 +10,7 @@ using FenvaLin.ResourcesManagement.Loading;
 using Selrolor.Tests.Sdk;
 using UnityEngine;
 using Xunit;
+using static TeamScene;
 
 namespace Selrolor.Tests
 {
@@ -29,20 +29,6 @@ namespace Selrolor.Tests
             sdk.Configure();
             Engine.SetRoot(Path.Combine(Path.GetTempPath(), "start-files-tests", Guid.NewGuid().ToString("N")));
             FileManager.Instance.ReloadFilesHistory();
-        }
-
-        static void Set(object target, string field, object value)
-        {
-            for (Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null)
-                {
-                    f.SetValue(target, value);
-                    return;
-                }
-            }
-            throw new MissingFieldException(field);
         }
 
         // As the start scene wires it: the start files sheet hands its lists to the other three downloaders.

@@ -160,12 +160,23 @@ public static class TeamScene
 
     public static void Set(object target, string field, object value)
     {
-        target.GetType().GetField(field, AnyField).SetValue(target, value);
+        FieldOf(target, field).SetValue(target, value);
     }
 
     public static T Get<T>(object target, string field)
     {
-        return (T)target.GetType().GetField(field, AnyField).GetValue(target);
+        return (T)FieldOf(target, field).GetValue(target);
+    }
+
+    // The field as the scene sets it, declared on the target's class or one of its bases.
+    static FieldInfo FieldOf(object target, string field)
+    {
+        for (Type type = target.GetType(); type != null; type = type.BaseType)
+        {
+            FieldInfo info = type.GetField(field, AnyField | BindingFlags.DeclaredOnly);
+            if (info != null) return info;
+        }
+        throw new MissingFieldException(target.GetType().Name, field);
     }
 
     // A non-public method that a card's click or the scene's wiring calls.
