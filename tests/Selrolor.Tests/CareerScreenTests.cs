@@ -23,11 +23,9 @@ public class CareerScreenTests
     // a menu screen as the scene holds it: its canvas and animator, its serialized objects made, these UI parts laid out
     static T Screen<T>(string name, params string[] uiParts) where T : AbstractScreen
     {
-        T screen = Make<T>(name);
+        T screen = TeamScene.Screen<T>(name);
         foreach (string part in uiParts)
             Get<Component>(screen, part).gameObject.AddComponent<RectTransform>();
-        screen.gameObject.AddComponent<Canvas>();
-        screen.gameObject.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController();
         screen.gameObject.SetActive(true);
         return screen;
     }

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Text;
 using FenvaLin.Player;
 using FenvaLin.ResourcesManagement;
 using Selrolor.Belvinia;
@@ -44,10 +42,7 @@ public class CareerTests
     // The start-up's loading: the static data from the spreadsheets, the profile, the inventory, then the player's saved data.
     internal static PlayerProfile LoadGame()
     {
-        string dir = Path.Combine(Root(), "data", "files");
-        foreach (string file in Directory.GetFiles(dir, "*.json"))
-            DownloadedSpreadsheetData.SaveSpreadsheet(Path.GetFileNameWithoutExtension(file), Helpers.JSONUtility.DeserializeMany(Encoding.Unicode.GetString(File.ReadAllBytes(file))).ToList());
-        DownloadedSpreadsheetData.SpreadsheetsLoaded = true;
+        TeamScene.LoadSpreadsheets();
         Singleton<GameDataManager>.Instance.Load();
         bool loaded = false;
         Exception error = null;
@@ -121,13 +116,6 @@ public class CareerTests
                     field.SetValue(target, inner);
                 }
             }
-    }
-
-    static string Root()
-    {
-        var dir = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!File.Exists(Path.Combine(dir.FullName, "Selrolor.sln"))) dir = dir.Parent;
-        return dir.FullName;
     }
 
     [Fact]

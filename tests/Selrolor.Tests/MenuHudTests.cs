@@ -34,14 +34,6 @@ public class MenuHudTests : IDisposable
         FB.LogOut();
     }
 
-    static T Screen<T>(string name) where T : AbstractScreen
-    {
-        var screen = Make<T>(name);
-        screen.gameObject.AddComponent<Canvas>();
-        screen.gameObject.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController();
-        return screen;
-    }
-
     // The menu scene as the last scene asked for the hub: its screens, the HUD above them.
     static FENVALINScreenManager Hub(params Type[] modals)
     {

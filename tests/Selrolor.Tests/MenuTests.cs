@@ -51,20 +51,12 @@ public class MenuTests
         Assert.Equal("ID_NOT_IN_THE_SHEET", missing.text);
     }
 
-    static AbstractScreen Screen(string name)
-    {
-        var screen = new GameObject(name).AddComponent<AbstractScreen>();
-        screen.gameObject.AddComponent<Canvas>();
-        screen.gameObject.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController();
-        return screen;
-    }
-
     [Fact]
     public void ScreensChangeAndGoBackToTheirCustomPreviousScreen()
     {
-        AbstractScreen hub = Screen("main_screen");
-        AbstractScreen team = Screen("team_managment");
-        AbstractScreen rider = Screen("cyclist_detail");
+        AbstractScreen hub = Screen<AbstractScreen>("main_screen");
+        AbstractScreen team = Screen<AbstractScreen>("team_managment");
+        AbstractScreen rider = Screen<AbstractScreen>("cyclist_detail");
         rider.customPrevScreen = team;
         var manager = new GameObject("screens").AddComponent<ScreenManager>();
         manager.screenList = new[] { hub, team, rider };

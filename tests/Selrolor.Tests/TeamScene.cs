@@ -48,13 +48,7 @@ public static class TeamScene
         Registry.SessionProvider.LoginData = new EmailPasswordLoginData(Registry.ApplicationId, creator.EmailAddress, creator.Password);
         Run(Registry.SessionProvider.CreateSession());
 
-        var dir = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!File.Exists(Path.Combine(dir.FullName, "Selrolor.sln"))) dir = dir.Parent;
-        foreach (string file in Directory.GetFiles(Path.Combine(dir.FullName, "data", "files"), "*.json"))
-        {
-            DownloadedSpreadsheetData.SaveSpreadsheet(Path.GetFileNameWithoutExtension(file), Helpers.JSONUtility.DeserializeMany(System.Text.Encoding.Unicode.GetString(File.ReadAllBytes(file))).ToList());
-        }
-        DownloadedSpreadsheetData.SpreadsheetsLoaded = true;
+        LoadSpreadsheets();
         // an engine reset ends a server-time request under way without clearing its flag; the game loads it afresh here
         typeof(ServerTime).GetField("isSynchronizing", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
         ServerTime.InvalidateServerTime();
@@ -74,6 +68,14 @@ public static class TeamScene
         bool trainingLoaded = false;
         TrainingManager.Instance.Initialize(success => trainingLoaded = success);
         Assert.True(Engine.RunUntil(() => trainingLoaded && BikeManager.Instance.GetBikeSlotsStaticData().Count > 0 && ServerTime.IsUpdated, 20000), "training, bike data or server time not loaded");
+    }
+
+    // The spreadsheets of data/files as the start's file loading leaves them.
+    public static void LoadSpreadsheets()
+    {
+        foreach (string file in Directory.GetFiles(Path.Combine(Root(), "data", "files"), "*.json"))
+            DownloadedSpreadsheetData.SaveSpreadsheet(Path.GetFileNameWithoutExtension(file), Helpers.JSONUtility.DeserializeMany(System.Text.Encoding.Unicode.GetString(File.ReadAllBytes(file))).ToList());
+        DownloadedSpreadsheetData.SpreadsheetsLoaded = true;
     }
 
     // Items the server adds to the player's inventory (as a reward would), then the game reloads it.
@@ -161,6 +163,15 @@ public static class TeamScene
     public static void Set(object target, string field, object value)
     {
         FieldOf(target, field).SetValue(target, value);
+    }
+
+    // A menu screen as the scene holds it: its serialized objects made, its canvas and its animator.
+    public static T Screen<T>(string name) where T : AbstractScreen
+    {
+        T screen = Make<T>(name);
+        screen.gameObject.AddComponent<Canvas>();
+        screen.gameObject.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController();
+        return screen;
     }
 
     public static T Get<T>(object target, string field)

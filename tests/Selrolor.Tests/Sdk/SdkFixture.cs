@@ -37,7 +37,7 @@ namespace Selrolor.Tests.Sdk
             StubsNet.HostMap.Set("platform.example", Url);
         }
 
-        static string Root()
+        internal static string Root()
         {
             var dir = new DirectoryInfo(System.AppContext.BaseDirectory);
             while (!File.Exists(Path.Combine(dir.FullName, "Selrolor.sln"))) dir = dir.Parent;
