@@ -15,8 +15,8 @@
 //                           "price": [...], ...}. A File names its bytes with "file": "<name under files/>" and is
 //                           answered with "path": "<public url>/files/<name>". Files sharing a label with other
 //                           "version"s: ?version=N picks the highest version <= N.
-//   files/<name>            file bytes (spreadsheets, nets, bundles, zips), served at GET /files/<name>; a folder
-//                           is served as a zip of its files (GAME_INITIALIZATION: <section>.json, each a list of resources).
+//   files/<name>            file bytes (spreadsheets, nets, bundles, zips), served at GET /files/<name>.
+//                           GAME_INITIALIZATION, the zip the start reads at once, is made from the resources.
 //   maintenance.json        optional planned platform maintenance {"start_time", "end_time"} (GET /maintenance/{game}).
 //   clans/<id>.json, leaderboards/<name>.json   optional seeds: {id, name, properties, members: [profile ids]}, {id, name, type}.
 //
@@ -387,13 +387,8 @@ app.MapGet("/files/{**name}", (string name) =>
     {
         var full = Path.GetFullPath(Path.Combine(st.FilesDir, name));
         if (full.StartsWith(st.FilesDir) && File.Exists(full)) bytes = File.ReadAllBytes(full);
-        if (full.StartsWith(st.FilesDir) && Directory.Exists(full))
-        {
-            using var zip = new MemoryStream();
-            System.IO.Compression.ZipFile.CreateFromDirectory(full, zip);
-            return Results.Bytes(zip.ToArray(), "application/zip");
-        }
     }
+    if (bytes == null && name == "GAME_INITIALIZATION") lock (st) bytes = st.InitializationZip();
     if (bytes == null) return NotFound("file " + name);
     return Results.Bytes(bytes, new FileExtensionContentTypeProvider().TryGetContentType(name, out var type) ? type : "application/octet-stream");
 });
@@ -1007,6 +1002,32 @@ class Store
             r["creation_time"] ??= "2026-01-01T00:00:00.000Z";
             Resources.Add(r);
         }
+    }
+
+    // The GAME_INITIALIZATION zip: a UTF-8 JSON list a resource type the start needs, each label's latest version with
+    // its label as id.
+    public byte[] InitializationZip()
+    {
+        var sections = new Dictionary<string, string>
+        {
+            ["Item"] = "items", ["Setting"] = "settings", ["IAPPackage"] = "iap_packages", ["Currency"] = "currencies",
+            ["ItemPackage"] = "item_packages", ["LeaguesConfiguration"] = "leagues_config",
+        };
+        using var stream = new MemoryStream();
+        using (var zip = new System.IO.Compression.ZipArchive(stream, System.IO.Compression.ZipArchiveMode.Create))
+            foreach (var (type, section) in sections)
+            {
+                var list = new JsonArray();
+                foreach (var label in Resources.Where(r => r["resource_type"]?.ToString() == type).Select(r => r["label"].ToString()).Distinct())
+                {
+                    var r = (JsonObject)FindResource(label, null).DeepClone();
+                    r["id"] = label;
+                    list.Add(r);
+                }
+                using var writer = new StreamWriter(zip.CreateEntry(section + ".json").Open(), new UTF8Encoding(false));
+                writer.Write(list.ToJsonString());
+            }
+        return stream.ToArray();
     }
 
     public JsonObject FindResource(string key, uint? version)
