@@ -60,6 +60,7 @@ public static class Program
                 return SceneManager.LoadedScenes[0];
             }
             Console.WriteLine("StartScene asked for again: the start scene is loaded anew");
+            Engine.Frame(); // the asked-for load runs first: it ends the old start scene's objects, as Unity's would
         }
         return null;
     }

@@ -50,8 +50,8 @@ public class StartScene
             Behaviour<PlayerLoading>(loaderObject, "ID_LOADING_STEP_PLAYER"),
             Behaviour<AdditionalStaticDataFromBundlesLoading>(loaderObject, "ID_LOADING_STEP_ADDITIONAL_DATA"),
         });
-        scene.Loader.loginSceneLoader = SceneLoader(loaderObject, "Login", "login-scene");
-        scene.Loader.mainMenuSceneLoader = SceneLoader(loaderObject, "MainMenu", "menu-scene");
+        scene.Loader.loginSceneLoader = SceneLoader("Login", "login-scene");
+        scene.Loader.mainMenuSceneLoader = SceneLoader("MainMenu", "menu-scene");
         scene.Loader.LoadingProgressBar = Child<Slider>(loaderObject, "LoadingProgressBar");
         scene.Loader.progressText = Child<TextMeshProUGUI>(loaderObject, "progressText");
         scene.Loader.progressDescriptionText = Child<TextMeshProUGUI>(loaderObject, "progressDescriptionText");
@@ -92,9 +92,10 @@ public class StartScene
         return group;
     }
 
-    static BelviniaBundleSceneLoader SceneLoader(GameObject parent, string sceneName, string bundleName)
+    // A root object of the scene: its loading keeps it across the scene load (DontDestroyOnLoad), as only a root can be
+    static BelviniaBundleSceneLoader SceneLoader(string sceneName, string bundleName)
     {
-        var loader = Child<BelviniaBundleSceneLoader>(parent, sceneName + "SceneLoader");
+        var loader = new GameObject(sceneName + "SceneLoader").AddComponent<BelviniaBundleSceneLoader>();
         loader.SceneName = sceneName;
         loader.SceneAssetBundleName = bundleName;
         return loader;

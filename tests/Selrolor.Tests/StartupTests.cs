@@ -97,6 +97,31 @@ namespace Selrolor.Tests
         }
 
         [Fact]
+        public void TheMenuLoadEndsTheStartSceneButWhatItsCodeKeepsAndFiveMinutesLaterNothingIsDeletedOrReloaded()
+        {
+            StartScene scene = Start(36000);
+            var login = scene.Loader.loginSceneLoader;
+            var menu = scene.Loader.mainMenuSceneLoader;
+            Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "MainMenu", 30));
+            Assert.True(scene.Loader == null && scene.Attacher == null && scene.Modals == null && login == null);
+            Assert.True(menu != null && UnityEngine.Object.FindObjectOfType<BelviniaSDK>() != null && UnityEngine.Object.FindObjectOfType<Controller>() != null);
+
+            Engine.RunFrames(9000);
+            Assert.Equal(new[] { "MainMenu" }, SceneManager.LoadedScenes);
+            Assert.True(global::FenvaLin.FileManagement.FileManager.Instance.FileExists("fenvalin2016_static_teams"));
+        }
+
+        // the first file is refused: the loading stops, and 40 s later its watchdog asks for the start scene again
+        [Fact]
+        public void ARefusedStartFileRestartsTheLoadingAndTheHostReachesTheMainMenu()
+        {
+            server.Fault("{\"path\":\"/files/fenvalin2017_static_start_files\",\"count\":1}");
+            NewProcess();
+            Assert.Equal("MainMenu", Program.Run(1));
+            Assert.True(Time.time >= 40);
+        }
+
+        [Fact]
         public void ALostConnectionAtLoginIsRetriedUntilTheAccountIsMade()
         {
             server.Fault("{\"path\":\"/accounts/tmp\",\"status\":0,\"count\":6}");

@@ -74,8 +74,10 @@ namespace UnityEngine
 
         public static void DontDestroyOnLoad(Object target)
         {
+            // Like Unity: only a root object is kept; on a child it warns and keeps nothing.
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;
-            if (go != null) go.transform.root.gameObject.m_DontDestroyOnLoad = true;
+            if (go != null && go.transform.parent != null) Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects or components on root GameObjects.");
+            else if (go != null) go.m_DontDestroyOnLoad = true;
         }
 
         public static Object Instantiate(Object original) => Cloner.Clone(original, null, false, null, null);
