@@ -26,8 +26,10 @@ namespace Selrolor.Tests
             StubsNet.HostMap.Set("platform.example", server.Url); // other fixtures point it at their servers
         }
 
+        public void Dispose() => EndLaunch();
+
         // Work a launch left running ends (the server time's synchronization), then its objects go
-        public void Dispose()
+        static void EndLaunch()
         {
             Engine.RunUntil(() => ServerTime.IsUpdated, 300);
             Engine.Reset();
@@ -46,10 +48,10 @@ namespace Selrolor.Tests
             server.Http.SendAsync(request).Result.EnsureSuccessStatusCode();
         }
 
-        // A launch of the app on this device: a new process's statics, the device's folder
-        void NewProcess()
+        // A launch of the app on a device: a new process's statics, the device's folder
+        internal static void NewProcess(string device)
         {
-            Dispose();
+            EndLaunch();
             Engine.SetRoot(device);
             typeof(BelviniaControllerAttacher).GetField("belviniaControllerInstantiated", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
             global::Belvinia.Services.SessionsService.Instance.CurrentSession = null;
@@ -60,7 +62,7 @@ namespace Selrolor.Tests
 
         StartScene Start(int frames)
         {
-            NewProcess();
+            NewProcess(device);
             StartScene scene = StartScene.Create();
             Engine.RunUntil(() => SceneManager.LoadedScenes.Count > 0 || Application.QuitRequested, frames);
             return scene;
@@ -69,7 +71,7 @@ namespace Selrolor.Tests
         [Fact]
         public void FirstLaunchLoadsEverythingAndAsksForTheMainMenuTheNextReusesTheAccount()
         {
-            NewProcess();
+            NewProcess(device);
             Assert.Equal("MainMenu", Program.Run(0));
             string account = Registry.SessionProvider.Session.AccountId;
             string profile = PlayerProfile.Instance.GetProfile().Id;
@@ -86,7 +88,7 @@ namespace Selrolor.Tests
             TeamScene.Wait((ok, fail) => PlayerProfile.Instance.SavePlayerStateData(ok, true, () => fail(new Exception("not saved"))));
 
             // the next launch logs in to the same account and finds the same profile and team
-            NewProcess();
+            NewProcess(device);
             StartScene.Create();
             Assert.True(Engine.RunUntil(() => PlayerProfile.Instance.GetProfile() != null, 36000));
             Assert.Equal(account, Registry.SessionProvider.Session.AccountId);
