@@ -208,9 +208,13 @@ app.MapPost("/sessions", async (HttpContext c) =>
         {
             var userId = Str(b["user_id"]) ?? token;
             var auth = st.OAuths.FirstOrDefault(o => Str(o["provider_name"]) == provider && Str(o["user_id"]) == userId);
+            // opened while another session is logged in ("session_id"): a user new to the game becomes that session's
+            // account's, and a merge's end ("merge": true) moves a known user there
+            var loggedIn = st.Sessions.GetValueOrDefault(Str(b["session_id"]) ?? "");
+            if (auth != null && loggedIn != null && Str(b["merge"]) == "true") auth["account_id"] = Str(loggedIn["account_id"]);
             if (auth == null)
             {
-                account = st.NewAccount(null, null, Str(b["application_id"]));
+                account = loggedIn != null ? st.Accounts.GetValueOrDefault(Str(loggedIn["account_id"])) : st.NewAccount(null, null, Str(b["application_id"]));
                 st.OAuths.Add(auth = new JsonObject
                 {
                     ["id"] = NewId(), ["account_id"] = account["id"]!.DeepClone(), ["application_id"] = Str(b["application_id"]),
@@ -230,7 +234,11 @@ app.MapPost("/sessions", async (HttpContext c) =>
             ["id"] = NewId(), ["account_id"] = Str(account["id"]), ["application_id"] = Str(b["application_id"]),
             ["creation_time"] = Now(), ["properties"] = new JsonObject(),
         };
-        if (provider != null && token != null) { session["access_token"] = token; session["oauth_provider_name"] = provider; }
+        if (provider != null && token != null)
+        {
+            session["access_token"] = token;
+            session["properties"] = new JsonObject { ["access_token"] = token, ["oauth_provider_name"] = provider };
+        }
         st.Sessions[Str(session["id"])] = session;
         return Created(session);
     }

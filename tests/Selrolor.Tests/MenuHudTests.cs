@@ -176,54 +176,97 @@ public class MenuHudTests : IDisposable
         Assert.Equal(LoginMethodType.Device, LoginMethod());
     }
 
-    // Attaches a Facebook user who has his own account: the merge modal asks whose progress stays.
-    static AbstractModalController AskToMerge(OptionsScreen options)
+    // Signs the Facebook user in on the device (the stand-in's test call) and presses the options' Facebook button:
+    // the merge modal that asks whose progress stays, or null when the game reloads.
+    static AbstractModalController PressFacebook(string user)
     {
-        AccessToken.SignInForTest("fb-" + Guid.NewGuid().ToString("N"), "Rider");
+        OptionsScreen options = Options();
+        AccessToken.SignInForTest(user, "Rider");
+        SceneManager.LoadedScenes.Clear();
         options.ButtonLogin.onClick.Invoke();
         var merge = ModalManager.Instance.GetModal<AbstractModalController>("MergeModal");
-        Assert.True(Engine.RunUntil(() => merge.gameObject.activeSelf, 3000));
-        SceneManager.LoadedScenes.Clear();
-        return merge;
+        bool reloaded = false;
+        Assert.True(Engine.RunUntil(() => (reloaded = SceneManager.LoadedScenes.Contains("StartScene")) || merge.gameObject.activeSelf, 3000));
+        return reloaded ? null : merge;
+    }
+
+    // A relaunch of the app on the device through the start, until it asks for the menu.
+    static void Relaunch(string device)
+    {
+        Selrolor.Tests.StartupTests.NewProcess(device);
+        StartScene.Create();
+        Assert.True(Engine.RunUntil(() => SceneManager.LoadedScenes.Count > 0, 36000));
+        Assert.Equal(new[] { "MainMenu" }, SceneManager.LoadedScenes);
+    }
+
+    static string Device() => Path.GetDirectoryName(Application.persistentDataPath);
+
+    [Fact]
+    public void AFacebookUserNewToTheGameIsAttachedWithNoMergeARelaunchIsHimOnTheSameProfileAndLoggingOutSignsHimOut()
+    {
+        string guest = Guest(server);
+        string profile = PlayerProfile.Instance.GetProfile().Id;
+        Assert.Null(PressFacebook("fb-" + Guid.NewGuid().ToString("N")));
+        Assert.Equal(guest, Registry.SessionProvider.Session.AccountId);
+
+        Relaunch(Device());
+        Assert.Equal(LoginMethodType.Facebook, LoginMethod());
+        Assert.Equal(profile, PlayerProfile.Instance.GetProfile().Id);
+        Assert.True(Engine.RunUntil(() => FacebookLogin.Instance.IsLoggedIn, 300));
+
+        Options().ButtonLogOut.onClick.Invoke();
+        Assert.Null(AccessToken.CurrentAccessToken);
+        Assert.True(Engine.RunUntil(() => SceneManager.LoadedScenes.Contains("StartScene"), 300));
+        Assert.Equal(FENVALINScreenManager.ScreenToRedirectType.MAIN, FENVALINScreenManager.SCREEN_TO_REDIRECT);
+        Assert.False(PlayerPrefs.HasKey(Registry.ApplicationId + "_email"));
+    }
+
+    // A Facebook user who plays on a first device (attached there with no merge); a new player on a second device
+    // attaches him and is asked whose progress stays.
+    (AbstractModalController Merge, string FirstDevice, string HisProfile) AskToMerge()
+    {
+        string user = "fb-" + Guid.NewGuid().ToString("N");
+        Guest(server);
+        string firstDevice = Device(), his = PlayerProfile.Instance.GetProfile().Id;
+        Assert.Null(PressFacebook(user));
+        Guest(server);
+        AbstractModalController merge = PressFacebook(user);
+        Assert.NotNull(merge);
+        return (merge, firstDevice, his);
     }
 
     [Fact]
-    public void KeepingTheFacebookUsersOwnAccountMovesTheDeviceToItAndDetachingReturnsToTheGuest()
+    public void KeepingTheFacebookUsersProgressRelaunchesTheSecondDeviceOnHisProfileAndDetachingReturnsToTheGuest()
     {
-        string guest = Guest(server);
-        AbstractModalController merge = AskToMerge(Options());
-        Assert.Equal(guest, Registry.SessionProvider.Session.AccountId);
-
+        var (merge, _, his) = AskToMerge();
+        string guest = Registry.SessionProvider.Session.AccountId;
         merge.onConfirm();
         Assert.True(Engine.RunUntil(() => SceneManager.LoadedScenes.Contains("StartScene"), 3000));
-        Assert.NotEqual(guest, Registry.SessionProvider.Session.AccountId);
+
+        Relaunch(Device());
         Assert.Equal(LoginMethodType.Facebook, LoginMethod());
+        Assert.Equal(his, PlayerProfile.Instance.GetProfile().Id);
+        Assert.True(Engine.RunUntil(() => FacebookLogin.Instance.IsLoggedIn, 300));
 
         Wait((ok, fail) => AccountFlowManager.Instance.DetachFacebook(ok, fail));
+        Assert.Null(AccessToken.CurrentAccessToken);
         Assert.Equal(guest, Registry.SessionProvider.Session.AccountId);
         Assert.Equal(LoginMethodType.Device, LoginMethod());
     }
 
     [Fact]
-    public void KeepingTheLocalProgressStaysOnTheGuestAccount()
+    public void KeepingTheLocalProgressMovesTheFacebookUserToItForTheRelaunchAndTheFirstDevice()
     {
-        string guest = Guest(server);
-        AskToMerge(Options()).onCancel();
+        var (merge, firstDevice, _) = AskToMerge();
+        string secondDevice = Device(), mine = PlayerProfile.Instance.GetProfile().Id;
+        merge.onCancel();
         Assert.True(Engine.RunUntil(() => SceneManager.LoadedScenes.Contains("StartScene"), 3000));
-        Assert.Equal(guest, Registry.SessionProvider.Session.AccountId);
-    }
 
-    [Fact]
-    public void LoggingOutOfFacebookForgetsTheDeviceAndReloadsTheGame()
-    {
-        Guest(server);
-        OptionsScreen options = Options();
-        SceneManager.LoadedScenes.Clear();
-
-        options.ButtonLogOut.onClick.Invoke();
-        Assert.True(Engine.RunUntil(() => SceneManager.LoadedScenes.Contains("StartScene"), 300));
-        Assert.Equal(FENVALINScreenManager.ScreenToRedirectType.MAIN, FENVALINScreenManager.SCREEN_TO_REDIRECT);
-        Assert.False(PlayerPrefs.HasKey(Registry.ApplicationId + "_email"));
+        Relaunch(secondDevice);
+        Assert.Equal(LoginMethodType.Facebook, LoginMethod());
+        Assert.Equal(mine, PlayerProfile.Instance.GetProfile().Id);
+        Relaunch(firstDevice);
+        Assert.Equal(mine, PlayerProfile.Instance.GetProfile().Id);
     }
 
     [Fact]

@@ -53,6 +53,8 @@ namespace Selrolor.Authentication
         public OAuthProvider Provider { get; private set; }
         public string UserId { get; private set; }
         public string AccessToken { get; private set; }
+        public string SessionId { get; private set; }
+        public bool Merge { get; private set; }
 
         public MobileOAuthLoginData(string applicationId, OAuthProvider provider, string userId, string accessToken)
         {
@@ -62,15 +64,30 @@ namespace Selrolor.Authentication
             AccessToken = accessToken;
         }
 
+        /// <summary>
+        /// The same user's session opened while another session is logged in: a user new to the game becomes that
+        /// session's account's; with merge (a merge's end) a user who has another account moves to that session's.
+        /// </summary>
+        public MobileOAuthLoginData LoggedInWith(Session session, bool merge = false)
+        {
+            return new MobileOAuthLoginData(ApplicationId, Provider, UserId, AccessToken) { SessionId = session != null ? session.Id : null, Merge = merge };
+        }
+
         public override IDictionary<string, object> ToDictionary()
         {
-            return new Dictionary<string, object>
+            var dict = new Dictionary<string, object>
             {
                 {"application_id", ApplicationId},
                 {"oauth_provider_name", Provider.Value},
                 {"user_id", UserId},
                 {"access_token", AccessToken},
             };
+            if (SessionId != null)
+            {
+                dict["session_id"] = SessionId;
+                dict["merge"] = Merge;
+            }
+            return dict;
         }
     }
 

@@ -113,7 +113,7 @@ namespace Selrolor.Authentication
             LoginData guestLoginData = sessionProvider.LoginData;
             string guestAccountId = sessionProvider.Session != null ? sessionProvider.Session.AccountId : null;
 
-            yield return CreateSession(oauthLoginData);
+            yield return CreateSession(oauthLoginData.LoggedInWith(sessionProvider.Session));
             if (sessionProvider.SessionCreationError != null)
             {
                 PersistentAccountCreationError = sessionProvider.SessionCreationError;
@@ -132,13 +132,19 @@ namespace Selrolor.Authentication
         }
 
         /// <summary>
-        /// Ends a merge: the device goes on with the destination's account and progress.
+        /// Ends a merge: the device goes on with the destination's account and progress. A provider's user as the source
+        /// moves to the destination's account, so the device goes on logging in with the provider.
         /// </summary>
         public IEnumerator ResumeMerging(LoginData source, LoginData destination)
         {
             PersistentAccountCreationError = null;
 
             yield return CreateSession(destination);
+            var oauthSource = source as MobileOAuthLoginData;
+            if (sessionProvider.SessionCreationError == null && oauthSource != null)
+            {
+                yield return CreateSession(oauthSource.LoggedInWith(sessionProvider.Session, true));
+            }
             if (sessionProvider.SessionCreationError != null)
             {
                 PersistentAccountCreationError = sessionProvider.SessionCreationError;
@@ -150,7 +156,7 @@ namespace Selrolor.Authentication
             {
                 credentialSource.Save(emailPasswordDestination);
             }
-            IsAccountPersisted = destination is MobileOAuthLoginData;
+            IsAccountPersisted = destination is MobileOAuthLoginData || oauthSource != null;
         }
 
         /// <summary>
