@@ -118,7 +118,7 @@ namespace Selrolor.Tests
         public void ARefusedStartFileRestartsTheLoadingAndTheHostReachesTheMainMenu()
         {
             server.Fault("{\"path\":\"/files/fenvalin2017_static_start_files\",\"count\":1}");
-            NewProcess();
+            NewProcess(device);
             Assert.Equal("MainMenu", Program.Run(1));
             Assert.True(Time.time >= 40);
         }
