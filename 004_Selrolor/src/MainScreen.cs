@@ -1,4 +1,5 @@
 using FenvaLin.Player;
+using Selrolor.FenvaLin;
 using UnityEngine;
 
 // The main hub: its windows (career, multi-events, daily challenge, home...) side by side in a dragged panel,
@@ -46,6 +47,12 @@ public class MainScreen : AbstractScreen
 		Singleton<BelviniaManager>.Instance.SetupLeagues();
 		leaguesButton.Setup(GoToLeagues);
 		multiplayerButton.Setup(GoToMultiEvent, () => DraggedPanel.GoTo(packEventContentID, 0, false));
+		// the pack event's window while one runs or the player's ended one is to claim (else its setup reloads the menu),
+		// and the new pack event popup
+		MultiplayerStateData multiplayer = Singleton<GameDataManager>.Instance.MultiplayerStateData;
+		if (multiplayer.IsPackEventOngoing() || multiplayer.CurrentPackEventData != null)
+			DraggedPanel.contents[packEventContentID].GetComponentInChildren<PackEventController>(true).Setup();
+		multiplayer.CheckForNewAvailableEvents();
 	}
 
 	private void GoToLeagues()

@@ -186,6 +186,7 @@ namespace Selrolor.Security.ClientValidation {}
 namespace Selrolor.Security.ClientValidation.Events {}
 namespace Selrolor.Security.ClientValidation.Events.Schemas {}
 namespace Selrolor.Service {}
+namespace Selrolor.Services.Dto {}
 namespace Selrolor.Social.Clans.Goals {}
 namespace Selrolor.Social.FriendManagement {}
 namespace Selrolor.Social.Motives {}

@@ -37,7 +37,7 @@ public class CareerScreenTests
     }
 
     // the menu scene's screen manager showing the hub, whose buttons lead to the leagues and the multi-events
-    static FENVALINScreenManager MenuOnHub(params System.Type[] modals)
+    internal static FENVALINScreenManager MenuOnHub(params System.Type[] modals)
     {
         FENVALINScreenManager menu = Menu(modals.Concat(new[] { typeof(LeagueRewardsModal) }).ToArray());
         menu.MainScreen = Make<MainScreen>("main_screen");

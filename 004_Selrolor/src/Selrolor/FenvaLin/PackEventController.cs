@@ -94,7 +94,7 @@ namespace Selrolor.FenvaLin
 			if (showRewardsScreen && CheckIfShouldSetupNewEvent())
 			{
                 if(data != null)
-                    data.SendEventAnalytics();
+                    data.SendEventAnalytics(null);
                 ForceSetupNewEvent();
                 return;
 			}

@@ -1,0 +1,114 @@
+using System.Linq;
+using FenvaLin.Player;
+using Selrolor.FenvaLin;
+using Selrolor.Tests.Sdk;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+using static TeamScene;
+
+// What the hub starts as it opens, the menu scene's objects against the server stand-in: the pack event's window (the
+// event offered, launched, its race's results, its pack claimed), the new pack event popup.
+[Collection("Sdk")]
+public class MenuHubTests
+{
+    readonly SdkFixture server;
+
+    public MenuHubTests(SdkFixture server)
+    {
+        this.server = server;
+    }
+
+    // the menu scene showing the hub: the modals its opening may show, the shop's packs page that gives a won pack, and
+    // the pack event's window with its screens' prefabs and places
+    static PackEventController Hub()
+    {
+        FENVALINScreenManager menu = CareerScreenTests.MenuOnHub(typeof(ResultPopup), typeof(SurveyQuestionModal), typeof(NewEventStartedInfoModal), typeof(PackOpenModalController));
+        ShopScreen shop = Make<ShopScreen>("ShopScreen");
+        menu.ShopScreen = shop;
+        var packs = new GameObject("packs");
+        packs.SetActive(false);
+        packs.AddComponent<PacksController>();
+        shop.pageView.contentList.Add(new PageView.PageContent { label = "packs", container = packs.AddComponent<RectTransform>() });
+        var window = new GameObject("PackEventWindow").AddComponent<RectTransform>();
+        PackEventController pack = Make<PackEventController>("PackEventController", window.transform);
+        var results = Get<PackEventResultsScreen>(pack, "resultsScreen");
+        Set(results, "packsViewPrefab", Make<PackEventPacksView>("PacksView").gameObject);
+        Set(results, "rankingRowPrefab", Make<PackEventResultsRankingRow>("RankingRow").gameObject);
+        Set(results, "rankingRowsInstantiationParent", new GameObject("rows").transform);
+        Set(Get<PackEventStartScreen>(pack, "startScreen"), "packsViewPrefab", Make<PackEventPacksView>("PacksView").gameObject);
+        menu.MainScreen.DraggedPanel.contents.Add(window);
+        pack.gameObject.SetActive(true);
+        Engine.Frame();
+        return pack;
+    }
+
+    [Fact]
+    public void ThePackEventIsOfferedPlayedItsResultsShownAndItsPackClaimedOnce()
+    {
+        NewPlayer(server, StartingInventory());
+        MultiplayerStateData multiplayer = GameDataManager.Instance.MultiplayerStateData;
+        PackEventController pack = Hub();
+        PackEventData data = multiplayer.CurrentPackEventData;
+        Assert.Equal("2", data.StaticData.EventID);   // the one running today
+        Assert.True(ModalManager.Instance.GetModal<NewEventStartedInfoModal>("NewEventStartedInfoModal").IsStillOpen());
+        var start = Get<PackEventStartScreen>(pack, "startScreen");
+        Assert.True(start.gameObject.activeSelf && !Get<PackEventRewardsScreen>(pack, "rewardsScreen").gameObject.activeSelf);
+        Assert.Equal(data.StaticData.EventNameLocalized, Get<TextMeshProUGUI>(start, "eventNameLabel").text);
+        var button = Get<MainHubMultiplayerButton>(((FENVALINScreenManager)ScreenManager.Instance).MainScreen, "multiplayerButton");
+        Assert.True(Engine.RunUntil(() => Get<bool>(button, "isShowingPackEventContent"), 2000));
+        Assert.Equal(data.StaticData.EventNameShortLocalized, Get<TextMeshProUGUI>(button, "eventNameLabel").text);
+
+        int tickets = GameDataManager.Instance.PlayerStateData.TourTickets;
+        start.StartButtonTapped();
+        SceneManager.LoadedScenes.Clear();
+        start.LetsButtonTapped();
+        Assert.Equal(new[] { "Gameplay" }, SceneManager.LoadedScenes);
+        Assert.True(multiplayer.IsPlayingPackEvent);
+        Assert.Equal(tickets - 1, GameDataManager.Instance.PlayerStateData.TourTickets);
+        Engine.Frame();
+
+        // the race's end as the multiplayer handler records it: the player's team first (50 points, 60 sprint and 40
+        // mountain points worth 30 and 20 more), a rival's fourth
+        string me = "PACK " + System.Guid.NewGuid().ToString("N").Substring(0, 6);
+        Wait((ok, fail) => PlayerProfile.Instance.SetUniqueTeamName(false, me, unique => ok()));
+        data.AchievedScore(1, 60, 40);
+        data.LastRaceTeams.AddRange(new[] { me, "RIVALS" });
+        data.LastRaceTeamsPositions.AddRange(new[] { 1, 4 });
+        pack = Hub();
+        Assert.False(ModalManager.Instance.GetModal<NewEventStartedInfoModal>("NewEventStartedInfoModal").IsStillOpen());
+        var results = Get<PackEventResultsScreen>(pack, "resultsScreen");
+        Assert.True(results.gameObject.activeSelf);
+        var rows = Get<Transform>(results, "rankingRowsInstantiationParent").GetComponentsInChildren<PackEventResultsRankingRow>(true);
+        Assert.Equal(new[] { me + " 1 50", "RIVALS 4 20" }, rows.Select(r => Get<TextMeshProUGUI>(r, "name").text + " " + Get<TextMeshProUGUI>(r, "rank").text + " " + Get<TextMeshProUGUI>(r, "points").text));
+        Assert.True(Get<Image>(rows[0], "highlight").gameObject.activeSelf);
+        pack.ContinueFromResultsTapped();
+        Assert.False(results.gameObject.activeSelf);
+
+        // the event ended 15 minutes ago: its 100 points won the first pack
+        data.StaticData.EndTime = ServerTime.Now.AddMinutes(-15);
+        SceneManager.LoadScene("MainMenu");
+        Engine.Frame();
+        pack = Hub();
+        var rewards = Get<PackEventRewardsScreen>(pack, "rewardsScreen");
+        Assert.True(rewards.gameObject.activeSelf && !Get<PackEventStartScreen>(pack, "startScreen").gameObject.activeSelf);
+        int soft = PlayerInventory.Instance.SoftCurrencyAmount;
+        rewards.ClaimRewards();
+        rewards.ClaimRewards();
+        var opened = ModalManager.Instance.GetModal<PackOpenModalController>("PackOpenModal");
+        Assert.True(Engine.RunUntil(opened.IsStillOpen, 2000));
+        opened.onConfirm();
+        Assert.Null(multiplayer.CurrentPackEventData);
+        Assert.Contains("MainMenu", SceneManager.LoadedScenes);   // no other event runs: the menu anew, with none
+        Engine.Frame();
+        SceneManager.LoadedScenes.Clear();
+        Hub();
+        Engine.RunFrames(30);
+        Assert.Empty(SceneManager.LoadedScenes);   // no event to set up: the menu stays
+        Wait((ok, fail) => PlayerInventory.Instance.LoadPlayerInventory(ok, fail));
+        Assert.InRange(PlayerInventory.Instance.SoftCurrencyAmount - soft, 100, 300);   // the pack's coins, once
+        Assert.Null(multiplayer.CurrentPackEventData);
+    }
+}
