@@ -55,6 +55,12 @@ public class MainScreen : AbstractScreen
 		multiplayer.CheckForNewAvailableEvents();
 	}
 
+	// a played head-to-head match's result popup, once the matches are known, while the hub shows
+	private void Update()
+	{
+		Singleton<BelviniaManager>.Instance.SetupHeadToHeadResultPopupIfNeeded();
+	}
+
 	private void GoToLeagues()
 	{
 		FENVALINScreenManager manager = ScreenManager.Instance as FENVALINScreenManager;

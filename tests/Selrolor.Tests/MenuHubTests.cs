@@ -10,7 +10,8 @@ using Xunit;
 using static TeamScene;
 
 // What the hub starts as it opens, the menu scene's objects against the server stand-in: the pack event's window (the
-// event offered, launched, its race's results, its pack claimed), the new pack event popup.
+// event offered, launched, its race's results, its pack claimed), the new pack event popup, a played head-to-head
+// match's result popup.
 [Collection("Sdk")]
 public class MenuHubTests
 {
@@ -110,5 +111,41 @@ public class MenuHubTests
         Wait((ok, fail) => PlayerInventory.Instance.LoadPlayerInventory(ok, fail));
         Assert.InRange(PlayerInventory.Instance.SoftCurrencyAmount - soft, 100, 300);   // the pack's coins, once
         Assert.Null(multiplayer.CurrentPackEventData);
+    }
+
+    [Fact]
+    public void APlayedHeadToHeadMatchsResultPopupGivesItsFansAndRewardOnce()
+    {
+        NewPlayer(server, StartingInventory());   // the rival, in the first league
+        PlayerProfile.Instance.SetLeagueInternalName("bronze");
+        Wait((ok, fail) => PlayerProfile.Instance.SetUniqueTeamName(false, "RIVAL " + System.Guid.NewGuid().ToString("N").Substring(0, 6), unique => ok()));
+        NewPlayer(server, StartingInventory());
+        HeadToHeadRivalData rival = null;
+        BelviniaManager.Instance.SelectNewRival(r => rival = r, "bronze");
+        Assert.True(Engine.RunUntil(() => rival != null, 2000));
+        GameDataManager.Instance.MultiplayerStateData.SetSelectedTeam(0);   // the team the match is played with
+        CareerTests.MatchStarted(rival);
+        BelviniaManager.Instance.PlayRivalFinished(rival, true);   // the race's end: won
+        int soft = PlayerInventory.Instance.SoftCurrencyAmount;
+
+        Hub();
+        var popup = ModalManager.Instance.GetModal<ResultPopup>("ResultPopupModal");
+        Assert.True(Engine.RunUntil(popup.IsStillOpen, 2000));
+        BelviniaLeagueStaticData league = HeadToHeadLeaguesScreen.GetPlayerLeagueStaticData();
+        Assert.Equal(league.HeadToHeadMatchFansReward, Get<int>(popup, "fansAmountToGiveOrDecrease"));
+        popup.CustomClose();
+        Assert.True(Engine.RunUntil(() => !popup.IsStillOpen(), 2000));
+        Assert.Equal(200 + league.HeadToHeadMatchFansReward, PlayerProfile.Instance.GetLeagueScore());
+        Assert.Equal(soft + league.HeadToHeadMatchSoftReward, PlayerInventory.Instance.SoftCurrencyAmount);
+
+        // the match's state sent as seen, the matches fetched again: no popup again
+        Assert.True(Engine.RunUntil(() => BelviniaManager.Instance.AllHeadToHeadDataInitialized(), 2000));
+        Engine.RunFrames(90);
+        Assert.False(popup.IsStillOpen());
+        Assert.Equal(200 + league.HeadToHeadMatchFansReward, PlayerProfile.Instance.GetLeagueScore());
+
+        // the player's fans rated out of the first league, whose group the other tests' new players lead with a few
+        PlayerProfile.Instance.SetLeagueScore(5000, false);
+        Wait((ok, fail) => PlayerProfile.Instance.UpdateProfile(ok));
     }
 }
