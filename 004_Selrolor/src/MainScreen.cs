@@ -48,11 +48,14 @@ public class MainScreen : AbstractScreen
 		leaguesButton.Setup(GoToLeagues);
 		multiplayerButton.Setup(GoToMultiEvent, () => DraggedPanel.GoTo(packEventContentID, 0, false));
 		// the pack event's window while one runs or the player's ended one is to claim (else its setup reloads the menu),
-		// and the new pack event popup
+		// the new pack event popup, and a survey in its window that the player has not filled
 		MultiplayerStateData multiplayer = Singleton<GameDataManager>.Instance.MultiplayerStateData;
 		if (multiplayer.IsPackEventOngoing() || multiplayer.CurrentPackEventData != null)
 			DraggedPanel.contents[packEventContentID].GetComponentInChildren<PackEventController>(true).Setup();
 		multiplayer.CheckForNewAvailableEvents();
+		SurveyStaticData survey = Singleton<GameDataManager>.Instance.Surveys.Find(s => s.StartDate < ServerTime.Now && ServerTime.Now < s.EndDate && !Singleton<PlayerProfile>.Instance.WasSurveyFilled(s.Id));
+		if (survey != null)
+			(ScreenManager.Instance as FENVALINScreenManager).SurveyQuestionModal.Setup(survey);
 	}
 
 	// a played head-to-head match's result popup, once the matches are known, while the hub shows

@@ -11,7 +11,7 @@ using static TeamScene;
 
 // What the hub starts as it opens, the menu scene's objects against the server stand-in: the pack event's window (the
 // event offered, launched, its race's results, its pack claimed), the new pack event popup, a played head-to-head
-// match's result popup.
+// match's result popup, a survey in its window.
 [Collection("Sdk")]
 public class MenuHubTests
 {
@@ -147,5 +147,21 @@ public class MenuHubTests
         // the player's fans rated out of the first league, whose group the other tests' new players lead with a few
         PlayerProfile.Instance.SetLeagueScore(5000, false);
         Wait((ok, fail) => PlayerProfile.Instance.UpdateProfile(ok));
+    }
+
+    [Fact]
+    public void ASurveyInItsWindowIsOfferedAsTheHubOpensUntilItIsFilled()
+    {
+        NewPlayer(server, StartingInventory());
+        Hub();
+        var question = ModalManager.Instance.GetModal<SurveyQuestionModal>("SurveyQuestionModal");
+        Assert.True(question.IsStillOpen());
+        Assert.Same(GameDataManager.Instance.Surveys[1], Get<SurveyStaticData>(question, "surveyData"));   // not the first, whose window has passed
+        question.CustomCancel();   // not to be asked again: counted as filled
+
+        SceneManager.LoadScene("MainMenu");
+        Engine.Frame();
+        Hub();
+        Assert.False(ModalManager.Instance.GetModal<SurveyQuestionModal>("SurveyQuestionModal").IsStillOpen());
     }
 }
