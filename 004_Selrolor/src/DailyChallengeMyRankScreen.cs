@@ -285,7 +285,7 @@ public class DailyChallengeMyRankScreen : MonoBehaviour
 
     private void UpdateMaxRowValue()
     {
-        rowContainer.maxItem = lastNumber;
+        rowContainer.SetElementRange(firstNumber, lastNumber);
     }
 
     private void FillJerseyLabels()

@@ -403,7 +403,7 @@ public class WeeklyEventMultiplayerRanking : MonoBehaviour {
   ///////////////////////HELPERS/////////////////////////////
 
   private void UpdateMaxRowValue() {
-    rowContainer.maxItem = LastNumber;
+    rowContainer.SetElementRange(FirstNumber, LastNumber);
   }
 
 }

@@ -54,6 +54,24 @@ public class CareerScreenTests
         return menu;
     }
 
+    // a ranking list as the scene holds it: its scroll's content laying out the row template, which holds the
+    // project's ElementView
+    static void RowTemplate(Selrolor.UI.InfiniteVerticalScroll list)
+    {
+        list.content = new GameObject("content").AddComponent<VerticalLayoutGroup>().GetComponent<RectTransform>();
+        list.content.SetParent(list.transform);
+        RankingDetailContainer row = Make<RankingDetailContainer>("RankingRow", list.content);
+        row.gameObject.AddComponent<RectTransform>();
+        row.gameObject.AddComponent<Selrolor.UI.Samples.ElementView>();
+        row.gameObject.SetActive(true);
+    }
+
+    // the rows the list shows
+    static RankingDetailContainer[] Rows(Selrolor.UI.InfiniteVerticalScroll list)
+    {
+        return list.content.GetComponentsInChildren<RankingDetailContainer>();
+    }
+
     // the first competition run with the player's team
     static CompetitionStateData CareerRun()
     {
@@ -110,13 +128,14 @@ public class CareerScreenTests
         return bronze;
     }
 
-    // the menu scene's weekly event screen, its start box knowing it
+    // the menu scene's weekly event screen, its start box knowing it, its rankings' row template
     static WeeklyScreen WeeklyScreen(FENVALINScreenManager menu)
     {
         WeeklyScreen weekly = Screen<WeeklyScreen>("WeeklyScreen", "WeeklyEventMultiplayerRanking");
         menu.WeeklyEventScreen = weekly;
         weekly.setScreenManager(menu);
         weekly.WeeklyEventLaunchStage.WeeklyScreen = weekly;
+        RowTemplate(weekly.WeeklyEventMultiplayerRanking.rowContainer);
         return weekly;
     }
 
@@ -181,12 +200,13 @@ public class CareerScreenTests
         Assert.Equal("5", weekly.WeeklyEventMyRanksScreen.GreenScoreLabel.text);
         Assert.Equal(bronze.PolkaRank.ToString(), weekly.WeeklyEventMyRanksScreen.PolkaRankLabel.text);
         WeeklyEventMultiplayerRanking rankings = weekly.WeeklyEventMultiplayerRanking;
-        Assert.True(Engine.RunUntil(() => rankings.PlayerRank.labelTime.text == "1" && rankings.rankInfoList.Count > 0, 2000));
+        Assert.True(Engine.RunUntil(() => rankings.PlayerRank.labelTime.text == "1" && Rows(rankings.rowContainer).Any(row => row.labelRider.text == PlayerProfile.Instance.UniqueTeamName), 2000));
         Assert.Equal(bronze.YellowRank.ToString(), rankings.PlayerRank.labelRanking.text);
-        Assert.Contains(rankings.rankInfoList, row => row.team == PlayerProfile.Instance.UniqueTeamName && row.value == 1);
+        RankingDetailContainer mine = Rows(rankings.rowContainer).Single(row => row.labelRider.text == PlayerProfile.Instance.UniqueTeamName);
+        Assert.Equal(new[] { bronze.YellowRank.ToString(), "1" }, new[] { mine.labelRanking.text, mine.labelTime.text });
 
         rankings.ShowGreenRanking();
-        Assert.True(Engine.RunUntil(() => rankings.PlayerRank.labelTime.text == "5" && rankings.rankInfoList.Exists(row => row.value == 5), 2000));
+        Assert.True(Engine.RunUntil(() => rankings.PlayerRank.labelTime.text == "5" && Rows(rankings.rowContainer).Any(row => row.labelRider.text == PlayerProfile.Instance.UniqueTeamName && row.labelTime.text == "5"), 2000));
     }
 
     // a player on the day of the first daily challenge, its data made as the hub's check makes it
@@ -227,6 +247,7 @@ public class CareerScreenTests
         MenuOnHub();
         DailyChallengeScreen screen = Screen<DailyChallengeScreen>("DailyChallengeScreen", "myRanksAndLeaderboards");
         Set(Get<DailyChallengeMyRankScreen>(screen, "myRanksAndLeaderboards"), "bikePartsRewardPrefab", Make<BikePartRewardUI>("BikePartReward").gameObject);
+        RowTemplate(Get<Selrolor.UI.InfiniteVerticalScroll>(Get<DailyChallengeMyRankScreen>(screen, "myRanksAndLeaderboards"), "rowContainer"));
         var teamPage = Get<DailyChallengeTeamSelectionScreen>(screen, "teamSelectionWithParticipationRewards");
         teamPage.DailyChallengeScreen = screen;
         screen.Build();
@@ -254,6 +275,9 @@ public class CareerScreenTests
         Assert.True(rank > 0);
         Assert.Equal(rank.ToString(), player.labelRanking.text);
         Assert.StartsWith(rank + "<", Get<TextMeshProUGUI>(ranks, "rankLabel").text);
+        var rows = Get<Selrolor.UI.InfiniteVerticalScroll>(ranks, "rowContainer");
+        Assert.True(Engine.RunUntil(() => Rows(rows).Any(row => row.labelRanking.text == rank.ToString()), 2000));
+        Assert.Equal(Enumerable.Range(1, Rows(rows).Length).Select(n => n.ToString()), Rows(rows).Select(row => row.labelRanking.text));   // a row a player
     }
 
     // the head-to-head and leagues screen of the menu scene, once the hub has the leagues: its play panel's loader in its
