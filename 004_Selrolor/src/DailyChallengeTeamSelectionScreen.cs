@@ -32,6 +32,11 @@ public class DailyChallengeTeamSelectionScreen : MonoBehaviour
     public void ForceRefresh()
     {
         DailyChallengeData challenge = Singleton<GameDataManager>.Instance.MultiplayerStateData.CurrentDailyChallengeData;
+        // the participation rewards the races of the day have reached are given as the page shows them
+        if (challenge != null && challenge.GetParticipationRewardToClaim() != null)
+        {
+            challenge.ClaimParticipationReward(null);
+        }
         PlayButton.interactable = challenge != null && challenge.CanLaunchStage();
         PlayButton.onClick.RemoveAllListeners();
         PlayButton.onClick.AddListener(Play);

@@ -46,6 +46,28 @@ public class MainScreen : AbstractScreen
 		Singleton<BelviniaManager>.Instance.SetupLeagues();
 		leaguesButton.Setup(GoToLeagues);
 		multiplayerButton.Setup(GoToMultiEvent, () => DraggedPanel.GoTo(packEventContentID, 0, false));
+		RefreshEvents();
+	}
+
+	// Each multi-event's and today's challenge's data made or refreshed as the hub opens. One that has ended, its 15
+	// minutes of grace over, gives the rewards of the player's ranks on its leaderboards of its dates, and the next one
+	// starts. The daily challenge window's start page calls it too once its challenge has ended (its
+	// changeToRewardsScreenDelegate): the window is closed while the challenge's rewards are claimed.
+	public void RefreshEvents()
+	{
+		MultiplayerStateData multiplayer = Singleton<GameDataManager>.Instance.MultiplayerStateData;
+		foreach (TournamentType type in System.Enum.GetValues(typeof(TournamentType)))
+		{
+			MultiEventData data = multiplayer.IsPlayerEventOutdatedAndReadyToClaim(type) ? multiplayer.GetMultiEventData(type) : null;
+			if (data != null)
+				data.FetchLeaderboardsFromStaticData(() => data.FetchCurrentLeaderboardsRanks(() => { multiplayer.ClaimRewardsAndFinish(type, null); multiplayer.IsPlayerEventOutdated(type); }), null);
+		}
+		DailyChallengeData challenge = multiplayer.IsDailyChallengeOutdatedAndReadyToClaim() ? multiplayer.CurrentDailyChallengeData : null;
+		if (challenge != null)
+		{
+			dailyChallengeWindow.SetActive(false);
+			challenge.FetchLeaderboardsFromStaticData(() => challenge.FetchCurrentLeaderboardsRanks(() => { multiplayer.ClaimDailyChallengeRewardsAndFinish(null); multiplayer.IsDailyChallengeOutdated(); dailyChallengeWindow.SetActive(true); }), null);
+		}
 	}
 
 	private void GoToLeagues()

@@ -20,6 +20,11 @@ public class WeeklyEventLaunchStage : MonoBehaviour
             return;
         }
 
+        // the participation rewards the stages raced have reached are given as the box shows the participations
+        if (data.GetParticipationRewardToClaim() != null)
+        {
+            data.ClaimParticipationReward(null);
+        }
         ParticipationsLabel.text = data.StageParticipations + "/" + data.StaticData.MaxStageParticipations;
         LaunchButton.interactable = data.CanLaunchStage();
         LaunchButton.onClick.RemoveAllListeners();

@@ -827,9 +827,15 @@ JsonObject LeagueOf(JsonObject profile)
         .FirstOrDefault(l => Num(l["min_rating"]) <= rating && (l["max_rating"] == null || rating <= Num(l["max_rating"])))?.DeepClone() as JsonObject;
 }
 
+// a leaderboard named <name>_<Y-M-D>_to_<Y-M-D>, as the game names an ended event's, holds the scores <name> was given
+// within those days
 List<JsonObject> Ranked(string lb, Func<JsonObject, bool> within = null)
 {
-    var list = st.Scores.Values.Where(x => Str(x["leaderboard_id"]) == lb && (within == null || within(x)))
+    var past = System.Text.RegularExpressions.Regex.Match(lb, @"^(.+)_(\d+-\d+-\d+)_to_(\d+-\d+-\d+)$");
+    DateTime Day(JsonNode t) => DateTime.Parse(Str(t), CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal).Date;
+    bool Held(JsonObject x) => Str(x["leaderboard_id"]) == lb || past.Success && Str(x["leaderboard_id"]) == past.Groups[1].Value
+        && Day(x["update_time"]) >= Day(past.Groups[2].Value) && Day(x["update_time"]) <= Day(past.Groups[3].Value);
+    var list = st.Scores.Values.Where(x => Held(x) && (within == null || within(x)))
         .OrderByDescending(x => Num(x["value"])).ThenBy(x => Str(x["update_time"]), StringComparer.Ordinal).ToList();
     for (int i = 0; i < list.Count; i++) list[i]["rank"] = i + 1;
     return list.Select(x => (JsonObject)x.DeepClone()).ToList();

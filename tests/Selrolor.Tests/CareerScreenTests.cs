@@ -51,6 +51,7 @@ public class CareerScreenTests
         menu.MainScreen.gameObject.SetActive(true);
         menu.currentScreen = menu.MainScreen;
         menu.currentScreen.Build();
+        Engine.Frame();   // the hub opens
         return menu;
     }
 
@@ -64,6 +65,13 @@ public class CareerScreenTests
         row.gameObject.AddComponent<RectTransform>();
         row.gameObject.AddComponent<Selrolor.UI.Samples.ElementView>();
         row.gameObject.SetActive(true);
+    }
+
+    // the server time the game reads moved on (its clock is read again as the next test's player loads)
+    static void MinutesPass(int minutes)
+    {
+        var offset = typeof(ServerTime).GetField("offset", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+        offset.SetValue(null, (System.TimeSpan)offset.GetValue(null) + System.TimeSpan.FromMinutes(minutes));
     }
 
     // the rows the list shows
@@ -118,13 +126,11 @@ public class CareerScreenTests
         Assert.Equal(competition.EtapesDataList[1].StaticData.EtapeId, competition.SelectedEtapeId);
     }
 
-    // the bronze event of the week, its data made as the hub's check makes it
+    // the bronze event running now, its data made as the hub opened
     static MultiEventStaticData BronzeEvent()
     {
-        MultiEventStaticData bronze = GameDataManager.Instance.BronzeEventsStaticDataList[0];
-        bronze.StartTime = ServerTime.Now.AddDays(-1);
-        bronze.EndTime = ServerTime.Now.AddDays(1);
-        Assert.False(GameDataManager.Instance.MultiplayerStateData.IsPlayerEventOutdated(TournamentType.BRONZE_ONLY));
+        MultiEventStaticData bronze = GameDataManager.Instance.MultiplayerStateData.GetMultiEventData(TournamentType.BRONZE_ONLY).StaticData;
+        Assert.True(bronze.StartTime < ServerTime.Now && ServerTime.Now < bronze.EndTime);
         return bronze;
     }
 
@@ -143,9 +149,9 @@ public class CareerScreenTests
     public void TheHubsMultiEventButtonOpensTheEventWhoseLaunchEntersItsLeaderboardsAndAsksForTheRace()
     {
         NewPlayer(server, StartingInventory());
-        MultiEventStaticData bronze = BronzeEvent();
         MultiplayerStateData multiplayer = GameDataManager.Instance.MultiplayerStateData;
         FENVALINScreenManager menu = MenuOnHub();
+        MultiEventStaticData bronze = BronzeEvent();
         WeeklyScreen weekly = WeeklyScreen(menu);
         var multiplayerButton = Get<MainHubMultiplayerButton>(menu.MainScreen, "multiplayerButton");
 
@@ -155,8 +161,10 @@ public class CareerScreenTests
         Assert.Equal("0/" + bronze.MaxStageParticipations, weekly.WeeklyEventLaunchStage.ParticipationsLabel.text);
 
         SceneManager.LoadedScenes.Clear();
+        int tickets = GameDataManager.Instance.PlayerStateData.TourTickets;
         weekly.WeeklyEventLaunchStage.LaunchButton.onClick.Invoke();
         Assert.Equal(new[] { "Gameplay" }, SceneManager.LoadedScenes);
+        Assert.Equal(tickets - 1, GameDataManager.Instance.PlayerStateData.TourTickets);
         MultiEventData launched = multiplayer.SelectedMultiEventData;
         Assert.Equal(TournamentType.BRONZE_ONLY, launched.TournamentType);
         Assert.Equal(1, launched.StageParticipations);
@@ -167,7 +175,6 @@ public class CareerScreenTests
     public void WithNoTourTicketLeftTheEventsLaunchOffersThePlayPassInsteadOfTheRace()
     {
         NewPlayer(server, StartingInventory());
-        BronzeEvent();
         WeeklyScreen weekly = WeeklyScreen(MenuOnHub(typeof(NotEnoughStaminaModalController)));
         weekly.Setup(TournamentType.BRONZE_ONLY);
         GameDataManager.Instance.PlayerStateData.ConsumeTourTicket(GameDataManager.Instance.PlayerStateData.TourTickets, false);
@@ -182,11 +189,62 @@ public class CareerScreenTests
     }
 
     [Fact]
+    public void BackFromTheStagesItNeedsTheEventsStartBoxGivesTheParticipationRewardOnce()
+    {
+        NewPlayer(server, StartingInventory(), soft: 1000);
+        WeeklyScreen weekly = WeeklyScreen(MenuOnHub());
+        ParticipationReward first = GameDataManager.Instance.MultiplayerStateData.GetMultiEventData(TournamentType.BRONZE_ONLY).StaticData.ParticipationRewards[0];
+        for (int i = 0; i < first.participationsNeeded; i++, weekly = WeeklyScreen(MenuOnHub()))
+        {
+            weekly.Setup(TournamentType.BRONZE_ONLY);
+            Assert.Equal(1000, PlayerInventory.Instance.SoftCurrencyAmount);
+            weekly.WeeklyEventLaunchStage.LaunchButton.onClick.Invoke();
+        }
+
+        weekly.Setup(TournamentType.BRONZE_ONLY);
+        Assert.True(Engine.RunUntil(() => PlayerInventory.Instance.SoftCurrencyAmount == 1000 + (int)first.SoftCurrencyReward, 2000));
+        weekly.Setup(TournamentType.BRONZE_ONLY);
+        Engine.RunFrames(30);
+        Assert.Equal(1000 + (int)first.SoftCurrencyReward, PlayerInventory.Instance.SoftCurrencyAmount);
+    }
+
+    [Fact]
+    public void AnEventEndedFifteenMinutesAgoGivesTheRewardsOfThePlayersRanksOnceAsTheHubOpensAndTheNextOneStarts()
+    {
+        NewPlayer(server, StartingInventory());
+        MenuOnHub();
+        MultiplayerStateData multiplayer = GameDataManager.Instance.MultiplayerStateData;
+        multiplayer.StartEvent(TournamentType.BRONZE_ONLY);
+        MultiEventData played = multiplayer.GetMultiEventData(TournamentType.BRONZE_ONLY);
+        played.FetchCurrentLeaderboardsAndRanks(played.SubmitZeroScores);
+        Assert.True(Engine.RunUntil(() => played.YellowScore == 0 && played.GreenScore == 0 && played.PolkaScore == 0, 2000));
+        played.SubmitScores(100, 100, 100);   // the best in each jersey
+        Assert.True(Engine.RunUntil(() => played.YellowScore == 100 && played.GreenScore == 100 && played.PolkaScore == 100, 2000));
+
+        // the event ends now and the next one starts; 16 minutes on the hub opens again
+        MultiEventStaticData next = GameDataManager.Instance.BronzeEventsStaticDataList.Find(e => e != played.StaticData);
+        next.StartTime = played.StaticData.EndTime = ServerTime.Now;
+        next.EndTime = ServerTime.Now.AddDays(7);
+        MinutesPass(16);
+        int hard = PlayerInventory.Instance.HardCurrencyAmount;
+        int reward = (int)(played.StaticData.GetYellowJerseyRewardForRank(1, TournamentType.BRONZE_ONLY)["C_HARD"] + played.StaticData.GetGreenJerseyRewardForRank(1, TournamentType.BRONZE_ONLY)["C_HARD"]
+            + played.StaticData.GetPolkaDotJerseyRewardForRank(1, TournamentType.BRONZE_ONLY)["C_HARD"]);
+        MenuOnHub();
+        Assert.True(Engine.RunUntil(() => multiplayer.GetMultiEventData(TournamentType.BRONZE_ONLY)?.StaticData == next && PlayerInventory.Instance.HardCurrencyAmount == hard + reward, 2000));
+        Assert.Equal(new[] { 1, 1, 1 }, new[] { played.YellowRank, played.GreenRank, played.PolkaRank });
+
+        MenuOnHub();
+        Engine.RunFrames(30);
+        Assert.Equal(hard + reward, PlayerInventory.Instance.HardCurrencyAmount);
+        Assert.Same(next, multiplayer.GetMultiEventData(TournamentType.BRONZE_ONLY).StaticData);
+    }
+
+    [Fact]
     public void BackFromAnEventsStageTheWeeklyScreenShowsThePlayersRanksAndScoresInTheEventsRankings()
     {
         NewPlayer(server, StartingInventory());
         Wait((ok, fail) => PlayerProfile.Instance.SetUniqueTeamName(false, "WEEKLY " + System.Guid.NewGuid().ToString("N").Substring(0, 6), unique => ok()));
-        BronzeEvent();
+        MenuOnHub();
         MultiplayerStateData multiplayer = GameDataManager.Instance.MultiplayerStateData;
         multiplayer.StartEvent(TournamentType.BRONZE_ONLY);
         MultiEventData bronze = multiplayer.GetMultiEventData(TournamentType.BRONZE_ONLY);
@@ -209,28 +267,37 @@ public class CareerScreenTests
         Assert.True(Engine.RunUntil(() => rankings.PlayerRank.labelTime.text == "5" && Rows(rankings.rowContainer).Any(row => row.labelRider.text == PlayerProfile.Instance.UniqueTeamName && row.labelTime.text == "5"), 2000));
     }
 
-    // a player on the day of the first daily challenge, its data made as the hub's check makes it
-    DailyChallengeStaticData TodaysChallenge()
+    // the daily challenge running now, its data made as the hub opened
+    static DailyChallengeStaticData TodaysChallenge()
     {
-        NewPlayer(server, StartingInventory());
-        DailyChallengeStaticData today = GameDataManager.Instance.DailyChallengesStaticDataList[0];
-        today.StartTime = ServerTime.Now.AddHours(-1);
-        today.EndTime = ServerTime.Now.AddHours(1);
-        Assert.False(GameDataManager.Instance.MultiplayerStateData.IsDailyChallengeOutdated());
+        DailyChallengeStaticData today = GameDataManager.Instance.MultiplayerStateData.CurrentDailyChallengeData.StaticData;
+        Assert.True(today.StartTime < ServerTime.Now && ServerTime.Now < today.EndTime);
         return today;
     }
 
-    [Fact]
-    public void TheHubsDailyChallengeWindowShowsTodaysChallengeAndTheRewardsOfItsRankTiers()
+    // the hub's daily challenge window holding its start page as the scene does: the labels and places of its reward
+    // tiers, its challenge's end calling the hub back
+    static DailyChallengeStartScreen ChallengeWindow()
     {
-        DailyChallengeStaticData today = TodaysChallenge();
-        var window = Make<DailyChallengeStartScreen>("DailyChallengeStartScreen");
+        MainScreen hub = (MainScreen)MenuOnHub().MainScreen;
+        var window = Make<DailyChallengeStartScreen>("DailyChallengeStartScreen", Get<GameObject>(hub, "dailyChallengeWindow").transform);
         Items<TextMeshProUGUI>(window, "rewardsRanks", 3);
         Items<TextMeshProUGUI>(window, "rewardsQuantitySoft", 3);
         Items<TextMeshProUGUI>(window, "rewardsQuantityHard", 3);
         Items<RectTransform>(window, "bikePartsRewardsIconsParent", 3);
         Set(window, "bikePartsRewardPrefab", Make<BikePartRewardUI>("BikePartReward").gameObject);
+        Set(window, "changeToRewardsScreenDelegate", new UnityEngine.Events.UnityEvent());
+        Get<UnityEngine.Events.UnityEvent>(window, "changeToRewardsScreenDelegate").AddListener(hub.RefreshEvents);
         window.gameObject.SetActive(true);
+        return window;
+    }
+
+    [Fact]
+    public void TheHubsDailyChallengeWindowShowsTodaysChallengeAndTheRewardsOfItsRankTiers()
+    {
+        NewPlayer(server, StartingInventory());
+        DailyChallengeStartScreen window = ChallengeWindow();
+        DailyChallengeStaticData today = TodaysChallenge();
         Engine.RunFrames(2);
 
         Assert.EndsWith(": 0/" + today.MaxParticipations, Get<TextMeshProUGUI>(window, "participationsLabel").text);
@@ -256,8 +323,38 @@ public class CareerScreenTests
     }
 
     [Fact]
-    public void PlayingTheDailyChallengeEntersItsLeaderboardAsksForTheRaceAndItsRankScreenShowsThePlayer()
+    public void AChallengeEndedFifteenMinutesAgoGivesTheRewardsOfThePlayersRankOnceFromTheHubsWindowAndTheNextOneStarts()
     {
+        NewPlayer(server, StartingInventory(), soft: 1000);
+        DailyChallengeStartScreen window = ChallengeWindow();
+        MultiplayerStateData multiplayer = GameDataManager.Instance.MultiplayerStateData;
+        multiplayer.StartDailyChallenge();
+        DailyChallengeData played = multiplayer.CurrentDailyChallengeData;
+        played.FetchCurrentLeaderboardsAndRanks(played.SubmitZeroScores);
+        Assert.True(Engine.RunUntil(() => played.Score == 0, 2000));
+        played.SubmitScores(100);   // the best of the day
+        Assert.True(Engine.RunUntil(() => played.Score == 100, 2000));
+
+        // the challenge ends now and the next one starts; 16 minutes on, the window calls the hub back
+        DailyChallengeStaticData next = GameDataManager.Instance.DailyChallengesStaticDataList.Find(c => c != played.StaticData);
+        next.StartTime = played.StaticData.EndTime = ServerTime.Now;
+        next.EndTime = ServerTime.Now.AddDays(1);
+        int reward = (int)played.StaticData.GetRewardForRank(1)["C_SOFT"];
+        MinutesPass(16);
+        Assert.True(Engine.RunUntil(() => multiplayer.CurrentDailyChallengeData?.StaticData == next && PlayerInventory.Instance.SoftCurrencyAmount == 1000 + reward, 2000));
+        Assert.Equal(1, played.Rank);
+        Assert.True(window.gameObject.activeInHierarchy);
+
+        Engine.RunFrames(30);
+        Assert.Equal(1000 + reward, PlayerInventory.Instance.SoftCurrencyAmount);
+        Assert.Same(next, multiplayer.CurrentDailyChallengeData.StaticData);
+    }
+
+    [Fact]
+    public void PlayingTheDailyChallengeEntersItsLeaderboardAsksForTheRaceAndItsRankScreenShowsThePlayerAndItsParticipationReward()
+    {
+        NewPlayer(server, StartingInventory(), soft: 1000);
+        MenuOnHub();
         DailyChallengeStaticData today = TodaysChallenge();
         MultiplayerStateData multiplayer = GameDataManager.Instance.MultiplayerStateData;
         SceneManager.LoadedScenes.Clear();
@@ -278,6 +375,14 @@ public class CareerScreenTests
         var rows = Get<Selrolor.UI.InfiniteVerticalScroll>(ranks, "rowContainer");
         Assert.True(Engine.RunUntil(() => Rows(rows).Any(row => row.labelRanking.text == rank.ToString()), 2000));
         Assert.Equal(Enumerable.Range(1, Rows(rows).Length).Select(n => n.ToString()), Rows(rows).Select(row => row.labelRanking.text));   // a row a player
+
+        // the first race reached the first participation reward: given as the page showed, once
+        ParticipationReward first = today.ParticipationRewards[0];
+        Assert.Equal(1, first.participationsNeeded);
+        Assert.True(Engine.RunUntil(() => PlayerInventory.Instance.SoftCurrencyAmount == 1000 + (int)first.SoftCurrencyReward, 2000));
+        DailyChallengeScreen();
+        Engine.RunFrames(30);
+        Assert.Equal(1000 + (int)first.SoftCurrencyReward, PlayerInventory.Instance.SoftCurrencyAmount);
     }
 
     // the head-to-head and leagues screen of the menu scene, once the hub has the leagues: its play panel's loader in its
