@@ -39,6 +39,14 @@ public class CareerScreenTests
     // the menu scene's screen manager showing the hub, whose buttons lead to the leagues and the multi-events
     internal static FENVALINScreenManager MenuOnHub(params System.Type[] modals)
     {
+        FENVALINScreenManager menu = HubScene(modals);
+        Engine.Frame();   // the hub opens
+        return menu;
+    }
+
+    // the menu scene's objects showing the hub, before its first frame
+    internal static FENVALINScreenManager HubScene(params System.Type[] modals)
+    {
         FENVALINScreenManager menu = Menu(modals.Concat(new[] { typeof(LeagueRewardsModal) }).ToArray());
         menu.MainScreen = Make<MainScreen>("main_screen");
         foreach (string button in new[] { "leaguesButton", "multiplayerButton" })
@@ -46,12 +54,21 @@ public class CareerScreenTests
             Get<Component>(menu.MainScreen, button).gameObject.AddComponent<Button>();
             Get<Component>(menu.MainScreen, button).gameObject.AddComponent<Animator>();
         }
+        // the event button turning to the next event each second (its least), its stage-of-the-day label and pack image
+        // each in a box it shows and hides
+        Component events = Get<Component>(menu.MainScreen, "multiplayerButton");
+        Set(events, "exchangeContentTime", 1f);
+        foreach (string shown in new[] { "stageOfTheDayLabel", "packImage" })
+        {
+            Transform box = new GameObject(shown + "Box").transform;
+            box.SetParent(events.transform);
+            Get<Component>(events, shown).transform.SetParent(box);
+        }
         menu.MainScreen.gameObject.AddComponent<Canvas>();
         menu.MainScreen.gameObject.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController();
         menu.MainScreen.gameObject.SetActive(true);
         menu.currentScreen = menu.MainScreen;
         menu.currentScreen.Build();
-        Engine.Frame();   // the hub opens
         return menu;
     }
 

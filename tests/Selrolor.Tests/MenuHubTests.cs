@@ -26,7 +26,7 @@ public class MenuHubTests
     // the pack event's window with its screens' prefabs and places
     static PackEventController Hub()
     {
-        FENVALINScreenManager menu = CareerScreenTests.MenuOnHub(typeof(ResultPopup), typeof(SurveyQuestionModal), typeof(NewEventStartedInfoModal), typeof(PackOpenModalController));
+        FENVALINScreenManager menu = CareerScreenTests.HubScene(typeof(ResultPopup), typeof(SurveyQuestionModal), typeof(NewEventStartedInfoModal), typeof(PackOpenModalController));
         ShopScreen shop = Make<ShopScreen>("ShopScreen");
         menu.ShopScreen = shop;
         var packs = new GameObject("packs");
@@ -42,7 +42,7 @@ public class MenuHubTests
         Set(Get<PackEventStartScreen>(pack, "startScreen"), "packsViewPrefab", Make<PackEventPacksView>("PacksView").gameObject);
         menu.MainScreen.DraggedPanel.contents.Add(window);
         pack.gameObject.SetActive(true);
-        Engine.Frame();
+        Engine.Frame();   // the hub opens
         return pack;
     }
 
