@@ -2,8 +2,6 @@ using UnityEngine;
 using UnityEngine.Analytics;
 using UnityEngine.UI;
 using System;
-using Selrolor.Entity;
-using Selrolor.Controller;
 using FenvaLin.Localization;
 using FenvaLin.Player;
 
