@@ -276,7 +276,7 @@ public class MenuHudTests : IDisposable
     }
 
     [Fact]
-    public void ACurrentEnterGameMessageIsShownOnceAndConfirmingItGivesItsRewards()
+    public void ACurrentEnterGameMessageIsShownOnceAndConfirmingItGivesItsRewardsAndTakesNothing()
     {
         NewPlayer(server, StartingInventory(), soft: 1000, hard: 10);
         Hub(typeof(LeagueRewardsModal), typeof(ClaimDailyRewardModal));   // the menu scene the messages open in
@@ -291,12 +291,16 @@ public class MenuHudTests : IDisposable
         Engine.Frame();
         Assert.True(modal.gameObject.activeSelf);
         Assert.Equal(LocalizationManager.Instance.GetLocalizedString("ID_MESSAGE_TITLE_2"), Get<TMPro.TextMeshProUGUI>(modal, "titleText").text);
+        Assert.Equal("2", Get<TMPro.TextMeshProUGUI>(modal, "bikepartsRewardCount").text);
+        var part = Get<Selrolor.FenvaLin.BikePartItemReward>(modal, "selectedBikePartItemReward").Item;
+        int parts = PlayerInventory.Instance.GetAmountOfBikeParts(part.Type, part.Level);
         confirm.onClick.Invoke();
         Assert.False(modal.gameObject.activeSelf);
-        // its coins and cash in, and the tickets' refill it gives paid at the refill price (RefillTourTickets), in either order
-        int refill = (int)GameDataManager.Instance.TourTicketStaticData.RefillPrice;
-        Assert.True(Engine.RunUntil(() => PlayerInventory.Instance.SoftCurrencyAmount == 1200 && PlayerInventory.Instance.HardCurrencyAmount == 10 + 5 - refill, 3000));
+        // its coins, cash and two parts in, and the tickets refilled for free
+        Assert.True(Engine.RunUntil(() => PlayerInventory.Instance.SoftCurrencyAmount == 1200 && PlayerInventory.Instance.HardCurrencyAmount == 10 + 5, 3000));
+        Assert.Equal(parts + 2, PlayerInventory.Instance.GetAmountOfBikeParts(part.Type, part.Level));
         Assert.True(PlayerProfile.Instance.PlayerStateData.IsTickesFull());
+        Assert.False(PlayerProfile.Instance.PlayerStateData.BoughtStaminaRefill);   // not the paid refill, whose price is taken later
         Assert.Equal(new List<int> { 2 }, PlayerProfile.Instance.GetSeenCustomMessages());
 
         Make<Selrolor.FenvaLin.CustomMessageController>("next start").gameObject.SetActive(true);

@@ -141,7 +141,7 @@ namespace Selrolor.FenvaLin
 
 		private BikePartItemReward SetBikePartReward(BikeRewardsConfigsStaticData bikeParttype)
 		{
-			List<BikePartItemReward> rewardsList = BikeManager.RandomizeBikePartRewards(bikeParttype);
+			List<BikePartItemReward> rewardsList = BikeManager.RandomizeBikePartRewards(bikeParttype, providedData.bikeCount);
 			return rewardsList[0];
 		}
 
@@ -312,7 +312,7 @@ namespace Selrolor.FenvaLin
 
 			if (providedData.staminaRefill)
 			{
-				Singleton<PlayerProfile>.Instance.PlayerStateData.RefillTourTickets();
+				Singleton<PlayerProfile>.Instance.PlayerStateData.RefillTourTickets(GameDataManager.Instance.TourTicketStaticData.MaxTickets);
 			}
 		}
 
