@@ -12,6 +12,11 @@ public class StagesScreen : AbstractScreen
     public override void Build()
     {
         base.Build();
+        CompetitionStateData competition = Singleton<GameDataManager>.Instance.CareerStateData.GetSelectedCompetition();
+        if (!competition.IsInProgress)   // entered from its card before it is started: started with the player's team
+        {
+            competition.InitializeWithTeam(new TeamData(null, true, false));
+        }
         RefreshStageContent();
     }
 

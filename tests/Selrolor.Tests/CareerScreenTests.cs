@@ -420,12 +420,11 @@ public class CareerScreenTests
     }
 
     [Fact]
-    public void TheHubsCareerHasACardPerCompetitionOnlyTheSeasonsCurrentOneOpenAndItsTapEntersIt()
+    public void TheHubsCareerHasACardPerCompetitionOnlyTheSeasonsCurrentOneOpenAndItsTapEntersItsFirstStageWithThePlayersTeam()
     {
         NewPlayer(server, StartingInventory());
         FENVALINScreenManager menu = MenuOnHub();
         StagesScreen stages = StagesScreen(menu);
-        CareerRun();
         CareersCardsList list = menu.MainScreen.CareerCardList;
         var card = Make<CompetitionStepCardView>("CareerStepCard");
         card.gameObject.AddComponent<RectTransform>();
@@ -449,6 +448,15 @@ public class CareerScreenTests
         first.mainButton.onClick.Invoke();
         Assert.True(Engine.RunUntil(() => menu.currentScreen == stages, 2000));
         Assert.Same(ordered[0], GameDataManager.Instance.CareerStateData.GetSelectedCompetition());
+        // not started before: started with the player's team, whose riders the screen shows
+        Assert.True(ordered[0].IsInProgress);
+        Assert.Equal(GameDataManager.Instance.PlayerStateData.TeamDataList[0].GetCyclistIdsArray(), ordered[0].PlayerTeam.GetCyclistIdsArray());
+        Assert.Equal(ordered[0].PlayerTeam.Cyclists.Count, stages.EnergyFill.cardList.Length);
+
+        SceneManager.LoadedScenes.Clear();
+        Get<Button>(stages.EnergyFill, "startButton").onClick.Invoke();
+        Assert.Equal(new[] { "Gameplay" }, SceneManager.LoadedScenes);
+        Assert.Equal(ordered[0].EtapesDataList[0].StaticData.EtapeId, ordered[0].SelectedEtapeId);
     }
 
     [Fact]
