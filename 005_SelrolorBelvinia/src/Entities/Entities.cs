@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Selrolor.Belvinia.Entities
 {
@@ -77,6 +78,17 @@ namespace Selrolor.Belvinia.Entities
         public int MinRating { get; set; }
         public int MaxRating { get; set; }
         public IList<RewardConfiguration> Rewards { get; set; }
+
+        // as LeagueFactory reads it
+        public override IDictionary<string, object> ToDictionary()
+        {
+            var dict = base.ToDictionary();
+            dict["name"] = Name;
+            dict["min_rating"] = MinRating;
+            dict["max_rating"] = MaxRating;
+            if (Rewards != null) dict["rewards"] = Rewards.Select(r => new Dictionary<string, object> { { "rewards", r.Rewards } }).ToList();
+            return dict;
+        }
     }
 
     // The league a profile is in now.

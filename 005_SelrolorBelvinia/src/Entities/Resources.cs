@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Selrolor.Belvinia.Entities
 {
@@ -12,6 +13,13 @@ namespace Selrolor.Belvinia.Entities
             Type = "Item";
         }
 
+        public override IDictionary<string, object> ToDictionary()
+        {
+            var dict = base.ToDictionary();
+            if (Content != null) dict["content"] = Content.ToDictionary();
+            return dict;
+        }
+
         public class Configuration
         {
             public string Name { get; set; }
@@ -22,6 +30,17 @@ namespace Selrolor.Belvinia.Entities
             public List<UpgradePrice> UpgradePrices { get; set; }
             public AutoRefill AutoRefill { get; set; }
             public ProducerConfig Produces { get; set; }
+
+            public IDictionary<string, object> ToDictionary()
+            {
+                var dict = new Dictionary<string, object> { { "name", Name }, { "description", Description }, { "zero_quantity_allowed_in_inventory", ZeroQuantityAllowedInInventory } };
+                if (Price != null) dict["price"] = Price;
+                if (SellPrice != null) dict["sell_price"] = SellPrice;
+                if (UpgradePrices != null) dict["upgrade_prices"] = UpgradePrices.Select(p => p.ToDictionary()).ToList();
+                if (AutoRefill != null) dict["autorefill"] = AutoRefill.ToDictionary();
+                if (Produces != null) dict["produces"] = Produces.ToDictionary();
+                return dict;
+            }
         }
     }
 
@@ -42,11 +61,25 @@ namespace Selrolor.Belvinia.Entities
             Type = "IAPPackage";
         }
 
+        public override IDictionary<string, object> ToDictionary()
+        {
+            var dict = base.ToDictionary();
+            if (Content != null) dict["content"] = Content.ToDictionary();
+            return dict;
+        }
+
         public class Configuration
         {
             public string Store { get; set; }
             public string StoreId { get; set; }
             public List<AddedValue> AddedValue { get; set; }
+
+            public IDictionary<string, object> ToDictionary()
+            {
+                var dict = new Dictionary<string, object> { { "store", Store }, { "store_id", StoreId } };
+                if (AddedValue != null) dict["added_value"] = Entities.AddedValue.ToListOfDictionaries(AddedValue);
+                return dict;
+            }
         }
     }
 
@@ -59,10 +92,25 @@ namespace Selrolor.Belvinia.Entities
             Type = "ItemPackage";
         }
 
+        public override IDictionary<string, object> ToDictionary()
+        {
+            var dict = base.ToDictionary();
+            if (Content != null) dict["content"] = Content.ToDictionary();
+            return dict;
+        }
+
         public class Configuration
         {
             public IList<AddedValue> Items { get; set; }
             public IList<Price> Price { get; set; }
+
+            public IDictionary<string, object> ToDictionary()
+            {
+                var dict = new Dictionary<string, object>();
+                if (Items != null) dict["items"] = AddedValue.ToListOfDictionaries(Items);
+                if (Price != null) dict["price"] = Price;
+                return dict;
+            }
         }
     }
 
@@ -75,11 +123,25 @@ namespace Selrolor.Belvinia.Entities
             Type = "PromotionPackage";
         }
 
+        public override IDictionary<string, object> ToDictionary()
+        {
+            var dict = base.ToDictionary();
+            if (Content != null) dict["content"] = Content.ToDictionary();
+            return dict;
+        }
+
         public class Configuration
         {
             public IList<Discount> Discounts { get; set; }
             public DateTime Begin { get; set; }
             public DateTime End { get; set; }
+
+            public IDictionary<string, object> ToDictionary()
+            {
+                var dict = new Dictionary<string, object> { { "begin", Begin }, { "end", End } };
+                if (Discounts != null) dict["discounts"] = Discounts.Select(d => d.ToDictionary()).ToList();
+                return dict;
+            }
         }
     }
 
@@ -92,6 +154,13 @@ namespace Selrolor.Belvinia.Entities
             Type = "Achievement";
         }
 
+        public override IDictionary<string, object> ToDictionary()
+        {
+            var dict = base.ToDictionary();
+            if (Content != null) dict["content"] = Content.ToDictionary();
+            return dict;
+        }
+
         public class Configuration
         {
             public string Name { get; set; }
@@ -100,6 +169,13 @@ namespace Selrolor.Belvinia.Entities
             public uint Requirement { get; set; }
             public uint Points { get; set; }
             public IList<AddedValue> Reward { get; set; }
+
+            public IDictionary<string, object> ToDictionary()
+            {
+                var dict = new Dictionary<string, object> { { "name", Name }, { "description", Description }, { "is_hidden", IsHidden }, { "requirement", Requirement }, { "points", Points } };
+                if (Reward != null) dict["reward"] = AddedValue.ToListOfDictionaries(Reward);
+                return dict;
+            }
         }
     }
 
@@ -111,6 +187,13 @@ namespace Selrolor.Belvinia.Entities
         {
             Type = "GachaConfig";
         }
+
+        public override IDictionary<string, object> ToDictionary()
+        {
+            var dict = base.ToDictionary();
+            if (Content != null) dict["content"] = Content;
+            return dict;
+        }
     }
 
     public class JSONSchema : BaseResource
@@ -120,6 +203,13 @@ namespace Selrolor.Belvinia.Entities
         public JSONSchema()
         {
             Type = "JSONSchema";
+        }
+
+        public override IDictionary<string, object> ToDictionary()
+        {
+            var dict = base.ToDictionary();
+            if (Content != null) dict["content"] = Content.ToDictionary();
+            return dict;
         }
 
         public class Configuration
@@ -133,6 +223,14 @@ namespace Selrolor.Belvinia.Entities
             {
                 this.serializer = serializer;
             }
+
+            // the schema goes as an object where the protocol is JSON, as the factory reads it
+            public IDictionary<string, object> ToDictionary()
+            {
+                var dict = new Dictionary<string, object> { { "version", Version } };
+                if (Schema != null) dict["schema"] = serializer.ProtocolType == TextProtocols.JSON ? (object)serializer.DeserializeSingle(Schema) : Schema;
+                return dict;
+            }
         }
     }
 
@@ -145,10 +243,24 @@ namespace Selrolor.Belvinia.Entities
             Type = "LeaguesConfiguration";
         }
 
+        public override IDictionary<string, object> ToDictionary()
+        {
+            var dict = base.ToDictionary();
+            if (Content != null) dict["content"] = Content.ToDictionary();
+            return dict;
+        }
+
         public class Configuration
         {
             public string RatingPropertyName { get; set; }
             public IList<League> Leagues { get; set; }
+
+            public IDictionary<string, object> ToDictionary()
+            {
+                var dict = new Dictionary<string, object> { { "rating_property_name", RatingPropertyName } };
+                if (Leagues != null) dict["leagues"] = Leagues.Select(l => l.ToDictionary()).ToList();
+                return dict;
+            }
         }
     }
 
@@ -161,11 +273,27 @@ namespace Selrolor.Belvinia.Entities
             Type = "PeriodicRewardSettings";
         }
 
+        public override IDictionary<string, object> ToDictionary()
+        {
+            var dict = base.ToDictionary();
+            if (Content != null) dict["content"] = Content.ToDictionary();
+            return dict;
+        }
+
         public class Configuration
         {
             public IList<RandomRewardConfiguration> RandomRewards { get; set; }
             public ExactRewardsConfiguration ExactRewards { get; set; }
             public IncrementalRewardConfiguration IncrementalRewards { get; set; }
+
+            public IDictionary<string, object> ToDictionary()
+            {
+                var dict = new Dictionary<string, object>();
+                if (RandomRewards != null) dict["random_rewards"] = RandomRewards.Select(r => r.ToDictionary()).ToList();
+                if (ExactRewards != null) dict["exact_rewards"] = ExactRewards.ToDictionary();
+                if (IncrementalRewards != null) dict["incremental_rewards"] = IncrementalRewards.ToDictionary();
+                return dict;
+            }
         }
     }
 
@@ -179,11 +307,24 @@ namespace Selrolor.Belvinia.Entities
             Type = "Setting";
         }
 
+        public override IDictionary<string, object> ToDictionary()
+        {
+            var dict = base.ToDictionary();
+            if (Content != null) dict["content"] = Content.ToDictionary();
+            dict["version"] = Version;
+            return dict;
+        }
+
         public class Configuration
         {
             public SettingDataType Type { get; set; }
             public string SchemaLabel { get; set; }
             public object Data { get; set; }
+
+            public IDictionary<string, object> ToDictionary()
+            {
+                return new Dictionary<string, object> { { "type", Type }, { "schema_label", SchemaLabel }, { "data", Data } };
+            }
         }
     }
 
@@ -197,6 +338,16 @@ namespace Selrolor.Belvinia.Entities
         public void SetResourceType(string resourceType)
         {
             Type = resourceType;
+        }
+
+        public override IDictionary<string, object> ToDictionary()
+        {
+            var dict = base.ToDictionary();
+            dict["content"] = Content;
+            dict["version"] = Version;
+            if (Path != null) dict["path"] = Path;
+            if (MimeType != null) dict["mimetype"] = MimeType;
+            return dict;
         }
     }
 

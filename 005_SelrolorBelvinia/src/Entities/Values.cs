@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Selrolor.Belvinia.Entities
 {
@@ -60,6 +61,11 @@ namespace Selrolor.Belvinia.Entities
             }
             return result;
         }
+
+        public static List<IDictionary<string, object>> ToListOfDictionaries(IEnumerable<AddedValue> values)
+        {
+            return values.Select(v => (IDictionary<string, object>)new Dictionary<string, object> { { "item_label", v.ItemLabel }, { "quantity", v.Quantity } }).ToList();
+        }
     }
 
     // A promotion price for a purchasable.
@@ -82,6 +88,11 @@ namespace Selrolor.Belvinia.Entities
             }
             return result;
         }
+
+        public IDictionary<string, object> ToDictionary()
+        {
+            return new Dictionary<string, object> { { "purchasable_label", PurchasableLabel }, { "price", Price } };
+        }
     }
 
     // The price and duration of an item upgrade, and the hard price of skipping its whole duration.
@@ -99,6 +110,11 @@ namespace Selrolor.Belvinia.Entities
                 BaseSpeedupPrice = Entities.Price.FromDictionary((IDictionary<string, object>)dict["base_speedup_price"]),
                 DurationSeconds = Convert.ToUInt32(dict["duration"]),
             };
+        }
+
+        public IDictionary<string, object> ToDictionary()
+        {
+            return new Dictionary<string, object> { { "price", Price }, { "base_speedup_price", BaseSpeedupPrice }, { "duration", DurationSeconds } };
         }
     }
 
@@ -118,6 +134,11 @@ namespace Selrolor.Belvinia.Entities
                 Max = Convert.ToUInt32(dict["max"]),
             };
         }
+
+        public IDictionary<string, object> ToDictionary()
+        {
+            return new Dictionary<string, object> { { "quantity", Quantity }, { "interval", IntervalSeconds }, { "max", Max } };
+        }
     }
 
     // An item that produces another item: Quantity of ItemLabel every IntervalSeconds.
@@ -135,6 +156,11 @@ namespace Selrolor.Belvinia.Entities
                 Quantity = Convert.ToUInt32(dict["quantity"]),
                 IntervalSeconds = Convert.ToUInt32(dict["interval"]),
             };
+        }
+
+        public IDictionary<string, object> ToDictionary()
+        {
+            return new Dictionary<string, object> { { "item_label", ItemLabel }, { "quantity", Quantity }, { "interval", IntervalSeconds } };
         }
     }
 
@@ -162,6 +188,11 @@ namespace Selrolor.Belvinia.Entities
     {
         public string Label { get; set; }
         public ItemsCollection Items { get; set; }
+
+        public IDictionary<string, object> ToDictionary()
+        {
+            return new Dictionary<string, object> { { "items", Items }, { "reward_label", Label } };
+        }
     }
 
     public class IncrementalRewardConfiguration
@@ -169,6 +200,11 @@ namespace Selrolor.Belvinia.Entities
         public float Multiplier { get; set; }
         public int MaxMultiplier { get; set; }
         public ItemsCollection Items { get; set; }
+
+        public IDictionary<string, object> ToDictionary()
+        {
+            return new Dictionary<string, object> { { "multiplier", Multiplier }, { "max_multiplier", MaxMultiplier }, { "items", Items } };
+        }
     }
 
     public class ExactReward
@@ -182,6 +218,13 @@ namespace Selrolor.Belvinia.Entities
         public OnReachingMax OnReachingMaxReward { get; set; }
         public Mode OnDaySkipped { get; set; }
         public List<ExactReward> Rewards { get; set; }
+
+        public IDictionary<string, object> ToDictionary()
+        {
+            var dict = new Dictionary<string, object> { { "on_reaching_max", OnReachingMaxReward.ToText() }, { "mode", OnDaySkipped.ToText() } };
+            if (Rewards != null) dict["rewards"] = Rewards.Select(r => new Dictionary<string, object> { { "day", r.Day }, { "items", r.Items } }).ToList();
+            return dict;
+        }
     }
 
     // What the sequence of exact rewards does after its last day.
@@ -209,6 +252,11 @@ namespace Selrolor.Belvinia.Entities
                 default: throw new ArgumentException("Unknown on_reaching_max: " + text);
             }
         }
+
+        public static string ToText(this OnReachingMax value)
+        {
+            return value == OnReachingMax.Restart ? "restart" : "repeat_last";
+        }
     }
 
     public static class ModeExtensions
@@ -221,6 +269,11 @@ namespace Selrolor.Belvinia.Entities
                 case "continue": return Mode.Continue;
                 default: throw new ArgumentException("Unknown mode: " + text);
             }
+        }
+
+        public static string ToText(this Mode value)
+        {
+            return value == Mode.Reset ? "reset" : "continue";
         }
     }
 

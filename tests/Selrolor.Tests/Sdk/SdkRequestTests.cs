@@ -146,6 +146,38 @@ namespace Selrolor.Tests.Sdk
         }
 
         [Fact]
+        public void UploadedSettingAndItemAreReadBackWithTheirContent()
+        {
+            AdminRegistry.Configure();
+            string label = "SDK_TEST_" + System.Guid.NewGuid().ToString("N");
+            var setting = new Setting { Label = label, Version = 3, Content = new Setting.Configuration { Type = SettingDataType.JSON, Data = new Dictionary<string, object> { { "minutes", 15 } } } };
+            Send(AdminRegistry.SettingResourceRequestFactory.PrepareCreateResourceRequest(setting));
+            var readSetting = Send(Registry.SettingResourceRequestFactory.PrepareGetResourceByLabelRequest(label));
+            Assert.Equal(3u, readSetting.Version);
+            Assert.Equal(SettingDataType.JSON, readSetting.Content.Type);
+            Assert.Equal(15, ((IDictionary<string, object>)readSetting.Content.Data)["minutes"]);
+
+            // an item created, then updated with a new content, then deleted (the game's item list has no place for it)
+            var item = new Item { Label = label + "_ITEM", Content = new Item.Configuration { Name = "Spa", Price = new List<Price> { new Price { { "C_HARD", 5 } } } } };
+            var created = Send(AdminRegistry.ItemResourceRequestFactory.PrepareCreateResourceRequest(item));
+            try
+            {
+                Assert.Equal("Spa", created.Content.Name);
+                item.Content.Name = "Spa day";
+                Assert.True(Send(AdminRegistry.ItemResourceRequestFactory.PrepareUpdateResourceRequest(created.Id, item)));
+                var readItem = Send(Registry.ItemResourceRequestFactory.PrepareGetResourceByLabelRequest(item.Label));
+                Assert.Equal("Spa day", readItem.Content.Name);
+                Assert.Equal(5u, readItem.Content.Price[0]["C_HARD"]);
+            }
+            finally
+            {
+                Assert.True(Send(AdminRegistry.ItemResourceRequestFactory.PrepareDeleteResourceRequest(created.Id)));
+            }
+
+            Assert.ThrowsAny<System.ArgumentException>(() => AdminRegistry.ItemResourceRequestFactory.PrepareCreateResourceRequest(new Item()));   // no label
+        }
+
+        [Fact]
         public void ResourcesInitializerReadsTheInitializationZip()
         {
             var initializer = new ResourcesInitializer(Registry.FileResourceRequestFactory, Registry.ExternalDownloadRequestFactory, Registry.ProtocolSerializer, Registry.PlatformURL.Scheme);
