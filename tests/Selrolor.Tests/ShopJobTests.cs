@@ -224,10 +224,11 @@ public class ShopJobTests : IDisposable
         Assert.Equal(cash, PlayerInventory.Instance.HardCurrencyAmount);
     }
 
-    // The ad network stand-in has no ad to show: a player whose gameplays earned a rewarded ad meets no ad offer on the
-    // stamina modal or on a won match's results, watching gives nothing more, and a due interstitial stays due.
+    // A rewarded ad the player's gameplays earned is offered and given only when the ad network has one ready: with none,
+    // the stamina modal's and the results' offers are off and watching gives nothing; once a test readies one, the
+    // stamina refill and a won match's doubled coins are each given once. A due interstitial is shown once one is ready.
     [Fact]
-    public void WithNoAdToShowAnEarnedRewardedAdIsNotOfferedGivesNothingAndADueInterstitialStaysDue()
+    public void AnEarnedRewardedAdIsGivenOnceOnlyWhenTheNetworkHasOneReadyAndADueInterstitialIsShownWhenReady()
     {
         AdsManager ads = Singleton<AdsManager>.Instance;
         Assert.True(Engine.RunUntil(() => ads.rewardsConfiguration != null, 20000));
@@ -239,8 +240,18 @@ public class ShopJobTests : IDisposable
         Menu(typeof(NotEnoughStaminaModalController), typeof(ResultPopup), typeof(CareerResultsPopup));
 
         var stamina = ModalManager.Instance.GetModal<NotEnoughStaminaModalController>("NotEnoughStaminaModal");
+        PlayerStateData state = GameDataManager.Instance.PlayerStateData;
+        state.ConsumeTourTicket(state.TourTickets, false);
         stamina.SetModalType();
         Assert.False(stamina.refillForAdButton.interactable);
+        stamina.OnWatchRewardedVideo();
+        Assert.Equal(0, state.TourTickets);
+        StandInAdNetwork.RewardedAdReady = true;
+        stamina.SetModalType();
+        Assert.True(stamina.refillForAdButton.interactable);
+        stamina.OnWatchRewardedVideo();
+        stamina.OnWatchRewardedVideo();
+        Assert.Equal(3, state.TourTickets); // the settings' refill, once
 
         var results = ModalManager.Instance.GetModal<ResultPopup>("ResultPopupModal");
         profile.SetLeagueInternalName("bronze");
@@ -248,11 +259,19 @@ public class ShopJobTests : IDisposable
         Assert.True(Engine.RunUntil(() => BelviniaManager.Instance.AllLeaguesDataInitialized(), 20000));
         GameDataManager.Instance.MultiplayerStateData.SetSelectedTeam(0); // the team the match was played with
         var rival = new HeadToHeadRivalData(GameDataManager.Instance.TournamentsFakePlayerList[0], null, true, true);
-        results.Setup(new HeadToHeadMatchResultsData { RivalReference = rival, RewardSoftCurrency = 100, RewardXp = 10, RewardFans = 5,
-            MatchResults = new HeadToHeadMatchData.HeadToHeadMatchResults { PlayerWon = true } }, 1);
+        var won = new HeadToHeadMatchResultsData { RivalReference = rival, RewardSoftCurrency = 100, RewardXp = 10, RewardFans = 5,
+            MatchResults = new HeadToHeadMatchData.HeadToHeadMatchResults { PlayerWon = true } };
+        results.Setup(won, 1);
         Assert.False(Get<GameObject>(results, "softCurRewardedAdButton").activeSelf || Get<GameObject>(results, "bikePartsRewardedAdButton").activeSelf);
         results.OnWatchRewardedVideo();
         Assert.Equal(100, Get<int>(results, "softAmountToGive"));
+        StandInAdNetwork.RewardedAdReady = true;
+        UnityEngine.Random.InitState(1); // the results' draw offers the coins' bonus
+        results.Setup(won, 1);
+        Assert.True(Get<GameObject>(results, "softCurRewardedAdButton").activeSelf);
+        results.OnWatchRewardedVideo();
+        results.OnWatchRewardedVideo();
+        Assert.Equal(200, Get<int>(results, "softAmountToGive"));
 
         CareerStateData career = GameDataManager.Instance.CareerStateData; // a career stage whose objective was met
         career.InitInside();
@@ -269,5 +288,8 @@ public class ShopJobTests : IDisposable
 
         ads.CheckIfInterstitialIsNeeded(FENVALINScreenManager.ScreenToRedirectType.STAGE); // 3 stages: one is due
         Assert.Equal(3, profile.GetDefaultStagesSinceAd());
+        StandInAdNetwork.InterstitialReady = true;
+        ads.CheckIfInterstitialIsNeeded(FENVALINScreenManager.ScreenToRedirectType.STAGE);
+        Assert.Equal(0, profile.GetDefaultStagesSinceAd());
     }
 }

@@ -12,7 +12,7 @@ namespace Selrolor.FenvaLin
     // An interstitial is due after the configured number of stages; a rewarded ad (bigger race reward, stamina
     // refill, bike upgrade speed-up) may be offered once the player has played the drawn number of gameplays
     // since the last one, for the ad types his player type allows (multiplier above 0).
-    // The ad network is not part of the game: no ad is ever ready, so none is shown.
+    // The ad network is outside the game: StandInAdNetwork (stubs/) says whether an ad is ready and shows it.
     public class AdsManager : Singleton<AdsManager>
     {
         public enum TypeOfRewardedAdvertisement
@@ -133,19 +133,22 @@ namespace Selrolor.FenvaLin
 
             if (span > 0 && stagesSinceAd >= span && IsInterstitialReady())
             {
-                profile.SetShortStagesSinceAd(0, false);
-                profile.SetDefaultStagesSinceAd(0);
+                StandInAdNetwork.ShowInterstitial(() =>
+                {
+                    profile.SetShortStagesSinceAd(0, false);
+                    profile.SetDefaultStagesSinceAd(0);
+                });
             }
         }
 
         public bool CheckIfRewardedAdsAvailable(TypeOfRewardedAdvertisement type)
         {
-            return false;
+            return StandInAdNetwork.RewardedAdReady;
         }
 
         private bool IsInterstitialReady()
         {
-            return false;
+            return StandInAdNetwork.InterstitialReady;
         }
 
         public bool ConditionsForRewardFulfilled(TypeOfRewardedAdvertisement type)
@@ -167,8 +170,7 @@ namespace Selrolor.FenvaLin
             }
         }
 
-        // Shows a rewarded ad when one is ready; once watched, draws the gameplays needed before the next one of the type
-        // (the configured range times the player type's multiplier) and calls onWatched
+        // Shows a rewarded ad when one is ready
         public void ShowRewardedAdvertisement(TypeOfRewardedAdvertisement type, Action onWatched, int placement = 0)
         {
             if (!CheckIfRewardedAdsAvailable(type))
@@ -176,6 +178,13 @@ namespace Selrolor.FenvaLin
                 return;
             }
 
+            StandInAdNetwork.ShowRewardedAd(() => OnRewardedAdvertisementWatched(type, onWatched));
+        }
+
+        // Draws the gameplays needed before the next rewarded ad of the type (the configured range times the player
+        // type's multiplier) and calls onWatched
+        private void OnRewardedAdvertisementWatched(TypeOfRewardedAdvertisement type, Action onWatched)
+        {
             PlayerProfile profile = Singleton<PlayerProfile>.Instance;
             switch (type)
             {
