@@ -697,7 +697,8 @@ S.MapPost("/exchanges/{app}/{pid}/buy", async (string app, string pid, HttpConte
 });
 
 // ---- in-app purchases: a transaction is started for an IAPPackage, then verified with the store's proof or cancelled.
-// The store's signature cannot be checked here: a proof naming the package's store id is taken as paid.
+// No store's key can be had here: a Google proof is taken as paid when its signature is the SHA-256 digest of its purchase
+// data (as the store stand-in signs it), the data names the transaction's product, and its order paid no other transaction.
 S.MapPost("/iap/{app}/transactions", async (string app, HttpContext c) =>
 {
     var b = await Body(c.Request);
@@ -721,9 +722,13 @@ S.MapPost("/iap/{app}/transactions/{id}/{store}", async (string id, string store
         if (t == null) return NotFound("IAP transaction");
         if (Str(t["status"]) != "started") return Err(409, "/invalid-operation", "Invalid Operation", "the transaction is " + Str(t["status"]));
         var storeId = Str(t["properties"]["store_id"]);
+        var data = Str(b["purchase_data"]) ?? "";
+        var purchase = ParseOrNull(data) as JsonObject;
+        var order = Str(purchase?["orderId"]);
         var proven = store switch
         {
-            "google" => !string.IsNullOrEmpty(Str(b["signature"])) && Str((ParseOrNull(Str(b["purchase_data"]) ?? "") as JsonObject)?["productId"]) == storeId,
+            "google" => Str(b["signature"]) == Convert.ToBase64String(System.Security.Cryptography.SHA256.HashData(Encoding.UTF8.GetBytes(data)))
+                && Str(purchase?["productId"]) == storeId && order != null && !st.Transactions.Any(x => Str(x["order_id"]) == order),
             "apple" => !string.IsNullOrEmpty(Str(b["receipt"])),
             _ => false,
         };
@@ -734,6 +739,7 @@ S.MapPost("/iap/{app}/transactions/{id}/{store}", async (string id, string store
             gained[Str(v["item_label"])] = Num(gained[Str(v["item_label"])]) + Num(v["quantity"]);
         st.AddItems(Str(t["profile_id"]), gained);
         t["status"] = "completed";
+        t["order_id"] = order;
         return Created(t);
     }
 });

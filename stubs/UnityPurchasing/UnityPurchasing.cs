@@ -2,6 +2,8 @@
 // configured with ConfigurationBuilder.AddProduct; Initialize answers OnInitialized with them; every purchase answers
 // OnPurchaseFailed (unpaid), unless a test's own call set StandInStore.NextPurchaseSucceeds, in which case that one
 // purchase gets a receipt in Unity's unified form and goes to ProcessPurchase. Restoring finds nothing.
+// No store key can be had, so the receipt's signature is no store's signature: it is the SHA-256 digest of the purchase
+// data, which lets the server stand-in check that the proof is this purchase's (its order and product).
 using System;
 using System.Collections.Generic;
 
@@ -140,7 +142,8 @@ namespace UnityEngine.Purchasing
             NextPurchaseSucceeds = false;
             product.transactionID = Guid.NewGuid().ToString("N");
             string json = Newtonsoft.Json.JsonConvert.SerializeObject(new { orderId = product.transactionID, productId = product.definition.storeSpecificId });
-            string payload = Newtonsoft.Json.JsonConvert.SerializeObject(new { json, signature = string.Empty });
+            string signature = Convert.ToBase64String(System.Security.Cryptography.SHA256.HashData(System.Text.Encoding.UTF8.GetBytes(json)));
+            string payload = Newtonsoft.Json.JsonConvert.SerializeObject(new { json, signature });
             product.receipt = Newtonsoft.Json.JsonConvert.SerializeObject(new { Store = "StandInStore", TransactionID = product.transactionID, Payload = payload });
             listener.ProcessPurchase(new PurchaseEventArgs(product));
         }

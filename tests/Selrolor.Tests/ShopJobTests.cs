@@ -13,13 +13,16 @@ using Xunit;
 using static TeamScene;
 
 // The shop's jobs through the handlers the menu scene wires, for a player loaded from the server stand-in: the daily
-// reward, promotions, the wheel of fortune, restoring purchases and the ads on result popups. The store answers
-// unpaid unless a test pays, and the server refuses the stand-in store's unsigned receipts.
+// reward, promotions, the wheel of fortune, purchases and their claim, and the rewarded ads. The store answers unpaid
+// unless a test pays, the ad network has no ad ready unless a test readies one.
 [Collection("Sdk")]
 public class ShopJobTests : IDisposable
 {
+    readonly SdkFixture server;
+
     public ShopJobTests(SdkFixture server)
     {
+        this.server = server;
         NewPlayer(server, StartingInventory(), 5000, 100);
     }
 
@@ -134,7 +137,6 @@ public class ShopJobTests : IDisposable
 
         int cash = PlayerInventory.Instance.HardCurrencyAmount;
         AbstractModalController waiting = Waiting();
-        StandInStore.NextPurchaseSucceeds = true;
         popup.onConfirm();
         Assert.True(waiting.enabled);
         Assert.True(Engine.RunUntil(() => !waiting.enabled, 20000));
@@ -149,7 +151,7 @@ public class ShopJobTests : IDisposable
     // Leaving the wheel with no token offers its token pack for the settings' offer time; the store's purchase refused
     // leaves the offer open and no token given.
     [Fact]
-    public void LeavingTheWheelWithNoTokenOffersItsTokenPackForItsTimeAndAPurchaseTheServerRefusesGivesNoToken()
+    public void LeavingTheWheelWithNoTokenOffersItsTokenPackForItsTimeAndAPurchaseTheStoreRefusesGivesNoToken()
     {
         OpenStore();
         FENVALINScreenManager manager = Menu(typeof(WheelOfFortunePromotionModal));
@@ -164,7 +166,6 @@ public class ShopJobTests : IDisposable
         Assert.InRange((PlayerProfile.Instance.GetLastWoFPromotionDate() - ServerTime.Now).TotalHours, 23.9, 24);
 
         AbstractModalController waiting = Waiting();
-        StandInStore.NextPurchaseSucceeds = true;
         offer.ConfirmTapped();
         Assert.True(waiting.enabled);
         Assert.True(Engine.RunUntil(() => !waiting.enabled, 20000));
@@ -191,37 +192,79 @@ public class ShopJobTests : IDisposable
         Assert.False(Get<GameObject>(panel, "starterPackPanel").activeSelf);
     }
 
-    // A purchase the store paid and the server refused is found again as the menu starts and offered to claim: the claim
-    // is validated anew and refused anew. Restoring finds no bought non-consumable to give back.
+    // A paid gems package adds its cash and counts as the player's purchase; the starter pack paid on the shop's packs
+    // page gives its cash and coins, the pack's rider and coins, and the flag that ends its offer.
     [Fact]
-    public void APaidPurchaseTheServerRefusedIsOfferedAgainAtTheMenusStartAndItsClaimAndARestoreGiveNothing()
+    public void APaidGemsPackageAddsItsCashAndTheStarterPackItsContentAndItsFlag()
+    {
+        OpenStore();
+        int cash = PlayerInventory.Instance.HardCurrencyAmount, coins = PlayerInventory.Instance.SoftCurrencyAmount;
+        StandInStore.NextPurchaseSucceeds = true;
+        Assert.Null(ShopPurchaseTests.Buy(ItemDatabase.Instance.GetIAPShopList(IAPShopViewEnum.HardCurrency).Find(p => p.Label == "IAP_Gems_Small")));
+        Wait((ok, fail) => PlayerInventory.Instance.LoadPlayerInventory(ok, fail));
+        Assert.Equal(cash + 100, PlayerInventory.Instance.HardCurrencyAmount);
+        Assert.Equal(1, GameDataManager.Instance.PlayerStateData.InAppPurchasesMade);
+
+        FENVALINScreenManager manager = Menu(typeof(BuyShopPackModalController), typeof(PackOpenModalController));
+        manager.MainScreen = Screen<MainScreen>("main_screen");
+        var shop = Screen<ShopScreen>("shop_screen");
+        manager.ShopScreen = shop;
+        shop.screenManager = manager;
+        var packs = Make<PacksController>("packs");
+        packs.shopScreen = shop;
+        packs.cardPrefab.gameObject.SetActive(false); // a prefab, not a scene object
+        shop.pageView.contentList = new System.Collections.Generic.List<PageView.PageContent> { new PageView.PageContent { label = "packs", container = packs.gameObject.AddComponent<RectTransform>() } };
+        PlayerProfile.Instance.SetTutorialFinishTicks(); // the starter pack is offered for its time after the tutorial
+        int riders = PlayerInventory.Instance.BoughtCyclistsIds.Count;
+        packs.gameObject.SetActive(true);
+        Engine.RunFrames(2);
+        StandInStore.NextPurchaseSucceeds = true;
+        packs.cardsList.Find(c => c.IsStarterPack).onConfirm();
+        packs.BuyShopPackModal.onConfirm();
+        Assert.True(Engine.RunUntil(() => packs.PackOpenModal.IsStillOpen(), 20000));
+        Wait((ok, fail) => PlayerInventory.Instance.LoadPlayerInventory(ok, fail));
+        Assert.Equal(cash + 150, PlayerInventory.Instance.HardCurrencyAmount);
+        Assert.Equal(coins + 6000, PlayerInventory.Instance.SoftCurrencyAmount);
+        Assert.Equal(riders + 1, PlayerInventory.Instance.BoughtCyclistsIds.Count);
+        Assert.True(PlayerProfile.Instance.GetStartedPackFinishedAndCollected());
+    }
+
+    // A purchase the store paid and the server refused (a fault set on its verification) is found again as the menu starts
+    // and offered to claim: the claim gives it once. Its receipt offered again at the next start for a later purchase the
+    // store refused is refused, and restoring finds no bought non-consumable to give back.
+    [Fact]
+    public void APaidPurchaseTheServerRefusedIsGivenOnceByItsClaimAtTheMenusStartAndARestoreGivesNothing()
     {
         OpenStore();
         IAPPackage gems = ItemDatabase.Instance.GetIAPShopList(IAPShopViewEnum.HardCurrency).Find(p => p.Label == "IAP_Gems_Big");
         int cash = PlayerInventory.Instance.HardCurrencyAmount;
+        server.Fault("{\"path\":\"/iap/" + Selrolor.Belvinia.Services.Registry.ApplicationId + "/transactions/\",\"method\":\"POST\",\"status\":400}");
         StandInStore.NextPurchaseSucceeds = true;
-        Exception refused = null;
-        ShopManager.Instance.BuyIAPPackage(gems, () => { }, ex => refused = ex);
-        Assert.True(Engine.RunUntil(() => refused != null, 20000));
+        Assert.NotNull(ShopPurchaseTests.Buy(gems));
 
         FENVALINScreenManager manager = Menu(typeof(IAPGrantedClaimModal));
         AbstractModalController waiting = Waiting();
         manager.WheelOfFortuneScreen = WheelScreen();
         manager.currentScreen = manager.WheelOfFortuneScreen;
         Set(manager, "startTransition", false);
-        manager.Start();
         var claim = ModalManager.Instance.GetModal<IAPGrantedClaimModal>("IAPGrantedClaimModal");
-        Assert.True(Engine.RunUntil(() => claim.IsStillOpen(), 20000));
-
-        claim.ClaimClicked();
-        Assert.True(waiting.enabled);
-        Assert.True(Engine.RunUntil(() => !waiting.enabled, 20000));
+        for (int start = 0; start < 2; start++)
+        {
+            manager.Start();
+            Assert.True(Engine.RunUntil(() => claim.IsStillOpen(), 20000));
+            claim.ClaimClicked();
+            Assert.True(waiting.enabled);
+            Assert.True(Engine.RunUntil(() => !waiting.enabled, 20000));
+            Wait((ok, fail) => PlayerInventory.Instance.LoadPlayerInventory(ok, fail));
+            Assert.Equal(cash + 550, PlayerInventory.Instance.HardCurrencyAmount);
+            Assert.NotNull(ShopPurchaseTests.Buy(gems)); // the store's default: unpaid
+        }
 
         bool restored = false;
         IAPManager.Instance.RestorePurchases(() => restored = true);
         Assert.True(restored);
         Wait((ok, fail) => PlayerInventory.Instance.LoadPlayerInventory(ok, fail));
-        Assert.Equal(cash, PlayerInventory.Instance.HardCurrencyAmount);
+        Assert.Equal(cash + 550, PlayerInventory.Instance.HardCurrencyAmount);
     }
 
     // A rewarded ad the player's gameplays earned is offered and given only when the ad network has one ready: with none,

@@ -10,12 +10,11 @@ using Selrolor.Belvinia.Entities;
 using Selrolor.Belvinia.Services;
 using Selrolor.Tests.Sdk;
 using UnityEngine;
-using UnityEngine.Purchasing;
 using Xunit;
 using static Selrolor.Tests.Sdk.SdkFixture;
 
-// Real-money purchases through the shop against the server stand-in: the store answers unpaid unless the test pays,
-// and the game's validation of the store's proof still runs on the server.
+// Real-money purchases through the shop against the server stand-in: the store answers unpaid unless the test pays
+// (paid purchases: ShopJobTests, which load the player's whole state).
 [Collection("Sdk")]
 public class ShopPurchaseTests
 {
@@ -52,7 +51,7 @@ public class ShopPurchaseTests
         return ItemDatabase.Instance.GetIAPShopList(IAPShopViewEnum.HardCurrency).Find(p => p.Label == label);
     }
 
-    Exception Buy(IAPPackage package)
+    internal static Exception Buy(IAPPackage package)
     {
         Exception failure = null;
         bool bought = false;
@@ -75,22 +74,6 @@ public class ShopPurchaseTests
         Run(IAPManager.Instance.CheckIfThereIsAnythingToGiveToPlayer(null));
         Assert.True(Engine.RunUntil(() => Transactions().Contains("DELETE /iap/"), 2000));
         Assert.Empty(IAPManager.Instance.BoughtItemsButNotGiven);
-    }
-
-    [Fact]
-    public void APaidPurchaseWhoseProofTheServerRefusesGivesNothing()
-    {
-        IAPPackage gems = OpenStore("IAP_Gems_Big");
-        uint gemsBefore = Singleton<PlayerInventory>.Instance.GetInventory()["C_HARD"];
-
-        StandInStore.NextPurchaseSucceeds = true;
-        Exception failure = Buy(gems);
-
-        Assert.NotNull(failure);
-        bool reloaded = false;
-        Singleton<PlayerInventory>.Instance.LoadPlayerInventory(() => reloaded = true);
-        Assert.True(Engine.RunUntil(() => reloaded, 20000));
-        Assert.Equal(gemsBefore, Singleton<PlayerInventory>.Instance.GetInventory()["C_HARD"]);
     }
 
     [Fact]

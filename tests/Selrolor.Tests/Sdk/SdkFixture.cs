@@ -53,6 +53,8 @@ namespace Selrolor.Tests.Sdk
             // nor the progress callbacks an earlier test's menu set (InitializePopups) on its now destroyed modals
             global::FenvaLin.Player.PlayerProgress.OnSynchronizingCallback = null;
             global::FenvaLin.Player.PlayerProgress.SynchronizationCompleteCallback = null;
+            // nor the player state the profile singleton kept from an earlier test (its auto-save would write it into this player's profile)
+            global::FenvaLin.Player.PlayerProfile.Instance.PlayerStateData = null;
             new GameObject("BelviniaSDK").AddComponent<BelviniaSDK>();
             Http.DeleteAsync(Url + "/_test/faults").Wait();
             if (email == null)
