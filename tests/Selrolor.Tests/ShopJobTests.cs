@@ -13,13 +13,16 @@ using Xunit;
 using static TeamScene;
 
 // The shop's jobs through the handlers the menu scene wires, for a player loaded from the server stand-in: the daily
-// reward, promotions, the wheel of fortune, restoring purchases and the ads on result popups. The store answers
-// unpaid unless a test pays, and the server refuses the stand-in store's unsigned receipts.
+// reward, promotions, the wheel of fortune, purchases and their claim, and the rewarded ads. The store answers unpaid
+// unless a test pays, the ad network has no ad ready unless a test readies one.
 [Collection("Sdk")]
 public class ShopJobTests : IDisposable
 {
+    readonly SdkFixture server;
+
     public ShopJobTests(SdkFixture server)
     {
+        this.server = server;
         NewPlayer(server, StartingInventory(), 5000, 100);
     }
 
@@ -134,7 +137,6 @@ public class ShopJobTests : IDisposable
 
         int cash = PlayerInventory.Instance.HardCurrencyAmount;
         AbstractModalController waiting = Waiting();
-        StandInStore.NextPurchaseSucceeds = true;
         popup.onConfirm();
         Assert.True(waiting.enabled);
         Assert.True(Engine.RunUntil(() => !waiting.enabled, 20000));
@@ -149,7 +151,7 @@ public class ShopJobTests : IDisposable
     // Leaving the wheel with no token offers its token pack for the settings' offer time; the store's purchase refused
     // leaves the offer open and no token given.
     [Fact]
-    public void LeavingTheWheelWithNoTokenOffersItsTokenPackForItsTimeAndAPurchaseTheServerRefusesGivesNoToken()
+    public void LeavingTheWheelWithNoTokenOffersItsTokenPackForItsTimeAndAPurchaseTheStoreRefusesGivesNoToken()
     {
         OpenStore();
         FENVALINScreenManager manager = Menu(typeof(WheelOfFortunePromotionModal));
@@ -164,7 +166,6 @@ public class ShopJobTests : IDisposable
         Assert.InRange((PlayerProfile.Instance.GetLastWoFPromotionDate() - ServerTime.Now).TotalHours, 23.9, 24);
 
         AbstractModalController waiting = Waiting();
-        StandInStore.NextPurchaseSucceeds = true;
         offer.ConfirmTapped();
         Assert.True(waiting.enabled);
         Assert.True(Engine.RunUntil(() => !waiting.enabled, 20000));
@@ -191,43 +192,86 @@ public class ShopJobTests : IDisposable
         Assert.False(Get<GameObject>(panel, "starterPackPanel").activeSelf);
     }
 
-    // A purchase the store paid and the server refused is found again as the menu starts and offered to claim: the claim
-    // is validated anew and refused anew. Restoring finds no bought non-consumable to give back.
+    // A paid gems package adds its cash and counts as the player's purchase; the starter pack paid on the shop's packs
+    // page gives its cash and coins, the pack's rider and coins, and the flag that ends its offer.
     [Fact]
-    public void APaidPurchaseTheServerRefusedIsOfferedAgainAtTheMenusStartAndItsClaimAndARestoreGiveNothing()
+    public void APaidGemsPackageAddsItsCashAndTheStarterPackItsContentAndItsFlag()
+    {
+        OpenStore();
+        int cash = PlayerInventory.Instance.HardCurrencyAmount, coins = PlayerInventory.Instance.SoftCurrencyAmount;
+        StandInStore.NextPurchaseSucceeds = true;
+        Assert.Null(ShopPurchaseTests.Buy(ItemDatabase.Instance.GetIAPShopList(IAPShopViewEnum.HardCurrency).Find(p => p.Label == "IAP_Gems_Small")));
+        Wait((ok, fail) => PlayerInventory.Instance.LoadPlayerInventory(ok, fail));
+        Assert.Equal(cash + 100, PlayerInventory.Instance.HardCurrencyAmount);
+        Assert.Equal(1, GameDataManager.Instance.PlayerStateData.InAppPurchasesMade);
+
+        FENVALINScreenManager manager = Menu(typeof(BuyShopPackModalController), typeof(PackOpenModalController));
+        manager.MainScreen = Screen<MainScreen>("main_screen");
+        var shop = Screen<ShopScreen>("shop_screen");
+        manager.ShopScreen = shop;
+        shop.screenManager = manager;
+        var packs = Make<PacksController>("packs");
+        packs.shopScreen = shop;
+        packs.cardPrefab.gameObject.SetActive(false); // a prefab, not a scene object
+        shop.pageView.contentList = new System.Collections.Generic.List<PageView.PageContent> { new PageView.PageContent { label = "packs", container = packs.gameObject.AddComponent<RectTransform>() } };
+        PlayerProfile.Instance.SetTutorialFinishTicks(); // the starter pack is offered for its time after the tutorial
+        int riders = PlayerInventory.Instance.BoughtCyclistsIds.Count;
+        packs.gameObject.SetActive(true);
+        Engine.RunFrames(2);
+        StandInStore.NextPurchaseSucceeds = true;
+        packs.cardsList.Find(c => c.IsStarterPack).onConfirm();
+        packs.BuyShopPackModal.onConfirm();
+        Assert.True(Engine.RunUntil(() => packs.PackOpenModal.IsStillOpen(), 20000));
+        Wait((ok, fail) => PlayerInventory.Instance.LoadPlayerInventory(ok, fail));
+        Assert.Equal(cash + 150, PlayerInventory.Instance.HardCurrencyAmount);
+        Assert.Equal(coins + 6000, PlayerInventory.Instance.SoftCurrencyAmount);
+        Assert.Equal(riders + 1, PlayerInventory.Instance.BoughtCyclistsIds.Count);
+        Assert.True(PlayerProfile.Instance.GetStartedPackFinishedAndCollected());
+    }
+
+    // A purchase the store paid and the server refused (a fault set on its verification) is found again as the menu starts
+    // and offered to claim: the claim gives it once. Its receipt offered again at the next start for a later purchase the
+    // store refused is refused, and restoring finds no bought non-consumable to give back.
+    [Fact]
+    public void APaidPurchaseTheServerRefusedIsGivenOnceByItsClaimAtTheMenusStartAndARestoreGivesNothing()
     {
         OpenStore();
         IAPPackage gems = ItemDatabase.Instance.GetIAPShopList(IAPShopViewEnum.HardCurrency).Find(p => p.Label == "IAP_Gems_Big");
         int cash = PlayerInventory.Instance.HardCurrencyAmount;
+        server.Fault("{\"path\":\"/iap/" + Selrolor.Belvinia.Services.Registry.ApplicationId + "/transactions/\",\"method\":\"POST\",\"status\":400}");
         StandInStore.NextPurchaseSucceeds = true;
-        Exception refused = null;
-        ShopManager.Instance.BuyIAPPackage(gems, () => { }, ex => refused = ex);
-        Assert.True(Engine.RunUntil(() => refused != null, 20000));
+        Assert.NotNull(ShopPurchaseTests.Buy(gems));
 
         FENVALINScreenManager manager = Menu(typeof(IAPGrantedClaimModal));
         AbstractModalController waiting = Waiting();
         manager.WheelOfFortuneScreen = WheelScreen();
         manager.currentScreen = manager.WheelOfFortuneScreen;
         Set(manager, "startTransition", false);
-        manager.Start();
         var claim = ModalManager.Instance.GetModal<IAPGrantedClaimModal>("IAPGrantedClaimModal");
-        Assert.True(Engine.RunUntil(() => claim.IsStillOpen(), 20000));
-
-        claim.ClaimClicked();
-        Assert.True(waiting.enabled);
-        Assert.True(Engine.RunUntil(() => !waiting.enabled, 20000));
+        for (int start = 0; start < 2; start++)
+        {
+            manager.Start();
+            Assert.True(Engine.RunUntil(() => claim.IsStillOpen(), 20000));
+            claim.ClaimClicked();
+            Assert.True(waiting.enabled);
+            Assert.True(Engine.RunUntil(() => !waiting.enabled, 20000));
+            Wait((ok, fail) => PlayerInventory.Instance.LoadPlayerInventory(ok, fail));
+            Assert.Equal(cash + 550, PlayerInventory.Instance.HardCurrencyAmount);
+            Assert.NotNull(ShopPurchaseTests.Buy(gems)); // the store's default: unpaid
+        }
 
         bool restored = false;
         IAPManager.Instance.RestorePurchases(() => restored = true);
         Assert.True(restored);
         Wait((ok, fail) => PlayerInventory.Instance.LoadPlayerInventory(ok, fail));
-        Assert.Equal(cash, PlayerInventory.Instance.HardCurrencyAmount);
+        Assert.Equal(cash + 550, PlayerInventory.Instance.HardCurrencyAmount);
     }
 
-    // The ad network stand-in has no ad to show: a player whose gameplays earned a rewarded ad meets no ad offer on the
-    // stamina modal or on a won match's results, watching gives nothing more, and a due interstitial stays due.
+    // A rewarded ad the player's gameplays earned is offered and given only when the ad network has one ready: with none,
+    // the stamina modal's and the results' offers are off and watching gives nothing; once a test readies one, the
+    // stamina refill and a won match's doubled coins are each given once. A due interstitial is shown once one is ready.
     [Fact]
-    public void WithNoAdToShowAnEarnedRewardedAdIsNotOfferedGivesNothingAndADueInterstitialStaysDue()
+    public void AnEarnedRewardedAdIsGivenOnceOnlyWhenTheNetworkHasOneReadyAndADueInterstitialIsShownWhenReady()
     {
         AdsManager ads = Singleton<AdsManager>.Instance;
         Assert.True(Engine.RunUntil(() => ads.rewardsConfiguration != null, 20000));
@@ -239,8 +283,18 @@ public class ShopJobTests : IDisposable
         Menu(typeof(NotEnoughStaminaModalController), typeof(ResultPopup), typeof(CareerResultsPopup));
 
         var stamina = ModalManager.Instance.GetModal<NotEnoughStaminaModalController>("NotEnoughStaminaModal");
+        PlayerStateData state = GameDataManager.Instance.PlayerStateData;
+        state.ConsumeTourTicket(state.TourTickets, false);
         stamina.SetModalType();
         Assert.False(stamina.refillForAdButton.interactable);
+        stamina.OnWatchRewardedVideo();
+        Assert.Equal(0, state.TourTickets);
+        StandInAdNetwork.RewardedAdReady = true;
+        stamina.SetModalType();
+        Assert.True(stamina.refillForAdButton.interactable);
+        stamina.OnWatchRewardedVideo();
+        stamina.OnWatchRewardedVideo();
+        Assert.Equal(3, state.TourTickets); // the settings' refill, once
 
         var results = ModalManager.Instance.GetModal<ResultPopup>("ResultPopupModal");
         profile.SetLeagueInternalName("bronze");
@@ -248,11 +302,19 @@ public class ShopJobTests : IDisposable
         Assert.True(Engine.RunUntil(() => BelviniaManager.Instance.AllLeaguesDataInitialized(), 20000));
         GameDataManager.Instance.MultiplayerStateData.SetSelectedTeam(0); // the team the match was played with
         var rival = new HeadToHeadRivalData(GameDataManager.Instance.TournamentsFakePlayerList[0], null, true, true);
-        results.Setup(new HeadToHeadMatchResultsData { RivalReference = rival, RewardSoftCurrency = 100, RewardXp = 10, RewardFans = 5,
-            MatchResults = new HeadToHeadMatchData.HeadToHeadMatchResults { PlayerWon = true } }, 1);
+        var won = new HeadToHeadMatchResultsData { RivalReference = rival, RewardSoftCurrency = 100, RewardXp = 10, RewardFans = 5,
+            MatchResults = new HeadToHeadMatchData.HeadToHeadMatchResults { PlayerWon = true } };
+        results.Setup(won, 1);
         Assert.False(Get<GameObject>(results, "softCurRewardedAdButton").activeSelf || Get<GameObject>(results, "bikePartsRewardedAdButton").activeSelf);
         results.OnWatchRewardedVideo();
         Assert.Equal(100, Get<int>(results, "softAmountToGive"));
+        StandInAdNetwork.RewardedAdReady = true;
+        UnityEngine.Random.InitState(1); // the results' draw offers the coins' bonus
+        results.Setup(won, 1);
+        Assert.True(Get<GameObject>(results, "softCurRewardedAdButton").activeSelf);
+        results.OnWatchRewardedVideo();
+        results.OnWatchRewardedVideo();
+        Assert.Equal(200, Get<int>(results, "softAmountToGive"));
 
         CareerStateData career = GameDataManager.Instance.CareerStateData; // a career stage whose objective was met
         career.InitInside();
@@ -269,5 +331,8 @@ public class ShopJobTests : IDisposable
 
         ads.CheckIfInterstitialIsNeeded(FENVALINScreenManager.ScreenToRedirectType.STAGE); // 3 stages: one is due
         Assert.Equal(3, profile.GetDefaultStagesSinceAd());
+        StandInAdNetwork.InterstitialReady = true;
+        ads.CheckIfInterstitialIsNeeded(FENVALINScreenManager.ScreenToRedirectType.STAGE);
+        Assert.Equal(0, profile.GetDefaultStagesSinceAd());
     }
 }
