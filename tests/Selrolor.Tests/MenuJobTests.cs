@@ -59,13 +59,16 @@ namespace Selrolor.Tests
         }
 
         [Fact]
-        public void TeamNameIsCheckedForUniquenessAndConfirmingSavesItAndReloadsTheStartScene()
+        public void TheDefaultTeamNameIsReadableAndANameIsCheckedForUniquenessAndConfirmingSavesItAndReloadsTheStartScene()
         {
             SdkFixture.Send(Registry.ProfileRequestFactory.PrepareCreateProfileRequest(new Profile { Name = "TAKEN", AccountId = "other",
                 Properties = new Dictionary<string, object> { { "UniqueTeamName", "TAKEN" } } }));
+            TeamScene.LoadSpreadsheets();
+            global::FenvaLin.Localization.LocalizationManager.Instance.LoadLanguages();
             LoginScreen login = Login();
             Assert.True(Engine.RunUntil(() => !login.Loading.activeSelf, 2000));
             Assert.True(login.GreenTick.activeSelf);   // the default name is free
+            Assert.Equal("TEAM " + PlayerProfile.Instance.GetProfile().Id.Substring(8).ToUpper(), login.InputField.text);
 
             Type(login, "");
             Assert.False(login.GreenTick.activeSelf || login.RedTick.activeSelf || login.ConfirmButton.interactable);

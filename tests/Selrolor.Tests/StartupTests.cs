@@ -114,15 +114,17 @@ namespace Selrolor.Tests
         }
 
         [Fact]
-        public void AMaintenanceWindowOrARequiredUpdateShowsItsPopupInsteadOfTheGame()
+        public void AMaintenanceWindowOrARequiredUpdateShowsItsPopupWithItsMinutesInsteadOfTheGame()
         {
             try
             {
-                Maintenance(System.DateTime.UtcNow.AddDays(-1).ToString("o"), System.DateTime.UtcNow.AddDays(1).ToString("o"), "2.3.3");
+                Maintenance(System.DateTime.UtcNow.AddMinutes(-10).ToString("o"), System.DateTime.UtcNow.AddMinutes(20).ToString("o"), "2.3.3");
                 StartScene scene = Start(300);
                 var maintenance = scene.Modals.GetModal<AbstractModalController>("MaintenancePopupModal");
                 Assert.True(Engine.RunUntil(() => maintenance.gameObject.activeSelf, 3000));
                 Assert.False(scene.Loader.gameObject.activeSelf);
+                Engine.Frame(); // the modal shows the body text set for it as it starts
+                Assert.Matches(@"^The game is under maintenance\. It will be back in 2[01] minutes\.$", maintenance.bodyTextMesh.text);
 
                 Maintenance("2020-01-01T00:00:00Z", "2020-01-01T02:00:00Z", "2.4.0");
                 scene = Start(300);
