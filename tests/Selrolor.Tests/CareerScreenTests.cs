@@ -451,9 +451,12 @@ public class CareerScreenTests
         Assert.Same(ordered[0], GameDataManager.Instance.CareerStateData.GetSelectedCompetition());
     }
 
+    // the morale items the stage gave join the inventory, each loaded as its item
     [Fact]
-    public void BackFromAStageWonTheResultsPopupTweetsAndGivesTheStageObjectivesRewards()
+    public void BackFromAStageWonTheResultsPopupTweetsAndGivesTheStageObjectivesRewardsAndItsMoraleItems()
     {
+        var errors = new System.Collections.Generic.List<string>();
+        Application.LogCallback log = (condition, stack, type) => { if (type == LogType.Error) errors.Add(condition); };
         NewPlayer(server, StartingInventory(), soft: 5000);
         FENVALINScreenManager menu = MenuOnHub(typeof(CareerResultsPopup));
         CareerTweetModal tweets = CareerTests.Modal<CareerTweetModal>("CareerTweetModal");
@@ -463,6 +466,7 @@ public class CareerScreenTests
         competition.PlayerWonLastStage = true;
         competition.ClosestEnemyTeam = "RIVALS";
         int xp = GameDataManager.Instance.PlayerStateData.XP;
+        CareerResultsPopup.MoraleItemsToGive = new System.Collections.Generic.List<MoraleItemType> { MoraleItemType.ATTENTION_FROM_DIRECTOR, MoraleItemType.SPA, MoraleItemType.SPONSOR, MoraleItemType.PRESS_CONFERENCE };
         StagesScreen(menu).ShowResults();
 
         CareerResultsPopup results = menu.CareerResultsPopup;
@@ -474,5 +478,11 @@ public class CareerScreenTests
         Assert.Equal(5000 + objective.RewardSoftCurrency, PlayerInventory.Instance.SoftCurrencyAmount);
         Assert.Equal(xp + objective.RewardPlayerExperience, GameDataManager.Instance.PlayerStateData.XP);
         Assert.True(competition.GetLastPlayedStageObjective().RewardsClaimed);
+        Application.logMessageReceived += log;
+        try { Wait((ok, fail) => PlayerInventory.Instance.LoadPlayerInventory(ok, fail)); }
+        finally { Application.logMessageReceived -= log; }
+        Assert.Empty(errors);
+        PlayerInventory inventory = PlayerInventory.Instance;
+        Assert.Equal(new[] { 1, 1, 1, 1 }, new[] { inventory.MoraleItemDirectorAttention, inventory.MoraleItemSpa, inventory.MoraleItemSponsor, inventory.MoraleItemPressConference });
     }
 }
