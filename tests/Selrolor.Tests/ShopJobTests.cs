@@ -146,6 +146,36 @@ public class ShopJobTests : IDisposable
         Assert.True(Engine.RunUntil(() => Get<GameObject>(hub, "dailyRewardsContainer").activeSelf, 5000));
     }
 
+    // The sheet's rider promotion, offered in its popup and bought for its cash: its coins, a rider the player does not
+    // own at the training level it draws (5 and up), and its stamina.
+    [Fact]
+    public void TheRiderPromotionBoughtWithEnoughCashGivesItsCoinsItsRiderAtItsTrainingLevelAndItsStamina()
+    {
+        FENVALINScreenManager manager = Menu(typeof(GenericPromotionPopup));
+        manager.currentScreen = Screen<AbstractScreen>("shop");
+        manager.currentScreen.Build();
+        manager.TeamManagment = Screen<AbstractScreen>("team_managment"); // where the rider bought is shown
+        var popup = ModalManager.Instance.GetModal<GenericPromotionPopup>("GenericPromotionPopupModal");
+        PlayerStateData state = GameDataManager.Instance.PlayerStateData;
+        var promotion = new PromotionData();
+        Assert.True(promotion.StartPromotion(2, false, false));
+        PromotionStaticData offer = promotion.StaticData;
+        int rider = promotion.GetCyclistIdThatPromotionLocks(), level = promotion.CyclistTrainingData, tickets = state.TourTickets;
+        Assert.DoesNotContain(rider, PlayerInventory.Instance.BoughtCyclistsIds);
+        LeagueCategory league = GameDataManager.Instance.CyclistsStaticDataList.Find(c => c.CyclistId == rider).LeagueLevel;
+        Assert.InRange(level, offer.CyclistToGive_TrainingMinimum, TrainingManager.Instance.TrainingStaticDataList[(int)league - 1].Count);
+
+        popup.Setup(promotion, true, false);
+        popup.onConfirm();
+        Assert.True(Engine.RunUntil(() => !popup.IsStillOpen(), 20000));
+        Assert.Contains(rider, PlayerInventory.Instance.BoughtCyclistsIds);
+        Assert.Equal(level, TrainingManager.Instance.GetCurrentBenefitsForCyclist(rider).CardLevel);
+        Assert.Equal(tickets + offer.StaminaToGive, state.TourTickets);
+        Wait((ok, fail) => PlayerInventory.Instance.LoadPlayerInventory(ok, fail));
+        Assert.Equal(100 - offer.PriceQuantity, PlayerInventory.Instance.HardCurrencyAmount);
+        Assert.Equal(5000 + offer.SoftCurrencyToGive, PlayerInventory.Instance.SoftCurrencyAmount);
+    }
+
     // Leaving the wheel with no token offers its token pack for the settings' offer time; the store's purchase refused
     // leaves the offer open and no token given.
     [Fact]
