@@ -59,7 +59,7 @@ public class TeamTests
     }
 
     [Fact]
-    public void ALockedTrainingSlotOffersItsUnlockOnlyWhenItIsTheNextOne()
+    public void ALockedTrainingSlotOffersItsUnlockOnlyWhenItIsTheNextOneForItsHardCurrencyPriceOrTheNotEnoughCashModal()
     {
         NewPlayer(server, StartingInventory());
         Menu(typeof(NotEnoughCashModalController));
@@ -78,9 +78,21 @@ public class TeamTests
         }
         Assert.True(next.unlockWithHardCurrencyButton.gameObject.activeSelf);
         Assert.False(later.unlockWithHardCurrencyButton.gameObject.activeSelf);
+        int price = slots[1].GetHardCurrencyPrice();
+        Assert.True(price > 0);
+        Assert.Equal(price.ToString(), next.unlockWithHardCurrencyLabel.text);
 
         next.UnlockWithHardCurrencyClick();
         Assert.True(Engine.RunUntil(() => next.slotState == TrainingSlot.TrainingSlotState.ADD, 20000));
+        Assert.Equal(2, PlayerInventory.Instance.GetTrainingSlotsNumber());
+        Assert.Equal(100 - price, PlayerInventory.Instance.HardCurrencyAmount);
+
+        // the slot after it is the next one now, and costs more cash than is left: the not-enough-cash modal opens
+        Assert.True(slots[2].GetHardCurrencyPrice() > PlayerInventory.Instance.HardCurrencyAmount);
+        later.updateState();
+        later.UnlockWithHardCurrencyClick();
+        Engine.RunFrames(2);
+        Assert.True(ScreenManager.Instance.NotEnoughCashModal.IsStillOpen());
         Assert.Equal(2, PlayerInventory.Instance.GetTrainingSlotsNumber());
     }
 
