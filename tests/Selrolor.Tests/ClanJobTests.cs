@@ -290,6 +290,29 @@ namespace Selrolor.Tests
             return progress;
         }
 
+        // With no goal yet, the club view sets one from the game's data: each member's head-to-head fans at stake times
+        // the clan reward's multiplier, 70% of it in hundreds (the player, who joined after this goal began, not counted).
+        [Fact]
+        public void ClubViewSetsANewGoalFromTheClanRewardData()
+        {
+            Clan(Member("Other", ""), me.Id);
+            LoadSpreadsheets();
+            GameDataManager.Instance.Load();
+            var errors = new List<string>();
+            Application.LogCallback log = (condition, stack, type) => { if (condition.Contains("wrong goal")) errors.Add(condition); };
+            ClanProgress progress = ProgressView();
+            Application.logMessageReceived += log;
+            try
+            {
+                progress.gameObject.SetActive(true);
+                Assert.True(Engine.RunUntil(() => PlayerProfile.Instance.ClanGoalHistory?.History.Count > 0, 2000));
+            }
+            finally { Application.logMessageReceived -= log; }
+            Assert.Empty(errors);
+            int stake = GameDataManager.Instance.LeagueStaticDataList[0].HeadToHeadMatchFansReward * GameDataManager.Instance.ClanRewardStaticDataList[0].PlayerFansGoalMultiplier;
+            Assert.Equal(Mathf.RoundToInt(stake * 0.7f) / 100 * 100, PlayerProfile.Instance.ClanGoalHistory.History.Single().GoalFansToReachWholeClan);
+        }
+
         [Fact]
         public void ClubViewOffersNoClaimOfAClaimedGoalAndTheOwnerKicksOutAMember()
         {
