@@ -56,6 +56,8 @@ namespace Selrolor.Tests
             global::FenvaLin.ResourcesManagement.DownloadedSpreadsheetData.SpreadsheetsLoaded = false;
             global::FenvaLin.ResourcesManagement.DownloadedEncogData.NeuralNetworksLoaded = false;
             BelviniaManager.ResourcesInitializer = null;
+            typeof(ServerTime).GetField("offset", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, System.TimeSpan.Zero); // no server clock offset known yet
+            ServerTime.InvalidateServerTime();
         }
 
         StartScene Start(int frames)
