@@ -603,6 +603,17 @@ public class CareerScreenTests
         Get<Button>(stages.EnergyFill, "startButton").onClick.Invoke();
         Assert.Equal(new[] { "Gameplay" }, SceneManager.LoadedScenes);
         Assert.Equal(ordered[0].EtapesDataList[0].StaticData.EtapeId, ordered[0].SelectedEtapeId);
+
+        // the Gameplay scene races that stage with the player's riders to its finish
+        Engine.Frame();
+        Assert.True(Selrolor.Tests.StartFilesTests.RunFilesLoading());   // the start's files: the AI networks and the bundles' manifest
+        GameplayController race = RaceStageTests.Stage(ordered[0].EtapesDataList[0].StaticData.EnvironmentTypeName);
+        Make<TutorialUI>("TutorialUI").gameObject.SetActive(true);   // the scene's tutorial layer, which shows the stage's advices
+        Assert.True(Engine.RunUntil(() => race.ScenePreparationStarted, 100000));
+        race.StartGame();
+        for (IngameTutorialAdvices advices = TutorialUI.Instance.I6_ADDITIONAL_ADVICES; advices.gameObject.activeSelf; ) advices.Tapped();   // the stage's advices read
+        Assert.True(Engine.RunUntil(() => race.Finished, 30000));
+        Assert.Equal(ordered[0].PlayerTeam.GetCyclistIdsArray().OrderBy(id => id), race.Cyclists.Where(c => c.IsPlayerCyclist).Select(c => c.Data.StaticData.CyclistId).OrderBy(id => id));
     }
 
     // the morale items the stage gave join the inventory, each loaded as its item
