@@ -64,6 +64,8 @@ public class FENVALINScreenManager : ScreenManager
 
 	public static bool TUTORIAL_ACTIVE = true;
 
+	static bool GAME_LAUNCH_CHECKED;
+
 	private DownloadAssetsModalController _DownloadAssetsModal;
 
 	private LevelUpModalController _LevelUpModal;
@@ -392,6 +394,11 @@ public class FENVALINScreenManager : ScreenManager
 				break;
 			}
 		}
+		else if (!GAME_LAUNCH_CHECKED)
+		{
+			GAME_LAUNCH_CHECKED = true;
+			Coroutiner.StartCoroutine(CheckForPromotionsDelayed(false, PromotionWhenToStart.GAME_LAUNCH));
+		}
 		if (FatalErrorModal != null)
 		{
 			FatalErrorModal.confirmCallback = ReloadMain;
@@ -410,7 +417,7 @@ public class FENVALINScreenManager : ScreenManager
 		CheckBelviniaMaintenance();
 	}
 
-	private IEnumerator CheckForPromotionsDelayed(bool playedCareer = false)
+	private IEnumerator CheckForPromotionsDelayed(bool playedCareer = false, PromotionWhenToStart when = PromotionWhenToStart.AFTER_GAMEPLAY)
 	{
 		if (playedCareer)
 		{
@@ -420,7 +427,7 @@ public class FENVALINScreenManager : ScreenManager
 		{
 			yield return new WaitForSecondsRealtime(4f);
 		}
-		Singleton<GameDataManager>.Instance.PlayerStateData.CheckForPromotions(null, PromotionWhenToStart.AFTER_GAMEPLAY, playedCareer, false);
+		Singleton<GameDataManager>.Instance.PlayerStateData.CheckForPromotions(null, when, playedCareer, false);
 	}
 
 	public void ShowFatalError()

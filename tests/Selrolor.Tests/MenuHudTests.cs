@@ -34,8 +34,10 @@ public class MenuHudTests : IDisposable
         FB.LogOut();
     }
 
-    // The menu scene as the last scene asked for the hub: its screens, the HUD above them.
-    static FENVALINScreenManager Hub(params Type[] modals)
+    // The menu scene as the last scene asked for the hub (or, at the game's launch, nothing): its screens, the HUD above them.
+    static FENVALINScreenManager Hub(params Type[] modals) => Hub(FENVALINScreenManager.ScreenToRedirectType.MAIN, modals);
+
+    static FENVALINScreenManager Hub(FENVALINScreenManager.ScreenToRedirectType redirect, params Type[] modals)
     {
         ClanSystem.ClearCurrentView();
         var menu = Menu(modals);
@@ -56,7 +58,7 @@ public class MenuHudTests : IDisposable
         hubWindows.initContentID = 3;
         Set(hubWindows, "sliderButtons", new List<SliderButton>());
         menu.screenList = new AbstractScreen[] { menu.MainScreen, menu.LeaguesScreen, menu.TeamManagment, menu.BikeScreen, menu.ShopScreen, menu.StageScreen };
-        FENVALINScreenManager.SCREEN_TO_REDIRECT = FENVALINScreenManager.ScreenToRedirectType.MAIN;
+        FENVALINScreenManager.SCREEN_TO_REDIRECT = redirect;
         menu.gameObject.SetActive(true);
         menu.topUI.gameObject.SetActive(true);
         Engine.RunFrames(60);
@@ -200,6 +202,39 @@ public class MenuHudTests : IDisposable
     }
 
     static string Device() => Path.GetDirectoryName(Application.persistentDataPath);
+
+    // The game's launch enters the menu scene with nothing to redirect to: a new player's starts no promotion; the same
+    // player's after a purchase and four days away starts the sheet's launch promotion for its hours, with its popup.
+    [Fact]
+    public void ALaunchStartsTheLaunchPromotionOfAPayerBackAfterDaysAwayAndNoneForANewPlayer()
+    {
+        server.Configure();
+        string device = Path.Combine(Path.GetTempPath(), "menu-hud-" + Guid.NewGuid().ToString("N"));
+        Relaunch(device);
+        Engine.Frame(); // the menu scene asked for loads
+        Hub(FENVALINScreenManager.ScreenToRedirectType.NONE, typeof(GenericPromotionPopup), typeof(LeagueRewardsModal), typeof(ClaimDailyRewardModal));
+        PlayerStateData state = PlayerProfile.Instance.PlayerStateData;
+        Assert.True(Engine.RunUntil(() => PlayerProfile.Instance.GetPropertyAsString("Promo_TT_1") != null, 300)); // the launch promotion's type first seen
+        Engine.RunFrames(30);
+        Assert.Empty(state.CurrentPlayerPromotions);
+
+        // that launch four days ago, a purchase made in it
+        state.InAppPurchasesMade = 1;
+        Set(state, "lastPlayerTypeCheckDate", (DateTime?)ServerTime.Now.AddDays(-4));
+        Wait((ok, fail) => PlayerProfile.Instance.SavePlayerStateData(ok, true, () => fail(new Exception("not saved"))));
+        PlayerProfile.Instance.SetProperty("Promo_TT_1", ServerTime.Now.AddDays(-4).ToString());
+        Wait((ok, fail) => PlayerProfile.Instance.UpdateProfile(ok, () => fail(new Exception("not saved"))));
+
+        Relaunch(device);
+        Engine.Frame(); // the menu scene asked for loads
+        Hub(FENVALINScreenManager.ScreenToRedirectType.NONE, typeof(GenericPromotionPopup), typeof(LeagueRewardsModal), typeof(ClaimDailyRewardModal));
+        state = PlayerProfile.Instance.PlayerStateData;
+        Assert.True(Engine.RunUntil(() => state.CurrentPlayerPromotions.Count > 0, 300));
+        PromotionData promotion = Assert.Single(state.CurrentPlayerPromotions);
+        Assert.Equal(2, promotion.StaticData.Id);
+        Assert.InRange((promotion.PromotionEndTime - ServerTime.Now).TotalHours, 23.9, 24);
+        Assert.True(ModalManager.Instance.GetModal<GenericPromotionPopup>("GenericPromotionPopupModal").IsStillOpen());
+    }
 
     [Fact]
     public void AFacebookUserNewToTheGameIsAttachedWithNoMergeARelaunchIsHimOnTheSameProfileAndLoggingOutSignsHimOut()

@@ -60,6 +60,7 @@ namespace Selrolor.Tests
             BelviniaManager.ResourcesInitializer = null;
             typeof(ServerTime).GetField("offset", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, System.TimeSpan.Zero); // no server clock offset known yet
             ServerTime.InvalidateServerTime();
+            typeof(FENVALINScreenManager).GetField("GAME_LAUNCH_CHECKED", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
         }
 
         StartScene Start(int frames)
@@ -123,6 +124,16 @@ namespace Selrolor.Tests
             NewProcess(device);
             Assert.Equal("MainMenu", Program.Run(1));
             Assert.True(Time.time >= 40);
+        }
+
+        // the connection lost once in the downloads: the start scene the watchdog loads anew retries them to the end
+        [Fact]
+        public void AConnectionLostOnceInTheDownloadsIsOverInOneRestartOfTheStartScene()
+        {
+            server.Fault("{\"path\":\"/files/fenvalin2016_static_jerseys\",\"status\":0,\"count\":1}");
+            NewProcess(device);
+            Assert.Equal("MainMenu", Program.Run(1));
+            Assert.InRange(Time.time, 40, 60);
         }
 
         [Fact]

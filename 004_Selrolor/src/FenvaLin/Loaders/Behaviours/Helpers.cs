@@ -1047,7 +1047,7 @@ namespace FenvaLin.Loaders.Behaviours
         public void Retry()
         {
             groupDownloader.StopDownloaders();
-            groupDownloader.StartDownloaders(null, null);
+            groupDownloader.StartDownloaders(OnDownloadSuccess, OnProcessFailed);
         }
     }
 
