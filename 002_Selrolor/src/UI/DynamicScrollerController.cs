@@ -128,6 +128,7 @@ namespace Selrolor.UI
             if (dataList == null)
             {
                 Debug.LogError("The list from the service couldn't be retrieved!");
+                serviceBusy = false;
                 return;
             }
 
@@ -150,6 +151,7 @@ namespace Selrolor.UI
             if (dataList == null)
             {
                 Debug.LogError("The list from the service couldn't be retrieved!");
+                serviceBusy = false;
                 return;
             }
 
@@ -196,6 +198,7 @@ namespace Selrolor.UI
             if (dataList == null)
             {
                 Debug.LogError("The list from the service couldn't be retrieved!");
+                serviceBusy = false;
                 return;
             }
 
@@ -268,7 +271,7 @@ namespace Selrolor.UI
                 DynamicScroller.Init(OnCreateDynamicScrollerItem, dataList[0].GetNumber(), dataList[dataList.Count - 1].GetNumber(), OnListInitialized, reversed);
             }
             
-            lastElementNumber = dataList.Count;
+            lastElementNumber = dataList.Count < MinOutOfTheScrollDataElements ? LastNumber : int.MaxValue;
             CheckIfServiceRequestIsPending();
 
             if (OnScrolledPopupatedCallback != null)
