@@ -26,6 +26,11 @@ namespace Selrolor.UI
             GetComponent<Button>().onClick.AddListener(Switch);
         }
 
+        private void OnDisable()
+        {
+            GetComponent<Button>().onClick.RemoveListener(Switch);
+        }
+
         public void SetLabels(string _onLabel, string _offLabel)
         {
             OnLabel = _onLabel;
