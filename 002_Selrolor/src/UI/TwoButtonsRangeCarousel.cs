@@ -50,6 +50,8 @@ namespace Selrolor.UI
 
         private void OnEnable()
         {
+            previousElement.onClick.RemoveListener(GoToPreviousElement);
+            nextElement.onClick.RemoveListener(GoToNextElement);
             previousElement.onClick.AddListener(GoToPreviousElement);
             nextElement.onClick.AddListener(GoToNextElement);
             UpdateElement();
@@ -68,7 +70,7 @@ namespace Selrolor.UI
             currentElement += increment;
             if (loopEnabled)
             {
-                currentElement %= lastNumber + 1;
+                currentElement = firstNumber + (currentElement - firstNumber) % (lastNumber - firstNumber + 1);
             }
             else
             {
@@ -84,7 +86,7 @@ namespace Selrolor.UI
             {
                 if (currentElement < firstNumber)
                 {
-                    currentElement += (lastNumber - firstNumber);
+                    currentElement += (lastNumber - firstNumber + 1);
                 }
             }
             else
