@@ -45,6 +45,11 @@ namespace Selrolor.UI
             {
                 Init();
             }
+            else if (init && elements.Length > 0)
+            {
+                currentElement = Mathf.Clamp(currentElement, 0, elements.Length - 1);
+                elementText.text = SetTextWithRepacedUnderscore(elements[currentElement].ToString());
+            }
 
         }
 
