@@ -91,9 +91,9 @@ public abstract class AbstractOutgameTutorialScenario : MonoBehaviour
             return;
         }
 
-        if (nextStep >= 0 && nextStep < ListTutorialSteps.Count - 1)
+        if (nextStep >= 0 && nextStep < ListTutorialSteps.Count)
         {
-            if (CurrentStep >= 0 && CurrentStep < ListTutorialSteps.Count - 1)
+            if (CurrentStep >= 0 && CurrentStep < ListTutorialSteps.Count)
             {
                 ListTutorialSteps[CurrentStep].PartGameObject.SetActive(false);
             }
@@ -103,7 +103,7 @@ public abstract class AbstractOutgameTutorialScenario : MonoBehaviour
 
             SendAnalyticsEvent();
         }
-        else if (nextStep >= ListTutorialSteps.Count - 1)
+        else if (nextStep >= ListTutorialSteps.Count)
         {
             finished = true;
             this.TutorialController.Remove(this);
