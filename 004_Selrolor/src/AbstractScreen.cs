@@ -168,7 +168,9 @@ public class AbstractScreen : MonoBehaviour, UIManager.IInteractiveElement {
 			StartCoroutine (AnimatorHandler.endTransition (animator, onComplete, "transitionOut",true));
 		} else {
 			this.container.enabled = false;
-			this.endTransitionOut ();
+			foreach (Action action in onComplete) {
+				action ();
+			}
 			if (nextScreen != null) {
 				nextScreen.TransitionIn ();
 			}
@@ -187,6 +189,9 @@ public class AbstractScreen : MonoBehaviour, UIManager.IInteractiveElement {
 
 	private void toNext(){
 		this.container.enabled = false;
+		if (this.animator == null) {
+			return;
+		}
 		this.animator.enabled = false;
 		if (this.nextScreen != null) {
 			this.nextScreen.TransitionIn ();
