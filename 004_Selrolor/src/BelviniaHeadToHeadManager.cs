@@ -355,7 +355,7 @@ public class BelviniaHeadToHeadManager
 
 				if (Singleton<PlayerProfile>.Instance.GetLeagueScore() - currentLeagueData.HeadToHeadMatchFansReward < 200)
 				{
-					matchResultsData.RewardFans = Singleton<PlayerProfile>.Instance.GetLeagueScore() - 200;
+					matchResultsData.RewardFans = 200 - Singleton<PlayerProfile>.Instance.GetLeagueScore();
 				}
 			}
 		}
@@ -425,7 +425,8 @@ public class BelviniaHeadToHeadManager
 		{
 			if (offset <= MATCHMAKING_PLAYERS_FETCHED_AT_ONE_TIME * MATCHMAKING_PLAYERS_FETCHING_MAX_TRIES && !shouldSelectFakePlayerAndMoreSideOpponents)
 			{
-				Coroutiner.StartCoroutine(SelectNewRival(callback, null, offset + MATCHMAKING_PLAYERS_FETCHED_AT_ONE_TIME));
+				Coroutiner.StartCoroutine(SelectNewRival(callback, null, offset + MATCHMAKING_PLAYERS_FETCHED_AT_ONE_TIME,
+					shouldSelectFakePlayerAndMoreSideOpponents, shouldSelectShortStage));
 			}
 			else
 			{
@@ -564,6 +565,10 @@ public class BelviniaHeadToHeadManager
 			}, (Exception error) =>
 			{
 				Debug.LogError("BelviniaHeadToHeadManager::SendMessageWithUpdatedMatchState - error: " + (error != null ? error.ToString() : "NULL"));
+				if (callback != null)
+				{
+					callback();
+				}
 			}));
 	}
 
