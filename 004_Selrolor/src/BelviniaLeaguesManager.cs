@@ -280,7 +280,7 @@ public class BelviniaLeaguesManager
 	private void PlayerLeagueRewardMessageAttachementFetchError(Exception ex)
 	{
 		Debug.LogError("BelviniaLeaguesManager::PlayerLeagueRewardMessageAttachementFetchError - exception: " + ex);
-		Coroutiner.StartCoroutine(this.DeleteAllLeagueRewardsMessages());
+		this.rewardsClaimingInProgress = false;
 		Helpers.ShowWaitingPopup(false);
 	}
 
