@@ -593,7 +593,7 @@ public class BelviniaManager : Singleton<BelviniaManager>
                 bool newAssetRequired = false;
 
                 string[] current = "2.3.3".Split('.');
-				string[] server = assetAndroid.Split('.');
+				string[] server = (Application.platform == RuntimePlatform.IPhonePlayer ? assetIos : assetAndroid).Split('.');
 
 				for (int i = 0; i < current.Length && i < server.Length; i++)
 				{
