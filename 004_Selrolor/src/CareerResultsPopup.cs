@@ -484,7 +484,6 @@ public class CareerResultsPopup : AbstractModalController {
                 amountOfItemsGiven += receivedItems[i].Quantity;
             }
             
-            PlayerProfile.Instance.SetMoraleItemsReceived(PlayerProfile.Instance.GetMoraleItemsReceived() + amountOfItemsGiven);
         }
 
         if (bikePartsAmountToGive > 0 && bikePartsToGive.Count > 0)
