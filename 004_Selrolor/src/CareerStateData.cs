@@ -188,7 +188,7 @@ public class CareerStateData
 
 		int index = forComp.StaticData.Order ;
 
-		if(index >= CompetitionStateDataList.Count-1 )
+		if(index >= CompetitionStateDataList.Count )
 		{
 			CompetitionStateData first = Enumerable.ToList<CompetitionStateData> (from c in CompetitionStateDataList
 				orderby c.StaticData.Order
