@@ -214,8 +214,11 @@ public class CyclistConditionHandler
 		int num3 = 0;
 		while (num2 < num)
 		{
-			list[num3]--;
-			num--;
+			if (list[num3] > 0)
+			{
+				list[num3]--;
+				num--;
+			}
 			num3++;
 			num3 = ((num3 >= teamData.Cyclists.Count) ? 0 : num3);
 		}
