@@ -8,6 +8,7 @@ public class CyclistStateRecoveryAwaitNextGroup : CyclistState
 	private const float MINIMUM_SPEED_RELATIVE_TO_GROUP_SPEED = 0.5f;
 
 	private Cyclist cyclistFromGroupBehind;
+	private bool awaitingWithinOwnGroup = false;
 
 	public CyclistStateRecoveryAwaitNextGroup(Cyclist cyclistReference) : base(cyclistReference) {
 		action = CyclistActionType.RECOVER_AWAIT_NEXT_GROUP;
@@ -31,6 +32,7 @@ public class CyclistStateRecoveryAwaitNextGroup : CyclistState
 		midIndex = Mathf.Max(0, Mathf.Min(cyclist.Group.Cyclists.Count-1, midIndex));
 		
 		this.cyclistFromGroupBehind = cyclist.Group.Cyclists[midIndex];
+		this.awaitingWithinOwnGroup = true;
 		if(this.cyclistFromGroupBehind.Position.x >= cyclist.Position.x){
 			this.cyclistFromGroupBehind = null;
 		}
@@ -58,7 +60,9 @@ public class CyclistStateRecoveryAwaitNextGroup : CyclistState
 	
 	protected override bool IsCompleted(){
 		return (
-			cyclistFromGroupBehind.Group == cyclist.Group
+			awaitingWithinOwnGroup
+				? cyclistFromGroupBehind.Position.x >= cyclist.Position.x
+				: cyclistFromGroupBehind.Group == cyclist.Group
 		);
 	}
 
