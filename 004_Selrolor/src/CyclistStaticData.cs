@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 
 public class CyclistSkillsSetStaticData
@@ -9,8 +10,8 @@ public class CyclistSkillsSetStaticData
     public CyclistSkillsSetStaticData(string data)
     {        
         string[] sets = data.Split(',');
-        FlatMainEffect = float.Parse(sets[0]);
-        MountainMainEffect = float.Parse(sets[1]);
+        FlatMainEffect = float.Parse(sets[0], CultureInfo.InvariantCulture);
+        MountainMainEffect = float.Parse(sets[1], CultureInfo.InvariantCulture);
     }
 }
 

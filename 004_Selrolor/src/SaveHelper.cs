@@ -256,7 +256,7 @@ public static class SaveHelper
             staticData.CyclistId                        = int.Parse(entry["cyclist_id"].ToString());
             staticData.Name                             = entry["name"].ToString().Replace(" junior", string.Empty).Replace(" senior", string.Empty);
             staticData.Age                              = int.Parse(entry["age"].ToString());
-            staticData.Weight                           = float.Parse(entry["weight"].ToString());
+            staticData.Weight                           = Helpers.StringToFloat(entry["weight"].ToString());
             staticData.Height                           = int.Parse(entry["height"].ToString());
             staticData.Nationality                      = entry["nationality"].ToString();
             staticData.Portrait                         = entry["portrait"].ToString();
@@ -352,13 +352,13 @@ public static class SaveHelper
 
 
             competitionStaticData.RecommendedBikeLevel                      = int.Parse(entry["recom_bike"].ToString());
-            competitionStaticData.RecommendedTeamRating                     = (int)float.Parse(entry["recom_team"].ToString());
+            competitionStaticData.RecommendedTeamRating                     = (int)Helpers.StringToFloat(entry["recom_team"].ToString());
 
             string recommendedMaybeWithMultipliers = entry.ContainsKey("recom") ? entry["recom"].ToString() : null;
             string[] recommendedRatingsStringCorrectFormat = recommendedMaybeWithMultipliers != null ? recommendedMaybeWithMultipliers.Split(new char[] { '/', '-' }) : null;
 
-            competitionStaticData.RecommendedBikeLevelSeasonMultiplier      = recommendedRatingsStringCorrectFormat != null && recommendedRatingsStringCorrectFormat.Length > 2 ? float.Parse(recommendedRatingsStringCorrectFormat[2]) : 1.1f;
-            competitionStaticData.RecommendedTeamLevelSeasonMultiplier      = recommendedRatingsStringCorrectFormat != null && recommendedRatingsStringCorrectFormat.Length > 3 ? float.Parse(recommendedRatingsStringCorrectFormat[3]) : 1.1f;
+            competitionStaticData.RecommendedBikeLevelSeasonMultiplier      = recommendedRatingsStringCorrectFormat != null && recommendedRatingsStringCorrectFormat.Length > 2 ? Helpers.StringToFloat(recommendedRatingsStringCorrectFormat[2]) : 1.1f;
+            competitionStaticData.RecommendedTeamLevelSeasonMultiplier      = recommendedRatingsStringCorrectFormat != null && recommendedRatingsStringCorrectFormat.Length > 3 ? Helpers.StringToFloat(recommendedRatingsStringCorrectFormat[3]) : 1.1f;
 
             competitionStaticData.ImageName                 = entry["image"].ToString();
             competitionStaticData.ImageBundleName           = entry["i_bundle"].ToString();
@@ -433,7 +433,7 @@ public static class SaveHelper
             etapeStaticData.Year                        = int.Parse(entry["year"].ToString());
             etapeStaticData.StartCity                   = entry["s_city"].ToString();
             etapeStaticData.EndCity                     = entry["e_city"].ToString();
-            etapeStaticData.DistanceKM                  = (int)float.Parse(entry["dist"].ToString());
+            etapeStaticData.DistanceKM                  = (int)Helpers.StringToFloat(entry["dist"].ToString());
             etapeStaticData.Type                        = (EtapeType)int.Parse(entry["mode"].ToString());
             etapeStaticData.BestTimeTrialTime           = Helpers.StringToFloat(entry["b_tt"].ToString());
             etapeStaticData.WorstTimeTrialTime          = Helpers.StringToFloat(entry["w_tt"].ToString());
@@ -505,7 +505,7 @@ public static class SaveHelper
 
         for (int i = 0; i < allIntsToConvert.Length; i++)
         {
-            float convertedFloat = float.Parse(allIntsToConvert[i]);
+            float convertedFloat = Helpers.StringToFloat(allIntsToConvert[i]);
             resultList.Add(convertedFloat);
         }
 
@@ -1032,7 +1032,7 @@ public static class SaveHelper
             bikeRewardsConfigsStaticData.Id                             = int.Parse(entry["id"].ToString());
             bikeRewardsConfigsStaticData.BikePartsLevelsDependencyOnPlayerLevel = GetListFromString(entry["parts_level"].ToString(), ';');
             bikeRewardsConfigsStaticData.HigherLevelRewards             = int.Parse(entry["parts_higher_level"].ToString());
-            bikeRewardsConfigsStaticData.HigherLevelRewardsProbability  = float.Parse(entry["parts_higher_level_prob"].ToString());
+            bikeRewardsConfigsStaticData.HigherLevelRewardsProbability  = Helpers.StringToFloat(entry["parts_higher_level_prob"].ToString());
             bikeRewardsConfigsStaticData.BikePartsTypesSelectionProbability = GetFloatListFromString(entry["probability"].ToString(), ';');
             bikeRewardsConfigsStaticData.EachBikePartTypeSelectedSeparately = int.Parse(entry["diversity"].ToString()) == 1;
             bikeRewardsConfigsStaticData.DefaultCountOfGivenBikeParts       = int.Parse(entry["default_count"].ToString());
@@ -1241,7 +1241,7 @@ public static class SaveHelper
 
         foreach (Dictionary<string, object> configEntry in data)
         {
-            gameConfigurationParams.Add(float.Parse(configEntry["value"].ToString()));
+            gameConfigurationParams.Add(Helpers.StringToFloat(configEntry["value"].ToString()));
         }
 
 
@@ -1490,7 +1490,7 @@ public static class SaveHelper
                 int order = int.Parse(row["order"].ToString());
                 string name = row["name"].ToString();
                 int quantity = int.Parse(row["quantity"].ToString());
-                float probability = float.Parse(row["probability"].ToString());
+                float probability = Helpers.StringToFloat(row["probability"].ToString());
                 WoFRewardFenvaLin rewardFenvaLin = new WoFRewardFenvaLin(order, name, quantity, probability);
                 if ( !(orders.ContainsKey(configId)) )
                 {
