@@ -89,7 +89,8 @@ public class DailyChallengeMyRankScreen : MonoBehaviour
             }
         }
 
-        if (challengeName == null) challengeName = LocalizationManager.Instance.GetLocalizedString(multiplayerData.CurrentDailyChallengeData.StaticData.ChallengeName);
+        if (challengeName == null && multiplayerData != null && multiplayerData.CurrentDailyChallengeData != null && multiplayerData.CurrentDailyChallengeData.StaticData != null)
+            challengeName = LocalizationManager.Instance.GetLocalizedString(multiplayerData.CurrentDailyChallengeData.StaticData.ChallengeName);
         competitionName.text = challengeName + " - " + timeLeft;
     }
 
@@ -111,7 +112,7 @@ public class DailyChallengeMyRankScreen : MonoBehaviour
                 SpriteLoader.LoadSprite(rankingJerseyImage, "weekly-event-jerseys-fenvalin-gfx", Helpers.GetMultiJerseyImageName(multiplayerData.CurrentDailyChallengeData.StaticData.JerseyType), false);
         }
 
-        if (multiplayerData != null && multiplayerData.CurrentDailyChallengeData != null)
+        if (multiplayerData != null && multiplayerData.CurrentDailyChallengeData != null && multiplayerData.CurrentDailyChallengeData.StaticData != null)
         {
             refreshed = true;
             challengeName = LocalizationManager.Instance.GetLocalizedString(multiplayerData.CurrentDailyChallengeData.StaticData.ChallengeName);

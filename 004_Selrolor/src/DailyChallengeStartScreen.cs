@@ -100,7 +100,7 @@ public class DailyChallengeStartScreen : MonoBehaviour
                 rewardsInitializedForEventId = data.ChallengeID;
             }
 
-            if (!nameInitialized && multiplayerData.CurrentDailyChallengeData != null)
+            if (!nameInitialized && multiplayerData.CurrentDailyChallengeData != null && multiplayerData.CurrentDailyChallengeData.StaticData != null)
             {
                 nameInitialized = true;
 
