@@ -171,9 +171,9 @@ public class DraggedPanel : MonoBehaviour
             {
                 currentRect = contents[id];
             }
-            else if (initContentID >= 0)
+            else
             {
-                currentRect = contents[initContentID];
+                currentRect = contents[0];
             }
         }
 
@@ -506,7 +506,7 @@ public class DraggedPanel : MonoBehaviour
             scroll.velocity = velocity;
         }
 
-        for (int i = 0; i < sliderButtons.Count; i++)
+        for (int i = 0; sliderButtons != null && i < sliderButtons.Count; i++)
         {
             if (i == id)
             {
