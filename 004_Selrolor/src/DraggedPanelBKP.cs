@@ -67,6 +67,7 @@ public class DraggedPanelBKP : MonoBehaviour
 
 		sliderButtons = new List<SliderButton> ();
 		contents = new List<RectTransform> ();
+		maxWidth = 0;
 
 		isBuilt = false;
 
@@ -96,8 +97,8 @@ public class DraggedPanelBKP : MonoBehaviour
 			
             if (id >= 0)
                 currentRect = contents[id];
-            else if(initContentID >= 0)
-                currentRect = contents[initContentID];
+            else
+                currentRect = contents[0];
         }
 
 		updateControllerButtons ();
@@ -160,7 +161,7 @@ public class DraggedPanelBKP : MonoBehaviour
 			if (!placed) //se foi colocado manualmente n precisa criar os botoes
             {
 				//verifica se quem sera carregado eh um scroll
-				if (wantScroll (contents [i])) {
+				if (wantScroll (contents [i]) && subScrollPrefab != null) {
 					controllerPrefab = subScrollPrefab;
 				} else {
 					controllerPrefab = buttonPrefab;
@@ -387,7 +388,7 @@ public class DraggedPanelBKP : MonoBehaviour
     {
         if (sliderButtons != null && sliderButtons.Count > 0)
         {
-            for (int i = 0; i < contents.Count; i++)
+            for (int i = 0; i < contents.Count && i < sliderButtons.Count; i++)
             {
                 if (contents[i] == currentRect)
                 {
