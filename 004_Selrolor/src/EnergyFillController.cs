@@ -124,7 +124,7 @@ public class EnergyFillController : MonoBehaviour {
                         var totalMinutes = Mathf.FloorToInt(cyclist.TotalTime / 60);
                         var modMinutes = totalMinutes % 60;
                         ranksPointsOrTimeWithGapLabels[i].text = totalHours.ToString() + "h " + modMinutes.ToString() + "m (" 
-                            + (Mathf.FloorToInt(leader.TotalTime / 60) - totalMinutes).ToString() + "m gap)";
+                            + (totalMinutes - Mathf.FloorToInt(leader.TotalTime / 60)).ToString() + "m gap)";
                     }
                     else if (currentJersey == JerseyType.SPRINT_RANKING_JERSEY)
                     {
