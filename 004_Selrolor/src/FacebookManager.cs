@@ -303,7 +303,10 @@ public class FacebookManager : Singleton<FacebookManager>
 	{
 		if(texture == null)
 		{
-            LoadPicture(GetPictureURL(friends[friendPhotosRequestControl].ID, 128, 128, null), GetFriendsPictureCallback);
+			state = FacebookManagerState.INITIALIZED;
+
+			if (friendsErrorCallback != null)
+				friendsErrorCallback("Friend picture could not be loaded");
 		}
 		else
 		{
@@ -330,7 +333,10 @@ public class FacebookManager : Singleton<FacebookManager>
 	{
 		if (result.Error != null)
 		{
-			FB.API("/me?fields=id,name", HttpMethod.GET, GetInfoCallback);
+			state = FacebookManagerState.INITIALIZED;
+
+			if (loginErrorCallback != null)
+				loginErrorCallback(result.Error);
 		}
 		else
 		{
@@ -351,7 +357,10 @@ public class FacebookManager : Singleton<FacebookManager>
 	{
 		if (texture == null)
 		{
-            LoadPicture(GetPictureURL("me", 128, 128, null), MyPictureCallback);
+			state = FacebookManagerState.INITIALIZED;
+
+			if (loginErrorCallback != null)
+				loginErrorCallback("Profile picture could not be loaded");
 		}
 		else
 		{
@@ -469,6 +478,8 @@ public class FacebookManager : Singleton<FacebookManager>
                {
             if (result.Error != null)
 			{
+                if (callback != null)
+                    callback(null);
                 return;
 			}
 
