@@ -64,13 +64,11 @@ namespace FenvaLin.FileManagement
         {
             Debug.LogError("Enable Device.SetNoBackupFlag when file is saved! - Apple Rejection 2016-07-01");
 
-            var _fileStream = File.Open(FilePath + fileName, FileMode.Append);
+            var _fileStream = File.Open(FilePath + fileName, FileMode.OpenOrCreate);
 
             if (offset < _fileStream.Length)
             {
-                _fileStream.Close();
-                File.Delete(FilePath + fileName);
-                _fileStream = File.Open(FilePath + fileName, FileMode.Append);
+                _fileStream.SetLength(offset);
             }
 
             _fileStream.Position = offset;
@@ -106,7 +104,7 @@ namespace FenvaLin.FileManagement
 
         public void SaveStreamedFile(string fileName, DateTime? fileDate, byte[] bytes, long offset)
         {
-            var _fileStream = File.Open(FilePath + fileName, FileMode.Append);
+            var _fileStream = File.Open(FilePath + fileName, FileMode.OpenOrCreate);
 
             _fileStream.Position = offset;
             _fileStream.Write(bytes, 0, bytes.Length);
