@@ -978,7 +978,7 @@ namespace FenvaLin.Loaders.Behaviours
                 }
                 else
                 {
-                    Singleton<FenvaLin.Account.AccountFlowManager>.Instance.TryToLogin(OnLoginSuccess, null);
+                    Singleton<FenvaLin.Account.AccountFlowManager>.Instance.TryToLogin(OnLoginSuccess, retryEx => OnProcessFailed(retryEx ?? new Exception("Login retry failed")));
                 }
             }
         }
