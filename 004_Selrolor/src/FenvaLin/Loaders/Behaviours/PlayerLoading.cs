@@ -21,6 +21,8 @@ namespace FenvaLin.Loaders.Behaviours
 
         private bool dynamicDataLoading = false;
 
+        private bool trainingLoadFailed = false;
+
         public override IEnumerator LoadingProcess(System.Action<LoadingBehaviour> onSuccess, System.Action<LoadingBehaviour, System.Exception> onFail)
         {
             this.PreProcess(onSuccess, onFail);
@@ -31,6 +33,13 @@ namespace FenvaLin.Loaders.Behaviours
 
                 while (!this.isProfileLoaded || !this.isInventoryLoaded || !this.isTrainingLoaded)
                 {
+                    if (this.trainingLoadFailed)
+                    {
+                        this.dynamicDataLoading = false;
+                        onFail?.Invoke(this, new System.Exception("Training data failed to load."));
+                        yield break;
+                    }
+
                     if (this.isInventoryLoaded && !this.isTrainingLoaded && !this.dynamicDataLoading)
                     {
                         this.LoadDynamicData();
@@ -63,6 +72,7 @@ namespace FenvaLin.Loaders.Behaviours
             Singleton<TrainingManager>.Instance.Initialize(delegate (bool isSuccess)
             {
                 this.isTrainingLoaded = isSuccess;
+                this.trainingLoadFailed = !isSuccess;
             });
         }
 
@@ -72,6 +82,7 @@ namespace FenvaLin.Loaders.Behaviours
             this.isProfileLoaded = false;
             this.isInventoryLoaded = false;
             this.isTrainingLoaded = false;
+            this.trainingLoadFailed = false;
         }
     }
 }
