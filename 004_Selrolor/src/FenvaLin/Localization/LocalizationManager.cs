@@ -120,7 +120,7 @@ namespace FenvaLin.Localization
 
                 return DownloadedSpreadsheetData.LoadSpreadsheet(LOCALIZATION_SPREADSHEET_NAME);
             }
-            return LoadSpreadsheetFromResourcesDirectory("Localization" + System.IO.Path.DirectorySeparatorChar + MINIMAL_LOCALIZATION_SPREADSHEET_NAME);
+            return LoadSpreadsheetFromResourcesDirectory("Localization/" + MINIMAL_LOCALIZATION_SPREADSHEET_NAME);
         }
 
         private List<object> LoadSpreadsheetFromResourcesDirectory(string path)
