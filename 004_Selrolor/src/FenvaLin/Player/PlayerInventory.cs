@@ -236,12 +236,12 @@ namespace FenvaLin.Player
         }
         public int GetLastUnlockedBikeUpgradeSlotIndex()
         {
-            return ownedBikeSlots.Max(bs => bs.Number) - 1;
+            return ownedBikeSlots.Count > 0 ? ownedBikeSlots.Max(bs => bs.Number) - 1 : -1;
         }
 
         public int GetLastUnlockedMechanicSlotIndex()
         {
-            return ownedMechanics.Max(m => m.Number) - 1;
+            return ownedMechanics.Count > 0 ? ownedMechanics.Max(m => m.Number) - 1 : -1;
         }
 
         public bool HasEnoughtBikePartsForUpgrade(BikeUpgradeItem upgrade)
@@ -611,7 +611,7 @@ namespace FenvaLin.Player
             }
 
             //Start is for workaround            
-            var currentTrainingSlotKey = currentTrainingSlots.label;
+            var currentTrainingSlotKey = currentTrainingSlots != null ? currentTrainingSlots.label : null;
             var itemVals = itemsToRemove.ToArray();
             for (int i=0;i< itemVals.Length;i++)
             {
