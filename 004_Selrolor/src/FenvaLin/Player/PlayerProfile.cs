@@ -96,6 +96,7 @@ namespace FenvaLin.Player
 
                 if (string.IsNullOrEmpty(Singleton<PlayerProfile>.Instance.UniqueTeamName) || playerProfileForUpdate.Properties.Count > 0)
                 {
+                    Profile sentProfile = playerProfileForUpdate;
                     Singleton<BelviniaManager>.Instance.UpdateProfile(playerProfileForUpdate,
                         () =>
                         {
@@ -107,6 +108,7 @@ namespace FenvaLin.Player
                         },
                         (ex) =>
                         {
+                            RestorePendingChanges(sentProfile);
                             OnUpdateProfileFail(ex, errorCallback);
                         });
 
@@ -124,6 +126,19 @@ namespace FenvaLin.Player
             else
             {
                 playerProfileUpdateNeeded = true;
+            }
+        }
+
+        private void RestorePendingChanges(Profile sent)
+        {
+            foreach (KeyValuePair<string, object> pair in sent.Properties)
+            {
+                if (!playerProfileForUpdate.Properties.ContainsKey(pair.Key))
+                    playerProfileForUpdate.Properties.Add(pair.Key, pair.Value);
+            }
+            if (string.IsNullOrEmpty(playerProfileForUpdate.Name))
+            {
+                playerProfileForUpdate.Name = sent.Name;
             }
         }
 
@@ -193,6 +208,12 @@ namespace FenvaLin.Player
                             {
                                 callback(isUnique);
                             }
+                        }, () =>
+                        {
+                            if (callback != null)
+                            {
+                                callback(false);
+                            }
                         });
                     }
                     else if (callback != null)
@@ -200,7 +221,13 @@ namespace FenvaLin.Player
                         callback(isUnique);
                     }
                 }
-                , null);
+                , (ex) =>
+                {
+                    if (callback != null)
+                    {
+                        callback(false);
+                    }
+                });
             }
             else
             {
@@ -217,6 +244,12 @@ namespace FenvaLin.Player
                     if (callback != null)
                     {
                         callback(true);
+                    }
+                }, () =>
+                {
+                    if (callback != null)
+                    {
+                        callback(false);
                     }
                 });
             }
