@@ -32,7 +32,17 @@ namespace FenvaLin.ResourcesManagement.Loading
                 StartLoading();
             }else if (bundlesLoading.Contains(bundle))
             {
-                loader.StartCoroutine(StartLoadingWhenBundleIsReady(bundle, StartLoading));
+                loader.StartCoroutine(StartLoadingWhenBundleIsReady(bundle, () =>
+                {
+                    if (Singleton<AssetBundleManager>.Instance.IsAssetBundleLoaded(bundle))
+                    {
+                        StartLoading();
+                    }
+                    else
+                    {
+                        GameObject.Destroy(loader.gameObject);
+                    }
+                }));
             }else
             {
                 var downloader = loader.gameObject.AddComponent<BelviniaBundleDownloader>();
@@ -55,7 +65,7 @@ namespace FenvaLin.ResourcesManagement.Loading
 
         static IEnumerator StartLoadingWhenBundleIsReady(string bundle, Action startLoading)
         {
-            while(!Singleton<AssetBundleManager>.Instance.IsAssetBundleLoaded(bundle))
+            while(!Singleton<AssetBundleManager>.Instance.IsAssetBundleLoaded(bundle) && bundlesLoading.Contains(bundle))
             {
                 yield return new WaitForEndOfFrame();;
             }
