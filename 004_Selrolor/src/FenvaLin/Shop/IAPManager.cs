@@ -474,10 +474,10 @@ namespace FenvaLin.Shop
         }
         public bool IsProductBought(string storeID)
         {
-            Product product = m_StoreController.products.WithStoreSpecificID(storeID);
+            Product product = GetStoreProduct(storeID);
 
             // It has a receipt and it is not a consumable
-            return product.hasReceipt && product.definition.type != ProductType.Consumable;
+            return product != null && product.hasReceipt && product.definition.type != ProductType.Consumable;
         }
 
         public Product GetProductBought(string storeID)
@@ -503,6 +503,10 @@ namespace FenvaLin.Shop
         public List<string> GetBoughtNonConsumables()
         {
             List<string> boughtDevices = new List<string>();
+            if (m_StoreController == null)
+            {
+                return boughtDevices;
+            }
             foreach (Product item in m_StoreController.products.all)
             {
                 if (item.definition.type == ProductType.NonConsumable && item.hasReceipt)
