@@ -67,6 +67,9 @@ namespace FenvaLin.Shop
 			foreach (string id in ids) {
 				Debug.Log("[Restore] StoreId: " + id);
 				IAPPackage package = allIAPS.Find (iap => iap.Content.StoreId == id);
+				if (package == null) {
+					continue;
+				}
 				Debug.Log("[Restore] package.label: " + package.Label);
 				if (!PlayerInventory.Instance.GetInventory().ContainsKey(package.Label)) {
 					Debug.Log("[Restore] Restoring: " + package.Label);
