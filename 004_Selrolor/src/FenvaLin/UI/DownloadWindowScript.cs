@@ -85,7 +85,7 @@ namespace FenvaLin.UI
             if (buttonVisibility == ButtonVisibility.NeededDownloadMode && downloader != wholeDownloader)
                 neededDownloader = downloader;
 
-            ShowButtons(downloader != wholeDownloader ? buttonVisibility : ButtonVisibility.WholeDownloadMode);
+            ShowButtons(downloader != wholeDownloader || buttonVisibility == ButtonVisibility.OnlyWholeMode ? buttonVisibility : ButtonVisibility.WholeDownloadMode);
 
             WindowLabel.text = String.Format("{0} / {1}", Helpers.FormatFileSize((long)(downloader.DownloadProgress * downloader.DownloadSize)), Helpers.FormatFileSize(downloader.DownloadSize));
             this.onAbort = onAbort;
