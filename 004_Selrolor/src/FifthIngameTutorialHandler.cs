@@ -165,6 +165,7 @@ public class FifthIngameTutorialHandler {
     {
 
         var data = playerCyclists.Find(item => item.Cyclist == GameplayController.Instance.GameCamera.CameraFollowedCyclist);
+        if (data == null) return prosposedCyclist != null;
         CyclistActionType actionToCheck = CyclistActionType.SPRINTING_ATTACK_WITH_TRAIN;
 
         var distanceRatioToEnd = (GameplayController.Instance.Map.LengthInSceneValue - data.Cyclist.Position.x) / (GameplayController.Instance.Map.LengthInSceneValue);
@@ -213,6 +214,7 @@ public class FifthIngameTutorialHandler {
         CyclistActionType actionToCheck = CyclistActionType.OFFENSIVE_GIVE_ALL_YOU_HAVE;
 
         var data = playerCyclists.Find(item => item.Cyclist == GameplayController.Instance.GameCamera.CameraFollowedCyclist);
+        if (data == null) return prosposedCyclist != null;
         var distanceRatioToEnd = (GameplayController.Instance.Map.LengthInSceneValue - data.Cyclist.Position.x) / (GameplayController.Instance.Map.LengthInSceneValue);
 
         if (data != null)
