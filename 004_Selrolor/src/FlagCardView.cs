@@ -98,7 +98,7 @@ public class FlagCardView : MonoBehaviour
 
     public void UpdateState(string playerSelectedNationality)
     {
-        this.isSelected = nationality.Equals(playerSelectedNationality);
+        this.isSelected = nationality != null && nationality.Equals(playerSelectedNationality);
 
         actionButton.enabled = !isSelected;
 
