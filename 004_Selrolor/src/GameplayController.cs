@@ -163,7 +163,7 @@ public class GameplayController : MonoBehaviour
 
 		environmentBundleDownloader.RunDownloadingProcess(EnvironmentAssetsDownloaded, EnvironmentDownloadFailed);
 
-		var mapFileName = etapeData.StaticData.MapFileName;
+		var mapFileName = etapeData != null ? etapeData.StaticData.MapFileName : string.Empty;
 		if (GameDataManager.Instance.MultiplayerStateData.MultiplayerGameStarted)
 		{
 			mapFileName = GetCorrectEtapeData().StaticData.MapFileName;
