@@ -268,14 +268,14 @@ public class GameplayControllerHandlerGeneric
 	{
 		for (int i = 0; i < this.cyclistsOrderedById.Length; i++)
 		{
-			if (this.cyclistsOrderedById[i].Data == data)
+			if (this.cyclistsOrderedById[i] != null && this.cyclistsOrderedById[i].Data == data)
 			{
 				return this.cyclistsOrderedById[i];
 			}
 		}
 		for (int j = 0; j < this.cyclistsOrderedByIdInactives.Length; j++)
 		{
-			if (this.cyclistsOrderedByIdInactives[j].Data == data)
+			if (this.cyclistsOrderedByIdInactives[j] != null && this.cyclistsOrderedByIdInactives[j].Data == data)
 			{
 				return this.cyclistsOrderedByIdInactives[j];
 			}
