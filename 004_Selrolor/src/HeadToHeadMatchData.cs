@@ -144,12 +144,12 @@ public class HeadToHeadMatchData
 
 		if (Singleton<FenvaLin.Player.PlayerProfile>.Instance.GetLeagueScore() + fansWonOrLostByLocalPlayer < 200)
 		{
-			fansWonOrLostByLocalPlayer = Singleton<FenvaLin.Player.PlayerProfile>.Instance.GetLeagueScore() - 200;
+			fansWonOrLostByLocalPlayer = 200 - Singleton<FenvaLin.Player.PlayerProfile>.Instance.GetLeagueScore();
 		}
 		
 		if (rivalData.FansCount + fansWonOrLostByRival < 200)
 		{
-			fansWonOrLostByRival = rivalData.FansCount - 200;
+			fansWonOrLostByRival = 200 - rivalData.FansCount;
 		}
 
 		if (isLocalProfileStarting)
