@@ -223,7 +223,7 @@ public class InGameNotificationController : MonoBehaviour {
     }
 
     public void UpdateTimeBar(float normalValue) {
-        TimeBar.anchorMax = new Vector2(0.0f, TimeBar.anchorMax.y);
+        TimeBar.anchorMax = new Vector2(normalValue, TimeBar.anchorMax.y);
     }
 
     private void UpdateActionBoxWidth(int countOfActionButtons) {
