@@ -148,7 +148,11 @@ public class InGameTopUIController : MonoBehaviour
 
         if (Singleton<Tutorial.TutorialController>.Instance.CurrentTutorialData != null)
         {
-            inGameCardsList.Find( (b) => { return b.Cyclist == GameplayController.Instance.GameCamera.CameraFollowedCyclist; } ).EnableTutorialHand( true );
+            InGameCardController followedCard = inGameCardsList.Find( (b) => { return b.Cyclist == GameplayController.Instance.GameCamera.CameraFollowedCyclist; } );
+            if ( followedCard != null )
+            {
+                followedCard.EnableTutorialHand( true );
+            }
         }
 
         if ( inGameCardsList.Count > 0 )
