@@ -92,6 +92,10 @@ public class InfoBox : MonoBehaviour
 
 			CheckForNewMessage();
 		}
+		else
+		{
+			unscaledDeltaTimePreviousTime = Time.realtimeSinceStartup;
+		}
 	}
 
 	public void AddInfoBoxText(InfoSpeechesPriority priority, string title, string message, string buttonLabelLocId = null, float delay = 0)
