@@ -127,6 +127,8 @@ public class JerseyCardView : MonoBehaviour
 
     public void UpdateState(JerseyStaticData playerSelectedJersey, bool isBought, bool forConfirmPopup = false)
     {
+        if (jerseyData == null)
+            return;
         this.isSelected = jerseyData.JerseyDataId == playerSelectedJersey.JerseyDataId;
 
         actionButton.enabled = !isSelected;
