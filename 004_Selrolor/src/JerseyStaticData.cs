@@ -32,7 +32,7 @@ public class JerseyStaticData
 	public static int	GetJerseyIdForMultiplayerPlayerWithName(string name)
 	{
 		if(name != null && name.Length > 0)
-			return (name[0]-64)%28+1;
+			return ((name[0]-64)%28+28)%28+1;
 		return 23;
 	}
 }
