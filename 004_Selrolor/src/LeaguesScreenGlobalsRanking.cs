@@ -21,10 +21,11 @@ public class LeaguesScreenGlobalsRanking : MonoBehaviour
                 int points = scores[i].Value != null ? (int)scores[i].Value : 0;
 
                 Profile profile = scores[i].Profile;
-                string uniqueTeamName = profile.Properties["UniqueTeamName"].ToString();
-                string teamFacebookId = profile.Properties.ContainsKey("FacebookId") ? profile.Properties["FacebookId"].ToString() : null;
-                string nationality = profile.Properties.ContainsKey("Nationality") ? profile.Properties["Nationality"].ToString() : null;
-                int jerseyId = profile.Properties.ContainsKey("Jersey") ? int.Parse(profile.Properties["Jersey"].ToString()) : -1;
+                bool hasProperties = profile != null && profile.Properties != null;
+                string uniqueTeamName = hasProperties && profile.Properties.ContainsKey("UniqueTeamName") && profile.Properties["UniqueTeamName"] != null ? profile.Properties["UniqueTeamName"].ToString() : string.Empty;
+                string teamFacebookId = hasProperties && profile.Properties.ContainsKey("FacebookId") ? profile.Properties["FacebookId"].ToString() : null;
+                string nationality = hasProperties && profile.Properties.ContainsKey("Nationality") ? profile.Properties["Nationality"].ToString() : null;
+                int jerseyId = hasProperties && profile.Properties.ContainsKey("Jersey") ? int.Parse(profile.Properties["Jersey"].ToString()) : -1;
                 bool isPlayerRow = scores[i].ProfileId.Equals(Singleton<FenvaLin.Player.PlayerProfile>.Instance.GetProfile().Id);
 
                 if (rows.Count > i)
