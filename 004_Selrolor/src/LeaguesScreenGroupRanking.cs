@@ -65,7 +65,8 @@ public class LeaguesScreenGroupRanking : MonoBehaviour
             IList<RewardConfiguration> rewards = playerLeague.Rewards;
             if (rewards == null || rewards.Count <= 0)
             {
-                rewards = Singleton<GameDataManager>.Instance.LeagueInfoList.Find(l => l.Name.Equals(playerLeague.Name)).Rewards;
+                var leagueInfo = Singleton<GameDataManager>.Instance.LeagueInfoList.Find(l => l.Name.Equals(playerLeague.Name));
+                rewards = leagueInfo != null ? leagueInfo.Rewards : null;
             }
 
             if (rewards != null && rewards.Count > 0)
