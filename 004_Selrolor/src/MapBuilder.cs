@@ -93,7 +93,7 @@ public static class MapBuilder
                                             {
                                                 case "RealKilometersLength":
                                                     xmlReader.MoveToAttribute("value");
-                                                    float distanceInKm = (float)Convert.ToDouble(xmlReader.Value);
+                                                    float distanceInKm = Helpers.StringToFloat(xmlReader.Value.Replace(",", "."));
                                                     map.SceneValuePerKM = (map.LengthInSceneValue / distanceInKm);
                                                     map.OneKmOfStageInSceneValues = (map.LengthInSceneValue / distanceInKm);
 
@@ -760,6 +760,7 @@ public static class MapBuilder
                     element.transform.localPosition = new Vector3(MapHelpers.PixelValueToSceneValue(map.SpritesReferences.RoadElementWidth * currentTile),
                                                                         MapHelpers.PixelCoordToSceneCoord(-currentHeight) - 9.983999f + 2 - 0.7f,
                                                                         0.00f);
+                    break;
                 }
             }
         }
