@@ -927,6 +927,11 @@ public class MultiplayerStateData
 
                 if (response[i].Id != PlayerProfile.Instance.GetProfile().Id)
                 {
+                    if (!response[i].Properties.ContainsKey("UniqueTeamName") || !response[i].Properties.ContainsKey("BikeLevel") || !response[i].Properties.ContainsKey("TeamRating") || !response[i].Properties.ContainsKey("TeamForTournaments"))
+                    {
+                        continue;
+                    }
+
                     if (response[i].Properties["UniqueTeamName"].ToString() == PlayerProfile.Instance.UniqueTeamName)
                     {
                         continue;
