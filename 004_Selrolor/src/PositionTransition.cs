@@ -109,6 +109,8 @@ public class PositionTransition : MonoBehaviour, UIManager.ITransition
 			else
 				coords = getCoords(TransitionType.RIGHT);
 
+			return coords;
+
 		}
 
 		coords.x = coords.x / scale;
