@@ -652,7 +652,7 @@ public class RankingController : MonoBehaviour
 
     void FillRowWithData(int index, int rank, string name, TeamData team, string nationality, float timeOrPoints, float gap, bool displayAll, bool isPointsInsteadOfTime = false, bool isDistanceInsteadOfPoints = false)
     {
-        if (!built)
+        if (!built || index >= rankingList.Count)
         {
             GameObject detailCopy = Instantiate(DetailPrefab, new Vector2(), Quaternion.identity);
             detailCopy.transform.SetParent(DetailList.transform, false);
