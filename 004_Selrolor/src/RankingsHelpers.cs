@@ -261,6 +261,7 @@ public static class RankingsHelpers{
                         GeneratedTime genTeamMemberTime = genTimes.Find((g) => { return g.CyclistData == teamData.Cyclists[j]; });
                         genTeamMembersTimes.Add(genTeamMemberTime.TimeValue);
 					}
+                    genTeamMembersTimes.Sort();
                     float newTimeValue = genTeamMembersTimes != null && genTeamMembersTimes.Count > 2 ? genTeamMembersTimes[2] : (genTeamMembersTimes != null && genTeamMembersTimes.Count > 0) ? genTeamMembersTimes[0] : 0.0f;
 					for (int j = 0; j < teamData.Cyclists.Count; ++j)
 					{
@@ -318,7 +319,10 @@ public static class RankingsHelpers{
 						timeTrialWinningGatePosition = clyclistIndex;
 						playerWonCyclistId = genTime.CyclistData.StaticData.CyclistId;
 					}
-					Singleton<BelviniaManager>.Instance.GetCyclistStatisticsData(genTime.CyclistData.StaticData.CyclistId).StageFinishedUpdate(clyclistIndex, false);
+					if (etapeGateData.StaticData.IsFinishLine)
+					{
+						Singleton<BelviniaManager>.Instance.GetCyclistStatisticsData(genTime.CyclistData.StaticData.CyclistId).StageFinishedUpdate(clyclistIndex, false);
+					}
 				}
 			}
 		}
