@@ -762,7 +762,7 @@ public class ReplacementController : AbstractCardPageView
         {
             for (int a = 0; a < cardList.Count; a++)
             {
-                if (cardList[a].cyclistModel.StaticData.CyclistId.Equals(cyclist.CyclistId))
+                if (cardList[a].cyclistModel != null && cardList[a].cyclistModel.StaticData.CyclistId.Equals(cyclist.CyclistId))
                 {
                     return cardList[a].GetCardPosition(out widthOfRectangle);
                 }
