@@ -178,7 +178,7 @@ public class ResultPopup : AbstractModalController
 
         playerNameLabel.text = Singleton<GameDataManager>.Instance.PlayerStateData.PlayerDefinedTeamName;
         rivalNameLabel.text = rivalReference.Name;
-        HeadToHeadLeaguesScreen.SetParamsText(playerParamsLabel, Singleton<GameDataManager>.Instance.MultiplayerStateData.SelectedTeam.GetValueAsInteger(),
+        HeadToHeadLeaguesScreen.SetParamsText(playerParamsLabel, (Singleton<GameDataManager>.Instance.MultiplayerStateData.SelectedTeam != null ? Singleton<GameDataManager>.Instance.MultiplayerStateData.SelectedTeam : Singleton<GameDataManager>.Instance.PlayerStateData.TeamDataList[0]).GetValueAsInteger(),
             BikeManager.GetAverageBikeLevelOfTeam(Singleton<GameDataManager>.Instance.MultiplayerStateData.SelectedTeam != null ? Singleton<GameDataManager>.Instance.MultiplayerStateData.SelectedTeam : Singleton<GameDataManager>.Instance.PlayerStateData.TeamDataList[0]),
             PlayerProfile.Instance.GetLeagueInternalName(), PlayerProfile.Instance.GetLeagueScore(), false);
         HeadToHeadLeaguesScreen.SetParamsText(rivalParamsLabel, rivalReference.Team.GetValueAsInteger(), BikeManager.GetAverageBikeLevelOfTeam(rivalReference.Team),
