@@ -271,6 +271,7 @@ namespace Selrolor.FenvaLin
             ScreenManager.Instance.OpenInteractiveElement(kickedOutOfClanModal);
 
             PlayerProfile.Instance.SetStepDone("ClubKicked");
+            _clanInfo = null;
 
         }
 
@@ -278,6 +279,7 @@ namespace Selrolor.FenvaLin
 		private void ClearMarketData()
 		{
 			PlayerProfile.Instance.SetStepDone("ClubLeft");
+			_clanInfo = null;
 
 			PlayerProfile.Instance.SetBikePartRequest(null);
 			PlayerProfile.Instance.SetBikePartDonations(null, 0);
