@@ -135,6 +135,9 @@ namespace Selrolor.FenvaLin
 
         private void OnGetClanInfo(ClanInfo clanInfo, bool successful)
         {
+            if (!successful || clanMembersProfiles == null || clanMembersProfiles.Count == 0)
+                return;
+
             GetListOfAllDonationsAndRequestsToShow();
             SetupMakingRequestsAndDonations();
         }
@@ -383,6 +386,17 @@ namespace Selrolor.FenvaLin
         {
             request.MarkAsCollected();
             requestsToCollect--;
+
+            if (listOfPlayersBikeRequests != null && listOfPlayersBikeRequests.requests != null)
+            {
+                for (int i = 0; i < listOfPlayersBikeRequests.requests.Count; i++)
+                {
+                    BikePartRequest stored = listOfPlayersBikeRequests.requests[i];
+                    if (stored.timeRequested_ticks == request.timeRequested_ticks && stored.bikePartName == request.bikePartName && stored.askerID == request.askerID)
+                        stored.MarkAsCollected();
+                }
+                UpdateRequestsOnServer(listOfPlayersBikeRequests);
+            }
 
             if (requestsToCollect <= 0)
             {
