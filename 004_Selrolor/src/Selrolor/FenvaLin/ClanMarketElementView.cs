@@ -79,8 +79,8 @@ namespace Selrolor.FenvaLin
         {
           bikePartImage.rectTransform.anchoredPosition = new Vector2(PEDALS_IMAGE_OFFSET, 0);
         }
+        bikePartName.text = referencedBikePart.Level.ToString() + " lvl";
       }
-      bikePartName.text = referencedBikePart.Level.ToString() + " lvl";
 
       int forAlongestFulfillCheckRequestedParts = data.AmmountOfRequestedParts;
       int forAlongestFulfillCheckDonatedParts = data.AmmountOfReceivedParts + donationClicks;
@@ -216,7 +216,7 @@ namespace Selrolor.FenvaLin
 
     bool PlayerHasNeededBikePart()
     {
-      if (PlayerInventory.Instance.GetAmountOfBikeParts(referencedBikePart.Type, referencedBikePart.Level) > 0)
+      if (referencedBikePart != null && PlayerInventory.Instance.GetAmountOfBikeParts(referencedBikePart.Type, referencedBikePart.Level) > 0)
       {
         return true;
       }
