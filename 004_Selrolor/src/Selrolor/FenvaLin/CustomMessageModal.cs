@@ -113,6 +113,7 @@ namespace Selrolor.FenvaLin
 			else
 			{
 				//only confirm/ gray button
+				claimButton.gameObject.SetActive(false);
 				bottomButton.image.sprite = claimableButtonSprite;
 				bottomButton.interactable = true;
 			}
@@ -213,6 +214,10 @@ namespace Selrolor.FenvaLin
 				bikepartsRewardCount.text = providedData.bikeCount.ToString();
 				SpriteLoader.LoadSprite(bikePartsImage, selectedBikePartItemReward.Item.BundleName, selectedBikePartItemReward.Item.ImageName);
 				bikePartsLevel.text = selectedBikePartItemReward.Item.Level.ToString() + " lvl";
+			}
+			else
+			{
+				bikePartsContainer.SetActive(false);
 			}
 
 			if (providedPack != null)
