@@ -90,7 +90,7 @@ namespace Selrolor.FenvaLin
         {
             int pointsCount = PlayerInventory.Instance.AllMoraleItemsPointsCount;
             moralePointsCountLabel.text = pointsCount.ToString();
-            float targetXvalue = Mathf.Min(1, pointsCount / (float)maxMoralePoints);
+            float targetXvalue = maxMoralePoints != 0 ? Mathf.Min(1, pointsCount / (float)maxMoralePoints) : 1f;
 
             DOTween.To(() => moralePointsBar.rectTransform.anchorMax, x => moralePointsBar.rectTransform.anchorMax = x, new Vector2(targetXvalue, moralePointsBar.rectTransform.anchorMax.y), 1f);
 
