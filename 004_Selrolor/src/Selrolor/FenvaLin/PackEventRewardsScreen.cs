@@ -79,12 +79,9 @@ namespace Selrolor.FenvaLin
             
             GameDataManager.Instance.MultiplayerStateData.ClaimPackEventsRewardsAndFinish(success =>
             {
-                if (success)
+                if (rewardsClaimedCallback != null)
                 {
-                    if (rewardsClaimedCallback != null)
-                    {
-                        rewardsClaimedCallback(success);
-                    }
+                    rewardsClaimedCallback(success);
                 }
             }, packOpenModal);
         }
