@@ -91,6 +91,7 @@ public class StatisticsHelper : Singleton<StatisticsHelper>
                     }
                     float cyclistSpeed = cyclist.ForwardVelocity;
                     float timeToMadeit = distanceBeetwenloaCy / cyclistSpeed * GameplayController.Instance.Map.EtapeData.StaticData.TimeFakingMultiplicator;
+                    distanceAlreadyFaked = timeToMadeit;
                     cyclist.VirtualTotalTime = cyclist.Data.TotalTime + currentRaceTime + timeToMadeit;
                 }
                 else
@@ -595,7 +596,7 @@ public class StatisticsHelper : Singleton<StatisticsHelper>
     {
         if (TimeRanking != null && TimeRanking.Length > 0)
         {
-            return c.Data.TotalTime - TimeRanking[4].Data.TotalTime;
+            return c.Data.TotalTime - TimeRanking[TimeRanking.Length < 5 ? TimeRanking.Length - 1 : 4].Data.TotalTime;
         }
         return long.MaxValue;
     }
@@ -604,7 +605,7 @@ public class StatisticsHelper : Singleton<StatisticsHelper>
     {
         if (TimeRanking != null && TimeRanking.Length > 0)
         {
-            return c.Data.TotalTime - TimeRanking[49].Data.TotalTime;
+            return c.Data.TotalTime - TimeRanking[TimeRanking.Length < 50 ? TimeRanking.Length - 1 : 49].Data.TotalTime;
         }
         return long.MaxValue;
     }
