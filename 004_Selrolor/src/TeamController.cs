@@ -209,7 +209,8 @@ public class TeamController : MonoBehaviour
 			buttonList = buttonListPanel.GetComponentsInChildren<TeamsetButton>();
 			for (int i = 0; i < cardList.Length; i++)
 			{
-				UnityEngine.Object.Destroy(cardList[i]);
+				cardList[i].transform.SetParent(null, false);
+				UnityEngine.Object.Destroy(cardList[i].gameObject);
 			}
 		}
 		for (int j = 0; j < 5; j++)
