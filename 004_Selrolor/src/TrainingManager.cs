@@ -80,6 +80,10 @@ public class TrainingManager : Singleton<TrainingManager>
                         if (callback != null)
                             callback(false);
                     });
+                }, (ex) =>
+                {
+                    if (callback != null)
+                        callback(false);
                 });
             },
             (ex) =>
@@ -95,6 +99,16 @@ public class TrainingManager : Singleton<TrainingManager>
     public void LoadTrainingStaticData(Action callback)
     {
         BelviniaManager.Instance.LoadTrainingStaticData("C_TrainConfig", (data) => OnLoadTrainingStaticData(data, callback), OnLoadTrainingStaticDataFail);
+    }
+
+    private void LoadTrainingStaticData(Action callback, Action<Exception> errorCallback)
+    {
+        BelviniaManager.Instance.LoadTrainingStaticData("C_TrainConfig", (data) => OnLoadTrainingStaticData(data, callback), (ex) =>
+        {
+            OnLoadTrainingStaticDataFail(ex);
+            if (errorCallback != null)
+                errorCallback(ex);
+        });
     }
 
     public void GetRunningTrainings(Action callback, Action<Exception> errorCallback = null)
