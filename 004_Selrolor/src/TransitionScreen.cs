@@ -55,6 +55,10 @@ public class TransitionScreen : AbstractScreen {
 			this.animator.enabled = true;
 			this.animator.Play ("transitionOut",0, 0);
 			StartCoroutine (AnimatorHandler.endTransition (animator, onComplete, "out", false));
+		} else {
+			foreach (Action action in onComplete) {
+				action ();
+			}
 		}
 	}
 
