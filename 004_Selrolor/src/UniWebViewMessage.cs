@@ -29,7 +29,7 @@ public struct UniWebViewMessage
 			var actualMessage = string.Empty;
 			for (var i = 1; i < connectorPosition.Length; i++)
 			{
-				actualMessage += connectorPosition[i];
+				actualMessage += (i > 1 ? "://" : string.Empty) + connectorPosition[i];
 			}
 			
 			var pathAndQueryString = actualMessage.Split ('?');
@@ -40,7 +40,7 @@ public struct UniWebViewMessage
 				var seperator = pathAndQueryString[1].Split ('&');
 				foreach (var item in seperator) 
 				{
-					var pair = item.Split ('=');
+					var pair = item.Split (new char[]{ '=' }, 2);
 					if (pair.Length > 1)
 					{
 						args[pair[0]] = WWW.UnEscapeURL(pair[1]);
