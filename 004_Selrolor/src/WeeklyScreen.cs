@@ -237,7 +237,7 @@ public class WeeklyScreen : AbstractScreen
                         currentTeamController.cardList[i].ShowBusy();
                         currentTeamController.isBusyMode = true;
                     }
-                    else
+                    else if (accepteds.Contains(clist[i].StaticData.LeagueLevel))
                     {
                         currentTeamController.cardList[i].removeNotAllowedState();
 
