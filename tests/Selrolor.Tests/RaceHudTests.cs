@@ -132,7 +132,7 @@ public class RaceHudTests
         Assert.NotEqual("0:00:00", bottom.LabelTimer.text);
     }
 
-    // the quit button leaves the stage unfinished for the main menu (issue #7): the race stops, nothing of it is kept
+    // the quit button leaves the stage unfinished for the main menu: the race stops, nothing of it is kept
     [Fact]
     public void QuittingAStageDropsItForTheMainMenu()
     {
@@ -151,7 +151,7 @@ public class RaceHudTests
         Assert.False(controller.IsPaused());
     }
 
-    // the career's pre-race screen (issue #11), in its panel of the race scene: on its start it pauses the prepared
+    // the career's pre-race screen, in its panel of the race scene: on its start it pauses the prepared
     // stage with a card per rider of the player's team; an objective and a rider picked, its confirm button starts the race
     [Fact]
     public void ThePreRaceScreenStartsTheRaceOnConfirm()

@@ -8,7 +8,7 @@ using UnityEngine.SceneManagement;
 using Xunit;
 using static TeamScene;
 
-// The mandatory tutorial (#13): the menu scene starting the step the profile holds, an outgame scenario, an in-game
+// The mandatory tutorial: the menu scene starting the step the profile holds, an outgame scenario, an in-game
 // tutorial stage and the results popup that follows it.
 [Collection("Sdk")]
 public class TutorialTests : System.IDisposable
