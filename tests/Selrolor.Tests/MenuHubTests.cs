@@ -150,6 +150,53 @@ public class MenuHubTests
     }
 
     [Fact]
+    public void ALostHeadToHeadMatchsResultPopupOpensAfterALaunchAndTakesTheFansNoLowerThan200()
+    {
+        NewPlayer(server, StartingInventory());   // the rival, in the first league
+        PlayerProfile.Instance.SetLeagueInternalName("bronze");
+        Wait((ok, fail) => PlayerProfile.Instance.SetUniqueTeamName(false, "RIVAL " + System.Guid.NewGuid().ToString("N").Substring(0, 6), unique => ok()));
+        NewPlayer(server, StartingInventory());
+        int stake = BelviniaHeadToHeadManager.GetFansAtStakeInHeadToHeadMatchInLeague("bronze");
+        PlayerProfile.Instance.SetLeagueScore(200 + stake / 2, false);   // less than the stake above 200
+        HeadToHeadRivalData rival = null;
+        BelviniaManager.Instance.SelectNewRival(r => rival = r, "bronze");
+        Assert.True(Engine.RunUntil(() => rival != null, 2000));
+        GameDataManager.Instance.MultiplayerStateData.SetSelectedTeam(0);
+        CareerTests.MatchStarted(rival);
+        BelviniaManager.Instance.PlayRivalFinished(rival, false);   // the race's end: lost
+        PlayerProfile.Instance.LoadMultiplayerStateData(false);   // the app launched again: no team selected
+
+        Hub();
+        var popup = ModalManager.Instance.GetModal<ResultPopup>("ResultPopupModal");
+        Assert.True(Engine.RunUntil(popup.IsStillOpen, 2000));
+        Assert.Equal(-(stake / 2), Get<int>(popup, "fansAmountToGiveOrDecrease"));
+        popup.CustomClose();
+        Assert.True(Engine.RunUntil(() => !popup.IsStillOpen(), 2000));
+        Assert.Equal(200, PlayerProfile.Instance.GetLeagueScore());
+    }
+
+    [Fact]
+    public void AHeadToHeadMatchWhoseEndCouldNotBeSentStillHasItsResultPopupAtTheHub()
+    {
+        NewPlayer(server, StartingInventory());   // the rival, in the first league
+        PlayerProfile.Instance.SetLeagueInternalName("bronze");
+        Wait((ok, fail) => PlayerProfile.Instance.SetUniqueTeamName(false, "RIVAL " + System.Guid.NewGuid().ToString("N").Substring(0, 6), unique => ok()));
+        NewPlayer(server, StartingInventory());
+        HeadToHeadRivalData rival = null;
+        BelviniaManager.Instance.SelectNewRival(r => rival = r, "bronze");
+        Assert.True(Engine.RunUntil(() => rival != null, 2000));
+        GameDataManager.Instance.MultiplayerStateData.SetSelectedTeam(0);
+        CareerTests.MatchStarted(rival);
+        server.Fault("{\"path\":\"/messages\",\"method\":\"POST\",\"status\":400,\"count\":2}");
+        BelviniaManager.Instance.PlayRivalFinished(rival, false);   // the race's end, lost, sent neither to the rival nor to the player
+
+        Hub();
+        var popup = ModalManager.Instance.GetModal<ResultPopup>("ResultPopupModal");
+        Assert.True(Engine.RunUntil(popup.IsStillOpen, 2000));   // the matches fetched again, the unended one counted lost
+        Assert.Equal(rival.Name, Get<TextMeshProUGUI>(popup, "rivalNameLabel").text);
+    }
+
+    [Fact]
     public void ASurveyInItsWindowIsOfferedAsTheHubOpensUntilItIsFilled()
     {
         NewPlayer(server, StartingInventory());
