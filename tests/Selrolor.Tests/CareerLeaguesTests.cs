@@ -172,6 +172,12 @@ public class CareerLeaguesTests
         SetupLeagues();
         Belvinia.CheckLeagueSeasonEnd();
         Assert.True(modal.IsStillOpen());
+        // a claim the server fails keeps the reward: the modal comes back and the next confirm gives it
+        server.Fault("{\"path\":\"/inventories/\",\"method\":\"POST\",\"status\":500,\"count\":10}");
+        modal.CustomConfirm();
+        Wait(() => { Belvinia.CheckLeagueSeasonEnd(); return modal.IsStillOpen(); });
+        Assert.Equal(1000, Singleton<PlayerInventory>.Instance.SoftCurrencyAmount);
+        server.Http.DeleteAsync(server.Url + "/_test/faults").Wait();
         modal.CustomConfirm();
         Wait(() => Singleton<PlayerInventory>.Instance.SoftCurrencyAmount == 1300);
 
