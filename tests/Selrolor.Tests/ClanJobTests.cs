@@ -53,10 +53,11 @@ namespace Selrolor.Tests
             Engine.RunUntil(() => ServerTime.IsUpdated, 300);
         }
 
-        string Member(string name, string kickedOut, string bikePartRequest = null)
+        string Member(string name, string kickedOut, string bikePartRequest = null, string bikePartDonation = null)
         {
             var properties = new Dictionary<string, object> { { "ClansKickedOutList", kickedOut } };
             if (bikePartRequest != null) properties["BikePartRequest"] = bikePartRequest;
+            if (bikePartDonation != null) properties["BikePartDonation"] = bikePartDonation;
             return SdkFixture.Send(Registry.ProfileRequestFactory.PrepareCreateProfileRequest(new Profile { Name = name, AccountId = "other", Properties = properties })).Id;
         }
 
@@ -213,6 +214,59 @@ namespace Selrolor.Tests
             var views = list.content.GetComponentsInChildren<ClanMarketElementView>();
             Assert.Equal(new[] { false, true }, views.Select(v => Get<Button>(v, "donateButton").interactable).OrderBy(b => b));
             Assert.False(views.Single(v => Get<TextMeshProUGUI>(v, "membersName").text == "Me").GetComponentInChildren<Button>().interactable);
+        }
+
+        // An ended request (two days old) with one of its three frames donated by a clan member.
+        [Fact]
+        public void EndedRequestGivesItsDonatedPartAndTheRestOfItsCoinsAfterTheClanIsRead()
+        {
+            string donation = "{\"t0\":\"" + ServerTime.Now.AddDays(-2).Ticks + "\",\"r0\":\"" + me.Id + "\",\"l0\":\"I_Frame_2\"}";
+            Clan(Member("Owner", "", null, donation), me.Id);
+            ClanSystem.myClansID = clanId;
+            PlayerProfile.Instance.SetBikePartRequest(Request(me.Id, "Me", ServerTime.Now.AddDays(-2).AddHours(-1).Ticks));
+            ClanMarketMakingRequestsController requests;
+            ScrollRect list;
+            ClanMarketController controller = Market(out requests, out list);
+            TopBar();
+            int coins = PlayerInventory.Instance.SoftCurrencyAmount;
+            server.Fault("{\"path\":\"/clans/\",\"method\":\"GET\",\"status\":404,\"count\":2}");
+
+            controller.gameObject.SetActive(true);
+            Engine.RunFrames(60);
+            Assert.Equal(coins, PlayerInventory.Instance.SoftCurrencyAmount); // nothing collected while the clan cannot be read
+
+            controller.gameObject.SetActive(false);
+            controller.gameObject.SetActive(true);
+            Assert.True(Engine.RunUntil(() => PlayerInventory.Instance.SoftCurrencyAmount == coins + 200, 2000));
+            Assert.Equal(2, PlayerInventory.Instance.GetAmountOfBikeParts(BikePartType.FRAME, 2)); // its frame and the donated one
+        }
+
+        // Two ended requests of three frames, none donated: the server refuses one refund, the other is paid and kept as collected.
+        [Fact]
+        public void EndedRequestRefundedBeforeAnotherFailedIsNotRefundedAgain()
+        {
+            Clan(Member("Owner", ""), me.Id);
+            ClanSystem.myClansID = clanId;
+            var frames = new BikePartMarketData("I_Frame_2", 3, 300);
+            PlayerProfile.Instance.SetBikePartRequest(LitJson.JsonMapper.ToJson(new ClanMembersBikePartRequests { requests = new List<BikePartRequest> {
+                new BikePartRequest(me.Id, "Me", frames, ServerTime.Now.AddDays(-2).AddHours(-1).Ticks, true), new BikePartRequest(me.Id, "Me", frames, ServerTime.Now.AddDays(-2).AddHours(-2).Ticks, true) } }));
+            ClanMarketMakingRequestsController requests;
+            ScrollRect list;
+            ClanMarketController controller = Market(out requests, out list);
+            TopBar();
+            int coins = PlayerInventory.Instance.SoftCurrencyAmount;
+            server.Fault("{\"path\":\"/inventories/\",\"method\":\"POST\",\"status\":400,\"count\":1}");
+
+            controller.gameObject.SetActive(true);
+            Assert.True(Engine.RunUntil(() => PlayerInventory.Instance.SoftCurrencyAmount == coins + 300, 2000));
+            Engine.RunFrames(60);
+            string saved = SdkFixture.Send(Registry.ProfileRequestFactory.PrepareGetProfileRequest(me.Id)).Properties["BikePartRequest"].ToString();
+            Assert.Equal(1, JsonUtility.FromJson<ClanMembersBikePartRequests>(saved).requests.Count(r => r.collected));
+
+            controller.gameObject.SetActive(false);
+            controller.gameObject.SetActive(true);
+            Engine.RunFrames(120);
+            Assert.Equal(coins + 600, PlayerInventory.Instance.SoftCurrencyAmount);
         }
 
         [Fact]
