@@ -165,6 +165,15 @@ public class CareerScreenTests
     [Fact]
     public void TheHubsMultiEventButtonOpensTheEventWhoseLaunchEntersItsLeaderboardsAndAsksForTheRace()
     {
+        string named = "WEEKLY " + System.Guid.NewGuid().ToString("N").Substring(0, 6);
+        foreach (string name in new[] { null, named })   // two players who raced the event, the first before naming his team
+        {
+            NewPlayer(server, StartingInventory());
+            if (name != null) Wait((ok, fail) => PlayerProfile.Instance.SetUniqueTeamName(false, name, unique => ok()));
+            WeeklyScreen earlier = WeeklyScreen(MenuOnHub());
+            earlier.Setup(TournamentType.BRONZE_ONLY);
+            earlier.WeeklyEventLaunchStage.LaunchButton.onClick.Invoke();
+        }
         NewPlayer(server, StartingInventory());
         MultiplayerStateData multiplayer = GameDataManager.Instance.MultiplayerStateData;
         FENVALINScreenManager menu = MenuOnHub();
@@ -186,6 +195,8 @@ public class CareerScreenTests
         Assert.Equal(TournamentType.BRONZE_ONLY, launched.TournamentType);
         Assert.Equal(1, launched.StageParticipations);
         Assert.True(Engine.RunUntil(() => launched.YellowScore == 0 && launched.GreenScore == 0 && launched.PolkaScore == 0, 2000));
+        // the race's opponents, which it waits for: the player who named his team among them, the other passed over
+        Assert.True(Engine.RunUntil(() => multiplayer.CurrentMultiplayerOpponents.Any(team => team.MultiplayerOpponentName == named), 2000));
     }
 
     [Fact]
@@ -616,6 +627,26 @@ public class CareerScreenTests
         Assert.Equal(ordered[0].PlayerTeam.GetCyclistIdsArray().OrderBy(id => id), race.Cyclists.Where(c => c.IsPlayerCyclist).Select(c => c.Data.StaticData.CyclistId).OrderBy(id => id));
     }
 
+    [Fact]
+    public void LeavingACompetitionFromItsObjectivesMovesTheSeasonOnToTheNextOneTheLastIncluded()
+    {
+        NewPlayer(server, StartingInventory());
+        FENVALINScreenManager menu = MenuOnHub();
+        StagesScreen stages = StagesScreen(menu);
+        Set(stages, "customPrevScreen", menu.MainScreen);   // its back leads to the hub
+        var objectives = Make<ObjectivesController>("Objectives");
+        var ordered = GameDataManager.Instance.CareerStateData.CompetitionStateDataList.OrderBy(c => c.StaticData.Order).ToList();
+        foreach (CompetitionStateData next in ordered.Skip(1))
+        {
+            menu.MainScreen.CareerCardList.Redirect(PlayerProfile.Instance.GetSeasonCurrentCompetitionId());   // the season's current card
+            Assert.True(Engine.RunUntil(() => menu.currentScreen == stages, 2000));
+            objectives.LeaveCompetition();
+            Assert.Equal(next.StaticData.CompetitionId, PlayerProfile.Instance.GetSeasonCurrentCompetitionId());
+            Assert.Same(next, GameDataManager.Instance.CareerStateData.GetSelectedCompetition());
+            Assert.Same(menu.MainScreen, menu.currentScreen);
+        }
+    }
+
     // the morale items the stage gave join the inventory, each loaded as its item
     [Fact]
     public void BackFromAStageWonTheResultsPopupTweetsAndGivesTheStageObjectivesRewardsAndItsMoraleItems()
@@ -630,7 +661,7 @@ public class CareerScreenTests
         competition.GetLastPlayedStageObjective().UpdateObjectives(1, 0, 0);   // the race's result: the stage won
         competition.PlayerWonLastStage = true;
         competition.ClosestEnemyTeam = "RIVALS";
-        int xp = GameDataManager.Instance.PlayerStateData.XP;
+        int xp = GameDataManager.Instance.PlayerStateData.XP, moraleItemsReceived = PlayerProfile.Instance.GetMoraleItemsReceived();
         CareerResultsPopup.MoraleItemsToGive = new System.Collections.Generic.List<MoraleItemType> { MoraleItemType.ATTENTION_FROM_DIRECTOR, MoraleItemType.SPA, MoraleItemType.SPONSOR, MoraleItemType.PRESS_CONFERENCE };
         StagesScreen(menu).ShowResults();
 
@@ -649,5 +680,6 @@ public class CareerScreenTests
         Assert.Empty(errors);
         PlayerInventory inventory = PlayerInventory.Instance;
         Assert.Equal(new[] { 1, 1, 1, 1 }, new[] { inventory.MoraleItemDirectorAttention, inventory.MoraleItemSpa, inventory.MoraleItemSponsor, inventory.MoraleItemPressConference });
+        Assert.Equal(moraleItemsReceived + 4, PlayerProfile.Instance.GetMoraleItemsReceived());
     }
 }
