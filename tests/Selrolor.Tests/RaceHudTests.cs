@@ -38,12 +38,13 @@ public class RaceHudTests
     static Component Part(string name, Type controller, Transform parent = null)
     {
         GameObject part = Engine.NewPrefab(name, typeof(RectTransform));
+        if (typeof(TwoStatesButton).IsAssignableFrom(controller)) part.AddComponent<UnityEngine.UI.Button>(); // the button it takes from its own object
         part.transform.SetParent(parent);
         Component component = part.AddComponent(controller);
         for (Type type = controller; type != typeof(MonoBehaviour); type = type.BaseType)
             foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             {
-                if (field.GetValue(component) != null || (field.IsPrivate && !field.IsDefined(typeof(SerializeField)))) continue;
+                if (field.GetValue(component) != null || (!field.IsPublic && !field.IsDefined(typeof(SerializeField)))) continue;
                 if (field.FieldType == typeof(GameObject) && Prefabs.ContainsKey(field.Name))
                     field.SetValue(component, Part(field.Name, Prefabs[field.Name]).gameObject);
                 else if (field.FieldType == typeof(UnityEngine.UI.Graphic)) // the graphic a widget animates
@@ -58,11 +59,11 @@ public class RaceHudTests
         return component;
     }
 
-    // a widget under the levels of the button or panel holding it (the code reaches up to four of them)
+    // a widget under the levels of the button or panel holding it (the code reaches up to four of them, all inside the part)
     static Component Widget(string name, Type type, Transform part)
     {
         Transform holder = part;
-        for (int level = 0; level < 4; level++)
+        for (int level = 0; level < 5; level++)
         {
             Transform parent = holder;
             holder = Engine.NewPrefab(name + level, typeof(RectTransform)).transform;
@@ -314,6 +315,25 @@ public class RaceHudTests
         Assert.Equal(CyclistExecutorStrategyHandler.GetPossibleActions(rider), buttons.Select(b => b.Action));
         buttons.Last().Button.onClick.Invoke();
         Assert.Equal(buttons.Last().Action, rider.State.GetActionType());
+    }
+
+    // the stage's objective, to finish in its top X, lights up once a rider of the player's team crosses the line in
+    // that top, winner or not: here one ordered to escape halfway, caught by a few
+    [Fact]
+    public void TheTopXObjectiveLightsUpForARiderFinishingBehindTheWinner()
+    {
+        GameplayController controller = StartedStage();
+        InGameObjectives objective = GameplayUI.Instance.BottomUI.ListInGameObjectives.Single();
+        EtapeGateData finish = controller.Map.LastGateData;
+        Cyclist rider = controller.PlayerCyclists.First(c => c != controller.GameCamera.CameraFollowedCyclist);
+        Assert.True(Engine.RunUntil(() => rider.GetCurrentTile() > finish.StaticData.TilePosition / 2, 30000));
+        ChooseAction(rider, CyclistActionType.OFFENSIVE_TRY_ESCAPE);
+        Assert.False(objective.GreenBackground.activeSelf);
+
+        Assert.True(Engine.RunUntil(() => finish.Ranking.Contains(rider.AssignedId), 30000));
+        Assert.InRange(finish.Ranking.IndexOf(rider.AssignedId) + 1, 2, controller.Map.EtapeData.StaticData.ObjectivesStaticData.BeTopX);
+        Engine.RunFrames(30); // the HUD refreshes the objective once a second
+        Assert.True(objective.GreenBackground.activeSelf);
     }
 
     [Fact]

@@ -136,8 +136,15 @@ public class RaceStageTests
         // at each regrouping before the finish, riders next to each other are in one group within the splitting gap, in two past the merging gap
         List<Group> groups = controller.Groups;
         int mostGroups = 1;
+        Cyclist[] liveRanking = null;
         Assert.True(Engine.RunUntil(() =>
         {
+            // at each refresh of the live time ranking once riders are in, the two first still riding keep their road order on it
+            Cyclist[] live = Singleton<StatisticsHelper>.Instance.TimeRanking;
+            List<Cyclist> riding = controller.Cyclists.Where(c => !c.Finished).ToList();
+            if (live != liveRanking && riding.Count > 1 && riding.Count < controller.Cyclists.Count)
+                Assert.True(System.Array.IndexOf(live, riding[0]) < System.Array.IndexOf(live, riding[1]));
+            liveRanking = live;
             if (controller.Groups != groups && !controller.Cyclists.Any(c => c.Finished))
             {
                 groups = controller.Groups;
