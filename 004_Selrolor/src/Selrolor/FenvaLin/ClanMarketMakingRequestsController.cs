@@ -107,7 +107,7 @@ namespace Selrolor.FenvaLin
         case BikePartType.WHEEL:
           return this.wheelsPlayerCanRequest;
         default:
-          Debug.LogError((object) "ClanMarketMakingRequestsController:: GetBikePartsPlayerCanRequest: asked for unknown bike parts category!");
+          Debug.LogError("ClanMarketMakingRequestsController:: GetBikePartsPlayerCanRequest: asked for unknown bike parts category!");
           return this.framesPlayerCanRequest;
       }
     }
@@ -115,15 +115,15 @@ namespace Selrolor.FenvaLin
     private void SetupListsOfBikepartsPlayerCanRequest()
     {
       this.framesPlayerCanRequest = this.FilterItemsPlayerCanRequestByType(BikePartType.FRAME);
-      this.framesPlayerCanRequest = Enumerable.ToList<BikePartItem>(Enumerable.OrderBy<BikePartItem, int>((IEnumerable<BikePartItem>) this.framesPlayerCanRequest, (Func<BikePartItem, int>) (o => o.Level)));
+      this.framesPlayerCanRequest = Enumerable.ToList(Enumerable.OrderBy(this.framesPlayerCanRequest, o => o.Level));
       this.handleBarsPlayerCanRequest = this.FilterItemsPlayerCanRequestByType(BikePartType.HANDLEBAR);
-      this.handleBarsPlayerCanRequest = Enumerable.ToList<BikePartItem>(Enumerable.OrderBy<BikePartItem, int>((IEnumerable<BikePartItem>) this.handleBarsPlayerCanRequest, (Func<BikePartItem, int>) (o => o.Level)));
+      this.handleBarsPlayerCanRequest = Enumerable.ToList(Enumerable.OrderBy(this.handleBarsPlayerCanRequest, o => o.Level));
       this.pedalsPlayerCanRequest = this.FilterItemsPlayerCanRequestByType(BikePartType.PEDAL);
-      this.pedalsPlayerCanRequest = Enumerable.ToList<BikePartItem>(Enumerable.OrderBy<BikePartItem, int>((IEnumerable<BikePartItem>) this.pedalsPlayerCanRequest, (Func<BikePartItem, int>) (o => o.Level)));
+      this.pedalsPlayerCanRequest = Enumerable.ToList(Enumerable.OrderBy(this.pedalsPlayerCanRequest, o => o.Level));
       this.wheelsPlayerCanRequest = this.FilterItemsPlayerCanRequestByType(BikePartType.WHEEL);
-      this.wheelsPlayerCanRequest = Enumerable.ToList<BikePartItem>(Enumerable.OrderBy<BikePartItem, int>((IEnumerable<BikePartItem>) this.wheelsPlayerCanRequest, (Func<BikePartItem, int>) (o => o.Level)));
+      this.wheelsPlayerCanRequest = Enumerable.ToList(Enumerable.OrderBy(this.wheelsPlayerCanRequest, o => o.Level));
       this.shiftersPlayerCanRequest = this.FilterItemsPlayerCanRequestByType(BikePartType.SHIFTER);
-      this.shiftersPlayerCanRequest = Enumerable.ToList<BikePartItem>(Enumerable.OrderBy<BikePartItem, int>((IEnumerable<BikePartItem>) this.shiftersPlayerCanRequest, (Func<BikePartItem, int>) (o => o.Level)));
+      this.shiftersPlayerCanRequest = Enumerable.ToList(Enumerable.OrderBy(this.shiftersPlayerCanRequest, o => o.Level));
     }
 
     public void SelectTab(int index)
@@ -171,8 +171,8 @@ namespace Selrolor.FenvaLin
     {
       List<BikePartItem> bikePartList = Singleton<ItemDatabase>.Instance.GetBikePartList(type);
       List<BikePartItem> bikePartsList = Singleton<PlayerInventory>.Instance.GetBikePartsList(type);
-      int maxLevel = bikePartsList != null && bikePartsList.Count > 0 ? Enumerable.Max<BikePartItem>((IEnumerable<BikePartItem>) bikePartsList, (Func<BikePartItem, int>) (part => part.Level)) : 0;
-      return bikePartList.FindAll((Predicate<BikePartItem>) (part => part.Level > 1 && part.Level <= maxLevel));
+      int maxLevel = bikePartsList != null && bikePartsList.Count > 0 ? Enumerable.Max(bikePartsList, part => part.Level) : 0;
+      return bikePartList.FindAll(part => part.Level > 1 && part.Level <= maxLevel);
     }
 
     private void SetViewElements(List<BikePartItem> listOfParts)
@@ -186,7 +186,7 @@ namespace Selrolor.FenvaLin
         return;
       BikePartType type = listOfParts[0].Type;
       List<BikePartItem> bikePartList = Singleton<ItemDatabase>.Instance.GetBikePartList(type);
-      bikePartList = Enumerable.ToList<BikePartItem>(Enumerable.OrderBy<BikePartItem, int>((IEnumerable<BikePartItem>) bikePartList, (Func<BikePartItem, int>) (o => o.Level)));
+      bikePartList = Enumerable.ToList(Enumerable.OrderBy(bikePartList, o => o.Level));
       for (int index = listOfParts.Count; index < 9; ++index)
         this.GetFreeLockedMarketRequestPanelView().Setup(bikePartList[index].BundleName, bikePartList[index].ImageName);
     }
@@ -225,20 +225,20 @@ namespace Selrolor.FenvaLin
 
     private BikePartMarketData GetItemsMarketData(BikePartItem item)
     {
-      return this.listWithBikePartsSpecyfications.Find((Predicate<BikePartMarketData>) (p => p.bikePart_belviniaLabel == item.ItemName));
+      return this.listWithBikePartsSpecyfications.Find(p => p.bikePart_belviniaLabel == item.ItemName);
     }
 
     public void MakeRequest(string bikePartName)
     {
-      BikePartRequest bikePartData = (BikePartRequest) null;
+      BikePartRequest bikePartData = null;
       BikePartMarketData partFromListOfSpecyfications = this.GetPartFromListOfSpecyfications(bikePartName);
       if (partFromListOfSpecyfications != null)
       {
         bikePartData = new BikePartRequest(this.playersID, this.playersName, partFromListOfSpecyfications, ServerTime.Now.Ticks, false);
-        this.requestConfirmationPopup.SetupDataAndOpen(bikePartData, (Action<BikePartRequest>) (data => this.OnRequestConfirmed(data)));
+        this.requestConfirmationPopup.SetupDataAndOpen(bikePartData, data => this.OnRequestConfirmed(data));
       }
       else
-        Debug.LogError((object) "ClanMarketController::MakeRequset Selected item was not found in the spreadsheet!");
+        Debug.LogError("ClanMarketController::MakeRequset Selected item was not found in the spreadsheet!");
     }
 
     private BikePartMarketData GetPartFromListOfSpecyfications(string bikePartName)
@@ -248,12 +248,12 @@ namespace Selrolor.FenvaLin
         if (bikePartName.Equals(this.listWithBikePartsSpecyfications[index].bikePart_belviniaLabel))
           return this.listWithBikePartsSpecyfications[index];
       }
-      return (BikePartMarketData) null;
+      return null;
     }
 
     private void OnRequestConfirmed(BikePartRequest bikePartData)
     {
-      Singleton<PlayerInventory>.Instance.RemoveCurrencies(bikePartData.costInSoftCurrency, 0, (Action<bool>) (successfull =>
+      Singleton<PlayerInventory>.Instance.RemoveCurrencies(bikePartData.costInSoftCurrency, 0, successfull =>
       {
         if (successfull)
         {
@@ -263,7 +263,7 @@ namespace Selrolor.FenvaLin
         else
           this.marketController.ErrorPopup.Show(Singleton<LocalizationManager>.Instance.GetLocalizedString("ID_MARKET_SERVER_ERROR_BIKE_PART_REQUEST"));
         this.requestConfirmationPopup.StartClosing();
-      }));
+      });
     }
   }
 }
