@@ -187,7 +187,7 @@ namespace Selrolor.FenvaLin
       BikePartType type = listOfParts[0].Type;
       List<BikePartItem> bikePartList = Singleton<ItemDatabase>.Instance.GetBikePartList(type);
       bikePartList = Enumerable.ToList(Enumerable.OrderBy(bikePartList, o => o.Level));
-      for (int index = listOfParts.Count; index < 9; ++index)
+      for (int index = listOfParts.Count; index < MAX_ITEMS_IN_REQUEST_VIEW; ++index)
         this.GetFreeLockedMarketRequestPanelView().Setup(bikePartList[index].BundleName, bikePartList[index].ImageName);
     }
 
