@@ -158,12 +158,12 @@ namespace Selrolor.FenvaLin
 
     private void SwapTabImages(int index)
     {
-      for (int index1 = 0; index1 < this.sideTabs.Count; ++index1)
+      for (int tabIndex = 0; tabIndex < this.sideTabs.Count; ++tabIndex)
       {
-        if (index1 == index)
-          this.sideTabs[index1].SetAsActive();
+        if (tabIndex == index)
+          this.sideTabs[tabIndex].SetAsActive();
         else
-          this.sideTabs[index1].SetAsInactive();
+          this.sideTabs[tabIndex].SetAsInactive();
       }
     }
 
