@@ -37,7 +37,7 @@ namespace Selrolor.FenvaLin
       this.requestedBikePart = request;
       this.onConfirmClick = onConfirmCallback;
       BikePartItem bikePartItem = Singleton<ItemDatabase>.Instance.GetItem(request.bikePartName) as BikePartItem;
-      this.bodyText.text = Singleton<LocalizationManager>.Instance.GetLocalizedString("ID_MARKET_REQUEST_CONFIRM_BODY") + " " + (object) request.ammountOfElementsRequested + " " + bikePartItem.Name + " lvl " + (object) bikePartItem.Level + "?";
+      this.bodyText.text = Singleton<LocalizationManager>.Instance.GetLocalizedString("ID_MARKET_REQUEST_CONFIRM_BODY") + " " + request.ammountOfElementsRequested + " " + bikePartItem.Name + " lvl " + bikePartItem.Level + "?";
       this.priceOfRequest.text = request.costInSoftCurrency.ToString();
       SpriteLoader.LoadSprite(this.bikePartImage, bikePartItem.BundleName, bikePartItem.ImageName, false, false);
       this.confirmationButton.onClick.AddListener(new UnityEngine.Events.UnityAction(this.OnConfirmButtonClick));
@@ -48,7 +48,7 @@ namespace Selrolor.FenvaLin
     {
       if (this.onConfirmClick != null)
         this.onConfirmClick(this.requestedBikePart);
-      this.onConfirmClick = (Action<BikePartRequest>) null;
+      this.onConfirmClick = null;
       this.cancelButton.interactable = false;
       this.confirmationButton.gameObject.SetActive(false);
       this.loadingCoroutine = this.StartCoroutine(this.LoadingIndicatorTurner());
@@ -59,7 +59,7 @@ namespace Selrolor.FenvaLin
       while (true)
       {
         this.loadingIndicator.transform.eulerAngles += new Vector3(0.0f, 0.0f, Time.unscaledDeltaTime * 200f);
-        yield return (object) null;
+        yield return null;
       }
     }
 
@@ -77,31 +77,31 @@ namespace Selrolor.FenvaLin
     {
       this.StartCoroutine(this.FadeOutAndContiunueOnClose());
       ClanSystem.PopupOpened = false;
-      ClanSystem.CloseAdditionalPopup = (Action) null;
+      ClanSystem.CloseAdditionalPopup = null;
     }
 
     private IEnumerator FadeIn()
     {
       float i = 0.0f;
-      while ((double) i < 1.0)
+      while (i < 1.0)
       {
         i += Time.deltaTime * this.fadeSpeed;
         this.canvasGroup.alpha = i;
-        yield return (object) null;
+        yield return null;
       }
     }
 
     private IEnumerator FadeOutAndContiunueOnClose()
     {
       float i = 1f;
-      while ((double) i > 0.0)
+      while (i > 0.0)
       {
         i -= Time.deltaTime * this.fadeSpeed;
         this.canvasGroup.alpha = i;
-        yield return (object) null;
+        yield return null;
       }
       this.confirmationButton.onClick.RemoveListener(new UnityEngine.Events.UnityAction(this.OnConfirmButtonClick));
-      this.onConfirmClick = (Action<BikePartRequest>) null;
+      this.onConfirmClick = null;
       if (this.loadingCoroutine != null)
         this.StopCoroutine(this.loadingCoroutine);
       this.gameObject.SetActive(false);
