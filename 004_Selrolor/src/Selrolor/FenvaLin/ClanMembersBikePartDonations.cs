@@ -16,12 +16,12 @@ namespace Selrolor.FenvaLin
         int num = 40;
         for (int index = (count - 1) * num; index < this.donations.Count && index < count * num; ++index)
         {
-          jsonObject["t" + index.ToString()] = (object) this.donations[index].timeDonated_ticks.ToString();
-          jsonObject["r" + index.ToString()] = (object) this.donations[index].receiverID.ToString();
-          jsonObject["l" + index.ToString()] = (object) this.donations[index].bikePart_belviniaLabel.ToString();
+          jsonObject["t" + index.ToString()] = this.donations[index].timeDonated_ticks.ToString();
+          jsonObject["r" + index.ToString()] = this.donations[index].receiverID.ToString();
+          jsonObject["l" + index.ToString()] = this.donations[index].bikePart_belviniaLabel.ToString();
         }
       }
-      return jsonObject.Count > 0 ? MiniJSON.JsonEncode(jsonObject) : (string) null;
+      return jsonObject.Count > 0 ? MiniJSON.JsonEncode(jsonObject) : null;
     }
 
     public void LoadFromJSON(string json, bool append = false)
@@ -38,7 +38,7 @@ namespace Selrolor.FenvaLin
         Hashtable hashtable = (Hashtable) MiniJSON.JsonDecode(json);
         if (hashtable != null)
         {
-          if (hashtable.ContainsKey((object) "donations"))
+          if (hashtable.ContainsKey("donations"))
           {
             if (hashtable["donations"] != null)
             {
@@ -50,11 +50,11 @@ namespace Selrolor.FenvaLin
                   if (obj != null && obj is Hashtable)
                   {
                     Hashtable hashtable2 = obj as Hashtable;
-                    if (hashtable2.ContainsKey((object) "timeDonated_ticks") && hashtable2.ContainsKey((object) "receiverID") && hashtable2.ContainsKey((object) "bikePart_belviniaLabel"))
+                    if (hashtable2.ContainsKey("timeDonated_ticks") && hashtable2.ContainsKey("receiverID") && hashtable2.ContainsKey("bikePart_belviniaLabel"))
                     {
                       double result = 0.0;
-                      double.TryParse(hashtable2[(object) "timeDonated_ticks"].ToString(), out result);
-                      this.donations.Add(new BikePartDonation(hashtable2[(object) "receiverID"].ToString(), hashtable2[(object) "bikePart_belviniaLabel"].ToString(), (long) result));
+                      double.TryParse(hashtable2["timeDonated_ticks"].ToString(), out result);
+                      this.donations.Add(new BikePartDonation(hashtable2["receiverID"].ToString(), hashtable2["bikePart_belviniaLabel"].ToString(), (long) result));
                     }
                   }
                 }
@@ -65,9 +65,9 @@ namespace Selrolor.FenvaLin
           {
             for (int index = 0; index < 350; ++index)
             {
-              if (hashtable.ContainsKey((object) ("t" + index.ToString())) && hashtable.ContainsKey((object) ("r" + index.ToString())) && hashtable.ContainsKey((object) ("l" + index.ToString())))
+              if (hashtable.ContainsKey("t" + index.ToString()) && hashtable.ContainsKey("r" + index.ToString()) && hashtable.ContainsKey("l" + index.ToString()))
               {
-                BikePartDonation bikePartDonation = new BikePartDonation(hashtable[(object) ("r" + index.ToString())].ToString(), hashtable[(object) ("l" + index.ToString())].ToString(), long.Parse(hashtable[(object) ("t" + index.ToString())].ToString()));
+                BikePartDonation bikePartDonation = new BikePartDonation(hashtable["r" + index.ToString()].ToString(), hashtable["l" + index.ToString()].ToString(), long.Parse(hashtable["t" + index.ToString()].ToString()));
                 this.donations.Add(bikePartDonation);
               }
             }
@@ -80,7 +80,7 @@ namespace Selrolor.FenvaLin
     private List<BikePartDonation> RemoveDuplicates(List<BikePartDonation> donationsList)
     {
       if (donationsList == null)
-        return (List<BikePartDonation>) null;
+        return null;
       List<BikePartDonation> bikePartDonationList = new List<BikePartDonation>();
       for (int index = 0; index < donationsList.Count; ++index)
       {
