@@ -13,8 +13,8 @@ namespace Selrolor.FenvaLin
       this.donations = this.RemoveDuplicates(this.donations);
       if (this.donations != null)
       {
-        int num = 40;
-        for (int index = (count - 1) * num; index < this.donations.Count && index < count * num; ++index)
+        int donationsPerSave = 40;
+        for (int index = (count - 1) * donationsPerSave; index < this.donations.Count && index < count * donationsPerSave; ++index)
         {
           jsonObject["t" + index.ToString()] = this.donations[index].timeDonated_ticks.ToString();
           jsonObject["r" + index.ToString()] = this.donations[index].receiverID.ToString();
@@ -49,12 +49,12 @@ namespace Selrolor.FenvaLin
                 {
                   if (obj != null && obj is Hashtable)
                   {
-                    Hashtable hashtable2 = obj as Hashtable;
-                    if (hashtable2.ContainsKey("timeDonated_ticks") && hashtable2.ContainsKey("receiverID") && hashtable2.ContainsKey("bikePart_belviniaLabel"))
+                    Hashtable donationTable = obj as Hashtable;
+                    if (donationTable.ContainsKey("timeDonated_ticks") && donationTable.ContainsKey("receiverID") && donationTable.ContainsKey("bikePart_belviniaLabel"))
                     {
-                      double result = 0.0;
-                      double.TryParse(hashtable2["timeDonated_ticks"].ToString(), out result);
-                      this.donations.Add(new BikePartDonation(hashtable2["receiverID"].ToString(), hashtable2["bikePart_belviniaLabel"].ToString(), (long) result));
+                      double ticks = 0.0;
+                      double.TryParse(donationTable["timeDonated_ticks"].ToString(), out ticks);
+                      this.donations.Add(new BikePartDonation(donationTable["receiverID"].ToString(), donationTable["bikePart_belviniaLabel"].ToString(), (long) ticks));
                     }
                   }
                 }
@@ -84,16 +84,16 @@ namespace Selrolor.FenvaLin
       List<BikePartDonation> bikePartDonationList = new List<BikePartDonation>();
       for (int index = 0; index < donationsList.Count; ++index)
       {
-        bool flag = false;
+        bool isDuplicate = false;
         for (int i = 0; i < bikePartDonationList.Count; ++i)
         {
           if (donationsList[index].bikePart_belviniaLabel.Equals(bikePartDonationList[i].bikePart_belviniaLabel) && donationsList[index].receiverID.Equals(bikePartDonationList[i].receiverID) && donationsList[index].timeDonated_ticks.Equals(bikePartDonationList[i].timeDonated_ticks))
           {
-            flag = true;
+            isDuplicate = true;
             break;
           }
         }
-        if (!flag)
+        if (!isDuplicate)
           bikePartDonationList.Add(donationsList[index]);
       }
       return bikePartDonationList;
