@@ -155,9 +155,9 @@ public class CareerStateData
 		int index = forCompetion.StaticData.Order;
 		if (index <= 1) {
 
-			CompetitionStateData prev = Enumerable.ToList<CompetitionStateData> (from c in CompetitionStateDataList
+			CompetitionStateData prev = Enumerable.ToList (from c in CompetitionStateDataList
 				orderby c.StaticData.Order descending
-				select c).FirstOrDefault<CompetitionStateData> ();
+				select c).FirstOrDefault ();
 			if (prev != null) {
 				return prev;
 			}
@@ -167,9 +167,9 @@ public class CareerStateData
 			if (prevCompetition.StaticData.IsActive) {
 				return prevCompetition;
 			} else {
-				CompetitionStateData last = Enumerable.ToList<CompetitionStateData> (from c in CompetitionStateDataList
+				CompetitionStateData last = Enumerable.ToList (from c in CompetitionStateDataList
 					orderby c.StaticData.Order descending
-					select c).FirstOrDefault<CompetitionStateData> ();
+					select c).FirstOrDefault ();
 				if (last != null) {
 					return last;
 				}
@@ -190,9 +190,9 @@ public class CareerStateData
 
 		if(index >= CompetitionStateDataList.Count )
 		{
-			CompetitionStateData first = Enumerable.ToList<CompetitionStateData> (from c in CompetitionStateDataList
+			CompetitionStateData first = Enumerable.ToList (from c in CompetitionStateDataList
 				orderby c.StaticData.Order
-				select c).FirstOrDefault<CompetitionStateData> ();
+				select c).FirstOrDefault ();
 			if (first != null) {
 				return first;
 			}
@@ -202,9 +202,9 @@ public class CareerStateData
 			if (nextCompetition.StaticData.IsActive) {
 				return nextCompetition;
 			} else {
-				CompetitionStateData first = Enumerable.ToList<CompetitionStateData> (from c in CompetitionStateDataList
+				CompetitionStateData first = Enumerable.ToList (from c in CompetitionStateDataList
 					orderby c.StaticData.Order
-					select c).FirstOrDefault<CompetitionStateData> ();
+					select c).FirstOrDefault ();
 
 				if (first != null) {
 					return first;
