@@ -70,7 +70,7 @@ public class BelviniaLeaguesManager
 	{
 		if (leagueResource != null)
 		{
-			Singleton<GameDataManager>.Instance.LeagueInfoList = leagueResource.Content.Leagues.ToList<League>();
+			Singleton<GameDataManager>.Instance.LeagueInfoList = leagueResource.Content.Leagues.ToList();
 			Coroutiner.StartCoroutine(this.GetLeagueLeaderboard("LEAGUES", new Action<LeagueLeaderboard>(this.LeaguesMainScheduledLeaderboardFetched), new Action<Exception>(this.LeaguesMainScheduledLeaderboardFetchError)));
 		}
 		else
@@ -136,7 +136,7 @@ public class BelviniaLeaguesManager
 
 	private void BestPlayersGlobalsLeaderboardScoresFetched(List<Score> scores)
 	{
-		this.bestPlayersGlobalScores = scores.ToList<Score>();
+		this.bestPlayersGlobalScores = scores.ToList();
 		Coroutiner.StartCoroutine(this.GetCurrentLeague(new Action<League>(this.PlayerLeagueInfoFetched), new Action<Exception>(this.PlayerLeagueInfoFetchError)));
 	}
 
@@ -184,7 +184,7 @@ public class BelviniaLeaguesManager
 
 	private void PlayerLeagueGroupScoresFetchedCallback(List<Score> scores)
 	{
-		this.playerGroupScores = scores.ToList<Score>();
+		this.playerGroupScores = scores.ToList();
 		Coroutiner.StartCoroutine(this.GetPlayerMessagesRelatedToLeagues(new Action<List<Message>>(this.PlayerLeagueRewardsFetchedCallback), new Action<Exception>(this.PlayerLeagueRewardsFetchError)));
 	}
 
@@ -197,7 +197,7 @@ public class BelviniaLeaguesManager
 	{
 		if (messages != null && messages.Count > 0)
 		{
-			this.leagueRewardMessages = messages.ToList<Message>();
+			this.leagueRewardMessages = messages.ToList();
 		}
 		this.AllInitialized = true;
 	}
@@ -407,7 +407,7 @@ public class BelviniaLeaguesManager
 			}
 			this.ScoreSubmitedCallback(s);
 		}, new Action<Exception>(this.ScoreSubmitErrorCallback)));
-		if (this.PlayerLeague != null && this.PlayerLeague.MinRating == Singleton<GameDataManager>.Instance.LeagueInfoList.OrderByDescending((League l) => l.MinRating).ToList<League>()[0].MinRating)
+		if (this.PlayerLeague != null && this.PlayerLeague.MinRating == Singleton<GameDataManager>.Instance.LeagueInfoList.OrderByDescending((League l) => l.MinRating).ToList()[0].MinRating)
 		{
 			BelviniaLeaderboardsRequests.SubmitLeaderboardScore(this.bestPlayersGlobalLeaderboard, Singleton<PlayerProfile>.Instance.GetLeagueScore(), Singleton<PlayerProfile>.Instance.GetProfile().Id, new Action<Score>(this.ScoreSubmitedToGlobalRankingCallback), new Action<Exception>(this.ScoreSubmitToGlobalRankingErrorCallback));
 		}
@@ -493,7 +493,7 @@ public class BelviniaLeaguesManager
 		{
 			if (request.Result != null)
 			{
-				callback(request.Result.ToList<Score>());
+				callback(request.Result.ToList());
 			}
 			else
 			{
@@ -518,7 +518,7 @@ public class BelviniaLeaguesManager
 		{
 			if (request.Result != null)
 			{
-				callback(request.Result.ToList<Message>());
+				callback(request.Result.ToList());
 			}
 			else
 			{
@@ -659,7 +659,7 @@ public class BelviniaLeaguesManager
 		List<League> list = leaguesConfig.FindAll((League l) => l.MinRating > playerPoints);
 		if (list != null && list.Count > 0)
 		{
-			list = list.OrderBy((League l) => l.MinRating).ToList<League>();
+			list = list.OrderBy((League l) => l.MinRating).ToList();
 			result = list[0];
 		}
 		return result;
@@ -671,7 +671,7 @@ public class BelviniaLeaguesManager
 		List<League> list = leaguesConfig.FindAll((League l) => l.MinRating <= playerPoints);
 		if (list != null && list.Count > 0)
 		{
-			list = list.OrderByDescending((League l) => l.MinRating).ToList<League>();
+			list = list.OrderByDescending((League l) => l.MinRating).ToList();
 			result = list[0];
 		}
 		return result;

@@ -161,10 +161,10 @@ public class GameplayControllerHandlerGeneric
 		{
 			this.adapter.Cyclists = (from c in this.adapter.Cyclists
 			orderby c.Position.x descending
-			select c).ToList<Cyclist>();
+			select c).ToList();
 			this.adapter.PlayerCyclists = (from c in this.adapter.PlayerCyclists
 			orderby c.Position.x descending
-			select c).ToList<Cyclist>();
+			select c).ToList();
 			this.UpdateGroups();
 			this.UpdateVirtualTimeRanking(false);
 			this.UpdateShownCyclistNames();

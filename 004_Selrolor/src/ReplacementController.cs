@@ -412,7 +412,7 @@ public class ReplacementController : AbstractCardPageView
                         others.Add(c);
                     }
                 }
-                currentCyclistsData = owned.Concat(others).ToList<CyclistData>();
+                currentCyclistsData = owned.Concat(others).ToList();
                 break;
             case ShopSortType.NONE:
                 break;
@@ -673,7 +673,7 @@ public class ReplacementController : AbstractCardPageView
         currentCyclistsData = currentCyclistsData.FindAll(c => Singleton<PlayerInventory>.Instance.BoughtCyclistsIds.Contains(c.StaticData.CyclistId));
         currentCyclistsData = ((from c in currentCyclistsData.FindAll(c => c.StaticData.AvailableInShop || Singleton<PlayerInventory>.Instance.BoughtCyclistsIds.Contains(c.StaticData.CyclistId))
                                orderby c.GetOverallValue() - (c.StaticData.LeagueLevel == LeagueCategory.BRONZE ? 1000 : (c.StaticData.LeagueLevel == LeagueCategory.SILVER ? 100 : 10)) - (TutorialController.IsMandatoryTutorialInProgress() ? (c.StaticData.Type == CyclistType.SPRINTER?0:10000) : 0) descending
-                                select c).ToList<CyclistData>());
+                                select c).ToList());
 
         updateCardPage();
     }
@@ -743,7 +743,7 @@ public class ReplacementController : AbstractCardPageView
         currentCyclistsData = currentCyclistsData.FindAll(c => Singleton<PlayerInventory>.Instance.BoughtCyclistsIds.Contains(c.StaticData.CyclistId));
         currentCyclistsData = ((from c in currentCyclistsData
                                 orderby c.GetOverallValue() - (c.StaticData.LeagueLevel == LeagueCategory.BRONZE ? 1000 : (c.StaticData.LeagueLevel == LeagueCategory.SILVER ? 100 : 10)) - (TutorialController.IsMandatoryTutorialInProgress() ? (c.StaticData.Type == CyclistType.SPRINTER?0:10000) : 0) descending
-                                 select c).ToList<CyclistData>());
+                                 select c).ToList());
         if (currentCyclistsData.Count < scroller.cardsOnScreenHorizontal * 2)
         {
             scroller.blockDrag = true;
