@@ -75,13 +75,13 @@ public class CyclistConditionHandler
 			VirtualEnergy = ((!GameplayController.Instance.IsTutorial) ? data.Energy : 10000f);
 			if (GameplayController.Instance.IsMultiplayer && (Singleton<GameDataManager>.Instance.MultiplayerStateData.IsPlayingHeadToHeadMode || Singleton<GameDataManager>.Instance.MultiplayerStateData.IsPlayingDailyChallengeMode))
 			{
-				bool flag = false;
+				bool earlyOneOnOneTutorial = false;
 				if (Singleton<GameDataManager>.Instance.MultiplayerStateData.IsPlayingHeadToHeadMode)
 				{
 					TutorialData currentTutorialData = Singleton<Tutorial.TutorialController>.Instance.CurrentTutorialData;
-					flag = (currentTutorialData != null && currentTutorialData.StaticData.TutorialType == TutorialType.ONE_ON_ONE && currentTutorialData.CurrentStep <= 15);
+					earlyOneOnOneTutorial = (currentTutorialData != null && currentTutorialData.StaticData.TutorialType == TutorialType.ONE_ON_ONE && currentTutorialData.CurrentStep <= 15);
 				}
-				VirtualEnergy = 10000f * Random.Range(flag ? 0.25f : 0.12f, 0.35f);
+				VirtualEnergy = 10000f * Random.Range(earlyOneOnOneTutorial ? 0.25f : 0.12f, 0.35f);
 			}
 			Heartbeat = 60f;
 			WaterBottleCount = 1;
@@ -112,59 +112,59 @@ public class CyclistConditionHandler
 
 	private void UpdateHeartbeatAndEnergyConsumption()
 	{
-		float num = Time.deltaTime * (float)GameplayController.Instance.GetFastForwardingSpeed();
+		float raceDeltaTime = Time.deltaTime * (float)GameplayController.Instance.GetFastForwardingSpeed();
 		float correctSkillSetEnergyModificator = Helpers.GetCorrectSkillSetEnergyModificator(cyclist);
-		float num2 = 0f;
+		float energyConsumption = 0f;
 		if (cyclist.Group.Type == GroupType.PELOTON && cyclist.Position.x <= cyclist.Group.GroupBegining)
 		{
-			float num3 = 0f;
+			float regenerationModifier = 0f;
 			switch (cyclist.GetCurrentRoadType())
 			{
 			case MapRoadType.HARD_ASC:
-				num3 = energyRegenerationModifierHardAsc;
+				regenerationModifier = energyRegenerationModifierHardAsc;
 				break;
 			case MapRoadType.HARD_DESC:
-				num3 = energyRegenerationModifierHardDesc;
+				regenerationModifier = energyRegenerationModifierHardDesc;
 				break;
 			case MapRoadType.LIGHT_ASC:
-				num3 = energyRegenerationModifierLightAsc;
+				regenerationModifier = energyRegenerationModifierLightAsc;
 				break;
 			case MapRoadType.LIGHT_DESC:
-				num3 = energyRegenerationModifierLightDesc;
+				regenerationModifier = energyRegenerationModifierLightDesc;
 				break;
 			default:
-				num3 = energyRegenerationModifierFlat;
+				regenerationModifier = energyRegenerationModifierFlat;
 				break;
 			}
-			num2 = 0f - num3 * 2f;
-			if (num2 > 0f)
+			energyConsumption = 0f - regenerationModifier * 2f;
+			if (energyConsumption > 0f)
 			{
-				num2 = 0f;
+				energyConsumption = 0f;
 			}
 		}
 		else
 		{
-			num2 = cyclist.ForceCurrentlyBeingApplied - 200f;
+			energyConsumption = cyclist.ForceCurrentlyBeingApplied - 200f;
 		}
-		num2 = num2 * num * 0.5f / 1f;
-		if (num2 > 0f)
+		energyConsumption = energyConsumption * raceDeltaTime * 0.5f / 1f;
+		if (energyConsumption > 0f)
 		{
-			num2 = num2 * correctSkillSetEnergyModificator * cyclist.PlayerEnergyMultiplier * genericEnergyModifier;
+			energyConsumption = energyConsumption * correctSkillSetEnergyModificator * cyclist.PlayerEnergyMultiplier * genericEnergyModifier;
 		}
 		else
 		{
-			num2 = num2 / correctSkillSetEnergyModificator / cyclist.PlayerEnergyMultiplier / genericEnergyModifier;
+			energyConsumption = energyConsumption / correctSkillSetEnergyModificator / cyclist.PlayerEnergyMultiplier / genericEnergyModifier;
 		}
-		if (cyclist.Data.StaticData.Type == CyclistType.CLIMBER && cyclist.Group.Type != GroupType.PELOTON && cyclist.ForceCurrentlyBeingAppliedPercent > 0.7f && cyclist.GetCurrentRoadType() == MapRoadType.FLAT && num2 > 0f)
+		if (cyclist.Data.StaticData.Type == CyclistType.CLIMBER && cyclist.Group.Type != GroupType.PELOTON && cyclist.ForceCurrentlyBeingAppliedPercent > 0.7f && cyclist.GetCurrentRoadType() == MapRoadType.FLAT && energyConsumption > 0f)
 		{
-			num2 += num2 * cyclist.ForceCurrentlyBeingAppliedPercent * ingameClimbersEnergyImpactOnFlat;
+			energyConsumption += energyConsumption * cyclist.ForceCurrentlyBeingAppliedPercent * ingameClimbersEnergyImpactOnFlat;
 		}
-		if (num2 < 0f)
+		if (energyConsumption < 0f)
 		{
-			num2 /= 2f;
+			energyConsumption /= 2f;
 		}
-		VirtualEnergy = Mathf.Max(0f, Mathf.Min(10000f, VirtualEnergy - num2));
-		consumedEnergyLastUpdate -= (consumedEnergyLastUpdate - num2) * num * 5f;
+		VirtualEnergy = Mathf.Max(0f, Mathf.Min(10000f, VirtualEnergy - energyConsumption));
+		consumedEnergyLastUpdate -= (consumedEnergyLastUpdate - energyConsumption) * raceDeltaTime * 5f;
 	}
 
 	public float GetConsumedEnergyLastUpdate()
@@ -209,18 +209,18 @@ public class CyclistConditionHandler
 		{
 			list.Add(Mathf.CeilToInt((10000f - teamData.Cyclists[i].Energy) / 1000f));
 		}
-		int num = list.Sum();
-		int num2 = competition.EnergyPointsAvailable;
-		int num3 = 0;
-		while (num2 < num)
+		int pointsNeeded = list.Sum();
+		int pointsAvailable = competition.EnergyPointsAvailable;
+		int cyclistIndex = 0;
+		while (pointsAvailable < pointsNeeded)
 		{
-			if (list[num3] > 0)
+			if (list[cyclistIndex] > 0)
 			{
-				list[num3]--;
-				num--;
+				list[cyclistIndex]--;
+				pointsNeeded--;
 			}
-			num3++;
-			num3 = ((num3 >= teamData.Cyclists.Count) ? 0 : num3);
+			cyclistIndex++;
+			cyclistIndex = ((cyclistIndex >= teamData.Cyclists.Count) ? 0 : cyclistIndex);
 		}
 		return list;
 	}
