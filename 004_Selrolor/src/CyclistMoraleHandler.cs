@@ -44,8 +44,8 @@ public class CyclistMoraleHandler
 		}
 		else
 		{
-			float num = Mathf.Min(cyclist.Data.GetOverallValue() / (float)CyclistData.MAX_SKILL_VALUE, 1f);
-			MoralePoints = (int)((float)Singleton<GameDataManager>.Instance.MoraleMaxValue[cyclist.Data.StaticData.LeagueLevel] * num * 0.5f);
+			float skillRatio = Mathf.Min(cyclist.Data.GetOverallValue() / (float)CyclistData.MAX_SKILL_VALUE, 1f);
+			MoralePoints = (int)((float)Singleton<GameDataManager>.Instance.MoraleMaxValue[cyclist.Data.StaticData.LeagueLevel] * skillRatio * 0.5f);
 		}
 		previousGroupType = GroupType.PELOTON;
 		CheckProfileCompatibilityWithCyclistSpeciality();
@@ -71,8 +71,8 @@ public class CyclistMoraleHandler
 			CyclistActionType actionType = cyclist.State.GetActionType();
 			if (actionType == CyclistActionType.OFFENSIVE_GIVE_ALL_YOU_HAVE && previousCyclistAction != actionType)
 			{
-				float num = (cyclist.Data.StaticData.Type != CyclistType.SPRINTER) ? 1f : 0.8f;
-				if (Random.Range(0f, 1f) < num)
+				float boosterChance = (cyclist.Data.StaticData.Type != CyclistType.SPRINTER) ? 1f : 0.8f;
+				if (Random.Range(0f, 1f) < boosterChance)
 				{
 					UseMoraleBooster();
 				}
@@ -198,7 +198,7 @@ public class CyclistMoraleHandler
 
 	private void ApplyInfluence(MoraleInfluenceType moraleType)
 	{
-		int num = Singleton<GameDataManager>.Instance.MoraleInfluences[moraleType];
+		int influence = Singleton<GameDataManager>.Instance.MoraleInfluences[moraleType];
 		if (notSavedMoraleInfluencesQuantities.ContainsKey(moraleType))
 		{
 			notSavedMoraleInfluencesQuantities[moraleType]++;
@@ -207,7 +207,7 @@ public class CyclistMoraleHandler
 		{
 			notSavedMoraleInfluencesQuantities.Add(moraleType, 1);
 		}
-		MoralePoints += num;
+		MoralePoints += influence;
 	}
 
 	public void DebugApplyInfluence(MoraleInfluenceType moraleType)
