@@ -112,7 +112,7 @@ public class CyclistConditionHandler
 
 	private void UpdateHeartbeatAndEnergyConsumption()
 	{
-		float raceDeltaTime = Time.deltaTime * (float)GameplayController.Instance.GetFastForwardingSpeed();
+		float raceDeltaTime = Time.deltaTime * GameplayController.Instance.GetFastForwardingSpeed();
 		float correctSkillSetEnergyModificator = Helpers.GetCorrectSkillSetEnergyModificator(cyclist);
 		float energyConsumption = 0f;
 		if (cyclist.Group.Type == GroupType.PELOTON && cyclist.Position.x <= cyclist.Group.GroupBegining)

@@ -44,7 +44,7 @@ public class CyclistMoraleHandler
 		}
 		else
 		{
-			float skillRatio = Mathf.Min(cyclist.Data.GetOverallValue() / (float)CyclistData.MAX_SKILL_VALUE, 1f);
+			float skillRatio = Mathf.Min(cyclist.Data.GetOverallValue() / CyclistData.MAX_SKILL_VALUE, 1f);
 			MoralePoints = (int)((float)Singleton<GameDataManager>.Instance.MoraleMaxValue[cyclist.Data.StaticData.LeagueLevel] * skillRatio * 0.5f);
 		}
 		previousGroupType = GroupType.PELOTON;
@@ -56,7 +56,7 @@ public class CyclistMoraleHandler
 		CheckIfGroupChanged();
 		if (moraleUsageTimer > 0f)
 		{
-			moraleUsageTimer -= Time.deltaTime * (float)GameplayController.Instance.GetFastForwardingSpeed();
+			moraleUsageTimer -= Time.deltaTime * GameplayController.Instance.GetFastForwardingSpeed();
 			if (actionOfCyclistWhenStartedBooster != cyclist.State.GetActionType())
 			{
 				MoraleBoosterEnded();
@@ -139,7 +139,7 @@ public class CyclistMoraleHandler
 
 	private void CheckIfGroupChanged()
 	{
-		groupTypeChangeUpdateTimer -= Time.deltaTime * (float)GameplayController.Instance.GetFastForwardingSpeed();
+		groupTypeChangeUpdateTimer -= Time.deltaTime * GameplayController.Instance.GetFastForwardingSpeed();
 		if (groupTypeChangeUpdateTimer <= 0f)
 		{
 			groupTypeChangeUpdateTimer = 5f;
