@@ -403,13 +403,13 @@ public class FENVALINScreenManager : ScreenManager
 		{
 			FatalErrorModal.confirmCallback = ReloadMain;
 		}
-		bool flag = false;
+		bool tutorialStarted = false;
 		TutorialController.DisableAll();
 		if (TutorialController.EnabledTutorial && ShouldStartOnTutorial(tutorialStep))
 		{
-			flag = RunProperTutorial(tutorialStep);
+			tutorialStarted = RunProperTutorial(tutorialStep);
 		}
-		if (!flag)
+		if (!tutorialStarted)
 		{
 			Singleton<SoundManager>.Instance.LoadSounds("MainMenu");
 			Singleton<SoundManager>.Instance.PlayMusic("OUTGAME_MUSIC", true, 15f);
@@ -591,7 +591,7 @@ public class FENVALINScreenManager : ScreenManager
 		{
 			tutorialStep = 5;
 		}
-		bool flag = true;
+		bool startOnTutorial = true;
 		if (tutorialStep == 1)
 		{
 			global::TutorialController.INGAME_TUTORIAL_I = true;
@@ -648,10 +648,10 @@ public class FENVALINScreenManager : ScreenManager
 		}
 		else
 		{
-			flag = false;
+			startOnTutorial = false;
 			TutorialController.EnabledTutorial = false;
 		}
-		return flag;
+		return startOnTutorial;
 	}
 
 	private bool RunProperTutorial(int tutorialStep)
@@ -690,8 +690,8 @@ public class FENVALINScreenManager : ScreenManager
 				selectedCompetition.SelectedEtapeId = selectedCompetition.CurrentEtapeId;
 				SceneRedirector.LoadScene("Gameplay", "gameplay-scene");
 			});
-			int num = (global::TutorialController.INGAME_TUTORIAL_I ? 1 : (global::TutorialController.INGAME_TUTORIAL_II ? 2 : (global::TutorialController.INGAME_TUTORIAL_III ? 3 : ((!global::TutorialController.INGAME_TUTORIAL_IV) ? 5 : 4))));
-			GameAnalytics.NewDesignEvent("Tutorial:TutorialBeforeIngame" + num + ":Step01");
+			int ingameTutorialNumber = (global::TutorialController.INGAME_TUTORIAL_I ? 1 : (global::TutorialController.INGAME_TUTORIAL_II ? 2 : (global::TutorialController.INGAME_TUTORIAL_III ? 3 : ((!global::TutorialController.INGAME_TUTORIAL_IV) ? 5 : 4))));
+			GameAnalytics.NewDesignEvent("Tutorial:TutorialBeforeIngame" + ingameTutorialNumber + ":Step01");
 			return true;
 		}
 		if (global::TutorialController.TUTORIAL_BREAK_I)
@@ -777,13 +777,13 @@ public class FENVALINScreenManager : ScreenManager
 
 	private void AdjustTutorialStepAfterGameUpdate()
 	{
-		string propertyAsString = Singleton<PlayerProfile>.Instance.GetPropertyAsString("PrflCretedOnAppVer");
-		string text = Singleton<PlayerProfile>.Instance.GetPropertyAsString("TutAdjAppVer");
-		text = (string.IsNullOrEmpty(text) ? "1.0.0" : text);
-		int num = (string.IsNullOrEmpty(propertyAsString) ? 100 : int.Parse(propertyAsString.Replace(".", string.Empty)));
-		if (text != "2.3.3")
+		string profileCreatedOnAppVersion = Singleton<PlayerProfile>.Instance.GetPropertyAsString("PrflCretedOnAppVer");
+		string tutorialAdjustedOnAppVersion = Singleton<PlayerProfile>.Instance.GetPropertyAsString("TutAdjAppVer");
+		tutorialAdjustedOnAppVersion = (string.IsNullOrEmpty(tutorialAdjustedOnAppVersion) ? "1.0.0" : tutorialAdjustedOnAppVersion);
+		int profileCreatedOnVersionNumber = (string.IsNullOrEmpty(profileCreatedOnAppVersion) ? 100 : int.Parse(profileCreatedOnAppVersion.Replace(".", string.Empty)));
+		if (tutorialAdjustedOnAppVersion != "2.3.3")
 		{
-			if (num < 134)
+			if (profileCreatedOnVersionNumber < 134)
 			{
 				int tutorialStep = Singleton<PlayerProfile>.Instance.GetTutorialStep();
 				if (tutorialStep > 2)
@@ -957,17 +957,17 @@ public class FENVALINScreenManager : ScreenManager
 		}
 		if (gameMaintenanceOngoing)
 		{
-			bool num = Belvinia.BelviniaControllerAttacher.IsMaintenanceShort(Singleton<BelviniaManager>.Instance.GameMaintenanceStartDate, Singleton<BelviniaManager>.Instance.GameMaintenanceEndDate);
+			bool shortMaintenance = Belvinia.BelviniaControllerAttacher.IsMaintenanceShort(Singleton<BelviniaManager>.Instance.GameMaintenanceStartDate, Singleton<BelviniaManager>.Instance.GameMaintenanceEndDate);
 			string text = string.Empty;
-			if (num)
+			if (shortMaintenance)
 			{
-				int num2 = (int)(1.0 + (Singleton<BelviniaManager>.Instance.GameMaintenanceEndDate - DateTime.UtcNow).TotalMinutes);
-				text = string.Format(LocalizationManager.Instance.GetLocalizedString("ID_SHORT_MAINTENANCE_BODY"), num2);
+				int minutesLeft = (int)(1.0 + (Singleton<BelviniaManager>.Instance.GameMaintenanceEndDate - DateTime.UtcNow).TotalMinutes);
+				text = string.Format(LocalizationManager.Instance.GetLocalizedString("ID_SHORT_MAINTENANCE_BODY"), minutesLeft);
 			}
 			else
 			{
-				int num3 = 1 + (Singleton<BelviniaManager>.Instance.GameMaintenanceEndDate - DateTime.UtcNow).Hours;
-				text = string.Format(LocalizationManager.Instance.GetLocalizedString("ID_MAINTENANCE_BREAK_BODY"), num3);
+				int hoursLeft = 1 + (Singleton<BelviniaManager>.Instance.GameMaintenanceEndDate - DateTime.UtcNow).Hours;
+				text = string.Format(LocalizationManager.Instance.GetLocalizedString("ID_MAINTENANCE_BREAK_BODY"), hoursLeft);
 			}
 			ConfirmModal.Setup(LocalizationManager.Instance.GetLocalizedString("ID_MAINTENANCE_BREAK_TITLE"), text, LocalizationManager.Instance.GetLocalizedString("ID_MAINTENANCE_BREAK_BUTTON"), LocalizationManager.Instance.GetLocalizedString("ID_MAINTENANCE_BREAK_BUTTON"), delegate
 			{
@@ -998,22 +998,22 @@ public class FENVALINScreenManager : ScreenManager
 		{
 			return;
 		}
-		DateTime dateTime = ServerTime.UtcNow + new TimeSpan(0, 15, 0);
+		DateTime maintenanceEnd = ServerTime.UtcNow + new TimeSpan(0, 15, 0);
 		if (Selrolor.Belvinia.Services.Registry.ServerMaintenance != null && Selrolor.Belvinia.Services.Registry.ServerMaintenance.Info != null)
 		{
-			dateTime = Selrolor.Belvinia.Services.Registry.ServerMaintenance.Info.EndTime;
+			maintenanceEnd = Selrolor.Belvinia.Services.Registry.ServerMaintenance.Info.EndTime;
 		}
-		bool num = Belvinia.BelviniaControllerAttacher.IsMaintenanceShort(DateTime.UtcNow, dateTime);
+		bool shortMaintenance = Belvinia.BelviniaControllerAttacher.IsMaintenanceShort(DateTime.UtcNow, maintenanceEnd);
 		string text = string.Empty;
-		if (num)
+		if (shortMaintenance)
 		{
-			int num2 = (int)(1.0 + (dateTime - DateTime.UtcNow).TotalMinutes);
-			text = string.Format(LocalizationManager.Instance.GetLocalizedString("ID_SHORT_MAINTENANCE_BODY"), num2);
+			int minutesLeft = (int)(1.0 + (maintenanceEnd - DateTime.UtcNow).TotalMinutes);
+			text = string.Format(LocalizationManager.Instance.GetLocalizedString("ID_SHORT_MAINTENANCE_BODY"), minutesLeft);
 		}
 		else
 		{
-			int num3 = 1 + (dateTime - DateTime.UtcNow).Hours;
-			text = string.Format(LocalizationManager.Instance.GetLocalizedString("ID_MAINTENANCE_BREAK_BODY"), num3);
+			int hoursLeft = 1 + (maintenanceEnd - DateTime.UtcNow).Hours;
+			text = string.Format(LocalizationManager.Instance.GetLocalizedString("ID_MAINTENANCE_BREAK_BODY"), hoursLeft);
 		}
 		MaintenancePopup.SetBodyText(text);
 		MaintenancePopup.confirmCallback = delegate
