@@ -171,11 +171,11 @@ public class GameplayControllerHandlerGeneric
 			this.UpdateTeams();
 			this.UpdateCyclists();
 			this.UpdateSounds();
-			float num = Time.deltaTime * this.adapter.GetFastForwardingSpeed();
-			this.adapter.EndTime += num;
+			float raceDeltaTime = Time.deltaTime * this.adapter.GetFastForwardingSpeed();
+			this.adapter.EndTime += raceDeltaTime;
 			if (!this.adapter.Cyclists[0].Finished)
 			{
-				this.adapter.TimeOfFirstRiderFinished += num;
+				this.adapter.TimeOfFirstRiderFinished += raceDeltaTime;
 			}
 		}
 		if (this.adapter.Finished)
@@ -191,8 +191,8 @@ public class GameplayControllerHandlerGeneric
 		}
 		else
 		{
-			int num2 = Mathf.Min(Mathf.Max(0, (int)((float)this.adapter.Cyclists.Count * GameplayControllerHandlerGeneric.gameplaySpeedUpAfterALotCyclistsFinished)), this.adapter.Cyclists.Count - 1);
-			if (this.adapter.PlayerCyclists[0].Finished && this.adapter.Cyclists[num2].Finished)
+			int speedUpCyclistIndex = Mathf.Min(Mathf.Max(0, (int)((float)this.adapter.Cyclists.Count * GameplayControllerHandlerGeneric.gameplaySpeedUpAfterALotCyclistsFinished)), this.adapter.Cyclists.Count - 1);
+			if (this.adapter.PlayerCyclists[0].Finished && this.adapter.Cyclists[speedUpCyclistIndex].Finished)
 			{
 				this.adapter.SetFastForwardingSpeed(16f);
 				GameplayUI.Instance.BottomUI.SetFastForwardingLabel();
@@ -285,11 +285,11 @@ public class GameplayControllerHandlerGeneric
 
 	public virtual float GetCurrentRaceTime()
 	{
-		float num = 0f;
-		num += (this.adapter.TimeOfFirstRiderFinished - this.adapter.StartTime) * this.timeMultiplicatorCache;
-		num += (this.adapter.EndTime - this.adapter.TimeOfFirstRiderFinished) * this.timeMultiplicatorCache * this.timeSpaceMultiplicatorCache;
-		this.adapter.MoraleUsageBlocked = (num < 420f);
-		return num;
+		float raceTime = 0f;
+		raceTime += (this.adapter.TimeOfFirstRiderFinished - this.adapter.StartTime) * this.timeMultiplicatorCache;
+		raceTime += (this.adapter.EndTime - this.adapter.TimeOfFirstRiderFinished) * this.timeMultiplicatorCache * this.timeSpaceMultiplicatorCache;
+		this.adapter.MoraleUsageBlocked = (raceTime < 420f);
+		return raceTime;
 	}
 
 	public virtual bool IsPaused()
@@ -387,19 +387,19 @@ public class GameplayControllerHandlerGeneric
 
 	protected Cyclist CreateCyclistObject(CyclistData cyclistData, GameObject cyclistsParent, int assignedId, bool playerCyclist)
 	{
-		GameObject gameObject = global::UnityEngine.Object.Instantiate<GameObject>(this.adapter.CyclistPrefab);
-		gameObject.name = ((playerCyclist ? "(P) " : string.Empty) + "Cyclist - (" + cyclistData.TeamData.Name + ") - " + cyclistData.StaticData.Name);
-		gameObject.transform.parent = cyclistsParent.transform;
+		GameObject cyclistObject = global::UnityEngine.Object.Instantiate<GameObject>(this.adapter.CyclistPrefab);
+		cyclistObject.name = ((playerCyclist ? "(P) " : string.Empty) + "Cyclist - (" + cyclistData.TeamData.Name + ") - " + cyclistData.StaticData.Name);
+		cyclistObject.transform.parent = cyclistsParent.transform;
 		Cyclist cyclist;
 		if (playerCyclist)
 		{
-			cyclist = gameObject.AddComponent<CyclistPlayer>();
+			cyclist = cyclistObject.AddComponent<CyclistPlayer>();
 			this.adapter.PlayerCyclists.Add(cyclist);
 			this.adapter.PlayerLeader = (cyclistData.IsLeader() ? cyclist : this.adapter.PlayerLeader);
 		}
 		else
 		{
-			cyclist = gameObject.AddComponent<CyclistNPC>();
+			cyclist = cyclistObject.AddComponent<CyclistNPC>();
 		}
 		cyclist.Data = cyclistData;
 		cyclist.SetAssignedId(assignedId);
@@ -468,13 +468,13 @@ public class GameplayControllerHandlerGeneric
 	{
 		if (!this.adapter.Finished)
 		{
-			bool flag = true;
+			bool allFinished = true;
 			for (int i = 0; i < this.adapter.Cyclists.Count; i++)
 			{
 				this.adapter.Cyclists[i].UpdateCyclist();
-				flag = (this.adapter.Cyclists[i].Finished && flag);
+				allFinished = (this.adapter.Cyclists[i].Finished && allFinished);
 			}
-			if (flag)
+			if (allFinished)
 			{
 				this.adapter.Finished = true;
 			}
@@ -513,12 +513,12 @@ public class GameplayControllerHandlerGeneric
 			EtapeGateData etapeGateData = this.adapter.Map.EtapeData.EtapeGatesData[this.adapter.Map.EtapeData.EtapeGatesData.Length - 1];
 			if (etapeGateData != null && etapeGateData.Ranking != null && etapeGateData.Ranking.Count > 0)
 			{
-				int num = etapeGateData.Ranking[0];
+				int winnerId = etapeGateData.Ranking[0];
 				if (this.adapter.PlayerCyclists != null)
 				{
 					for (int i = 0; i < this.adapter.PlayerCyclists.Count; i++)
 					{
-						if (this.adapter.PlayerCyclists[i].AssignedId == num)
+						if (this.adapter.PlayerCyclists[i].AssignedId == winnerId)
 						{
 							playerWon = true;
 							break;
