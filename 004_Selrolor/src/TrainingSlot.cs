@@ -111,16 +111,16 @@ public class TrainingSlot : MonoBehaviour
 	private void Awake()
 	{
 		loader.SetActive(false);
-		GameObject gameObject = UnityEngine.Object.Instantiate(cardPrefab, Vector3.zero, Quaternion.identity);
-		gameObject.transform.SetParent(cardContainer.transform, false);
-		card = gameObject.GetComponent<CyclistCardView>();
+		GameObject cardObject = UnityEngine.Object.Instantiate(cardPrefab, Vector3.zero, Quaternion.identity);
+		cardObject.transform.SetParent(cardContainer.transform, false);
+		card = cardObject.GetComponent<CyclistCardView>();
 		card.actionButton.onClick.AddListener(delegate
 		{
 			CardTapped();
 		});
-		RectTransform component = gameObject.GetComponent<RectTransform>();
-		component.anchorMin = new Vector2(0f, 0f);
-		component.anchorMax = new Vector2(1f, 1f);
+		RectTransform cardRect = cardObject.GetComponent<RectTransform>();
+		cardRect.anchorMin = new Vector2(0f, 0f);
+		cardRect.anchorMax = new Vector2(1f, 1f);
 	}
 
 	private void Update()
@@ -198,25 +198,25 @@ public class TrainingSlot : MonoBehaviour
 
 	public Vector3 GetSlotPosition(out float widthOfRectangle)
 	{
-		Vector3[] array = new Vector3[4];
-		panelCard.GetWorldCorners(array);
-		Vector3 vector = Vector3.zero;
-		float num = float.MaxValue;
-		float num2 = float.MinValue;
-		for (int i = 0; i < array.Length; i++)
+		Vector3[] corners = new Vector3[4];
+		panelCard.GetWorldCorners(corners);
+		Vector3 toReturn = Vector3.zero;
+		float minWidth = float.MaxValue;
+		float maxWidth = float.MinValue;
+		for (int i = 0; i < corners.Length; i++)
 		{
-			vector += array[i];
-			if (array[i].x < num)
+			toReturn += corners[i];
+			if (corners[i].x < minWidth)
 			{
-				num = array[i].x;
+				minWidth = corners[i].x;
 			}
-			if (array[i].x > num2)
+			if (corners[i].x > maxWidth)
 			{
-				num2 = array[i].x;
+				maxWidth = corners[i].x;
 			}
 		}
-		widthOfRectangle = ((!(num2 < (float)Screen.width) || !(num > 0f)) ? 0f : ((num2 - num) / (float)Screen.width));
-		return vector / array.Length;
+		widthOfRectangle = ((!(maxWidth < (float)Screen.width) || !(minWidth > 0f)) ? 0f : ((maxWidth - minWidth) / (float)Screen.width));
+		return toReturn / corners.Length;
 	}
 
 	private void finishTraining()
@@ -320,9 +320,9 @@ public class TrainingSlot : MonoBehaviour
 		else if (slotState == TrainingSlotState.REACH)
 		{
 			panelReach.gameObject.SetActive(true);
-			bool flag = id == Singleton<PlayerInventory>.Instance.GetTrainingSlotsNumber();
-			unlockWithHardCurrencyButton.gameObject.SetActive(flag);
-			UpdateUnlockText(flag);
+			bool showUnlockNow = id == Singleton<PlayerInventory>.Instance.GetTrainingSlotsNumber();
+			unlockWithHardCurrencyButton.gameObject.SetActive(showUnlockNow);
+			UpdateUnlockText(showUnlockNow);
 		}
 		if (card != null)
 		{
