@@ -215,7 +215,7 @@ public class TrainingSlot : MonoBehaviour
 				maxWidth = corners[i].x;
 			}
 		}
-		widthOfRectangle = ((!(maxWidth < (float)Screen.width) || !(minWidth > 0f)) ? 0f : ((maxWidth - minWidth) / (float)Screen.width));
+		widthOfRectangle = ((!(maxWidth < Screen.width) || !(minWidth > 0f)) ? 0f : ((maxWidth - minWidth) / Screen.width));
 		return toReturn / corners.Length;
 	}
 
