@@ -215,8 +215,8 @@ public class TeamController : MonoBehaviour
 		}
 		for (int j = 0; j < 5; j++)
 		{
-			GameObject gameObject = UnityEngine.Object.Instantiate(PrefabCard);
-			gameObject.transform.SetParent(teamListPanel.transform, false);
+			GameObject card = UnityEngine.Object.Instantiate(PrefabCard);
+			card.transform.SetParent(teamListPanel.transform, false);
 		}
 		if (teamListPanel != null)
 		{
@@ -613,17 +613,17 @@ public class TeamController : MonoBehaviour
 			}
 		}
 		buttonList[currentTeamID].toHighlight();
-		RectTransform component = buttonList[currentTeamID].GetComponent<RectTransform>();
-		Vector2 vector = component.position;
-		vector.y += 15f;
-		vector.x += 10f;
+		RectTransform buttonRect = buttonList[currentTeamID].GetComponent<RectTransform>();
+		Vector2 fromPosition = buttonRect.position;
+		fromPosition.y += 15f;
+		fromPosition.x += 10f;
         if (firstButtonUpdate)
         {
             firstButtonUpdate = false;
         }
         else
         {
-		    component.DOMove(vector, 0.4f).From().SetEase(Ease.OutBack)
+		    buttonRect.DOMove(fromPosition, 0.4f).From().SetEase(Ease.OutBack)
 			    .SetEase(Ease.OutBack);
         }
         if (teamsetsShouldBeHidden)
@@ -663,10 +663,10 @@ public class TeamController : MonoBehaviour
 				teamRatingPanel.gameObject.SetActive(false);
 				teamListPanel.gameObject.SetActive(false);
 				unlockPanel.SetActive(true);
-				RectTransform component = unlockPanel.GetComponent<RectTransform>();
-				Vector2 vector = component.position;
-				vector.y += 15f;
-				component.DOMove(vector, 0.4f).From().SetEase(Ease.OutBack)
+				RectTransform unlockPanelRect = unlockPanel.GetComponent<RectTransform>();
+				Vector2 fromPosition = unlockPanelRect.position;
+				fromPosition.y += 15f;
+				unlockPanelRect.DOMove(fromPosition, 0.4f).From().SetEase(Ease.OutBack)
 					.SetEase(Ease.OutBack);
 				if (moraleFillController != null)
 					moraleFillController.CyclistsChanged(null);
@@ -684,24 +684,24 @@ public class TeamController : MonoBehaviour
 	private void updateAverage()
 	{
 		teamRatingPanel.gameObject.SetActive(true);
-		float num = 0f;
+		float average = 0f;
 		foreach (CyclistData item in GetCurrentCyclists())            
 		{
-			num += item.GetOverallValue();
+			average += item.GetOverallValue();
 		}
-		num /= 5f;
-		if (!(averageLabel.text != Math.Round(num).ToString()))
+		average /= 5f;
+		if (!(averageLabel.text != Math.Round(average).ToString()))
 		{
 			return;
 		}
-		averageLabel.text = Math.Round(num).ToString();
+		averageLabel.text = Math.Round(average).ToString();
 		averageFill.DOKill();
-		Vector2 endValue = averageFill.sizeDelta;
-		endValue.x = 0f;
-		averageFill.DOSizeDelta(endValue, 0.15f);
-		Vector2 endValue2 = averageFill.sizeDelta;
-		endValue2.x = averageBackground.rect.width * (num / 100f);
-		averageFill.DOSizeDelta(endValue2, 1f).SetDelay(0.5f);
+		Vector2 emptySize = averageFill.sizeDelta;
+		emptySize.x = 0f;
+		averageFill.DOSizeDelta(emptySize, 0.15f);
+		Vector2 filledSize = averageFill.sizeDelta;
+		filledSize.x = averageBackground.rect.width * (average / 100f);
+		averageFill.DOSizeDelta(filledSize, 1f).SetDelay(0.5f);
 		averageCanvasGroup.alpha = 0f;
 		averageCanvasGroup.DOFade(1f, 1f).SetDelay(0.5f);
 	}
