@@ -208,13 +208,13 @@ public class PodiumScreen : AbstractScreen
 		Singleton<SoundManager>.Instance.PlaySound("MENU_SELECT", false);
 		if (!this.rankingBuild)
 		{
-			UnityEngine.GameObject gameObject = UnityEngine.Object.Instantiate<UnityEngine.GameObject>(this.RankingPrefab, default(UnityEngine.Vector2), UnityEngine.Quaternion.identity);
-			this.RankingController = gameObject.GetComponent<RankingController>();
-			gameObject.GetComponent<UnityEngine.Transform>().SetParent(this.RankingContainerParent, false);
-			gameObject.GetComponent<UnityEngine.Transform>().localScale = new UnityEngine.Vector3(1f, 1f, 1f);
-			UnityEngine.RectTransform component = gameObject.GetComponent<UnityEngine.RectTransform>();
-			component.anchorMin = default(UnityEngine.Vector2);
-			component.anchorMax = new UnityEngine.Vector2(1f, 1f);
+			UnityEngine.GameObject rankingObject = UnityEngine.Object.Instantiate<UnityEngine.GameObject>(this.RankingPrefab, default(UnityEngine.Vector2), UnityEngine.Quaternion.identity);
+			this.RankingController = rankingObject.GetComponent<RankingController>();
+			rankingObject.GetComponent<UnityEngine.Transform>().SetParent(this.RankingContainerParent, false);
+			rankingObject.GetComponent<UnityEngine.Transform>().localScale = new UnityEngine.Vector3(1f, 1f, 1f);
+			UnityEngine.RectTransform rankingRect = rankingObject.GetComponent<UnityEngine.RectTransform>();
+			rankingRect.anchorMin = default(UnityEngine.Vector2);
+			rankingRect.anchorMax = new UnityEngine.Vector2(1f, 1f);
 		}
 		this.rankingBuild = true;
 		if (!this.RankingController.built)
