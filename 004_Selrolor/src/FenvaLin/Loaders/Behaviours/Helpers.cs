@@ -407,14 +407,14 @@ public static class Helpers
 
     public static int[] GetCyclistsIdsTable(List<CyclistData> cyclists)
     {
-        int[] array = new int[5];
-        array[0] = cyclists[0].StaticData.CyclistId;
-        array[1] = cyclists[1].StaticData.CyclistId;
-        array[2] = cyclists[2].StaticData.CyclistId;
-        array[3] = cyclists[3].StaticData.CyclistId;
-        array[4] = cyclists[4].StaticData.CyclistId;
+        int[] cyclistsIds = new int[5];
+        cyclistsIds[0] = cyclists[0].StaticData.CyclistId;
+        cyclistsIds[1] = cyclists[1].StaticData.CyclistId;
+        cyclistsIds[2] = cyclists[2].StaticData.CyclistId;
+        cyclistsIds[3] = cyclists[3].StaticData.CyclistId;
+        cyclistsIds[4] = cyclists[4].StaticData.CyclistId;
 
-        return array;
+        return cyclistsIds;
     }
 
     public static List<Cyclist> GetAllCyclists(bool shouldOptimizePerformance, Cyclist[] cyclists, List<Team> teams)
