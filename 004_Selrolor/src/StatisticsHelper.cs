@@ -69,43 +69,43 @@ public class StatisticsHelper : Singleton<StatisticsHelper>
         {
             TimeRanking[0].VirtualTotalTime = TimeRanking[0].Data.TotalTime + currentRaceTime;
         }
-        // This variable is holding distance that has already been faked, it is needed, because this method is O(n)
+        // This variable is holding time that has already been faked, it is needed, because this method is O(n)
         // If it is not cache, it would result in O(n^2) wich wont be acceptable for mobiles
-        float distanceAlreadyFaked = 0;
+        float timeAlreadyFaked = 0;
         // Fake for rest
         for (int i = 1; i < TimeRanking.Length; i++)
         {
             Cyclist cyclist = TimeRanking[i];
             Cyclist leaderCycklistFaked = TimeRanking[i - 1];
-            float distanceBeetwenloaCy = 0;
+            float distanceToLeader = 0;
 
             if (!cyclist.Finished)
             {
                 if (leaderCycklistFaked.Finished)
                 {
                     float finishX = endOfRaceGate.gameObject.transform.localPosition.x;
-                    distanceBeetwenloaCy = finishX - cyclist.gameObject.transform.localPosition.x;
-                    if (distanceBeetwenloaCy < 0)
+                    distanceToLeader = finishX - cyclist.gameObject.transform.localPosition.x;
+                    if (distanceToLeader < 0)
                     {
-                        distanceBeetwenloaCy = 0;
+                        distanceToLeader = 0;
                     }
                     float cyclistSpeed = cyclist.ForwardVelocity;
-                    float timeToMadeit = distanceBeetwenloaCy / cyclistSpeed * GameplayController.Instance.Map.EtapeData.StaticData.TimeFakingMultiplicator;
-                    distanceAlreadyFaked = timeToMadeit;
+                    float timeToMadeit = distanceToLeader / cyclistSpeed * GameplayController.Instance.Map.EtapeData.StaticData.TimeFakingMultiplicator;
+                    timeAlreadyFaked = timeToMadeit;
                     cyclist.VirtualTotalTime = cyclist.Data.TotalTime + currentRaceTime + timeToMadeit;
                 }
                 else
                 {
                     float leaderX = leaderCycklistFaked.gameObject.transform.localPosition.x;
-                    distanceBeetwenloaCy = leaderX - cyclist.gameObject.transform.localPosition.x;
-                    if (distanceBeetwenloaCy < 0)
+                    distanceToLeader = leaderX - cyclist.gameObject.transform.localPosition.x;
+                    if (distanceToLeader < 0)
                     {
-                        distanceBeetwenloaCy = 0;
+                        distanceToLeader = 0;
                     }
                     float cyclistSpeed = cyclist.ForwardVelocity;
-                    float timeToMadeit = distanceBeetwenloaCy / cyclistSpeed * GameplayController.Instance.Map.EtapeData.StaticData.TimeFakingMultiplicator;
-                    distanceAlreadyFaked = distanceAlreadyFaked + timeToMadeit;
-                    cyclist.VirtualTotalTime = cyclist.Data.TotalTime + currentRaceTime + distanceAlreadyFaked;
+                    float timeToMadeit = distanceToLeader / cyclistSpeed * GameplayController.Instance.Map.EtapeData.StaticData.TimeFakingMultiplicator;
+                    timeAlreadyFaked = timeAlreadyFaked + timeToMadeit;
+                    cyclist.VirtualTotalTime = cyclist.Data.TotalTime + currentRaceTime + timeAlreadyFaked;
                 }
             }
         }
