@@ -282,7 +282,7 @@ public class CompetitionObjectivesData
         if (AllDone)
             data.Add(ALL_DONE_KEY, AllDone);
 
-        for (int i = 4; i < 5; i++)
+        for (int i = OBJECTIVES_COUNT - 1; i < OBJECTIVES_COUNT; i++)
         {
             if (i < IsObjectiveAchieved.Length && IsObjectiveAchieved[i])
             {
@@ -413,7 +413,7 @@ public class CompetitionObjectivesData
                 AllDone = false;
             }
 
-            for (int i = 4; i < 5; i++)
+            for (int i = OBJECTIVES_COUNT - 1; i < OBJECTIVES_COUNT; i++)
             {
                 if (i < IsObjectiveAchieved.Length && data.ContainsKey(IS_ACHIEVED_STAR + i.ToString()))
                 {
