@@ -220,24 +220,24 @@ public class BelviniaLeaguesManager
 			int rank = int.MaxValue;
 			int softRankReward = 0;
 			int hardRankReward = 0;
-			foreach (KeyValuePair<string, object> keyValuePair in this.leagueRewardMessages[0].Properties)
+			foreach (KeyValuePair<string, object> property in this.leagueRewardMessages[0].Properties)
 			{
-				if (keyValuePair.Key.Equals("rank"))
+				if (property.Key.Equals("rank"))
 				{
-					int.TryParse(keyValuePair.Value.ToString(), out rank);
+					int.TryParse(property.Value.ToString(), out rank);
 				}
-				if (keyValuePair.Key.Equals("attachments"))
+				if (property.Key.Equals("attachments"))
 				{
-					Dictionary<string, object> dictionary = keyValuePair.Value as Dictionary<string, object>;
-					foreach (KeyValuePair<string, object> keyValuePair2 in dictionary)
+					Dictionary<string, object> attachments = property.Value as Dictionary<string, object>;
+					foreach (KeyValuePair<string, object> attachment in attachments)
 					{
-						if (keyValuePair2.Key.Equals("C_SOFT"))
+						if (attachment.Key.Equals("C_SOFT"))
 						{
-							int.TryParse(keyValuePair2.Value.ToString(), out softRankReward);
+							int.TryParse(attachment.Value.ToString(), out softRankReward);
 						}
-						else if (keyValuePair2.Key.Equals("C_HARD"))
+						else if (attachment.Key.Equals("C_HARD"))
 						{
-							int.TryParse(keyValuePair2.Value.ToString(), out hardRankReward);
+							int.TryParse(attachment.Value.ToString(), out hardRankReward);
 						}
 					}
 				}
@@ -643,11 +643,11 @@ public class BelviniaLeaguesManager
 
 	public static int GetCurrencyReward(RewardConfiguration rewardInfo, string key)
 	{
-		foreach (KeyValuePair<string, uint> keyValuePair in rewardInfo.Rewards)
+		foreach (KeyValuePair<string, uint> reward in rewardInfo.Rewards)
 		{
-			if (keyValuePair.Key.Equals(key))
+			if (reward.Key.Equals(key))
 			{
-				return (int)keyValuePair.Value;
+				return (int)reward.Value;
 			}
 		}
 		return 0;
@@ -656,11 +656,11 @@ public class BelviniaLeaguesManager
 	public static League GetNextPlayerLeagueToReach(List<League> leaguesConfig, int playerPoints)
 	{
 		League result = null;
-		List<League> list = leaguesConfig.FindAll((League l) => l.MinRating > playerPoints);
-		if (list != null && list.Count > 0)
+		List<League> higherLeagues = leaguesConfig.FindAll((League l) => l.MinRating > playerPoints);
+		if (higherLeagues != null && higherLeagues.Count > 0)
 		{
-			list = list.OrderBy((League l) => l.MinRating).ToList();
-			result = list[0];
+			higherLeagues = higherLeagues.OrderBy((League l) => l.MinRating).ToList();
+			result = higherLeagues[0];
 		}
 		return result;
 	}
@@ -668,11 +668,11 @@ public class BelviniaLeaguesManager
 	public static League GetPlayerLeagueNextSeason(List<League> leaguesConfig, int playerPoints)
 	{
 		League result = null;
-		List<League> list = leaguesConfig.FindAll((League l) => l.MinRating <= playerPoints);
-		if (list != null && list.Count > 0)
+		List<League> reachedLeagues = leaguesConfig.FindAll((League l) => l.MinRating <= playerPoints);
+		if (reachedLeagues != null && reachedLeagues.Count > 0)
 		{
-			list = list.OrderByDescending((League l) => l.MinRating).ToList();
-			result = list[0];
+			reachedLeagues = reachedLeagues.OrderByDescending((League l) => l.MinRating).ToList();
+			result = reachedLeagues[0];
 		}
 		return result;
 	}
