@@ -668,12 +668,12 @@ public class GameplayControllerHandlerGeneric
 	public List<Cyclist> FindVisibleCyclists(Cyclist teammatesOf = null, bool includeTheCyclist = false)
 	{
 		float onScreenHalfPosition = MapHelpers.GetCameraViewInSceneValue() * 0.5f;
-		List<Cyclist> list = this.adapter.GameCamera.CameraFollowedCyclist.Group.Cyclists.FindAll((Cyclist c) => c.Position.x > this.adapter.GameCamera.Position.x - onScreenHalfPosition && c.Position.x < this.adapter.GameCamera.Position.x + onScreenHalfPosition);
+		List<Cyclist> visibleCyclists = this.adapter.GameCamera.CameraFollowedCyclist.Group.Cyclists.FindAll((Cyclist c) => c.Position.x > this.adapter.GameCamera.Position.x - onScreenHalfPosition && c.Position.x < this.adapter.GameCamera.Position.x + onScreenHalfPosition);
 		if (teammatesOf != null)
 		{
-			list = list.FindAll((Cyclist c) => (includeTheCyclist || c != teammatesOf) && c.Team == teammatesOf.Team);
+			visibleCyclists = visibleCyclists.FindAll((Cyclist c) => (includeTheCyclist || c != teammatesOf) && c.Team == teammatesOf.Team);
 		}
-		return list;
+		return visibleCyclists;
 	}
 
 	public List<Cyclist> FindPlayerVisibleCyclists()
