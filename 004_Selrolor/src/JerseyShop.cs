@@ -39,8 +39,8 @@ public class JerseyShop : MonoBehaviour {
 		int k=0;
 			for (int i = 0; i < numberCards; i++) {
 			for (int j = 0; j < 2; j++) {
-				int tmp = k+ numberCards*j;
-				JerseyCardView myComponent = scroller.cardPrefabList [tmp].GetComponent<JerseyCardView> ();
+				int cardIndex = k+ numberCards*j;
+				JerseyCardView myComponent = scroller.cardPrefabList [cardIndex].GetComponent<JerseyCardView> ();
 						cardList.Add (myComponent);
 					}
 			k++;
