@@ -374,8 +374,8 @@ public class BelviniaLeaguesManager
 		{
 			string previousLeagueName = Singleton<PlayerProfile>.Instance.GetHighestEverLeagueInternalName();
 			string currentLeagueName = this.PlayerLeague.Name;
-			League leagueConfig2 = (previousLeagueName != null) ? Singleton<GameDataManager>.Instance.LeagueInfoList.Find((League l) => l.Name.Equals(previousLeagueName)) : null;
-			int previousLeagueMinRating = (leagueConfig2 != null) ? leagueConfig2.MinRating : -1;
+			League previousLeague = (previousLeagueName != null) ? Singleton<GameDataManager>.Instance.LeagueInfoList.Find((League l) => l.Name.Equals(previousLeagueName)) : null;
+			int previousLeagueMinRating = (previousLeague != null) ? previousLeague.MinRating : -1;
 			List<League> leagueGainedPromotionRewards = Singleton<GameDataManager>.Instance.LeagueInfoList.FindAll((League l) => l.MinRating > previousLeagueMinRating && l.MinRating <= this.PlayerLeague.MinRating);
 			int softCurrencyReward = 0;
 			int hardCurrencyReward = 0;
