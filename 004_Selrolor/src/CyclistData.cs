@@ -159,18 +159,23 @@ public class CyclistData
         this.TeamData = teamData;
         if (StaticData != null)
         {
-            PelotonSkillWithTraining = new CyclistSkillsSetData(SkillSetType.PELOTON_SKILL, this);
-            SharingEffortSkillWithTraining = new CyclistSkillsSetData(SkillSetType.SHARING_EFFORT, this);
-            PuttingEffortSkillWithTraining = new CyclistSkillsSetData(SkillSetType.PUTTING_EFFORT, this);
-            SlipstreamingSkillWithTraining = new CyclistSkillsSetData(SkillSetType.SLIPSTREAMING, this);
-            CreateTrainSkillWithTraining = new CyclistSkillsSetData(SkillSetType.CREATE_TRAIN, this);
-            AttackWithTrainSkillWithTraining = new CyclistSkillsSetData(SkillSetType.ATTACK_WITH_TRAIN, this);
-            SprintingWithTeammateSkillWithTraining = new CyclistSkillsSetData(SkillSetType.SPRINTING_WITH_TEAMMATE, this);
-            GivingAllSkillWithTraining = new CyclistSkillsSetData(SkillSetType.GIVING_ALL, this);
-            TryToEscapeSkillWithTraining = new CyclistSkillsSetData(SkillSetType.ESCAPING, this);
-            FollowEscapeSkillWithTraining = new CyclistSkillsSetData(SkillSetType.FOLLOWING_ESCAPE, this);
-            AwaitAndTryToFinishSkillWithTraining = new CyclistSkillsSetData(SkillSetType.AWAITING_AND_TRY_TO_FINISH, this);
+            CreateSkillsWithTraining();
         }        
+    }
+
+    private void CreateSkillsWithTraining()
+    {
+        PelotonSkillWithTraining = new CyclistSkillsSetData(SkillSetType.PELOTON_SKILL, this);
+        SharingEffortSkillWithTraining = new CyclistSkillsSetData(SkillSetType.SHARING_EFFORT, this);
+        PuttingEffortSkillWithTraining = new CyclistSkillsSetData(SkillSetType.PUTTING_EFFORT, this);
+        SlipstreamingSkillWithTraining = new CyclistSkillsSetData(SkillSetType.SLIPSTREAMING, this);
+        CreateTrainSkillWithTraining = new CyclistSkillsSetData(SkillSetType.CREATE_TRAIN, this);
+        AttackWithTrainSkillWithTraining = new CyclistSkillsSetData(SkillSetType.ATTACK_WITH_TRAIN, this);
+        SprintingWithTeammateSkillWithTraining = new CyclistSkillsSetData(SkillSetType.SPRINTING_WITH_TEAMMATE, this);
+        GivingAllSkillWithTraining = new CyclistSkillsSetData(SkillSetType.GIVING_ALL, this);
+        TryToEscapeSkillWithTraining = new CyclistSkillsSetData(SkillSetType.ESCAPING, this);
+        FollowEscapeSkillWithTraining = new CyclistSkillsSetData(SkillSetType.FOLLOWING_ESCAPE, this);
+        AwaitAndTryToFinishSkillWithTraining = new CyclistSkillsSetData(SkillSetType.AWAITING_AND_TRY_TO_FINISH, this);
     }
 
     #endregion
@@ -418,17 +423,7 @@ public class CyclistData
             StaticData = Singleton<GameDataManager>.Instance.CyclistsStaticDataList.Find(c => c.CyclistId == cyclistId);
             if (StaticData != null && PelotonSkillWithTraining == null)
             {
-                PelotonSkillWithTraining = new CyclistSkillsSetData(SkillSetType.PELOTON_SKILL, this);
-                SharingEffortSkillWithTraining = new CyclistSkillsSetData(SkillSetType.SHARING_EFFORT, this);
-                PuttingEffortSkillWithTraining = new CyclistSkillsSetData(SkillSetType.PUTTING_EFFORT, this);
-                SlipstreamingSkillWithTraining = new CyclistSkillsSetData(SkillSetType.SLIPSTREAMING, this);
-                CreateTrainSkillWithTraining = new CyclistSkillsSetData(SkillSetType.CREATE_TRAIN, this);
-                AttackWithTrainSkillWithTraining = new CyclistSkillsSetData(SkillSetType.ATTACK_WITH_TRAIN, this);
-                SprintingWithTeammateSkillWithTraining = new CyclistSkillsSetData(SkillSetType.SPRINTING_WITH_TEAMMATE, this);
-                GivingAllSkillWithTraining = new CyclistSkillsSetData(SkillSetType.GIVING_ALL, this);
-                TryToEscapeSkillWithTraining = new CyclistSkillsSetData(SkillSetType.ESCAPING, this);
-                FollowEscapeSkillWithTraining = new CyclistSkillsSetData(SkillSetType.FOLLOWING_ESCAPE, this);
-                AwaitAndTryToFinishSkillWithTraining = new CyclistSkillsSetData(SkillSetType.AWAITING_AND_TRY_TO_FINISH, this);
+                CreateSkillsWithTraining();
             }
 
             _trainingDataMultiplayer = null;
