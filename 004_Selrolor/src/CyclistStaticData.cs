@@ -1,4 +1,3 @@
-using System.Globalization;
 using UnityEngine;
 
 public class CyclistSkillsSetStaticData
@@ -10,8 +9,8 @@ public class CyclistSkillsSetStaticData
     public CyclistSkillsSetStaticData(string data)
     {        
         string[] sets = data.Split(',');
-        FlatMainEffect = float.Parse(sets[0], CultureInfo.InvariantCulture);
-        MountainMainEffect = float.Parse(sets[1], CultureInfo.InvariantCulture);
+        FlatMainEffect = Helpers.StringToFloat(sets[0]);
+        MountainMainEffect = Helpers.StringToFloat(sets[1]);
     }
 }
 
