@@ -73,7 +73,7 @@ public class InGameObjectives : MonoBehaviour
 		if (staticData.BeTopX > 0)
 		{
 			targetValue = 1;
-			currentValue = GameplayController.Instance.PlayerCyclists.Find((c) => { var ranking = GameplayController.Instance.Map.LastGateData.Ranking; for (int i = 0; i < ranking.Count && i < staticData.BeTopX; i++) { if (c.AssignedId == ranking[i]) return true; } return false; }) != null ? 1 : 0;
+			currentValue = bestStageRanking <= staticData.BeTopX ? 1 : 0;
 		}
 		else if (staticData.SprintPointsToGather > 0)
 		{
