@@ -96,12 +96,7 @@ public class TrainingManager : Singleton<TrainingManager>
     }
 
 
-    public void LoadTrainingStaticData(Action callback)
-    {
-        BelviniaManager.Instance.LoadTrainingStaticData("C_TrainConfig", (data) => OnLoadTrainingStaticData(data, callback), OnLoadTrainingStaticDataFail);
-    }
-
-    private void LoadTrainingStaticData(Action callback, Action<Exception> errorCallback)
+    public void LoadTrainingStaticData(Action callback, Action<Exception> errorCallback = null)
     {
         BelviniaManager.Instance.LoadTrainingStaticData("C_TrainConfig", (data) => OnLoadTrainingStaticData(data, callback), (ex) =>
         {
