@@ -224,9 +224,7 @@ namespace Selrolor.Tests
             Clan(Member("Owner", "", null, donation), me.Id);
             ClanSystem.myClansID = clanId;
             PlayerProfile.Instance.SetBikePartRequest(Request(me.Id, "Me", ServerTime.Now.AddDays(-2).AddHours(-1).Ticks));
-            ClanMarketMakingRequestsController requests;
-            ScrollRect list;
-            ClanMarketController controller = Market(out requests, out list);
+            ClanMarketController controller = Market(out _, out _);
             TopBar();
             int coins = PlayerInventory.Instance.SoftCurrencyAmount;
             server.Fault("{\"path\":\"/clans/\",\"method\":\"GET\",\"status\":404,\"count\":2}");
@@ -250,9 +248,7 @@ namespace Selrolor.Tests
             var frames = new BikePartMarketData("I_Frame_2", 3, 300);
             PlayerProfile.Instance.SetBikePartRequest(LitJson.JsonMapper.ToJson(new ClanMembersBikePartRequests { requests = new List<BikePartRequest> {
                 new BikePartRequest(me.Id, "Me", frames, ServerTime.Now.AddDays(-2).AddHours(-1).Ticks, true), new BikePartRequest(me.Id, "Me", frames, ServerTime.Now.AddDays(-2).AddHours(-2).Ticks, true) } }));
-            ClanMarketMakingRequestsController requests;
-            ScrollRect list;
-            ClanMarketController controller = Market(out requests, out list);
+            ClanMarketController controller = Market(out _, out _);
             TopBar();
             int coins = PlayerInventory.Instance.SoftCurrencyAmount;
             server.Fault("{\"path\":\"/inventories/\",\"method\":\"POST\",\"status\":400,\"count\":1}");

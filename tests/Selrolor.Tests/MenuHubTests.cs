@@ -113,8 +113,8 @@ public class MenuHubTests
         Assert.Null(multiplayer.CurrentPackEventData);
     }
 
-    [Fact]
-    public void APlayedHeadToHeadMatchsResultPopupGivesItsFansAndRewardOnce()
+    // a rival player in the first league, then a new player who finds him and starts a match against him
+    HeadToHeadRivalData MatchStartedAgainstARival()
     {
         NewPlayer(server, StartingInventory());   // the rival, in the first league
         PlayerProfile.Instance.SetLeagueInternalName("bronze");
@@ -125,6 +125,13 @@ public class MenuHubTests
         Assert.True(Engine.RunUntil(() => rival != null, 2000));
         GameDataManager.Instance.MultiplayerStateData.SetSelectedTeam(0);   // the team the match is played with
         CareerTests.MatchStarted(rival);
+        return rival;
+    }
+
+    [Fact]
+    public void APlayedHeadToHeadMatchsResultPopupGivesItsFansAndRewardOnce()
+    {
+        HeadToHeadRivalData rival = MatchStartedAgainstARival();
         BelviniaManager.Instance.PlayRivalFinished(rival, true);   // the race's end: won
         int soft = PlayerInventory.Instance.SoftCurrencyAmount;
 
@@ -152,17 +159,9 @@ public class MenuHubTests
     [Fact]
     public void ALostHeadToHeadMatchsResultPopupOpensAfterALaunchAndTakesTheFansNoLowerThan200()
     {
-        NewPlayer(server, StartingInventory());   // the rival, in the first league
-        PlayerProfile.Instance.SetLeagueInternalName("bronze");
-        Wait((ok, fail) => PlayerProfile.Instance.SetUniqueTeamName(false, "RIVAL " + System.Guid.NewGuid().ToString("N").Substring(0, 6), unique => ok()));
-        NewPlayer(server, StartingInventory());
+        HeadToHeadRivalData rival = MatchStartedAgainstARival();
         int stake = BelviniaHeadToHeadManager.GetFansAtStakeInHeadToHeadMatchInLeague("bronze");
         PlayerProfile.Instance.SetLeagueScore(200 + stake / 2, false);   // less than the stake above 200
-        HeadToHeadRivalData rival = null;
-        BelviniaManager.Instance.SelectNewRival(r => rival = r, "bronze");
-        Assert.True(Engine.RunUntil(() => rival != null, 2000));
-        GameDataManager.Instance.MultiplayerStateData.SetSelectedTeam(0);
-        CareerTests.MatchStarted(rival);
         BelviniaManager.Instance.PlayRivalFinished(rival, false);   // the race's end: lost
         PlayerProfile.Instance.LoadMultiplayerStateData(false);   // the app launched again: no team selected
 
@@ -178,15 +177,7 @@ public class MenuHubTests
     [Fact]
     public void AHeadToHeadMatchWhoseEndCouldNotBeSentStillHasItsResultPopupAtTheHub()
     {
-        NewPlayer(server, StartingInventory());   // the rival, in the first league
-        PlayerProfile.Instance.SetLeagueInternalName("bronze");
-        Wait((ok, fail) => PlayerProfile.Instance.SetUniqueTeamName(false, "RIVAL " + System.Guid.NewGuid().ToString("N").Substring(0, 6), unique => ok()));
-        NewPlayer(server, StartingInventory());
-        HeadToHeadRivalData rival = null;
-        BelviniaManager.Instance.SelectNewRival(r => rival = r, "bronze");
-        Assert.True(Engine.RunUntil(() => rival != null, 2000));
-        GameDataManager.Instance.MultiplayerStateData.SetSelectedTeam(0);
-        CareerTests.MatchStarted(rival);
+        HeadToHeadRivalData rival = MatchStartedAgainstARival();
         server.Fault("{\"path\":\"/messages\",\"method\":\"POST\",\"status\":400,\"count\":2}");
         BelviniaManager.Instance.PlayRivalFinished(rival, false);   // the race's end, lost, sent neither to the rival nor to the player
 
