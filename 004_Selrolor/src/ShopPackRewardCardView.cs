@@ -151,12 +151,13 @@ public class ShopPackRewardCardView : MonoBehaviour
             cardView.gameObject.SetActive(false);
         }
 
-        var dict = packReward.bikeParts.GetEnumerator();
+        Dictionary<BikePartType, uint> bikeParts = packReward.bikeParts ?? new Dictionary<BikePartType, uint>();
+        var dict = bikeParts.GetEnumerator();
         for (int i = 0; i < BikePartElements.Count; i++)
         {
             BikePartElements[i].SetActive(false);
 
-            if (packReward.bikeParts.Count == 3 && i == 1)
+            if (bikeParts.Count == 3 && i == 1)
                 continue;
 
             if (dict.MoveNext())
