@@ -139,7 +139,7 @@ namespace FenvaLin.UI
             switch (visibility)
             {
                 case ButtonVisibility.WholeDownloadMode:
-                    NeededDownloadButton.SetActive(true);
+                    NeededDownloadButton.SetActive(neededDownloader);
                     break;
                 case ButtonVisibility.NeededDownloadMode:
                     WholeDownloadButton.SetActive(true);
