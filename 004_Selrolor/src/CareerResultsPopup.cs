@@ -523,10 +523,14 @@ public class CareerResultsPopup : AbstractModalController {
                 else
                 {
                     Debug.LogError("CareerResultsPopup::GiveResultRewards - giving rewards unknown error!");
+                    resultRewardSoftAndMoraleAndBikeSaved = true;
+                    CheckIfAllRewardsWereGiven();
                 }
             }, (ex) =>
             {
                 Debug.LogError("CareerResultsPopup::GiveResultRewards - giving rewards error: " + ex);
+                resultRewardSoftAndMoraleAndBikeSaved = true;
+                CheckIfAllRewardsWereGiven();
             });
         }
         else
