@@ -482,11 +482,15 @@ public class ResultPopup : AbstractModalController
                 else
 	            {
                     Debug.LogError("ResultPopup::StartGivingRewards - giving rewards unknown error!");
+                    resultRewardSoftAndMoraleAndBikeSaved = true;
+                    CheckIfAllRewardsWereGiven();
 	            }
             },
             delegate(System.Exception ex)
             {
                 Debug.LogError("ResultPopup::StartGivingRewards - giving rewards error: " + ex);
+                resultRewardSoftAndMoraleAndBikeSaved = true;
+                CheckIfAllRewardsWereGiven();
             });
         }
         else
