@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections;
+using System.Globalization;
 using Selrolor.Belvinia.Entities;
 
 public class HeadToHeadMatchData
@@ -249,8 +250,8 @@ public class HeadToHeadMatchData
 			{ "Claimed", SeenAndClaimedByPlayer ? "1" : "0" },
 			{ "PSFans", FansWonOrLostByPlayerThatStarted.ToString() },
 			{ "PCFans", FansWonOrLostByPlayerThatWasChallenged.ToString() },
-			{ "LastTurn", LastTurnDate.ToString() },
-			{ "Expire", ExpirationDate.ToString() },
+			{ "LastTurn", LastTurnDate.ToString(CultureInfo.InvariantCulture) },
+			{ "Expire", ExpirationDate.ToString(CultureInfo.InvariantCulture) },
 			{ "ExpireShown", ExpirationShown ? "1" : "0" },
 			{ "StageLength", GameplaySetupStageLength.ToString() },
 			{ "SideOpp", GameplaySetupSideOpponentsCount.ToString() },
@@ -281,8 +282,8 @@ public class HeadToHeadMatchData
 				SeenAndClaimedByPlayer = (int.Parse((string)hash["Claimed"]) == 1) ? true : false;
 				FansWonOrLostByPlayerThatStarted = int.Parse((string)hash["PSFans"]);
 				FansWonOrLostByPlayerThatWasChallenged = int.Parse((string)hash["PCFans"]);
-				LastTurnDate = DateTime.Parse((string)hash["LastTurn"]);
-				ExpirationDate = DateTime.Parse((string)hash["Expire"]);
+				LastTurnDate = DateTime.Parse((string)hash["LastTurn"], CultureInfo.InvariantCulture);
+				ExpirationDate = DateTime.Parse((string)hash["Expire"], CultureInfo.InvariantCulture);
 
                 if (hash.ContainsKey("ExpireShown"))
                 {
@@ -368,7 +369,7 @@ public class HeadToHeadMatchData
 			Hashtable hash = (Hashtable)MiniJSON.JsonDecode(json);
 			if (hash != null)
 			{
-				DateTime expirationDate = DateTime.Parse((string)hash["Expire"]);
+				DateTime expirationDate = DateTime.Parse((string)hash["Expire"], CultureInfo.InvariantCulture);
 				bool expirationShown = hash.ContainsKey("ExpireShown") ? (int.Parse((string)hash["ExpireShown"]) == 1 ? true : false) : false;
 				return (expirationDate <= ServerTime.Now) && expirationShown;
 			}
@@ -385,7 +386,7 @@ public class HeadToHeadMatchData
 			Hashtable hash = (Hashtable)MiniJSON.JsonDecode(json);
 			if (hash != null)
 			{
-				result = DateTime.Parse((string)hash["Expire"]);
+				result = DateTime.Parse((string)hash["Expire"], CultureInfo.InvariantCulture);
 			}
 		}
 		return result;
