@@ -88,6 +88,11 @@ namespace Selrolor.Belvinia.Request
                 request.Timeout = TimeSpan.FromSeconds(TimeoutSeconds);
             }
 
+            if (Proxy != null)
+            {
+                request.Proxy = new HTTPProxy(Proxy);
+            }
+
             if (RequestBinaryBody != null)
             {
                 request.RawData = RequestBinaryBody;

@@ -1,4 +1,5 @@
-// Stand-in for BestHTTP (BestHTTP namespace): HTTPRequest / HTTPResponse doing real HTTP through System.Net.Http.
+// Stand-in for BestHTTP (BestHTTP namespace): HTTPRequest / HTTPResponse doing real HTTP through System.Net.Http
+// (through the request's HTTPProxy when it has one).
 // The address goes through StubsNet.HostMap first. Like BestHTTP's update loop, the finished callback is called on the
 // main thread, at the start of the next Engine frame.
 using System;
@@ -28,6 +29,7 @@ namespace BestHTTP
         public Uri Uri { get; }
         public HTTPMethods MethodType { get; }
         public TimeSpan Timeout { get; set; } = TimeSpan.FromSeconds(60);
+        public HTTPProxy Proxy { get; set; }
         public byte[] RawData { get; set; }
         public OnUploadProgressDelegate OnUploadProgress;
         public Exception Exception { get; private set; }
@@ -76,7 +78,8 @@ namespace BestHTTP
                 }
                 using var timeout = CancellationTokenSource.CreateLinkedTokenSource(cancel.Token);
                 if (Timeout > TimeSpan.Zero && Timeout < TimeSpan.FromDays(1)) timeout.CancelAfter(Timeout);
-                using var reply = await client.SendAsync(message, timeout.Token);
+                using var proxied = Proxy == null ? null : new HttpClient(new HttpClientHandler { AllowAutoRedirect = false, Proxy = new System.Net.WebProxy(Proxy.Address) }) { Timeout = System.Threading.Timeout.InfiniteTimeSpan };
+                using var reply = await (proxied ?? client).SendAsync(message, timeout.Token);
                 if (RawData != null) OnUploadProgress?.Invoke(this, RawData.Length, RawData.Length);
                 var data = await reply.Content.ReadAsByteArrayAsync(timeout.Token);
                 var replyHeaders = reply.Headers.Concat(reply.Content.Headers)
@@ -90,6 +93,13 @@ namespace BestHTTP
             }
             UnityEngine.Engine.EndPending(() => callback?.Invoke(this, Response));
         }
+    }
+
+    public class HTTPProxy
+    {
+        public Uri Address { get; }
+
+        public HTTPProxy(Uri address) => Address = address;
     }
 
     public class HTTPResponse
