@@ -4,7 +4,8 @@ using FenvaLin.Player;
 using UnityEngine;
 
 // The daily rewards of the days in a row, a day entry each: for each day the reward the player's XP reaches,
-// or its alternative when the player can't receive it (a rider already owned); the days before the current one are claimed.
+// or its alternative when the player can't receive it (a rider already owned); the days before today's one are claimed, and
+// today's one too once it is.
 // Today's reward is offered once a day: coming back the day after the last claim goes one day further (staying on the
 // last day), missing a day starts again from the first
 public class DailyRewardsContainer : MonoBehaviour
@@ -18,7 +19,13 @@ public class DailyRewardsContainer : MonoBehaviour
 		{
 			currentRewards = GetCurrentRewards();
 		}
-		int dayInRow = Singleton<PlayerProfile>.Instance.GetDaysInRow_DailyReward();
+		int lastDayInRow = Singleton<PlayerProfile>.Instance.GetDaysInRow_DailyReward();
+		int dayInRow = GetDayInRowToClaim(Singleton<PlayerProfile>.Instance.GetDayOfLastDailyReward(), lastDayInRow, GetDayNumber(ServerTime.Now), GetMaxDay(currentRewards));
+		bool claimedToday = dayInRow == 0;
+		if (claimedToday)
+		{
+			dayInRow = lastDayInRow;
+		}
 		for (int i = 0; i < dayEntries.Count; i++)
 		{
 			int day = i + 1;
@@ -26,7 +33,7 @@ public class DailyRewardsContainer : MonoBehaviour
 			dayEntries[i].gameObject.SetActive(currentRewards.TryGetValue(day, out reward));
 			if (reward != null)
 			{
-				dayEntries[i].Setup(reward, day < dayInRow, day == dayInRow);
+				dayEntries[i].Setup(reward, day < dayInRow || claimedToday && day == dayInRow, day == dayInRow);
 			}
 		}
 	}
@@ -56,12 +63,7 @@ public class DailyRewardsContainer : MonoBehaviour
 	{
 		Dictionary<int, DailyRewardData> currentRewards = GetCurrentRewards();
 		Setup(currentRewards);
-		int maxDay = 0;
-		foreach (int day in currentRewards.Keys)
-		{
-			maxDay = Math.Max(maxDay, day);
-		}
-		int dayInRow = GetDayInRowToClaim(Singleton<PlayerProfile>.Instance.GetDayOfLastDailyReward(), Singleton<PlayerProfile>.Instance.GetDaysInRow_DailyReward(), GetDayNumber(ServerTime.Now), maxDay);
+		int dayInRow = GetDayInRowToClaim(Singleton<PlayerProfile>.Instance.GetDayOfLastDailyReward(), Singleton<PlayerProfile>.Instance.GetDaysInRow_DailyReward(), GetDayNumber(ServerTime.Now), GetMaxDay(currentRewards));
 		if (dayInRow == 0 || !currentRewards.ContainsKey(dayInRow) || TutorialController.IsMandatoryTutorialInProgress())
 		{
 			return;
@@ -99,6 +101,16 @@ public class DailyRewardsContainer : MonoBehaviour
 			: reward.isBikeSlot ? reward.GenerateBikeSlot()
 			: reward.GenerateCurrency();
 		Singleton<PlayerInventory>.Instance.AddItems(items, onGiven, ex => modal.StopLoadingAndRestoreButton());
+	}
+
+	private static int GetMaxDay(Dictionary<int, DailyRewardData> currentRewards)
+	{
+		int maxDay = 0;
+		foreach (int day in currentRewards.Keys)
+		{
+			maxDay = Math.Max(maxDay, day);
+		}
+		return maxDay;
 	}
 
 	private Dictionary<int, DailyRewardData> GetCurrentRewards()
