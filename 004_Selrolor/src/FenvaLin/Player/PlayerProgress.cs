@@ -70,7 +70,11 @@ namespace FenvaLin.Player
             }, ex =>
             {
                 Debug.LogError("[PlayerProgress] GetLVL3ProgressData " + competitionId + " failed: " + ex.Message);
-                OnLVL3ProgressDataLoaded(progressData, callback);
+                if (SynchronizationCompleteCallback != null)
+                {
+                    SynchronizationCompleteCallback();
+                }
+                BelviniaManager.Instance.HandleErrors(ex);
             }, criteria);
         }
 
@@ -93,13 +97,20 @@ namespace FenvaLin.Player
                 {
                     lvl1ProgressData.CompetitionRelationId = element.RelationId;
                     SaveLVL1ProgressData(callback);
-                }, ex => Debug.LogError("[PlayerProgress] SaveLVL3ProgressData failed: " + ex.Message), properties);
+                }, ex => OnLVL3ProgressDataSaveFailed(progressData, ex), properties);
             }
             else
             {
                 BelviniaRelationRequests.UpdateRelationElement(lvl1ProgressData.CompetitionRelationId, progressData.Tag, properties, success => SaveLVL1ProgressData(callback),
-                    ex => Debug.LogError("[PlayerProgress] SaveLVL3ProgressData failed: " + ex.Message));
+                    ex => OnLVL3ProgressDataSaveFailed(progressData, ex));
             }
+        }
+
+        // the state is not saved: the profile's autosave saves it again (the summary with it)
+        private void OnLVL3ProgressDataSaveFailed(LVL3ProgressData progressData, Exception ex)
+        {
+            Debug.LogError("[PlayerProgress] SaveLVL3ProgressData failed: " + ex.Message);
+            progressData.ShouldBeSaved = true;
         }
 
         private void SaveLVL1ProgressData(Action callback)
