@@ -103,22 +103,24 @@ namespace Selrolor.WheelOfFortune
             int spinsToday = GetSpinsPerformedToday();
             WoFReward reward = DrawReward(configuration);
 
+            // the tokens are spent once consumed: the spin goes on even if the pending reward's save fails (the profile sends it again)
+            System.Action onRewardKept = () =>
+            {
+                tokenHandler.SetNumberOfSpinsPerformedToday(spinsToday + 1, () =>
+                {
+                    dateProvider.SetDateOfLastSpinUTC(dateProvider.GetCurrentDateUTC(), () =>
+                    {
+                        spinInProgress = false;
+                        lastConfiguration = configuration;
+                        wonReward = reward;
+                        StartRotation(configuration, reward);
+                        spinEventsHandler.OnSpinStarted();
+                    });
+                });
+            };
             tokenHandler.ConsumeSpinTokens(configuration.PriceInTokens, () =>
             {
-                rewardKeeper.SavePendingReward(reward, configuration, () =>
-                {
-                    tokenHandler.SetNumberOfSpinsPerformedToday(spinsToday + 1, () =>
-                    {
-                        dateProvider.SetDateOfLastSpinUTC(dateProvider.GetCurrentDateUTC(), () =>
-                        {
-                            spinInProgress = false;
-                            lastConfiguration = configuration;
-                            wonReward = reward;
-                            StartRotation(configuration, reward);
-                            spinEventsHandler.OnSpinStarted();
-                        });
-                    });
-                }, OnSpinFailed);
+                rewardKeeper.SavePendingReward(reward, configuration, onRewardKept, onRewardKept);
             }, OnSpinFailed);
         }
 
