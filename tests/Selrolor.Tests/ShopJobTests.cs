@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using FenvaLin.Player;
 using FenvaLin.ResourcesManagement;
@@ -73,6 +74,9 @@ public class ShopJobTests : IDisposable
         var main = Make<MainScreen>("MainScreen");
         main.screenManager = manager;
         var modal = ModalManager.Instance.GetModal<ClaimDailyRewardModal>("ClaimDailyRewardModal");
+        var days = new List<DailyRewardDayEntry> { Make<DailyRewardDayEntry>("Day1"), Make<DailyRewardDayEntry>("Day2") };
+        Set(main.GetDailyRewardsContainer(), "dayEntries", days);
+        bool Marked(int day, string mark) => Get<GameObject>(days[day - 1], mark).activeSelf;
 
         main.TransitionIn();
         Assert.True(modal.IsStillOpen());
@@ -82,8 +86,16 @@ public class ShopJobTests : IDisposable
         Wait((ok, fail) => PlayerInventory.Instance.LoadPlayerInventory(ok, fail));
         Assert.Equal(5100, PlayerInventory.Instance.SoftCurrencyAmount); // day 1: 100 coins
         Assert.Equal(1, PlayerProfile.Instance.GetDaysInRow_DailyReward());
+        Assert.True(Marked(1, "claimedMark") && Marked(1, "todayMark"));
         main.TransitionIn();
         Assert.False(modal.IsStillOpen());
+
+        // back the day after: day 1 claimed, day 2 today's
+        PlayerProfile.Instance.SetDayOfLastDailyReward(DailyRewardsContainer.GetDayNumber(ServerTime.Now) - 1);
+        main.TransitionIn();
+        Assert.True(modal.IsStillOpen());
+        Assert.True(Marked(1, "claimedMark") && !Marked(1, "todayMark"));
+        Assert.True(!Marked(2, "claimedMark") && Marked(2, "todayMark"));
     }
 
     [Fact]
@@ -100,7 +112,8 @@ public class ShopJobTests : IDisposable
         screen.TransitionIn();
 
         Button spin = Get<Button>(Get<WoFSpinButton>(ui, "SpinButton"), "SpinButton");
-        screen.OnSpinButtonPressed();
+        server.Fault("{\"path\":\"/profiles\",\"method\":\"PUT\",\"status\":400,\"count\":1}");
+        screen.OnSpinButtonPressed(); // the won reward's save refused: the spin goes on, the profile's next save sends it
         Assert.True(Engine.RunUntil(() => wheel.GetWonReward() != null && !wheel.IsRotationStarted(), 20000));
         screen.OnClaimRewardPressed();
         Assert.True(Engine.RunUntil(() => spin.interactable, 20000)); // given and cleared on the server: the next spin offered
