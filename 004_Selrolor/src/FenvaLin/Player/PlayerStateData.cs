@@ -943,7 +943,7 @@ namespace FenvaLin.Player
 
 			if (lastRewards.Count == 0)
 			{
-				PlayerProfile.Instance.SavePlayerStateData(callback, save, null, false);
+				PlayerProfile.Instance.SavePlayerStateData(callback, save, callback, false);
 			}
 
 			if (updateProfileLevelCallback != null)
