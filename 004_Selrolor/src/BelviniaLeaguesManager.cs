@@ -406,7 +406,14 @@ public class BelviniaLeaguesManager
 				callback(s);
 			}
 			this.ScoreSubmitedCallback(s);
-		}, new Action<Exception>(this.ScoreSubmitErrorCallback)));
+		}, delegate(Exception ex)
+		{
+			if (callback != null)
+			{
+				callback(null);
+			}
+			this.ScoreSubmitErrorCallback(ex);
+		}));
 		if (this.PlayerLeague != null && this.PlayerLeague.MinRating == Singleton<GameDataManager>.Instance.LeagueInfoList.OrderByDescending((League l) => l.MinRating).ToList()[0].MinRating)
 		{
 			BelviniaLeaderboardsRequests.SubmitLeaderboardScore(this.bestPlayersGlobalLeaderboard, Singleton<PlayerProfile>.Instance.GetLeagueScore(), Singleton<PlayerProfile>.Instance.GetProfile().Id, new Action<Score>(this.ScoreSubmitedToGlobalRankingCallback), new Action<Exception>(this.ScoreSubmitToGlobalRankingErrorCallback));
