@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using FenvaLin.Player;
 using Selrolor.FenvaLin;
@@ -156,6 +157,25 @@ public class MenuHubTests
         Wait((ok, fail) => PlayerProfile.Instance.UpdateProfile(ok));
     }
 
+    // a won match whose coins the server refuses to add: Continue still closes the popup, the coins not given
+    [Fact]
+    public void AWonHeadToHeadMatchsResultPopupClosesWhenItsRewardCannotBeSaved()
+    {
+        HeadToHeadRivalData rival = MatchStartedAgainstARival();
+        BelviniaManager.Instance.PlayRivalFinished(rival, true);   // the race's end: won
+        int soft = PlayerInventory.Instance.SoftCurrencyAmount;
+
+        Hub();
+        var popup = ModalManager.Instance.GetModal<ResultPopup>("ResultPopupModal");
+        Assert.True(Engine.RunUntil(popup.IsStillOpen, 2000));
+        server.Fault("{\"path\":\"/inventories/\",\"method\":\"POST\",\"status\":400,\"count\":1}");   // the add of its coins refused
+        popup.CustomClose();
+        Assert.True(Engine.RunUntil(() => !popup.IsStillOpen(), 2000));
+        Assert.Equal(soft, PlayerInventory.Instance.SoftCurrencyAmount);
+        PlayerProfile.Instance.SetLeagueScore(5000, false);   // out of the first league, as above
+        Wait((ok, fail) => PlayerProfile.Instance.UpdateProfile(ok));
+    }
+
     [Fact]
     public void ALostHeadToHeadMatchsResultPopupOpensAfterALaunchAndTakesTheFansNoLowerThan200()
     {
@@ -185,6 +205,34 @@ public class MenuHubTests
         var popup = ModalManager.Instance.GetModal<ResultPopup>("ResultPopupModal");
         Assert.True(Engine.RunUntil(popup.IsStillOpen, 2000));   // the matches fetched again, the unended one counted lost
         Assert.Equal(rival.Name, Get<TextMeshProUGUI>(popup, "rivalNameLabel").text);
+    }
+
+    // the match's state written on a device in Thai (Buddhist years, day first) and read on one in US English: its
+    // result popup opens with the turn and expiry dates as they were written
+    [Fact]
+    public void AHeadToHeadMatchWrittenInOneCultureIsReadInAnother()
+    {
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        try
+        {
+            CultureInfo.CurrentCulture = new CultureInfo("th-TH");
+            HeadToHeadRivalData rival = MatchStartedAgainstARival();
+            BelviniaManager.Instance.PlayRivalFinished(rival, false);   // the race's end: lost
+
+            CultureInfo.CurrentCulture = new CultureInfo("en-US");
+            Hub();
+            var popup = ModalManager.Instance.GetModal<ResultPopup>("ResultPopupModal");
+            Assert.True(Engine.RunUntil(popup.IsStillOpen, 2000));
+            Assert.Equal(rival.Name, Get<TextMeshProUGUI>(popup, "rivalNameLabel").text);
+            HeadToHeadMatchData match = Get<HeadToHeadRivalData>(popup, "rivalReference").MatchData;
+            System.DateTime now = ServerTime.Now;
+            Assert.InRange(match.LastTurnDate, now.AddDays(-1), now);
+            Assert.InRange(match.ExpirationDate, now, now.AddHours(GameDataManager.Instance.HeadToHeadStaticData.ExpirationTime));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Fact]
