@@ -157,9 +157,9 @@ public class MenuHubTests
         Wait((ok, fail) => PlayerProfile.Instance.UpdateProfile(ok));
     }
 
-    // a won match whose coins the server refuses to add: Continue still closes the popup, the coins not given
+    // a won match whose coins, fans and XP the server refuses to save: Continue still closes the popup, the coins not given
     [Fact]
-    public void AWonHeadToHeadMatchsResultPopupClosesWhenItsRewardCannotBeSaved()
+    public void AWonHeadToHeadMatchsResultPopupClosesWhenItsRewardsCannotBeSaved()
     {
         HeadToHeadRivalData rival = MatchStartedAgainstARival();
         BelviniaManager.Instance.PlayRivalFinished(rival, true);   // the race's end: won
@@ -168,7 +168,9 @@ public class MenuHubTests
         Hub();
         var popup = ModalManager.Instance.GetModal<ResultPopup>("ResultPopupModal");
         Assert.True(Engine.RunUntil(popup.IsStillOpen, 2000));
-        server.Fault("{\"path\":\"/inventories/\",\"method\":\"POST\",\"status\":400,\"count\":1}");   // the add of its coins refused
+        server.Fault("{\"path\":\"/inventories/\",\"method\":\"POST\",\"status\":400,\"count\":1}");   // the add of its coins refused,
+        server.Fault("{\"path\":\"/leagues/\",\"method\":\"POST\",\"status\":400,\"count\":1}");   // its fans' score,
+        server.Fault("{\"path\":\"/profiles\",\"method\":\"PUT\",\"status\":400,\"count\":1}");   // and its XP's save
         popup.CustomClose();
         Assert.True(Engine.RunUntil(() => !popup.IsStillOpen(), 2000));
         Assert.Equal(soft, PlayerInventory.Instance.SoftCurrencyAmount);
