@@ -682,4 +682,23 @@ public class CareerScreenTests
         Assert.Equal(new[] { 1, 1, 1, 1 }, new[] { inventory.MoraleItemDirectorAttention, inventory.MoraleItemSpa, inventory.MoraleItemSponsor, inventory.MoraleItemPressConference });
         Assert.Equal(moraleItemsReceived + 4, PlayerProfile.Instance.GetMoraleItemsReceived());
     }
+
+    // the stage's rewards refused by the server: the popup closes all the same, its coins not given
+    [Fact]
+    public void WhenTheStagesRewardsAreRefusedTheResultsPopupClosesAllTheSame()
+    {
+        NewPlayer(server, StartingInventory(), soft: 5000);
+        FENVALINScreenManager menu = MenuOnHub(typeof(CareerResultsPopup));
+        CareerTests.Modal<CareerTweetModal>("CareerTweetModal");
+        CompetitionStateData competition = CareerRun();
+        competition.GetLastPlayedStageObjective().UpdateObjectives(1, 0, 0);   // the stage won
+        competition.PlayerWonLastStage = true;
+        StagesScreen(menu).ShowResults();
+
+        CareerResultsPopup results = menu.CareerResultsPopup;
+        server.Fault("{\"path\":\"/inventories/\",\"method\":\"POST\",\"status\":400,\"count\":1}");
+        results.CustomClose();
+        Assert.True(Engine.RunUntil(() => !results.IsStillOpen(), 2000));
+        Assert.Equal(5000, PlayerInventory.Instance.SoftCurrencyAmount);
+    }
 }
