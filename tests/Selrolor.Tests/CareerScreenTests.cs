@@ -143,6 +143,33 @@ public class CareerScreenTests
         Assert.Equal(competition.EtapesDataList[1].StaticData.EtapeId, competition.SelectedEtapeId);
     }
 
+    // a competition's save the server refused once is sent again by the profile's autosave, and its state's fetch refused
+    // once opens nothing: the next opening loads the stage reached
+    [Fact]
+    public void ACompetitionsStageReachedSurvivesARefusedSaveAndARefusedFetch()
+    {
+        NewPlayer(server, StartingInventory());
+        FENVALINScreenManager menu = MenuOnHub();
+        CompetitionStateData competition = CareerRun();
+        Assert.True(Engine.RunUntil(() => PlayerProfile.Instance.PlayerProgress.GetLVL1ProgressData().CompetitionRelationId != null, 2000));   // its first save made the career relation
+        Wait((ok, fail) => competition.SaveDynamicData(ok, true));   // which the profile keeps
+        competition.UnlockNextEtapeIfNeeded(competition.EtapesDataList[0].StaticData.EtapeId, 1);
+        server.Fault("{\"path\":\"/relations\",\"method\":\"PUT\",\"status\":400,\"count\":1}");
+        competition.SaveDynamicData(null, true);
+        Engine.RunFrames(160);   // the profile's autosave, every 5 s
+        Wait((ok, fail) => PlayerProfile.Instance.LoadPlayerProfile(ok, fail));   // the player loaded again
+        competition.Reset(false, false, false);
+
+        StagesScreen stages = StagesScreen(menu);
+        server.Fault("{\"path\":\"/relations/\",\"method\":\"GET\",\"status\":400,\"count\":1}");
+        menu.MainScreen.CareerCardList.Redirect(competition.StaticData.CompetitionId);
+        Engine.RunFrames(90);
+        Assert.NotSame(stages, menu.currentScreen);
+        menu.MainScreen.CareerCardList.Redirect(competition.StaticData.CompetitionId);
+        Assert.True(Engine.RunUntil(() => menu.currentScreen == stages, 2000));
+        Assert.Equal(competition.EtapesDataList[1].StaticData.EtapeId, competition.CurrentEtapeId);
+    }
+
     // the bronze event running now, its data made as the hub opened
     static MultiEventStaticData BronzeEvent()
     {
