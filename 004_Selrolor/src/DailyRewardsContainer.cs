@@ -13,19 +13,21 @@ public class DailyRewardsContainer : MonoBehaviour
 	[SerializeField]
 	private List<DailyRewardDayEntry> dayEntries;
 
-	public void Setup(Dictionary<int, DailyRewardData> currentRewards = null)
+	// sets the day entries up; answers the day in a row today's reward belongs to, or 0 when it was already claimed today
+	public int Setup(Dictionary<int, DailyRewardData> currentRewards = null)
 	{
 		if (currentRewards == null)
 		{
 			currentRewards = GetCurrentRewards();
 		}
-		int lastDayInRow = Singleton<PlayerProfile>.Instance.GetDaysInRow_DailyReward();
-		int dayInRow = GetDayInRowToClaim(Singleton<PlayerProfile>.Instance.GetDayOfLastDailyReward(), lastDayInRow, GetDayNumber(ServerTime.Now), GetMaxDay(currentRewards));
-		bool claimedToday = dayInRow == 0;
-		if (claimedToday)
+		int maxDay = 0;
+		foreach (int day in currentRewards.Keys)
 		{
-			dayInRow = lastDayInRow;
+			maxDay = Math.Max(maxDay, day);
 		}
+		int lastDayInRow = Singleton<PlayerProfile>.Instance.GetDaysInRow_DailyReward();
+		int dayToClaim = GetDayInRowToClaim(Singleton<PlayerProfile>.Instance.GetDayOfLastDailyReward(), lastDayInRow, GetDayNumber(ServerTime.Now), maxDay);
+		int dayInRow = dayToClaim == 0 ? lastDayInRow : dayToClaim;
 		for (int i = 0; i < dayEntries.Count; i++)
 		{
 			int day = i + 1;
@@ -33,9 +35,10 @@ public class DailyRewardsContainer : MonoBehaviour
 			dayEntries[i].gameObject.SetActive(currentRewards.TryGetValue(day, out reward));
 			if (reward != null)
 			{
-				dayEntries[i].Setup(reward, day < dayInRow || claimedToday && day == dayInRow, day == dayInRow);
+				dayEntries[i].Setup(reward, day < dayInRow || dayToClaim == 0 && day == dayInRow, day == dayInRow);
 			}
 		}
+		return dayToClaim;
 	}
 
 	public DailyRewardDayEntry GetActiveDayEntry(int dayInRow)
@@ -62,8 +65,7 @@ public class DailyRewardsContainer : MonoBehaviour
 	public void OfferDailyRewardIfAvailable()
 	{
 		Dictionary<int, DailyRewardData> currentRewards = GetCurrentRewards();
-		Setup(currentRewards);
-		int dayInRow = GetDayInRowToClaim(Singleton<PlayerProfile>.Instance.GetDayOfLastDailyReward(), Singleton<PlayerProfile>.Instance.GetDaysInRow_DailyReward(), GetDayNumber(ServerTime.Now), GetMaxDay(currentRewards));
+		int dayInRow = Setup(currentRewards);
 		if (dayInRow == 0 || !currentRewards.ContainsKey(dayInRow) || TutorialController.IsMandatoryTutorialInProgress())
 		{
 			return;
@@ -101,16 +103,6 @@ public class DailyRewardsContainer : MonoBehaviour
 			: reward.isBikeSlot ? reward.GenerateBikeSlot()
 			: reward.GenerateCurrency();
 		Singleton<PlayerInventory>.Instance.AddItems(items, onGiven, ex => modal.StopLoadingAndRestoreButton());
-	}
-
-	private static int GetMaxDay(Dictionary<int, DailyRewardData> currentRewards)
-	{
-		int maxDay = 0;
-		foreach (int day in currentRewards.Keys)
-		{
-			maxDay = Math.Max(maxDay, day);
-		}
-		return maxDay;
 	}
 
 	private Dictionary<int, DailyRewardData> GetCurrentRewards()
