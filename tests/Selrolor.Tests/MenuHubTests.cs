@@ -129,6 +129,15 @@ public class MenuHubTests
         return rival;
     }
 
+    // the hub opened: the ended match's result popup opens
+    static ResultPopup ResultPopupAtTheHub()
+    {
+        Hub();
+        var popup = ModalManager.Instance.GetModal<ResultPopup>("ResultPopupModal");
+        Assert.True(Engine.RunUntil(popup.IsStillOpen, 2000));
+        return popup;
+    }
+
     [Fact]
     public void APlayedHeadToHeadMatchsResultPopupGivesItsFansAndRewardOnce()
     {
@@ -136,9 +145,7 @@ public class MenuHubTests
         BelviniaManager.Instance.PlayRivalFinished(rival, true);   // the race's end: won
         int soft = PlayerInventory.Instance.SoftCurrencyAmount;
 
-        Hub();
-        var popup = ModalManager.Instance.GetModal<ResultPopup>("ResultPopupModal");
-        Assert.True(Engine.RunUntil(popup.IsStillOpen, 2000));
+        ResultPopup popup = ResultPopupAtTheHub();
         BelviniaLeagueStaticData league = HeadToHeadLeaguesScreen.GetPlayerLeagueStaticData();
         Assert.Equal(league.HeadToHeadMatchFansReward, Get<int>(popup, "fansAmountToGiveOrDecrease"));
         popup.CustomClose();
@@ -165,9 +172,7 @@ public class MenuHubTests
         BelviniaManager.Instance.PlayRivalFinished(rival, true);   // the race's end: won
         int soft = PlayerInventory.Instance.SoftCurrencyAmount;
 
-        Hub();
-        var popup = ModalManager.Instance.GetModal<ResultPopup>("ResultPopupModal");
-        Assert.True(Engine.RunUntil(popup.IsStillOpen, 2000));
+        ResultPopup popup = ResultPopupAtTheHub();
         server.Fault("{\"path\":\"/inventories/\",\"method\":\"POST\",\"status\":400,\"count\":1}");   // the add of its coins refused,
         server.Fault("{\"path\":\"/leagues/\",\"method\":\"POST\",\"status\":400,\"count\":1}");   // its fans' score,
         server.Fault("{\"path\":\"/profiles\",\"method\":\"PUT\",\"status\":400,\"count\":1}");   // and its XP's save
@@ -187,9 +192,7 @@ public class MenuHubTests
         BelviniaManager.Instance.PlayRivalFinished(rival, false);   // the race's end: lost
         PlayerProfile.Instance.LoadMultiplayerStateData(false);   // the app launched again: no team selected
 
-        Hub();
-        var popup = ModalManager.Instance.GetModal<ResultPopup>("ResultPopupModal");
-        Assert.True(Engine.RunUntil(popup.IsStillOpen, 2000));
+        ResultPopup popup = ResultPopupAtTheHub();
         Assert.Equal(-(stake / 2), Get<int>(popup, "fansAmountToGiveOrDecrease"));
         popup.CustomClose();
         Assert.True(Engine.RunUntil(() => !popup.IsStillOpen(), 2000));
@@ -203,9 +206,7 @@ public class MenuHubTests
         server.Fault("{\"path\":\"/messages\",\"method\":\"POST\",\"status\":400,\"count\":2}");
         BelviniaManager.Instance.PlayRivalFinished(rival, false);   // the race's end, lost, sent neither to the rival nor to the player
 
-        Hub();
-        var popup = ModalManager.Instance.GetModal<ResultPopup>("ResultPopupModal");
-        Assert.True(Engine.RunUntil(popup.IsStillOpen, 2000));   // the matches fetched again, the unended one counted lost
+        ResultPopup popup = ResultPopupAtTheHub();   // the matches fetched again, the unended one counted lost
         Assert.Equal(rival.Name, Get<TextMeshProUGUI>(popup, "rivalNameLabel").text);
     }
 
@@ -222,9 +223,7 @@ public class MenuHubTests
             BelviniaManager.Instance.PlayRivalFinished(rival, false);   // the race's end: lost
 
             CultureInfo.CurrentCulture = new CultureInfo("en-US");
-            Hub();
-            var popup = ModalManager.Instance.GetModal<ResultPopup>("ResultPopupModal");
-            Assert.True(Engine.RunUntil(popup.IsStillOpen, 2000));
+            ResultPopup popup = ResultPopupAtTheHub();
             Assert.Equal(rival.Name, Get<TextMeshProUGUI>(popup, "rivalNameLabel").text);
             HeadToHeadMatchData match = Get<HeadToHeadRivalData>(popup, "rivalReference").MatchData;
             System.DateTime now = ServerTime.Now;
